@@ -1,0 +1,14 @@
+using UnityEngine;
+
+namespace Parkitect.UI
+{
+	public class VisualizersButton : MonoBehaviour
+	{
+		public UIWindow windowGO;
+
+		public void onClick()
+		{
+			UIWindowsController.Instance.spawnWindowFromPrefab(windowGO);
+		}
+	}
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class LeftParkExperience : Experience
+{
+    public LeftParkExperience() : base()
+    {
+    }
+    
+    public LeftParkExperience(Vector3 position) : base(position)
+    {
+    }
+
+    public override string getDescription()
+    {
+        return I18N.GetString("Left the park");
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public abstract class StationStateDisplay : MonoBehaviour
+{
+	public StationController stationController;
+
+	public abstract bool isReady();
+}

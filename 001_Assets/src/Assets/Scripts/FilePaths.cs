@@ -1,0 +1,11 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+public static class FilePaths
+{
+    public static string getFolderPath(string relativePath)
+    {
+        return(Path.GetFullPath(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/Parkitect/", relativePath)));
+    }
+}

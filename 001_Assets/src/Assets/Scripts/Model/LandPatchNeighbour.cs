@@ -1,0 +1,5 @@
+public class LandPatchNeighbour {
+    public LandPatch landPatch;
+    public int side;
+
+}

@@ -1,0 +1,10 @@
+using Parkitect.UI;
+using System;
+
+[Serializable]
+public class SlopeButton
+{
+	public TrackBuilderToggle toggle;
+
+	public float deltaHeight;
+}

@@ -1,0 +1,5 @@
+public class SpecialSegmentSettingsInternal
+{
+    public Prefabs segmentPrefab;
+    public float curveAngle;
+}

@@ -1,0 +1,6 @@
+public enum TemperaturePreference
+{
+  NONE,
+  COLD,
+  HOT,
+}

@@ -1,0 +1,9 @@
+public enum ResearchCategoryType
+{
+     FLATRIDE,
+     TRACKED_RIDE,
+     TRANSPORT_RIDE,
+     DECO,
+     SHOPS,
+     STATISTICS
+}

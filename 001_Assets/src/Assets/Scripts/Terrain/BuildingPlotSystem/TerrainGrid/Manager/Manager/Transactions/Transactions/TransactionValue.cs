@@ -1,0 +1,5 @@
+public struct TransactionValue {
+    public MonthlyTransactions.Transaction transaction;
+    
+    public float value;
+}

@@ -1,0 +1,7 @@
+namespace Parkitect.UI
+{
+    public interface IFilterable
+    {
+        void filter(WordFilter filter);
+    }
+}

@@ -1,0 +1,6 @@
+namespace Parkitect.UI {
+	public class JanitorManagementTab : EmployeeManagementTab<Janitor> {
+
+		protected override Prefabs getEmployeePrefab() { return Prefabs.Janitor;}
+	}
+}

@@ -1,0 +1,8 @@
+using Parkitect.UI;
+
+namespace Parkitect.UI
+{
+    public class ShopOpinionsTab : ObjectOpinionsTab<Shop>
+    {
+    }
+}

@@ -1,0 +1,4 @@
+public class WordFilter 
+{
+    public string filterString;
+}

@@ -1,0 +1,7 @@
+namespace Parkitect.UI
+{
+    public class EmployeeInfoWindow : PersonInfoWindow<Employee>
+    {
+
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class RideFenceStyleAttribute : PropertyAttribute
+{
+    public RideFenceStyleAttribute()
+    {
+    }
+}

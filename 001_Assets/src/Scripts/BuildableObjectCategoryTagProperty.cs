@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class BuildableObjectCategoryTagProperty : PropertyAttribute
+{
+    public BuildableObjectCategoryTagProperty()
+    {
+    }
+}

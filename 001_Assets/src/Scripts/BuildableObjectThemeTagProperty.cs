@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class BuildableObjectThemeTagProperty : PropertyAttribute
+{
+
+    public BuildableObjectThemeTagProperty()
+    {
+
+    }
+
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DecoResearchCategoryProperty : PropertyAttribute
+{
+    public DecoResearchCategoryProperty( )
+    {
+    }
+}

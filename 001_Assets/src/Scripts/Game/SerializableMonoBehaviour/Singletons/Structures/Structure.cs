@@ -1,0 +1,10 @@
+using UnityEngine;
+
+[SerializedPosition]
+[SerializedRotation]
+public class Structure : BuildableObject
+{
+    public Structure( )
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Parkitect.UI
+{
+	public class GuestEntry : PersonEntry<Guest>
+	{
+	}
+}

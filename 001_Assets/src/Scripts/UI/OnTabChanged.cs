@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace Parkitect.UI
+{
+    [System.Serializable]
+    public class OnTabChanged : UnityEvent
+    {}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DebugBezierPath : MonoBehaviour
+{
+    public Vector3[] p;
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class VelocityAttribute : PropertyAttribute
+{
+    public readonly string tooltip;
+
+    public VelocityAttribute(string tooltip = "")
+    {
+        this.tooltip = tooltip;
+    }
+}

@@ -1,0 +1,17 @@
+public class WagesPaymentProcessor : PaymentProcessor
+{
+    protected override float getMonthlyDueAmount()
+    {
+        int wages = 0;
+        foreach (Employee employee in GameController.Instance.park.getEmployees())
+        {
+            wages += employee.wage;
+        }
+        return wages;
+    }
+
+    protected override MonthlyTransactions.Transaction getTransactionType()
+    {
+        return MonthlyTransactions.Transaction.WAGES;
+    }
+}

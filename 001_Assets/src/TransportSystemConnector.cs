@@ -1,0 +1,7 @@
+[NonSerialized]
+public class TransportSystemConnector : TransportSystem
+{
+    protected override void spawnCorrectTile()
+    {
+    }
+}

@@ -1,0 +1,4 @@
+public class VOAssetManager : ScriptableSingleton<VOAssetManager> {
+    public VOContainer[] maleVOs;
+    public VOContainer[] femaleVOs;
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class TerrainProjectedQuad : TerrainQuad
+{
+    void Update()
+    {
+        project();
+    }
+}
