@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DG.Tweening;
 using System.IO;
 using Hjg.Pngcs;
 using Hjg.Pngcs.Chunks;

@@ -1,12 +1,5 @@
-using strange.extensions.serialization.impl;
-using strange.extensions.injector.api;
-using strange.extensions.context.api;
 using UnityEngine;
 using System.Collections.Generic;
-using strange.extensions.command.api;
-using strange.extensions.injector.impl;
-using InputSources;
-using DG.Tweening;
 using System;
 using Hjg.Pngcs;
 using Hjg.Pngcs.Chunks;

@@ -1,21 +1,10 @@
 using System.Collections;
 using System;
 using System.Collections.Generic;
-using DG.Tweening;
 using System.IO;
 using System.Linq;
 using Hjg.Pngcs;
 using Hjg.Pngcs.Chunks;
-using strange.extensions.mediation.api;
-using strange.extensions.command.api;
-using strange.extensions.context.api;
-using strange.extensions.injector.impl;
-using strange.extensions.injector.api;
-using strange.extensions.mediation.impl;
-using strange.extensions.pool.impl;
-using strange.extensions.signal.impl;
-using strange.extensions.command.impl;
-using strange.extensions.serialization.impl;
 using System.Collections.ObjectModel;
 using UnityEngine;
 

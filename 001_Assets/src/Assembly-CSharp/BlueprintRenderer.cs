@@ -1,4 +1,3 @@
-using DG.Tweening;
 using UnityStandardAssets.ImageEffects;
 using System.Linq;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using DG.Tweening;
 using Fabric;
 using Parkitect.UI;
 using UnityEngine;

@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
-using DG.Tweening;
 using Fabric;
 using Parkitect.UI;
-using Plugins.Fabric.Event;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using PleasantlyPersistent;
 using UnityEngine;
 
 public class Security : Employee {

@@ -1,4 +1,3 @@
-using PleasantlyPersistent;
 
 public class Shopkeeper : Employee {
     [System.NonSerialized, Serialized]

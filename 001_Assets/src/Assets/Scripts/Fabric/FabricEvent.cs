@@ -23,3 +23,4 @@ namespace Fabric
 		}
 	}
 }
+[Serializable] public class FabricEvent : Fabric.FabricEvent { } // the same event for the files that name it without using Fabric

@@ -1,4 +1,3 @@
-using ParkitectUI.UI;
 using UnityEngine;
 
 public class LandOwnershipTools : TabbedBuilderBase {

@@ -1,4 +1,3 @@
-using ParkitectUI.UI;
 using UnityEngine;
 
 namespace Parkitect.UI {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using ICSharpCode.SharpZipLib.Zip;
-using DG.Tweening;
 using Fabric;
 using ProtoBuf;
 

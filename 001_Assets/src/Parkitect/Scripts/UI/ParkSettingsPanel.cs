@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
 
 namespace Parkitect.UI {
 	public class ParkSettingsPanel : MonoBehaviour {

@@ -1,4 +1,3 @@
-using DG.Tweening;
 using Parkitect.UI;
 using Fabric;
 using UnityEngine;

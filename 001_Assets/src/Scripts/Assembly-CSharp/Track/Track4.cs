@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
-using DG.Tweening;
 
 /**
  * A track is a number of segments that defines the path a coaster train follows.

@@ -109,7 +109,7 @@ public struct OnSceneChangeEvent
         {
         if (sound != null)
             {
-            TatManager.Stop(sound);
+            TatManager.Stop(sound, TatManager.StopMode.all, fadeOutTime);
             }
         }
     }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
-using I2.Loc;
 
 
 //-------- Structure for the transport station building ---------

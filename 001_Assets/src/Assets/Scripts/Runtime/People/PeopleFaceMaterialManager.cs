@@ -1,5 +1,4 @@
 using System;
-using Pathfinding.Util;
 using UnityEngine;
 
 public class PeopleFaceMaterialManager : ScriptableSingleton<PeopleFaceMaterialManager>

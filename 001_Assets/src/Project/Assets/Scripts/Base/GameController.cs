@@ -6,14 +6,11 @@ using System.Globalization;
 using System.Linq;
 using UnityEngine.SceneManagement;
 using Parkitect.UI;
-using UI;
-using UI.Widgets;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.Audio;
 using UnityEngine.Networking;
 using UnityEngine.Profiling;
-using FullSerializer.Internal;
 using ICSharpCode.SharpZipLib.GZip;
 
 public class GameController : MonoBehaviour {

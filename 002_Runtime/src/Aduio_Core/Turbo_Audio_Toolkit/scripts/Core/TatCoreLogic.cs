@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 #region const typedefs
 using SpacialSetup = TatSpacialProp;
-using AudioProps = TatAdvancedProp;
+using AudioProps = TatAudioProp;
 #endregion
 
 public class TatCoreLogic
@@ -837,7 +837,7 @@ public class TatCoreLogic
         {
             if (soundHierarchy[currentLevel].spacialProp != null)
             {
-                if (soundHierarchy[currentLevel].spacialProp.FallOff == TatManager.AvailableFallOffs.Log)
+                if (soundHierarchy[currentLevel].spacialProp.FallOff == TatManager.AvailableFallOffs.Logarithmic)
                 {
                     result = (byte)0;
                 }

@@ -1,0 +1,7 @@
+public class ContentProviderItem {
+
+	public AbstractGameContent gameContent;
+
+	public string description;
+
+}

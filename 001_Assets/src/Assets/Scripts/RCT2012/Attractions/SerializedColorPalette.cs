@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class SerializedColorPalette : SerializedRawObject {
+
+	[Serialized]
+	public Color[] colors;
+
+}

@@ -1,0 +1,5 @@
+public interface NameReferenceableEntity {
+
+	string getReferenceName();
+
+}

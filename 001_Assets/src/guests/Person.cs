@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public abstract class Person : SerializedMonoBehaviour, IPathfindingAgent, IAttractionRider
+{
+}
