@@ -140,8 +140,20 @@ namespace UnityEngine
             {
                 if (skipCore && coreTypes.Contains(t)) continue;
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    f.SetValue(dst, Remap(f.GetValue(src), map));
+                    if (!skipCore || IsSerialized(f)) f.SetValue(dst, Remap(f.GetValue(src), map));
             }
+        }
+
+        // a script's copy keeps what Unity serializes: public or [SerializeField], not [NonSerialized] or readonly, of a serializable type
+        static bool IsSerialized(FieldInfo f) =>
+            (f.IsPublic ? !f.IsNotSerialized : f.IsDefined(typeof(SerializeField), false)) && !f.IsInitOnly && IsSerializable(f.FieldType);
+
+        static bool IsSerializable(Type t)
+        {
+            if (t.IsArray) return IsSerializable(t.GetElementType());
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return IsSerializable(t.GetGenericArguments()[0]);
+            return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)
+                || (t.IsDefined(typeof(SerializableAttribute), false) && !t.IsGenericType && !typeof(Delegate).IsAssignableFrom(t)) || (t.IsValueType && t.Namespace == "UnityEngine");
         }
 
         static object Remap(object v, Dictionary<object, object> map)

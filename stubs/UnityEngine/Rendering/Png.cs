@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's image codec behind Texture2D.EncodeToPNG/LoadImage: a small PNG writer (RGB8/RGBA8)
-// and reader (8-bit grey, grey+alpha, RGB, RGBA and palette; not interlaced). Buffers are bottom row first.
+// and reader (8-bit grey, grey+alpha, RGB, RGBA; palette and grey also at 1, 2 and 4 bits; not interlaced). Buffers are bottom row first.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -66,8 +66,9 @@ namespace UnityEngine
                 p += 12 + len;
             }
             int channels = type == 0 ? 1 : type == 2 ? 3 : type == 3 ? 1 : type == 4 ? 2 : type == 6 ? 4 : 0;
-            if (w <= 0 || h <= 0 || depth != 8 || channels == 0 || interlace != 0 || (type == 3 && palette == null)) return false;
-            int stride = w * channels;
+            bool packed = (type == 0 || type == 3) && (depth == 1 || depth == 2 || depth == 4);
+            if (w <= 0 || h <= 0 || (depth != 8 && !packed) || channels == 0 || interlace != 0 || (type == 3 && palette == null)) return false;
+            int stride = packed ? (w * depth + 7) / 8 : w * channels;
             var img = new byte[h * stride];
             try
             {
@@ -92,14 +93,17 @@ namespace UnityEngine
             for (int r = 0; r < h; r++)
                 for (int x = 0; x < w; x++)
                 {
-                    int o = r * stride + x * channels;
+                    int o = r * stride + x * channels, bit = x * depth;
+                    // First sample of the pixel, unpacked from 1, 2 or 4 bits when the image is packed.
+                    int s0 = packed ? (img[r * stride + bit / 8] >> (8 - depth - bit % 8)) & ((1 << depth) - 1) : img[o];
+                    if (packed && type == 0) s0 = s0 * 255 / ((1 << depth) - 1);
                     byte cr, cg, cb, ca = 255;
                     switch (type)
                     {
-                        case 0: cr = cg = cb = img[o]; break;
+                        case 0: cr = cg = cb = (byte)s0; break;
                         case 4: cr = cg = cb = img[o]; ca = img[o + 1]; break;
                         case 3:
-                            int i = img[o];
+                            int i = s0;
                             if (3 * i + 2 >= palette.Length) return false;
                             cr = palette[3 * i]; cg = palette[3 * i + 1]; cb = palette[3 * i + 2];
                             if (trns != null && i < trns.Length) ca = trns[i];

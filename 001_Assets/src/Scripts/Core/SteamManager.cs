@@ -1,0 +1,42 @@
+using System;
+using Steamworks;
+using UnityEngine;
+
+// Starts the Steam API once for the whole session; without a running Steam the game goes on without its features.
+public class SteamManager : MonoBehaviour
+{
+	private static SteamManager __instance;
+
+	private bool initialized;
+
+	public static bool Initialized
+	{
+		get
+		{
+			if (__instance == null)
+			{
+				GameObject go = new GameObject("SteamManager");
+				DontDestroyOnLoad(go);
+				__instance = go.AddComponent<SteamManager>();
+			}
+			return __instance.initialized;
+		}
+	}
+
+	private void Awake()
+	{
+		try
+		{
+			initialized = SteamAPI.IsSteamRunning() && SteamAPI.Init();
+		}
+		catch (DllNotFoundException e)
+		{
+			Debug.LogWarning("Steam API could not be loaded: " + e.Message);
+		}
+
+		if (!initialized)
+		{
+			Debug.Log("Steam is not available, Steam features are disabled.");
+		}
+	}
+}

@@ -1,0 +1,8 @@
+public interface IPathfindingAgent
+{
+    bool canUseForPathfinding(Attraction attraction);
+
+    float pathfindingCostsMultiplier(Block fromBlock, Block toBlock);
+
+    bool isEmployee();
+}
