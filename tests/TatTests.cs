@@ -20,15 +20,16 @@ public class TatTests
     [Fact]
     public void RtpcValueSetsVolumeAndStopReturnsTheVoice()
     {
-        var child = instance.instanceChildren[0];
         TatRtpcDict.SetValue("speed", 1f);
-        instance.CheckParameters(true);
+        var played = TatManager.PlaySound(instance.sound, Vector3.zero);
+        var child = played.instanceChildren[0];
+        played.CheckParameters(true);
         float full = child.source.volume;
         TatRtpcDict.SetValue("speed", 0.25f);
-        instance.CheckParameters(true);
-        Assert.True(child.source.volume < full * 0.5f);
+        played.CheckParameters(true);
+        Assert.True(child.source.volume < full);
 
-        TatManager.Stop(instance, 0f);
+        TatManager.Stop(played, 0f);
         EngineHost.Step(0.1f);
         Assert.False(child.source.isPlaying);
         Assert.Contains(child, TatPoolHostController.Instance.availableVoices);

@@ -213,16 +213,14 @@ public class Collisions
         return owner != null && owner.isPreview;
     }
 
-    // whether two world boxes reach into each other, and the (slightly grown) box they share
+    // whether two world boxes meet, and the (slightly grown) box they share
     private static bool overlap(Bounds a, Bounds b, out Bounds region)
     {
         Vector3 min = Vector3.Max(a.min, b.min);
         Vector3 max = Vector3.Min(a.max, b.max);
         region = new Bounds();
         region.SetMinMax(min - Vector3.one * touchTolerance, max + Vector3.one * touchTolerance);
-        return max.x - min.x > touchTolerance || max.y - min.y > touchTolerance || max.z - min.z > touchTolerance
-            ? max.x >= min.x && max.y >= min.y && max.z >= min.z
-            : false;
+        return max.x >= min.x && max.y >= min.y && max.z >= min.z;
     }
 
     private static bool anyOverlap(List<Convex> a, List<Convex> b)

@@ -70,6 +70,7 @@ public abstract class Person : SerializedMonoBehaviour, IPathfindingAgent, IAttr
     public Renderer bodyRenderer;
     public Renderer mouthRenderer;
     public float walkingSpeed = 1f;
+    public VOContainer voiceContainer;
 
     [Serialized] private float happiness = 0.5f;
     [Serialized] private float hunger;
@@ -110,7 +111,6 @@ public abstract class Person : SerializedMonoBehaviour, IPathfindingAgent, IAttr
     [NonSerialized] public Vector3 velocity;
     [NonSerialized] public List<Person> bin;
     [NonSerialized] public Animator animator;
-    [NonSerialized] public VOContainer voiceContainer;
     [NonSerialized] public int decisionFrameOffset;
 
     public Block currentBlock { get; private set; }
@@ -292,8 +292,8 @@ public abstract class Person : SerializedMonoBehaviour, IPathfindingAgent, IAttr
     {
         System.Random random = new System.Random(seed);
         UniquePerson unique = uniqueID >= 0 ? ScriptableSingleton<UniquePersonManager>.Instance.getUniquePerson(uniqueID) : null;
-        voiceContainer = unique != null && unique.voiceContainer != null ? unique.voiceContainer
-            : (gender == Gender.FEMALE ? ScriptableSingleton<AssetManager>.Instance.femaleVoiceContainer : ScriptableSingleton<AssetManager>.Instance.maleVoiceContainer);
+        if (unique != null && unique.voiceContainer != null)
+            voiceContainer = unique.voiceContainer;
         BodyPartsContainer bodyParts = getBodyPartsContainer();
         if (bodyParts == null)
             return;
@@ -343,9 +343,10 @@ public abstract class Person : SerializedMonoBehaviour, IPathfindingAgent, IAttr
 
     public void die(DeathReason reason)
     {
-        if (OnNewThought != null)
-            OnNewThought(this, new Thought(I18N.GetString("Oh no..."), Thought.Emotion.SAD));
-        gameController.park.parkInfo.onPersonDied(this, reason);
+        string text = reason == DeathReason.DROWNED ? I18N.GetString("{0} drowned!", getName())
+            : I18N.GetString("{0} died in a coaster crash!", getName());
+        if (Parkitect.UI.NotificationBar.Instance != null)
+            Parkitect.UI.NotificationBar.Instance.addNotification(new Notification(text, Notification.Type.DEFAULT, transform.position));
         Kill();
     }
 
@@ -471,9 +472,7 @@ public abstract class Person : SerializedMonoBehaviour, IPathfindingAgent, IAttr
                 ticked.tick(this);
         }
         timeSinceLastTick += Time.deltaTime;
-        float tickDelta = isVisible ? tickDeltaTimeVisible : tickDeltaTimeInvisible;
-        if (currentBehaviour != null)
-            tickDelta = Mathf.Min(tickDelta, currentBehaviour.getTickDelta());
+        float tickDelta = isVisible ? tickDeltaTimeVisible : (currentBehaviour != null ? currentBehaviour.getTickDelta() : tickDeltaTimeInvisible);
         if (timeSinceLastTick < tickDelta)
             return;
         deltaTime = timeSinceLastTick;
@@ -484,9 +483,8 @@ public abstract class Person : SerializedMonoBehaviour, IPathfindingAgent, IAttr
 
     protected virtual void tick()
     {
-        float difficulty = gameController.park.settings != null ? 1f : 1f;
         ParkSettings settings = gameController.park.settings;
-        Hunger += deltaTime / 1200f * Global.PERSON_HUNGER_MULTIPLICATOR * Mathf.Lerp(0f, 2f, settings.hungerMultiplicator) * difficulty;
+        Hunger += deltaTime / 1200f * Global.PERSON_HUNGER_MULTIPLICATOR * Mathf.Lerp(0f, 2f, settings.hungerMultiplicator);
         Thirst += deltaTime / 900f * Global.PERSON_THIRST_MULTIPLICATOR * Mathf.Lerp(0f, 2f, settings.thirstMultiplicator);
         ToiletUrgency += deltaTime / 2400f;
         Nausea -= deltaTime / 300f * Global.PERSON_NAUSEA_MULTIPLICATOR * Mathf.Lerp(0.5f, 1.5f, NauseaTolerance);
@@ -536,6 +534,8 @@ public abstract class Person : SerializedMonoBehaviour, IPathfindingAgent, IAttr
 
     protected virtual void onReachedNewBlock()
     {
+        if (currentBehaviour != null)
+            currentBehaviour.onReachedNewBlock();
     }
 
     public void setPosition(Vector3 position)
@@ -563,9 +563,8 @@ public abstract class Person : SerializedMonoBehaviour, IPathfindingAgent, IAttr
     public float getWalkingSpeed()
     {
         float speed = walkingSpeed * Mathf.Lerp(1f, 0.6f, Tiredness) * (1f + SugarBoost * 0.5f);
-        TreeBehaviour treeBehaviour = currentBehaviour as TreeBehaviour;
-        if (treeBehaviour != null)
-            speed = Mathf.Max(speed, treeBehaviour.getMinWalkingSpeed());
+        if (currentBehaviour != null)
+            speed = Mathf.Max(speed, currentBehaviour.getMinWalkingSpeed());
         return speed * Global.PERSON_SPEED_MULTIPLICATOR;
     }
 

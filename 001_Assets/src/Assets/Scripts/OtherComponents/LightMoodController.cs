@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityStandardAssets.ImageEffects;
+using Season = Calendar.Season;
 
 public class LightMoodController : MonoBehaviour
 {

@@ -1,0 +1,6 @@
+public static class EventHandlers
+{
+	public delegate void OnSatisfactionRateChangedHandler();
+
+	public delegate void OnCustomizedNameChangedHandler();
+}

@@ -1,0 +1,4 @@
+public interface IAdvertisable
+{
+	string getAdvertisingName();
+}

@@ -1,0 +1,6 @@
+public interface ICustomizableName
+{
+	string getName();
+
+	string getCustomizedName();
+}

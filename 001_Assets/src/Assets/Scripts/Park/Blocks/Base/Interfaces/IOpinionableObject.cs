@@ -1,0 +1,6 @@
+public interface IOpinionableObject
+{
+	event EventHandlers.OnSatisfactionRateChangedHandler OnSatisfactionRateChanged;
+
+	float getSatisfactionRate();
+}

@@ -1,0 +1,8 @@
+public interface IResearchable
+{
+    ResearchCategoryType getResearchCategory();
+
+    string getResearchReferenceName();
+
+    string getResearchName();
+}
