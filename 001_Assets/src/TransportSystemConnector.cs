@@ -1,4 +1,4 @@
-[NonSerialized]
+[System.Serializable]
 public class TransportSystemConnector : TransportSystem
 {
     protected override void spawnCorrectTile()

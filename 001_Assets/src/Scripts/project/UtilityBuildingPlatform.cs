@@ -1,6 +1,6 @@
 using UnityEngine;
 
-[NonSerialized]
+[System.Serializable]
 public class UtilityBuildingPlatform : Block
 {
     public UtilityBuilding utilityBuilding { get; set; }

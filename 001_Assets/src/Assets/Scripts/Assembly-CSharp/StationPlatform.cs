@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-[NonSerialized]
+[System.Serializable]
 public class StationPlatform : AttractionPlatform
 {
 	protected List<GameObject> handrails = new List<GameObject>();

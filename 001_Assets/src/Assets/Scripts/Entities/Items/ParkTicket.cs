@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Ticket item that guests can buy upon touring a park for the first time.
 /// </summary>
-[NonSerialized]
+[System.Serializable]
 public class ParkTicket : Item {
 
 	[System.NonSerialized]

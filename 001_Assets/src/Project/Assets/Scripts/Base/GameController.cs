@@ -7,9 +7,7 @@ using System.Linq;
 using UnityEngine.SceneManagement;
 using Parkitect.UI;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.Audio;
-using UnityEngine.Networking;
 using UnityEngine.Profiling;
 using ICSharpCode.SharpZipLib.GZip;
 

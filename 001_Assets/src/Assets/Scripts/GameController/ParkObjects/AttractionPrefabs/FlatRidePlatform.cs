@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-[NonSerialized]
+[System.Serializable]
 public class FlatRidePlatform : AttractionPlatform
 {
     private List<GameObject> fences;

@@ -12,7 +12,7 @@ public class Entrance : EntranceExit, PathToAttraction
     private GameObject rampInstance;
     private InfoPip brokenInfoPip;
 
-    [NonSerialized] public List<Block> pathToAttractionTiles = new List<Block>(); //list of tiles on the path from entrance to attraction.
+    [System.NonSerialized] public List<Block> pathToAttractionTiles = new List<Block>(); //list of tiles on the path from entrance to attraction.
 
     public int distanceToEntrance => 0;
 

@@ -1,0 +1,5 @@
+public enum DeathReason
+{
+    DROWNED,
+    COASTER_CRASHED
+}
