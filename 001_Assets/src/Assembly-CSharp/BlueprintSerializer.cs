@@ -121,8 +121,8 @@ public class BlueprintSerializer {
 
         UnityEngine.Object.Destroy(texture);
 
-        PngReader pngrBg = FileHelper.CreatePngReader(Path.Combine(Application.streamingAssetsPath, "designsave_bg.png"));
-        PngReader pngrFg = FileHelper.CreatePngReader(Path.Combine(Application.streamingAssetsPath, "designsave_fg.png"));
+        PngReader pngrBg = FileHelper.CreatePngReader(System.IO.Path.Combine(Application.streamingAssetsPath, "designsave_bg.png"));
+        PngReader pngrFg = FileHelper.CreatePngReader(System.IO.Path.Combine(Application.streamingAssetsPath, "designsave_fg.png"));
 
         PngReader pngr = FileHelper.CreatePngReader(tempImagePath);
         PngWriter pngw = FileHelper.CreatePngWriter(filePath, pngr.ImgInfo, true);

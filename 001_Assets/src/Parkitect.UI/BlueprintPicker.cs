@@ -87,7 +87,7 @@ namespace Parkitect.UI
 
             foreach (var entry in blueprintEntries)
             {
-                if (string.Equals(Path.GetFullPath(entry.filePath), Path.GetFullPath(filePath), StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(System.IO.Path.GetFullPath(entry.filePath), System.IO.Path.GetFullPath(filePath), StringComparison.OrdinalIgnoreCase))
                 {
                     entry.toggle.isOn = true;
                     break;

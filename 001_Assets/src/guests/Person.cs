@@ -116,7 +116,7 @@ public abstract class Person : SerializedMonoBehaviour, IPathfindingAgent, IAttr
     public Block currentBlock { get; private set; }
     public Block previousBlock { get; private set; }
     public Quaternion currentRotation { get; set; }
-    public PersonBehaviour currentBehaviour { get; set; }
+    [SerializedReference] public PersonBehaviour currentBehaviour { get; set; }
     public LongTermPlan longTermPlan { get; private set; }
     public Seat SittingOn { get; private set; }
     public ExperienceLog experienceLog { get; private set; }
@@ -299,6 +299,8 @@ public abstract class Person : SerializedMonoBehaviour, IPathfindingAgent, IAttr
             return;
         PersonStitcher.stitch(gameObject, bodyParts, random.Next(0, Math.Max(1, bodyParts.getHeadsCount())),
             random.Next(0, Math.Max(1, bodyParts.getTorsosCount())), random.Next(0, Math.Max(1, bodyParts.getLegsCount())));
+        if (bodyRenderer == null)
+            bodyRenderer = GetComponentInChildren<SkinnedMeshRenderer>();
         if (head != null && bodyParts.getHairstylesCount() > 0)
         {
             hairstyleInstance = Instantiate(bodyParts.getHairstyle(random.Next(0, bodyParts.getHairstylesCount())));

@@ -224,7 +224,7 @@ public class GameLoader : MonoBehaviour
 				Directory.CreateDirectory(path);
 			}
 
-			string tempfilePath = Path.Combine(path, "tempfile.tmp");
+			string tempfilePath = System.IO.Path.Combine(path, "tempfile.tmp");
 
 			File.WriteAllBytes(tempfilePath, new byte[1]);
 			File.Delete(tempfilePath);

@@ -37,7 +37,7 @@ namespace Parkitect.UI
 			this.deleteButton.setGameContent(savegameFile);
 			parkNameText.text = savegameFile.savegameHeader.name;
 			parkDateText.text = TextUtility.formatDate(savegameFile.savegameHeader.parkDate);
-			fileNameText.text = Path.GetFileName(savegameFile.path);
+			fileNameText.text = System.IO.Path.GetFileName(savegameFile.path);
 			fileDateText.text = new DateTime(savegameFile.savegameHeader.date).ToString();
 			var tex = savegameFile.getPreviewImage();
 			if (tex != null)

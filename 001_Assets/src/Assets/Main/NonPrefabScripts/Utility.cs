@@ -426,8 +426,8 @@ public abstract class Utility
 
     public static void MoveDirectory(string source, string target)
     {
-        var sourcePath = source.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
-        var targetPath = target.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+        var sourcePath = source.TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar);
+        var targetPath = target.TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar);
 
         if (sourcePath.Equals(targetPath))
         {
@@ -435,7 +435,7 @@ public abstract class Utility
         }
 
         var files = Directory.GetFiles(sourcePath, "*", SearchOption.AllDirectories)
-            .GroupBy(Path.GetDirectoryName);
+            .GroupBy(System.IO.Path.GetDirectoryName);
 
         foreach (var folder in files)
         {
@@ -443,7 +443,7 @@ public abstract class Utility
             Directory.CreateDirectory(targetFolder);  // always recreate directories, because maybe there's an empty dir also!
             foreach (var file in folder)
             {
-                var targetFile = Path.Combine(targetFolder, Path.GetFileName(file));
+                var targetFile = System.IO.Path.Combine(targetFolder, System.IO.Path.GetFileName(file));
                 if (File.Exists(targetFile))
                 {
                     File.Delete(targetFile);

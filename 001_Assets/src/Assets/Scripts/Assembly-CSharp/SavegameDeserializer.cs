@@ -33,11 +33,11 @@ public class SavegameDeserializer : IDisposable
 		{
 			return null;
 		}
-		if (Path.GetExtension(filePath).Equals(".park") || Path.GetExtension(filePath).Equals(".scenario"))
+		if (System.IO.Path.GetExtension(filePath).Equals(".park") || System.IO.Path.GetExtension(filePath).Equals(".scenario"))
 		{
 			return new StreamReader(new GZipInputStream(new FileStream(filePath, FileMode.Open, FileAccess.Read)));
 		}
-		if (Path.GetExtension(filePath).Equals(".png"))
+		if (System.IO.Path.GetExtension(filePath).Equals(".png"))
 		{
 			using (BlueprintReader blueprintReader = new BlueprintReader(filePath))
 			{

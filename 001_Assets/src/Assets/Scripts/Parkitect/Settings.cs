@@ -116,7 +116,7 @@ public class Settings : SerializedRawObject
 	{
 		try
 		{
-			Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+			Directory.CreateDirectory(System.IO.Path.GetDirectoryName(filePath));
 			File.WriteAllText(filePath, MiniJSON.Json.Serialize(Serializer.serialize(new SerializationContext(SerializationContext.Context.Savegame), this)));
 		}
 		catch (Exception e)

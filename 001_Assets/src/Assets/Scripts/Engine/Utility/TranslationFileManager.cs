@@ -24,12 +24,12 @@ public class TranslationFileManager : ScriptableSingleton<TranslationFileManager
 		{
 			translationFiles = new List<TranslationFile>();
 			translationFiles.Add(new TranslationFile { languageName = "English", isoCode = "en" });
-			string folder = Path.Combine(Application.streamingAssetsPath, "Translations");
+			string folder = System.IO.Path.Combine(Application.streamingAssetsPath, "Translations");
 			if (Directory.Exists(folder))
 			{
 				foreach (string filePath in Directory.GetFiles(folder, "*.po"))
 				{
-					string isoCode = Path.GetFileNameWithoutExtension(filePath);
+					string isoCode = System.IO.Path.GetFileNameWithoutExtension(filePath);
 					translationFiles.Add(new TranslationFile { languageName = getLanguageName(isoCode), isoCode = isoCode, path = filePath });
 				}
 			}

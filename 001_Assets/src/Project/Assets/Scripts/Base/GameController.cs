@@ -88,17 +88,17 @@ public class GameController : MonoBehaviour {
 
 	public static string builtInSavegamesPath
 	{
-		get { return Path.Combine(Application.streamingAssetsPath, "Savegames"); }
+		get { return System.IO.Path.Combine(Application.streamingAssetsPath, "Savegames"); }
 	}
 
 	public static string builtInScenariosPath
 	{
-		get { return Path.Combine(Application.streamingAssetsPath, "Scenarios"); }
+		get { return System.IO.Path.Combine(Application.streamingAssetsPath, "Scenarios"); }
 	}
 
 	public static string builtInBlueprintsPath
 	{
-		get { return Path.Combine(Application.streamingAssetsPath, "Blueprints"); }
+		get { return System.IO.Path.Combine(Application.streamingAssetsPath, "Blueprints"); }
 	}
 
 	public static string[] allBlueprintsPaths
@@ -618,7 +618,7 @@ public class GameController : MonoBehaviour {
 
 		isSavingGame = true;
 
-		var extension = Path.GetExtension(filePath);
+		var extension = System.IO.Path.GetExtension(filePath);
 		var saveAsGzipArchive = extension.Equals(".park") || extension.Equals(".scenario");
 
 		var serializationContext = new SerializationContext(
@@ -706,7 +706,7 @@ public class GameController : MonoBehaviour {
 			EventManager.Instance.RaiseOnGameSaved();
 
 			NotificationBar.Instance.addNotification(
-				new Notification(I18N.GetString("Game saved"), I18N.GetString("Saved as {0}", Path.GetFileName(filePath)), Notification.Type.SAVE), false);
+				new Notification(I18N.GetString("Game saved"), I18N.GetString("Saved as {0}", System.IO.Path.GetFileName(filePath)), Notification.Type.SAVE), false);
 		}
 	}
 	
@@ -1046,7 +1046,7 @@ public class GameController : MonoBehaviour {
 		// Moves old folders if available
 		foreach (string pathRel in GameController.allRelativePaths)
 		{
-			string oldPath = Path.GetFullPath(Path.Combine(UnityEngine.Application.dataPath + "/..", pathRel));
+			string oldPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(UnityEngine.Application.dataPath + "/..", pathRel));
 			
 			if (Directory.Exists(oldPath))
 			{
@@ -1055,7 +1055,7 @@ public class GameController : MonoBehaviour {
 		}
 		
 		// Move settings file from old folder
-		string oldSettings = Path.GetFullPath(Path.Combine(UnityEngine.Application.dataPath + "/..", "settings.txt"));
+		string oldSettings = System.IO.Path.GetFullPath(System.IO.Path.Combine(UnityEngine.Application.dataPath + "/..", "settings.txt"));
 		if (File.Exists(oldSettings))
 		{
 			File.Move(oldSettings, FilePaths.getFolderPath("settings.txt"));

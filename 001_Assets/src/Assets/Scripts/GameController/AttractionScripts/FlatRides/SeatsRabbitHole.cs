@@ -11,7 +11,7 @@ public class SeatsRabbitHole : Seats
         foreach (RabbitHole rabbitHole in transform.GetComponentsInChildren<RabbitHole>(true))
         {
             for (int i = 0; i < rabbitHole.seatCount; i++)
-                Add(new SeatRabbitHole(rabbitHole));
+                seats.Add(new SeatRabbitHole(rabbitHole));
         }
     }
 }

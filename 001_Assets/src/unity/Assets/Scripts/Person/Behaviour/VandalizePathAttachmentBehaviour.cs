@@ -64,7 +64,9 @@ public class VandalizePathAttachmentBehaviour : TreeBehaviour, OnReachNewBlockLi
     public bool enforceTriggerOnReachNewBlock(Person person)
     {
         Path path = person.currentBlock as Path;
-        return path != null && person.currentBehaviour is RoamingBehaviour && person.Happiness < happinessThresholdVandalizes &&
+        Guest guest = person as Guest;
+        return path != null && guest != null && guest.visitingState == Guest.VisitingState.IN_PARK &&
+               person.currentBehaviour is RoamingBehaviour && person.Happiness < happinessThresholdVandalizes &&
                path.getAttachmentToVandalize() != null;
     }
 

@@ -9,7 +9,7 @@ public class UIFileNameInputField : MonoBehaviour {
 	public InputField inputField { get; private set; }
 
 	protected virtual void Awake() {
-		this.invalidFileNameChars = Path.GetInvalidFileNameChars();
+		this.invalidFileNameChars = System.IO.Path.GetInvalidFileNameChars();
 
 		inputField = GetComponent<InputField>();
 		inputField.onValidateInput += validateInput;
