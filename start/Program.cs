@@ -1,11 +1,66 @@
 using System;
+using System.IO;
+using IOPath = System.IO.Path;
+using UnityEngine;
 
+// The start: `start [game] [FRAMES] [--user DIR]` runs the game from the GameLoader to the loaded park for FRAMES frames;
+// `start make-scenario [PATH] [--user DIR]` makes the small park in the scenario editor and saves it; `start tat` runs the Tat example.
 public static class Program
 {
     public static int Main(string[] args)
     {
-        if (args.Length > 0 && args[0] == "tat") { TatExample.Run(Console.WriteLine); return 0; }
-        Console.WriteLine("usage: start tat   (the game's own start comes once the game compiles)");
-        return 1;
+        string mode = args.Length > 0 && !args[0].StartsWith("-") && !int.TryParse(args[0], out _) ? args[0] : "game";
+        if (mode == "tat") { TatExample.Run(Console.WriteLine); return 0; }
+        string user = null, arg = null;
+        for (int i = mode == "game" && (args.Length == 0 || args[0] != "game") ? 0 : 1; i < args.Length; i++)
+            if (args[i] == "--user" && i + 1 < args.Length) user = args[++i]; else arg = args[i];
+        if (mode != "game" && mode != "make-scenario")
+        {
+            Console.WriteLine("usage: start [game] [FRAMES] [--user DIR] | make-scenario [PATH] [--user DIR] | tat");
+            return 1;
+        }
+        GameHost.SetPaths(user);
+        GameHost.LoadAssets();
+        GameHost.RegisterScenes();
+        int errors = 0;
+        Application.logMessageReceived += (m, s, t) => { if (t == LogType.Exception || t == LogType.Error || t == LogType.Assert) errors++; };
+        return mode == "game" ? RunGame(arg == null ? 600 : int.Parse(arg), ref errors) : MakeScenario(arg, ref errors);
+    }
+
+    static int RunGame(int frames, ref int errors)
+    {
+        bool clicked = false;
+        int ran = GameHost.Run(frames, frame =>
+        {
+            if (!clicked && GameHost.TitleShown) { clicked = true; Loader.Instance.load(GameController.GameMode.NORMAL); }
+            var park = GameHost.LoadedPark;
+            if (frame % 100 == 0)
+                Console.WriteLine("[start] frame " + frame + (park == null ? ": no park yet" : ": park '" + park.parkName + "', " + park.getGuestCount() + " guests"));
+            return true;
+        });
+        var loaded = GameHost.LoadedPark;
+        Console.WriteLine("[start] ran " + ran + " frames; " + (loaded == null ? "no park loaded" : "park '" + loaded.parkName + "' with " + loaded.getGuestCount() + " guests") + "; " + errors + " errors");
+        EngineHost.Quit();
+        return loaded != null && errors == 0 ? 0 : 1;
+    }
+
+    static int MakeScenario(string path, ref int errors)
+    {
+        path = IOPath.GetFullPath(path ?? IOPath.Combine(Application.streamingAssetsPath, "Scenarios", "Sandbox small.scenario"));
+        Directory.CreateDirectory(IOPath.GetDirectoryName(path));
+        bool clicked = false, saved = false;
+        int builtAt = -1;
+        GameHost.Run(3000, frame =>
+        {
+            if (!clicked && GameHost.TitleShown) { clicked = true; UnityEngine.Object.FindObjectOfType<AlphaSplash>().clickNewScenario(); }
+            var park = GameHost.LoadedPark;
+            if (park == null || !GameController.Instance.isInScenarioEditor) return true;
+            if (builtAt < 0) { ScenarioMaker.Build(park); builtAt = frame; }
+            else if (frame > builtAt + 30) { GameController.Instance.saveGame(path); saved = true; return false; }
+            return true;
+        });
+        Console.WriteLine("[start] " + (saved ? "saved " + path : "no scenario saved") + "; " + errors + " errors");
+        EngineHost.Quit();
+        return saved && errors == 0 ? 0 : 1;
     }
 }

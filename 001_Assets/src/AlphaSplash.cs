@@ -108,8 +108,8 @@ public class AlphaSplash : MonoBehaviour
         newGameWindow.windowFrame.centerToScreen();
         newGameWindow.savegamePicker.setSavegameManager(SavegameManager.Scenarios);
         newGameWindow.OnStart += delegate (SavegameEntry selectedSavegameEntry, bool sandbox) {
-            GameController.GameMode gameMode = (sandbox ? GameController.GameMode.SANDBOX : GameController.GameMode.CAMPAIGN);
-            Loader.Instance.loadSavegame(selectedSavegameEntry.savegameFile.path, gameMode);
+            GameController.GameMode gameMode = (sandbox ? GameController.GameMode.SANDBOX : GameController.GameMode.NORMAL);
+            Loader.Instance.loadSavegame(selectedSavegameEntry.savegameFile.path, gameMode, false);
         };
     }
 

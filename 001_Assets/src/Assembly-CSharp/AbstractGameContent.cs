@@ -15,6 +15,10 @@ public abstract class AbstractGameContent {
 
 	public ContentSource contentSource;
 
+	public long diskSize;
+
+	public System.DateTime writeTime;
+
 	public abstract string getName();
 
 	public abstract Texture2D getPreviewImage();

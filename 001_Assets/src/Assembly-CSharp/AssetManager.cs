@@ -325,6 +325,13 @@ public class AssetManager : ScriptableSingleton<AssetManager>, IExtractString
 		}
 	};
 
+	// Shows the loading text for a frame, then loads the asset: its OnEnable registers prefabs, scriptable objects, filters and themes by name
+	public static IEnumerator LoadAsync()
+	{
+		yield return null;
+		_ = Instance;
+	}
+
 	public void onStartGame()
 	{
 		broomGO.CreatePool();

@@ -76,12 +76,12 @@ public class MineTrainCoasterMeshGenerator : MeshGenerator {
 
 		CrossedTiles ct = trackSegment.getCrossedTiles();
 
-		int supportCount = Mathf.RoundToInt (trackSegment.getLength(Excitedness.UNEXCITING) / (MineTrainCoasterMeshGenerator.supportConnectorTopBeamLength * 0.625f));
-		float tDelta = trackSegment.getLength(Excitedness.UNEXCITING) / supportCount;
+		int supportCount = Mathf.RoundToInt (trackSegment.getLength(0) / (MineTrainCoasterMeshGenerator.supportConnectorTopBeamLength * 0.625f));
+		float tDelta = trackSegment.getLength(0) / supportCount;
 
 		float at = 0.0f;
 
-		while (at < trackSegment.getLength(Excitedness.UNEXCITING)) {
+		while (at < trackSegment.getLength(0)) {
 			
 			float t = trackSegment.getTForDistance (at);
 			at += tDelta;

@@ -4,7 +4,7 @@ public class LoadMenu : DebugWindow
     {
         if (!UnityEngine.GUILayout.Button("Load!", new UnityEngine.GUILayoutOption[0]))
             return;
-        GameController.GameMode loadGameMode = this.gameController.isInScenarioEditor ? GameController.GameMode.ScenarioEdit : GameController.GameMode.Normal;
+        GameController.GameMode loadGameMode = this.gameController.isInScenarioEditor ? GameController.GameMode.SCENARIO_EDITOR : GameController.GameMode.NORMAL;
         Loader.Instance.loadSavegame(this.gameController.isInScenarioEditor ? "savegame.scenario" : "savegame.txt", loadGameMode, true);
     }
 

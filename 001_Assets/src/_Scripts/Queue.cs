@@ -198,7 +198,7 @@ public class Queue : Path, PathToAttraction
         else if (block is Entrance)
             connectToEntrance(block as Entrance, false);
 
-        informNeighboursAboutChange();
+        informNeighboursAboutChange(false);
         onConnectivityChanged();
 
         if (entrance != null)

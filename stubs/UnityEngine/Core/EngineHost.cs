@@ -29,6 +29,7 @@ namespace UnityEngine
         {
             Time.Advance(deltaTime);
             SceneManager.ProcessQueue();
+            Resume(c => c.wait is AsyncOperation op && op.isDone); // as in Unity, a finished load resumes its waiting coroutines before the new scene's Start
             RunStarts();
             BeforeUpdate?.Invoke();
             float fdt = Time.fixedDeltaTime;

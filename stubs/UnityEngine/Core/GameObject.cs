@@ -62,7 +62,7 @@ namespace UnityEngine
         {
             var prev = constructing;
             constructing = this;
-            try { var c = (Component)Activator.CreateInstance(type, true); c.gameObject = this; comps.Add(c); EngineHost.Register(c); return c; }
+            try { var c = (Component)Activator.CreateInstance(type, true); Object.FillSerialized(c); c.gameObject = this; comps.Add(c); EngineHost.Register(c); return c; }
             finally { constructing = prev; }
         }
 

@@ -148,6 +148,19 @@ namespace UnityEngine
         static bool IsSerialized(FieldInfo f) =>
             (f.IsPublic ? !f.IsNotSerialized : f.IsDefined(typeof(SerializeField), false)) && !f.IsInitOnly && IsSerializable(f.FieldType);
 
+        // as Unity's serializer leaves a script: serialized fields of serializable classes, lists and arrays are never null
+        internal static void FillSerialized(Component c)
+        {
+            if (!(c is MonoBehaviour)) return;
+            for (var t = c.GetType(); t != null && !coreTypes.Contains(t); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var ft = f.FieldType;
+                    if (f.GetValue(c) != null || !IsSerialized(f) || ft == typeof(string) || typeof(Object).IsAssignableFrom(ft) || ft.IsValueType || ft.IsAbstract || (!ft.IsArray && ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)) continue;
+                    f.SetValue(c, ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft, true));
+                }
+        }
+
         static bool IsSerializable(Type t)
         {
             if (t.IsArray) return IsSerializable(t.GetElementType());

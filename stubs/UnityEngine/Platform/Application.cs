@@ -16,6 +16,7 @@ namespace UnityEngine
         public static string temporaryCachePath { get { return _temporaryCachePath ?? Path.Combine(root, "Cache"); } set { _temporaryCachePath = value; } }
         public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
+        public static bool runInBackground { get; set; }
         public static readonly List<string> openedURLs = new List<string>();
         public static void OpenURL(string url) { openedURLs.Add(url); }
 
@@ -92,6 +93,7 @@ namespace UnityEngine
         public static float shadowDistance { get; set; } = 150f;
         public static int antiAliasing { get; set; }
         public static float lodBias { get; set; } = 2f;
+        public static int vSyncCount { get; set; } = 1;
     }
 
     public static class Resources

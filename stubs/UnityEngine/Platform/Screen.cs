@@ -35,7 +35,10 @@ namespace UnityEngine
         public static Texture2D texture { get; private set; }
         public static Vector2 hotspot { get; private set; }
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { Cursor.texture = texture; Cursor.hotspot = hotspot; }
+        public static CursorLockMode lockState { get; set; }
     }
+
+    public enum CursorLockMode { None, Locked, Confined }
 
     public enum CursorMode { Auto, ForceSoftware }
 }

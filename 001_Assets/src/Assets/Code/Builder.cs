@@ -424,7 +424,7 @@ public abstract class Builder : BuilderBase {
 
     if (checkIsMouseDown()) {
       if (UIUtility.isMouseOverUIElement() ||
-          ScriptableSingleton<CursorManager>.Instance.cursorType != CursorManager.CursorType.NORMAL) {
+          ScriptableSingleton<CursorManager>.Instance.cursorType != CursorType.DEFAULT) {
         setMouseDown(false);
         return;
       }

@@ -6,6 +6,6 @@ public static class FilePaths
 {
     public static string getFolderPath(string relativePath)
     {
-        return(Path.GetFullPath(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/Parkitect/", relativePath)));
+        return(System.IO.Path.GetFullPath(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/Parkitect/", relativePath)));
     }
 }

@@ -2,7 +2,7 @@ public class WagesPaymentProcessor : PaymentProcessor
 {
     protected override float getMonthlyDueAmount()
     {
-        int wages = 0;
+        float wages = 0;
         foreach (Employee employee in GameController.Instance.park.getEmployees())
         {
             wages += employee.wage;

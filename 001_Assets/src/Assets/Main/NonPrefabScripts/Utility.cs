@@ -72,7 +72,7 @@ public abstract class Utility
 
     //--------- Attaching a special materialmanager component to an object ---------
     //This component needs to be refactored and reused instead of being removed
-    public static void attachMaterialManager(Transform transform, string tag, Material material, MaterialPropertyBlock materialPropertyBlock, bool recursive)
+    public static void attachMaterialManager(Transform transform, string tag, Material material, MaterialPropertyBlock materialPropertyBlock = null, bool recursive = true)
     {
         if (transform.gameObject != null)
         {
@@ -94,7 +94,7 @@ public abstract class Utility
         }
     }
 
-    public static void destroyMaterialManager(Transform transform, string tag, bool recursive)
+    public static void destroyMaterialManager(Transform transform, string tag, bool recursive = true)
     {
         MaterialReplacementManager[] componentList;
         if (recursive)
@@ -117,7 +117,7 @@ public abstract class Utility
         SerializedMonoBehaviour rootObject,
         string tag,
         Material material,
-        MaterialPropertyBlock materialPropertyBlock)
+        MaterialPropertyBlock materialPropertyBlock = null)
     {
         attachMaterialManager(rootObject.transform, tag, material, materialPropertyBlock, false);
         // Go through all the child transforms of the block.
@@ -251,7 +251,7 @@ public abstract class Utility
         // Then whichever one is closest to the camera wins.  
         // So even if raycast doesn't sort these by distance, it's sorted via the hitDistance
         // Param and combined with the closest ground hit earlier on.
-        List<MouseCollider.HitInfo> allHitData = MouseCollisions.Instance.raycastAll(mouseRay, result.hitDistance);
+        MouseCollider.HitInfo[] allHitData = MouseCollisions.Instance.raycastAll(mouseRay, result.hitDistance);
         foreach (MouseCollider.HitInfo hitResult in allHitData)
         {
             if (hitResult.hitDistance > result.hitDistance)

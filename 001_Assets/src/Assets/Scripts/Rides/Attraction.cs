@@ -738,7 +738,7 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 	
 	private void scheduleMaintenance ()
 	{
-		IList<Job> jobs = gameController.park.jobAgency.findJobs (delegate (Job job) {
+		IEnumerable<Job> jobs = gameController.park.jobAgency.findJobs (delegate (Job job) {
 			return job is MaintainAttractionJob && (job as MaintainAttractionJob).attraction == this;
 		});
 		

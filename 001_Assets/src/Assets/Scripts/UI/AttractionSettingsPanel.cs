@@ -252,7 +252,7 @@ namespace Parkitect.UI
             {
                 trackedRide.liftSpeed = speed * 0.2777778f;
                 chainLiftSpeedValue.text =
-                    TextUtility.formatVelocity(speed * 0.2777778f, TextUtility.VelocityFormat.KilometersPerHour);
+                    TextUtility.formatVelocity(speed * 0.2777778f);
             }
         }
 

@@ -50,7 +50,7 @@ namespace Parkitect.UI {
 			jobDescriptionText.text = job.getDescription();
 
 			StopAllCoroutines();
-			if (job.state == Job.State.CREATED || job.assignedTo == null) {
+			if (job.state == Job.State.WAITING || job.assignedTo == null) {
 				StartCoroutine(updateCreatedAtTime());
 			}
 			else {

@@ -17,7 +17,7 @@ public class FlatRideStationController : StationController
 	public override void tick()
 	{
 		base.tick();
-		if (flatRide == null || (state == State.Idle && flatRide.state == Attraction.State.Operating))
+		if (flatRide == null || (state == State.WAITING_FOR_ENTERING_GUESTS && flatRide.state == Attraction.State.CLOSED))
 		{
 			return;
 		}

@@ -14,7 +14,7 @@ namespace Parkitect.UI
             }
 
             this.t = t;
-            t.OnDestroyed += onDoesntExistAnymore;
+            t.OnKilled += onDoesntExistAnymore;
 
             var tabggg = GetComponentsInChildren<ObjectInfoTab<T>>(true);
             foreach (var tabgg in tabggg)
@@ -42,7 +42,7 @@ namespace Parkitect.UI
 
             if (t != null)
             {
-                t.OnDestroyed -= onDoesntExistAnymore;
+                t.OnKilled -= onDoesntExistAnymore;
             }
         }
 

@@ -81,7 +81,7 @@ namespace Parkitect.UI {
 			curve.p3 = trackCenter + new Vector3(totalWidth / 2, 0, 0);
 			straight.addCurve(curve);
 
-			trackClone.addSegment(straight);
+			trackClone.addSegment(straight, 0);
 			straight.dontSerialize = true;
 			straight.isPreview = true;
 			straight.Initialize();
@@ -95,7 +95,7 @@ namespace Parkitect.UI {
 				car.isPreview = true;
 
 				car.reposition(trackClone.getTForDistance(1,
-					-((totalWidth - totalCarLength) / 2) - distanceToCarPositionFromBackEdge - car.offsetFront), 0);
+					-((totalWidth - totalCarLength) / 2) - distanceToCarPositionFromBackEdge - car.offsetFront), 0, null);
 
 				distanceToCarPositionFromBackEdge += car.lengthAxis + car.offsetBack + car.offsetFront;
 			}

@@ -648,7 +648,7 @@ public class Path : ConnectedBlock, IWaterChangedListener
 		if (isLowerThanUs && !slope)
 		{
 			// look for walls at side which have the flag "remove adjacent handrails"
-			List<Wall> walls = gameController.park.walls.getWallsForSide(intPosition.x, intPosition.z, side);
+			IEnumerable<Wall> walls = gameController.park.walls.getWallsForSide(intPosition.x, intPosition.z, side);
 			foreach (Wall w in walls)
 			{
 				if (w.removeAdjacentHandrails && Mathf.RoundToInt(w.transform.position.y) == intPosition.y)

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 // A shop guests pay an entrance fee for to use it (e.g. toilets).
 public abstract class AdmissionShop : Shop
 {
@@ -34,15 +32,6 @@ public abstract class AdmissionShop : Shop
 		}
 	}
 
-	public override float gaugeInterest(Person person)
-	{
-		if (person.Money < getPrice() || getPrice() > calculatePerceivedValueFor(person))
-		{
-			return 0f;
-		}
-		return base.gaugeInterest(person);
-	}
-
 	// value the guest really gets out of using this shop, and the value he expects before using it
 	public abstract float calculateRealisticValueFor(Person person);
 
@@ -51,20 +40,5 @@ public abstract class AdmissionShop : Shop
 	protected float getIndividuallyAdjustedValue(float amount, Person person)
 	{
 		return amount * person.getGenerosityMultiplicator();
-	}
-
-	// the guest pays the entrance fee and rates it against what he got
-	public void admit(Person person)
-	{
-		float price = getPrice();
-		person.makePurchase(getTransactionType(), price);
-		transactionHistories.addTransaction(getReferenceName(), price);
-		increaseCustomersCount();
-		receiveRating(person.ratePriceStatisfaction(price, calculateRealisticValueFor(person)));
-	}
-
-	protected override MonthlyTransactions.Transaction getTransactionType()
-	{
-		return MonthlyTransactions.Transaction.SHOP_ADMISSION;
 	}
 }

@@ -311,7 +311,7 @@ public class TrackedRide : Attraction, ITerraformListener, ISupportsMovedListene
 	#endregion
 
 	private void onStateChanged(State previousState) {
-		if (state != State.INVALID_TRACK && previousState != State.TESTING) {
+		if (state != State.CLOSED && previousState != State.TESTING) {
 			// discard invalid values (due to track length changes)
 			this.trainLength = Mathf.Max(this.trainLength, this.getCarInstantiator().minTrainLength);
 			this.trainLength = Mathf.Min(this.trainLength, this.track.calculateMaxTrainLength());
@@ -323,7 +323,7 @@ public class TrackedRide : Attraction, ITerraformListener, ISupportsMovedListene
 			if (isRace) {
 				this.finishedRacers = this.track.trains.Count;
 			}
-		} else if (state == State.INVALID_TRACK) {
+		} else if (state == State.CLOSED) {
 			// if track is invalid, remove all trains
 			this.removeAllTrains();
 		}

@@ -289,10 +289,10 @@ public class TrackedRideStationController : StationController
             return;
         }
         if (stationStateDisplay != null) {
-            Destroy(stationStateDisplay.gameObject);
+            Object.Destroy(stationStateDisplay.gameObject);
             stationStateDisplay = null;
         }
-        stationStateDisplay = Instantiate<StationStateDisplay>(trackedRide.meshGenerator.stationStateDisplayGO);
+        stationStateDisplay = Object.Instantiate<StationStateDisplay>(trackedRide.meshGenerator.stationStateDisplayGO);
         stationStateDisplay.stationController = this;
 
         stationStateDisplay.transform.parent = segment.transform;

@@ -173,4 +173,9 @@ public class UIAssetManager : ScriptableSingleton<UIAssetManager> {
     public GoalTerrainEditorPanel terrainEditorPanelGO;
     public ParkGoalRewardText parkGoalRewardTextGO;
     public ParkGoalRewardTerrain parkGoalRewardTerrainGO;
+
+    public static System.Collections.IEnumerator LoadAsync() {
+        yield return null;
+        _ = Instance;
+    }
 }

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface IUIListPanelEntry {
+	GameObject gameObject { get; }
+
+	void setObject(object listObject);
+}

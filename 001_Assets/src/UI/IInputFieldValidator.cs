@@ -1,0 +1,7 @@
+namespace Parkitect.UI
+{
+    public interface IInputFieldValidator
+    {
+        void validate(string text);
+    }
+}

@@ -1,0 +1,146 @@
+using System;
+using System.IO;
+using IOPath = System.IO.Path;
+using Parkitect.UI;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+// The host's part of the game, as Unity's would be: paths, assets, the scenes in build order and the frame loop.
+public static class GameHost
+{
+    public const float FrameTime = 1f / 60f;
+
+    // StreamingAssets ships in the repository beside the game's code; the user folder stands for the player's documents
+    public static void SetPaths(string userFolder)
+    {
+        string data = FindUp(IOPath.Combine("001_Assets", "StreamingAssets")) ?? throw new DirectoryNotFoundException("001_Assets/StreamingAssets");
+        Application.dataPath = IOPath.GetDirectoryName(data);
+        Application.streamingAssetsPath = data;
+        userFolder = IOPath.GetFullPath(userFolder ?? IOPath.Combine(IOPath.GetTempPath(), "ParkitectUser-" + Guid.NewGuid().ToString("N").Substring(0, 8)));
+        Directory.CreateDirectory(userFolder);
+        Application.persistentDataPath = userFolder;
+        Application.temporaryCachePath = IOPath.Combine(userFolder, "Cache");
+        Environment.SetEnvironmentVariable("HOME", userFolder); // FilePaths keeps the game's folders in the user's Documents
+        Directory.CreateDirectory(IOPath.Combine(userFolder, "Documents"));
+    }
+
+    static string FindUp(string relative)
+    {
+        foreach (var start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+            for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+                if (Directory.Exists(IOPath.Combine(dir.FullName, relative))) return IOPath.Combine(dir.FullName, relative);
+        return null;
+    }
+
+    public static void LoadAssets() { GameAssets.Load(); }
+
+    // the build settings' scenes: loading (GameLoader), title, the loader's loading screen, audio, the park and the scenario editor
+    public static void RegisterScenes()
+    {
+        SceneManager.RegisterScene("loading", s =>
+        {
+            var eventSystem = NewEventSystem();
+            var canvas = Canvas("LoadingCanvas");
+            canvas.AddComponent<CanvasGroup>();
+            var loader = canvas.AddComponent<GameLoader>();
+            loader.eventSystemObject = eventSystem;
+            loader.fadeDuration = 0.25f;
+            GameAssets.Fill(loader, canvas, 1);
+        });
+        SceneManager.RegisterScene("alphaSplashScene", s =>
+        {
+            NewEventSystem();
+            NewCamera("Main Camera");
+            var canvas = Canvas("TitleCanvas");
+            canvas.AddComponent<CanvasGroup>();
+            canvas.AddComponent<AudioSource>();
+            var splash = canvas.AddComponent<AlphaSplash>();
+            var panel = new GameObject("NewestAvailableVersionPanel", typeof(RectTransform), typeof(Image), typeof(CanvasGroup));
+            panel.transform.SetParent(canvas.transform, false);
+            splash.newestAvailableVersionPanel = (RectTransform)panel.transform;
+            GameAssets.Fill(splash, canvas, 1);
+        });
+        SceneManager.RegisterScene("loadingScreen", s =>
+        {
+            var root = Canvas("LoadingScreen");
+            root.tag = "LoadingScreen";
+            var screen = new GameObject("Screen", typeof(RectTransform));
+            screen.transform.SetParent(root.transform, false);
+            screen.AddComponent<CanvasGroup>();
+            var slider = new GameObject("Progress", typeof(RectTransform), typeof(Slider));
+            slider.transform.SetParent(screen.transform, false);
+            var animation = screen.AddComponent<LoadingScreenAnimationController>();
+            animation.root = root;
+            animation.fadeInDuration = animation.fadeOutDuration = 0.25f;
+            GameAssets.Fill(animation, screen, 1);
+        });
+        SceneManager.RegisterScene("audio", s => new GameObject("Audio", typeof(AudioListener)));
+        SceneManager.RegisterScene("main", s =>
+        {
+            var gc = new GameObject("GameController") { tag = "GameController" };
+            var controller = gc.AddComponent<GameController>();
+            controller.parkGO = GameAssets.Prefab(typeof(Park)).gameObject;
+            GameAssets.Fill(controller, gc, 1);
+            var cam = NewCamera("Main Camera");
+            GameAssets.Fill(cam.AddComponent<CameraController>(), cam, 1);
+            var canvas = Canvas("UICanvas");
+            GameAssets.Fill(canvas.AddComponent<UIWindowsController>(), canvas, 1);
+            foreach (var t in new[] { typeof(UIMenuController), typeof(NotificationBar), typeof(UITooltipController), typeof(UIScaledOverlayController),
+                typeof(UIWorldOverlayController), typeof(UIWorldSpaceController), typeof(SystemNotificationManager) })
+            {
+                var go = new GameObject(t.Name, typeof(RectTransform));
+                go.transform.SetParent(canvas.transform, false);
+                GameAssets.Fill(go.AddComponent(t), go, 1);
+            }
+            NewEventSystem();
+        });
+        SceneManager.RegisterScene("scenarioEditor", s => { });
+    }
+
+    static GameObject Canvas(string name)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.AddComponent<Canvas>();
+                return go;
+    }
+
+    static GameObject NewEventSystem() { var go = new GameObject("EventSystem"); go.AddComponent<EventSystem>(); return go; }
+
+    static GameObject NewCamera(string name)
+    {
+        var go = new GameObject(name) { tag = "MainCamera" };
+        go.AddComponent<Camera>();
+        go.AddComponent<AudioListener>();
+        return go;
+    }
+
+    // starts the game at the loading scene and steps frames until `frames` have run, `until` holds or the game quits;
+    // `onFrame` is the player's part (clicks) and runs after each frame
+    public static int Run(int frames, Func<int, bool> onFrame)
+    {
+        Screen.SetResolution(1920, 1080, false);
+        SceneManager.LoadScene(0);
+        int frame = 0;
+        while (frame < frames && !EngineHost.QuitRequested)
+        {
+            EngineHost.Step(FrameTime);
+            frame++;
+            if (onFrame != null && !onFrame(frame)) break;
+        }
+        return frame;
+    }
+
+    // the title screen is shown once the GameLoader has finished and removed itself
+    public static bool TitleShown { get { return SceneManager.GetSceneByName("alphaSplashScene").isLoaded && UnityEngine.Object.FindObjectOfType<GameLoader>() == null; } }
+
+    public static Park LoadedPark
+    {
+        get
+        {
+            var gc = GameController.Instance;
+            return gc != null && gc.park != null && !gc.isLoadingGame && gc.park.hasBeenInitialized ? gc.park : null;
+        }
+    }
+}
