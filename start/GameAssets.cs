@@ -14,6 +14,7 @@ public static class GameAssets
     static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
     static readonly Dictionary<Type, Object> shared = new Dictionary<Type, Object>();
     static readonly Dictionary<string, GameObject> blanks = new Dictionary<string, GameObject>();
+    static readonly Dictionary<Type, List<Type>> lookedUp = new Dictionary<Type, List<Type>>();
     const int MaxDepth = 4;
 
     // the prefabs the Prefabs enum names whose script has another name than the prefab (first existing type wins)
@@ -65,6 +66,32 @@ public static class GameAssets
             });
             Resources.Register(t.Name, asset);
         }
+        Content(ScriptableSingleton<AssetManager>.Instance);
+    }
+
+    // what the asset files hold beyond art: a terrain type, a path style per path kind, a few names, a bird for the flocks
+    static void Content(AssetManager am)
+    {
+        var terrain = (TerrainType)Value(typeof(TerrainType), "terrainType", null, 1);
+        am.terrainTypes = new[] { terrain };
+        foreach (var styles in new[] { am.pathStyles, am.employeePathStyles, am.queueStyles })
+        {
+            var style = (PathStyle)Value(typeof(PathStyle), "pathStyle", null, 1);
+            style.identifier = styles == am.queueStyles ? "queue" : styles == am.employeePathStyles ? "employee" : "sidewalk";
+            styles.pathStyles.Add(style);
+        }
+        am.forenamesMale.setValues(new[] { "Alan", "Ben", "Carl" }, new[] { 0f, 1f, 2f });
+        am.forenamesFemale.setValues(new[] { "Ada", "Beth", "Cleo" }, new[] { 0f, 1f, 2f });
+        am.surnames.setValues(new[] { "Miller", "Smith", "Young" }, new[] { 0f, 1f, 2f });
+        var birds = new[] { new BirdFlockSpawner.BirdType { birdGO = (Bird)Prefab(typeof(Bird)), spawnProbability = 1f } };
+        am.birdSpawnerGO.summerBirds = am.birdSpawnerGO.winterBirds = birds;
+        birds[0].birdGO.flyingStateObject.AddComponent<MeshRenderer>();
+        foreach (var go in ((GameObjectContainer)typeof(AssetManager).GetField("serializablePrefabs", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(am)).gameObjects)
+            if (go.GetComponent<Person>() != null) // a person model: an animated skeleton
+            {
+                if (go.GetComponent<Animator>() == null) go.AddComponent<Animator>();
+                new GameObject("HeadJ").transform.SetParent(go.transform, false);
+            }
     }
 
     static Type ScriptFor(string name, Type baseType)
@@ -91,6 +118,8 @@ public static class GameAssets
         var so = (ScriptableObject)Activator.CreateInstance(t, true);
         so.name = name;
         setup?.Invoke(so);
+        if (so is BodyPartsContainer)
+            foreach (var part in new[] { "hairstyles", "heads", "torsos", "legs" }) Set(so, part, new[] { BodyPart(part) });
         Fill(so, null, depth);
         foreach (var m in new[] { "Awake", "OnEnable" })
             for (var bt = t; bt != null && bt != typeof(ScriptableObject); bt = bt.BaseType)
@@ -106,7 +135,9 @@ public static class GameAssets
     {
         if (shared.TryGetValue(t, out var o)) return (Component)o;
         var go = EngineHost.CreatePrefab(name ?? t.Name);
-        var c = typeof(Transform).IsAssignableFrom(t) ? go.transform : go.AddComponent(t);
+        if (t.Namespace == "Parkitect.UI" || Regex.IsMatch(t.Name, "^UI|Window$|Entry$|Panel$"))
+            foreach (var ui in new[] { typeof(RectTransform), typeof(CanvasGroup), typeof(UnityEngine.UI.Image) }) go.AddComponent(ui);
+        var c = t == typeof(Transform) ? go.transform : go.GetComponent(t) ?? go.AddComponent(t);
         shared[t] = c;
         Fill(c, go, 1);
         return c;
@@ -116,6 +147,7 @@ public static class GameAssets
     // classes, placeholder art; object references as the prefab would hold them (prefabs for *GO fields and assets, children otherwise)
     public static void Fill(object target, GameObject owner, int depth)
     {
+        if (target is MonoBehaviour script) AddLookedUp(script.gameObject, script.GetType());
         for (var t = target.GetType(); t != null && t.Assembly != typeof(Object).Assembly && t != typeof(object); t = t.BaseType)
             foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
@@ -153,7 +185,11 @@ public static class GameAssets
             var script = Regex.Replace(field, "(GO|Go|Prefab|prefab)$", "");
             if (script.Length > 0 && types.TryGetValue(char.ToUpper(script[0]) + script.Substring(1), out var st) && Usable(st, typeof(Component)))
                 return Prefab(st).gameObject;
-            if (!blanks.TryGetValue(field, out var blank)) blanks[field] = blank = EngineHost.CreatePrefab(field);
+            if (!blanks.TryGetValue(field, out var blank))
+            {
+                blanks[field] = blank = EngineHost.CreatePrefab(field, typeof(MeshFilter), typeof(MeshRenderer)); // a model: blank mesh
+                blank.GetComponent<MeshFilter>().sharedMesh = new Mesh();
+            }
             return blank;
         }
         if (typeof(ScriptableObject).IsAssignableFrom(ft))
@@ -171,6 +207,47 @@ public static class GameAssets
             return o;
         }
         return null;
+    }
+
+    // the components a script fetches from its own GameObject with GetComponent<T>(), which its prefab holds beside it
+    static void AddLookedUp(GameObject go, Type script)
+    {
+        if (!lookedUp.TryGetValue(script, out var list))
+        {
+            lookedUp[script] = list = new List<Type>();
+            for (var t = script; t != null && t.Assembly == game; t = t.BaseType)
+                foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var il = m.GetMethodBody()?.GetILAsByteArray();
+                    for (int i = 0; il != null && i + 4 < il.Length; i++)
+                    {
+                        if (il[i] != 0x28 && il[i] != 0x6F) continue;
+                        MethodBase called;
+                        try { called = t.Module.ResolveMethod(BitConverter.ToInt32(il, i + 1)); } catch (Exception) { continue; }
+                        bool onOwn = i >= 1 && il[i - 1] == 0x02 || i >= 6 && il[i - 6] == 0x02 && il[i - 5] == 0x28; // this.GetComponent, this.gameObject.GetComponent
+                        if (onOwn && called is MethodInfo mi && mi.IsGenericMethod && mi.Name == "GetComponent" && mi.DeclaringType.Assembly == typeof(Object).Assembly)
+                        {
+                            var c = mi.GetGenericArguments()[0];
+                            if (c == typeof(Renderer)) c = typeof(MeshRenderer); else if (c == typeof(Collider)) c = typeof(BoxCollider);
+                            if (typeof(Component).IsAssignableFrom(c) && c.Assembly == typeof(Object).Assembly && !c.IsAbstract && !list.Contains(c)) list.Add(c);
+                        }
+                    }
+                }
+        }
+        foreach (var c in list) if (go.GetComponent(c) == null) go.AddComponent(c);
+    }
+
+    static GameObject BodyPart(string name)
+    {
+        var go = EngineHost.CreatePrefab(name);
+        var bone = new GameObject("HeadJ");
+        bone.transform.SetParent(go.transform, false);
+        var skin = go.AddComponent<SkinnedMeshRenderer>();
+        skin.sharedMesh = new Mesh();
+        skin.rootBone = bone.transform;
+        skin.bones = new[] { bone.transform };
+        skin.sharedMaterial = new Material(Shader.Find("Standard"));
+        return go;
     }
 
     static GameObject Child(GameObject owner, string name, bool rect)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using IOPath = System.IO.Path;
 using Parkitect.UI;
 using UnityEngine;
@@ -28,11 +29,13 @@ public static class GameHost
 
     static string FindUp(string relative)
     {
-        foreach (var start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+        foreach (var start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory, IOPath.GetDirectoryName(SourceFile()) })
             for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
                 if (Directory.Exists(IOPath.Combine(dir.FullName, relative))) return IOPath.Combine(dir.FullName, relative);
         return null;
     }
+
+    static string SourceFile([System.Runtime.CompilerServices.CallerFilePath] string path = "") { return path; }
 
     public static void LoadAssets() { GameAssets.Load(); }
 
@@ -73,6 +76,8 @@ public static class GameHost
             slider.transform.SetParent(screen.transform, false);
             var animation = screen.AddComponent<LoadingScreenAnimationController>();
             animation.root = root;
+            animation.peepRootGO = EngineHost.CreatePrefab("Peep", typeof(Animator));
+            new GameObject("HeadJ").transform.SetParent(animation.peepRootGO.transform, false);
             animation.fadeInDuration = animation.fadeOutDuration = 0.25f;
             GameAssets.Fill(animation, screen, 1);
         });
@@ -92,7 +97,12 @@ public static class GameHost
             {
                 var go = new GameObject(t.Name, typeof(RectTransform));
                 go.transform.SetParent(canvas.transform, false);
-                GameAssets.Fill(go.AddComponent(t), go, 1);
+                if (t == typeof(UITooltipController)) new GameObject("Tooltip", typeof(RectTransform), typeof(Text)).transform.SetParent(go.transform, false);
+                var ui = go.AddComponent(t);
+                if (ui is NotificationBar) // the bar's style list: the default style
+                    typeof(NotificationBar).GetField("notificationStyles", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .SetValue(ui, new[] { new NotificationStyle { notificationType = Notification.Type.DEFAULT } });
+                GameAssets.Fill(ui, go, 1);
             }
             NewEventSystem();
         });
@@ -140,7 +150,7 @@ public static class GameHost
         get
         {
             var gc = GameController.Instance;
-            return gc != null && gc.park != null && !gc.isLoadingGame && gc.park.hasBeenInitialized ? gc.park : null;
+            return gc != null && gc.park != null && !gc.isLoadingGame ? gc.park : null;
         }
     }
 }

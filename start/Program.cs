@@ -23,8 +23,12 @@ public static class Program
         GameHost.LoadAssets();
         GameHost.RegisterScenes();
         int errors = 0;
-        Application.logMessageReceived += (m, s, t) => { if (t == LogType.Exception || t == LogType.Error || t == LogType.Assert) errors++; };
-        return mode == "game" ? RunGame(arg == null ? 600 : int.Parse(arg), ref errors) : MakeScenario(arg, ref errors);
+        Application.logMessageReceived += (m, s, t) =>
+        {
+            if (t == LogType.Exception || t == LogType.Error || t == LogType.Assert) errors++;
+            if (t == LogType.Exception) Console.WriteLine(s);
+        };
+        return mode == "game" ? RunGame(arg == null ? 3600 : int.Parse(arg), ref errors) : MakeScenario(arg, ref errors);
     }
 
     static int RunGame(int frames, ref int errors)
@@ -34,8 +38,8 @@ public static class Program
         {
             if (!clicked && GameHost.TitleShown) { clicked = true; Loader.Instance.load(GameController.GameMode.NORMAL); }
             var park = GameHost.LoadedPark;
-            if (frame % 100 == 0)
-                Console.WriteLine("[start] frame " + frame + (park == null ? ": no park yet" : ": park '" + park.parkName + "', " + park.getGuestCount() + " guests"));
+            if (frame % 600 == 0)
+                Console.WriteLine("[start] frame " + frame + (park == null ? ": no park yet" : ": park '" + park.parkName + "', " + park.getGuestCount() + " guests, " + park.getPeople().Count + " people"));
             return true;
         });
         var loaded = GameHost.LoadedPark;

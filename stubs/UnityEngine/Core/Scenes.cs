@@ -22,6 +22,7 @@ namespace UnityEngine.SceneManagement
             roots.Clear();
             foreach (var go in GameObject.Snapshot())
                 if (go && !go.asset && go.transform.parentValue == null && go.sceneHandle == handle) roots.Add(go);
+            roots.Sort((a, b) => a.GetInstanceID().CompareTo(b.GetInstanceID())); // hierarchy order: as created
         }
         public static bool operator ==(Scene a, Scene b) { return a.handle == b.handle; }
         public static bool operator !=(Scene a, Scene b) { return a.handle != b.handle; }

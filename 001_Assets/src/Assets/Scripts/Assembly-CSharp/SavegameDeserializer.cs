@@ -199,7 +199,7 @@ public class SavegameDeserializer : IDisposable
 
 	private long getLength()
 	{
-		if (streamReader == null || streamReader.BaseStream == null)
+		if (streamReader == null || streamReader.BaseStream == null || !streamReader.BaseStream.CanSeek)
 		{
 			return 0L;
 		}

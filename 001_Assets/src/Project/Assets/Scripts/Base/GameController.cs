@@ -773,6 +773,7 @@ public class GameController : MonoBehaviour {
 
 			// spawn a new park
 			park = Instantiate(parkGO).GetComponent<Park>();
+			addSerializedObject(park);
 			
 			Deserializer.Instance.start();
 

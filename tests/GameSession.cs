@@ -1,0 +1,39 @@
+using System;
+using UnityEngine;
+
+// The game as the start runs it (GameHost: paths, assets, scenes), started once for all tests: GameLoader, title
+// screen, then the park of "Sandbox small.scenario". The engine is global, so the tests run one after another.
+public static class GameSession
+{
+    static Park park;
+
+    public static Park Park
+    {
+        get
+        {
+            if (park != null) return park;
+            GameHost.SetPaths(null);
+            GameHost.LoadAssets();
+            GameHost.RegisterScenes();
+            bool clicked = false;
+            GameHost.Run(3000, frame =>
+            {
+                if (!clicked && GameHost.TitleShown) { clicked = true; Loader.Instance.load(GameController.GameMode.NORMAL); }
+                return GameHost.LoadedPark == null;
+            });
+            park = GameHost.LoadedPark ?? throw new InvalidOperationException("the park did not load");
+            return park;
+        }
+    }
+
+    // runs frames as the host does; `until` stops early once it holds
+    public static int Frames(int count, Func<bool> until = null)
+    {
+        for (int i = 0; i < count; i++)
+        {
+            if (until != null && until()) return i;
+            EngineHost.Step(GameHost.FrameTime);
+        }
+        return count;
+    }
+}
