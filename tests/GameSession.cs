@@ -5,13 +5,15 @@ using UnityEngine;
 // screen, then the park of "Sandbox small.scenario". The engine is global, so the tests run one after another.
 public static class GameSession
 {
-    static Park park;
+    static bool started;
 
+    // the park of the running game (a loaded savegame replaces it)
     public static Park Park
     {
         get
         {
-            if (park != null) return park;
+            if (started) return GameController.Instance.park;
+            started = true;
             GameHost.SetPaths(null);
             GameHost.LoadAssets();
             GameHost.RegisterScenes();
@@ -21,8 +23,7 @@ public static class GameSession
                 if (!clicked && GameHost.TitleShown) { clicked = true; Loader.Instance.load(GameController.GameMode.NORMAL); }
                 return GameHost.LoadedPark == null;
             });
-            park = GameHost.LoadedPark ?? throw new InvalidOperationException("the park did not load");
-            return park;
+            return GameHost.LoadedPark ?? throw new InvalidOperationException("the park did not load");
         }
     }
 
