@@ -14,7 +14,8 @@ public static class GameAssets
     static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
     static readonly Dictionary<Type, Object> shared = new Dictionary<Type, Object>();
     static readonly Dictionary<string, GameObject> blanks = new Dictionary<string, GameObject>();
-    static readonly Dictionary<Type, List<Type>> lookedUp = new Dictionary<Type, List<Type>>();
+    static readonly Dictionary<Type, List<Type>> lookedUp = new Dictionary<Type, List<Type>>(), fetchedFrom = new Dictionary<Type, List<Type>>();
+    static readonly Dictionary<FieldInfo, List<Type>> fetchedByField = new Dictionary<FieldInfo, List<Type>>();
     const int MaxDepth = 4;
 
     // the prefabs the Prefabs enum names whose script has another name than the prefab (first existing type wins)
@@ -24,10 +25,9 @@ public static class GameAssets
         new[] { "Car$|Car0\\d$|Leadcar$|Rearcar$|^DragonTrain|^GoKart$|^CarTest|^matterhorn", "Car" },
         new[] { "Train$", "Train" },
         new[] { "Coaster$|Railway$|^Monorail$|^CarRide$|Ride$|^SuspendedTrain$|^WildMouse$|^GoKarts$|^LogFlume$", "TrackedRide" },
-        new[] { "Curve$|^Straight$|^Corkscrew$|^ChangeHeight$|^Turntable$|^Track$", "TrackSegment4" },
         new[] { "^AttractionEntrance$", "Entrance" }, new[] { "^AttractionExit$", "Exit" },
         new[] { "StationPlatform", "StationPlatform" },
-        new[] { "Stall$|Shop$|^VendingMachine$|^InfoKiosk$", "ProductShop" }, new[] { "^Toilets$", "Toilet" },
+        new[] { "Stall$", "ConsumablesShop" }, new[] { "Shop$|^VendingMachine$|^InfoKiosk$", "ProductShop" }, new[] { "^Toilets$", "Toilet" },
         new[] { "^Fence", "Fence" }, new[] { "^Bench", "Seating", "Bench" }, new[] { "^TrashBin|^Bin", "TrashBin" },
         new[] { "^Lamp", "Lamp", "PathAttachment" }, new[] { "^TV", "TV", "PathAttachment" }, new[] { "^PathTextSign|^SignScifi", "PathTextSign" },
         new[] { "Trash$", "Trash" }, new[] { "^Vomit", "Vomit" }, new[] { "^Balloon", "Balloon" }, new[] { "^Backpack", "Backpack" },
@@ -50,10 +50,14 @@ public static class GameAssets
             if (t != null) shared.TryAdd(t, prefabs[i].AddComponent(t));
         }
         foreach (var go in prefabs) foreach (var c in go.GetComponents<MonoBehaviour>()) Fill(c, go, 1);
+        foreach (var go in prefabs) { SetLayers(go); Model(go); }
         var soNames = Enum.GetNames(typeof(ScriptableObjectPrefab));
         var scriptables = new ScriptableObject[soNames.Length];
         for (int i = 0; i < soNames.Length; i++)
             scriptables[i] = (ScriptableObject)NewAsset(ScriptFor(soNames[i], typeof(ScriptableObject)), soNames[i], 1);
+        foreach (var go in prefabs) // an employee prefab holds the costumes named after it (JanitorCostume, EntertainerCostume...)
+            if (go.GetComponent<Employee>() is Employee e && e.costumes.Length == 0)
+                e.costumes = Array.ConvertAll(Array.FindAll(scriptables, s => s is EmployeeCostume && s.name.StartsWith(go.name + "Costume")), s => (EmployeeCostume)s);
 
         foreach (var t in game.GetTypes())
         {
@@ -86,17 +90,185 @@ public static class GameAssets
         var birds = new[] { new BirdFlockSpawner.BirdType { birdGO = (Bird)Prefab(typeof(Bird)), spawnProbability = 1f } };
         am.birdSpawnerGO.summerBirds = am.birdSpawnerGO.winterBirds = birds;
         birds[0].birdGO.flyingStateObject.AddComponent<MeshRenderer>();
-        foreach (var go in ((GameObjectContainer)typeof(AssetManager).GetField("serializablePrefabs", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(am)).gameObjects)
+        var prefabs = ((GameObjectContainer)typeof(AssetManager).GetField("serializablePrefabs", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(am)).gameObjects;
+        foreach (var go in prefabs)
             if (go.GetComponent<Person>() != null) // a person model: an animated skeleton
             {
-                if (go.GetComponent<Animator>() == null) go.AddComponent<Animator>();
+                var animator = go.GetComponent<Animator>() ?? go.AddComponent<Animator>();
+                animator.runtimeAnimatorController = new RuntimeAnimatorController(); // with the layers the game names
+                foreach (var layer in new[] { "Head Layer", "One-Off Animations Layer" }) animator.runtimeAnimatorController.AddLayer(layer);
                 new GameObject("HeadJ").transform.SetParent(go.transform, false);
             }
+            else if (go.GetComponent<FlatRide>() is FlatRide ride && ride.xSize == 0) FlatRideModel(ride);
+        var scriptables = ((ScriptableObjectContainer)typeof(AssetManager).GetField("scriptableObjectPrefabs", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(am)).scriptableObjects;
+        Products(prefabs, scriptables);
+        TrackedRides(prefabs, scriptables);
+        TrackBuilderButtons(ScriptableSingleton<UIAssetManager>.Instance.trackBuilderWindowGO.GetComponent<TrackBuilder>());
+        KeyBindings(ScriptableSingleton<InputManager>.Instance);
+    }
+
+    // the input asset's default key bindings, by group: identifier, default key, fixed key (as the game's code names them)
+    static void KeyBindings(InputManager im)
+    {
+        var groups = new Dictionary<string, string>
+        {
+            ["General"] = "GeneralCancelAction Escape; Quicksave F5; NextTab Tab; PreviousTab None; HotkeyToggleUI F1; HotkeyToggleUnderground U; HotkeyToggleScenery F2; HotkeyTogglePaths F3; HotkeyToggleAttractions F4",
+            ["Speed"] = "RunSpeedPause Space; RunSpeed1 Alpha1; RunSpeed2 Alpha2; RunSpeed3 Alpha3",
+            ["Camera"] = "CameraMoveUp W UpArrow; CameraMoveDown S DownArrow; CameraMoveLeft A LeftArrow; CameraMoveRight D RightArrow; CameraRotateLeft Q; CameraRotateRight E; CameraRotate Mouse2; CameraPanDrag Mouse1; CameraMapView M",
+            ["Building"] = "BuildingChangeHeight LeftShift; BuildingSnapToGrid LeftControl; BuildingRotateObject R",
+        };
+        var mappings = new List<KeyMapping>();
+        foreach (var g in groups)
+            foreach (var entry in g.Value.Split("; "))
+            {
+                var k = entry.Split(' ');
+                mappings.Add(new KeyMapping(k[0], Enum.Parse<KeyCode>(k[1]), k.Length > 2 ? Enum.Parse<KeyCode>(k[2]) : KeyCode.None) { keyName = k[0], keyGroupIdentifier = g.Key });
+            }
+        Set(im, "defaultKeyMappings", mappings);
+        Set(im, "defaultKeyGroups", new List<string>(groups.Keys).ConvertAll(id => new KeyGroup(id) { keyGroupName = id }));
+        im.OnEnable();
+    }
+
+    // recipes: a resource costs 0.1 a portion and sates hunger; a product (price 2) takes a portion of each resource its name
+    // holds; a shop sells the products its name starts with
+    static void Products(GameObject[] prefabs, ScriptableObject[] scriptables)
+    {
+        var resources = new List<Resource>();
+        foreach (var so in scriptables)
+            if (so is Resource r)
+            {
+                r.costs = 0.1f;
+                r.resourceTexture = null; // no sticker art for the crates
+                r.effects = new[] { new ConsumableEffect { affectedStat = ConsumableEffect.AffectedStat.HUNGER, amount = -0.5f } };
+                resources.Add(r);
+            }
+        var products = new List<GameObject>();
+        foreach (var go in prefabs)
+        {
+            var p = go.GetComponent<Product>();
+            if (p == null) continue;
+            products.Add(go);
+            p.defaultPrice = 2f;
+            p.ingredients = resources.FindAll(r => go.name.IndexOf(r.name.Replace("Resource", ""), StringComparison.OrdinalIgnoreCase) >= 0)
+                .ConvertAll(r => new Ingredient { resource = r, defaultAmount = 1f }).ToArray();
+        }
+        foreach (var go in prefabs)
+        {
+            var shop = go.GetComponent<ProductShop>();
+            string stem = Regex.Replace(go.name, "s?(Stall|Shop)$", "");
+            if (shop != null) shop.productGOs = products.FindAll(p => p.name.StartsWith(stem, StringComparison.Ordinal)).ToArray();
+        }
+    }
+
+    // a tracked ride: the mesh generator of its kind (MiniCoaster: MiniCoasterMeshGenerator), the car types named after it
+    // (MiniCoasterCars; SteelCoaster: SteelCars), its own train if it has one; a car type's cars are the car prefabs named
+    // after it (MiniCoasterCar, MiniCoasterLeadCar); a car: two seats, its back axis behind the front one; supports: steel
+    static void TrackedRides(GameObject[] prefabs, ScriptableObject[] scriptables)
+    {
+        var cars = Array.FindAll(prefabs, go => go.GetComponent<Car>() != null);
+        foreach (var car in cars)
+        {
+            var c = car.GetComponent<Car>();
+            c.offsetFront = c.offsetBack = 0.05f;
+            car.transform.Find("backAxis").localPosition = new Vector3(0, 0, -0.5f);
+            for (int i = 0; i < 2; i++) Child(car, "Seat" + i, false).transform.localPosition = new Vector3(i * 0.3f - 0.15f, 0.2f, -0.25f);
+        }
+        foreach (var so in scriptables)
+            if (so is CoasterCarInstantiator type)
+            {
+                string stem = Regex.Replace(so.name, "Cars.*$", "");
+                var own = Array.FindAll(cars, go => go.name.StartsWith(stem) && !go.name.Contains("Rear"));
+                type.carGO = Array.Find(own, go => !go.name.Contains("Lead")) ?? type.carGO;
+                type.frontCarGO = Array.Find(own, go => go.name.Contains("Lead"));
+            }
+        foreach (var go in prefabs)
+        {
+            var ride = go.GetComponent<TrackedRide>();
+            if (ride == null) continue;
+            if (types.TryGetValue(go.name + "MeshGenerator", out var mg)) ride.meshGenerator = (MeshGenerator)NewAsset(mg, mg.Name, 1);
+            var own = Array.FindAll(scriptables, s => s is CoasterCarInstantiator && s.name.StartsWith(go.name));
+            if (own.Length == 0) own = Array.FindAll(scriptables, s => s is CoasterCarInstantiator && s.name.StartsWith(Regex.Replace(go.name, "(Coaster|Ride)$", "") + "Cars"));
+            ride.carTypes = Array.ConvertAll(own, s => (CoasterCarInstantiator)s);
+            ride.trainGO = Array.Find(prefabs, p => p.name == go.name + "Train")?.GetComponent<Train>() ?? Array.Find(prefabs, p => p.name == "Train").GetComponent<Train>();
+            if (ride.supportConfiguration != null && ride.supportConfiguration.supportSettings.Length == 0) // steel pillars at any height, no angled braces
+            {
+                var steel = (SupportSteel)Prefab(typeof(SupportSteel));
+                steel.supportAngledGO = null;
+                ride.supportConfiguration.supportSettings = new[] { new SupportSettings { supportGO = steel } };
+            }
+        }
+    }
+
+    // the track builder window's curve and slope buttons: a toggle of the curve group per angle and of the slope group per height
+    static void TrackBuilderButtons(TrackBuilder tb)
+    {
+        Parkitect.UI.TrackBuilderToggle Toggle(Parkitect.UI.TrackBuilderToggleGroup group, string name)
+        {
+            var t = Child(tb.gameObject, name, true).AddComponent<Parkitect.UI.TrackBuilderToggle>();
+            t.group = group;
+            return t;
+        }
+        tb.curveButtons = Array.ConvertAll(new[] { -90, -45, 0, 45, 90 }, a => new CurveButton { angle = a, toggle = Toggle(tb.curveToggleGroup, "Curve" + a) });
+        tb.slopeButtons = Array.ConvertAll(new[] { -1f, -0.5f, 0f, 0.5f, 1f }, h => new SlopeButton { deltaHeight = h, toggle = Toggle(tb.slopeToggleGroup, "Slope" + h) });
+        tb.straightToggle = tb.curveButtons[2].toggle;
+        tb.flatToggle = tb.slopeButtons[2].toggle;
+        tb.stationToggle.group = tb.specialSegmentToggleGroup; // a station is a special piece: choosing a curve or slope leaves it
+    }
+
+    // a flat ride model: a 3x3 tile footprint, middling ratings, four seats and a grid of connected waypoints over the tiles (the outer ring outer)
+    static void FlatRideModel(FlatRide ride)
+    {
+        ride.xSize = ride.zSize = 3;
+        ride.excitementRating = ride.intensityRating = 0.5f;
+        ride.nauseaRating = 0.3f;
+        for (int i = 0; i < 4; i++)
+        {
+            var seat = new GameObject("Seat" + i).transform;
+            seat.SetParent(ride.transform, false);
+            seat.localPosition = new Vector3(i % 2 - 0.5f, 0.3f, i / 2 - 0.5f);
+        }
+        var waypoints = (ride.GetComponent<Waypoints>() ?? ride.gameObject.AddComponent<Waypoints>()).waypoints;
+        for (int x = 0; x < 3; x++)
+            for (int z = 0; z < 3; z++)
+            {
+                var wp = new Waypoint { localPosition = new Vector3(x - 1, 0, z - 1), isOuter = x != 1 || z != 1 };
+                foreach (var n in new[] { (x - 1) * 3 + z, (x + 1) * 3 + z, x * 3 + z - 1, x * 3 + z + 1 })
+                    if (n >= 0 && n < 9 && Mathf.Abs(n / 3 - x) + Mathf.Abs(n % 3 - z) == 1) wp.connectedTo.Add(n);
+                waypoints.Add(wp);
+            }
+    }
+
+    // a placed object's or a car's model: a unit box where it stands; scenery, flat rides and cars are recoloured (their
+    // material a custom-colours one, three colour slots), trees resized
+    static void Model(GameObject go)
+    {
+        var script = go.GetComponent<SerializedMonoBehaviour>();
+        if (!(script is BuildableObject || script is Car)) return;
+        var model = Child(go, "Model", false);
+        model.AddComponent<MeshFilter>().sharedMesh = box;
+        bool colored = script is Deco || script is FlatRide || script is Car;
+        model.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find(colored ? "CustomColorsDiffuse" : "Standard"));
+        if (colored && go.GetComponent<CustomColors>() == null) Set(go.AddComponent<CustomColors>(), "customColors", new[] { Color.white, Color.white, Color.white });
+        if (go.name.StartsWith("Tree")) { var size = go.AddComponent<CustomSize>(); size.minSize = 0.5f; size.maxSize = 2f; }
+    }
+
+    static readonly Mesh box = Box();
+
+    static Mesh Box()
+    {
+        var mesh = new Mesh { name = "Box" };
+        var v = new Vector3[8];
+        for (int i = 0; i < 8; i++) v[i] = new Vector3((i & 1) - 0.5f, (i >> 1) & 1, (i >> 2) - 0.5f);
+        mesh.vertices = v;
+        mesh.triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 };
+        mesh.RecalculateBounds();
+        return mesh;
     }
 
     static Type ScriptFor(string name, Type baseType)
     {
         if (types.TryGetValue(name, out var exact) && Usable(exact, baseType)) return exact;
+        if (types.TryGetValue(name + "4", out exact) && Usable(exact, baseType)) return exact; // the v4 track classes: Track4, Straight4, Curve4...
         foreach (var f in families)
             if (Regex.IsMatch(name, f[0]))
                 for (int i = 1; i < f.Length; i++)
@@ -140,7 +312,18 @@ public static class GameAssets
         var c = t == typeof(Transform) ? go.transform : go.GetComponent(t) ?? go.AddComponent(t);
         shared[t] = c;
         Fill(c, go, 1);
+        SetLayers(go);
         return c;
+    }
+
+    // the layers the prefabs sit on (the game's LayerMasks), so that its raycasts find terrain, water and paths
+    static readonly (string script, int layer)[] layers = { ("LandChunk", 12), ("WaterChunk", 4), ("Path", 9) };
+
+    static void SetLayers(GameObject prefab)
+    {
+        foreach (var c in prefab.GetComponentsInChildren<MonoBehaviour>(true))
+            for (var t = c.GetType(); t != null; t = t.BaseType)
+                foreach (var l in layers) if (t.Name == l.script) c.gameObject.layer = l.layer;
     }
 
     // Unity's serialized defaults for a script's fields the prefab leaves unset: empty strings, arrays and lists, serializable
@@ -148,47 +331,77 @@ public static class GameAssets
     public static void Fill(object target, GameObject owner, int depth)
     {
         if (target is MonoBehaviour script) AddLookedUp(script.gameObject, script.GetType());
+        var taken = new List<object>(); // each field of a script names its own part
         for (var t = target.GetType(); t != null && t.Assembly != typeof(Object).Assembly && t != typeof(object); t = t.BaseType)
             foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 if (f.IsInitOnly || (f.IsPublic ? f.IsNotSerialized : !f.IsDefined(typeof(SerializeField), false))) continue;
-                if (f.FieldType.IsValueType || f.GetValue(target) != null) continue;
-                object v = Value(f.FieldType, f.Name, owner, depth);
-                if (v != null) f.SetValue(target, v);
+                var current = f.GetValue(target); // the engine leaves serialized arrays empty, not null
+                if (f.FieldType.IsValueType || current != null && !(current is Array a && a.Length == 0)) continue;
+                object v = Value(f.FieldType, f.Name, owner, depth, taken);
+                if (v != null) { f.SetValue(target, v); taken.Add(v); }
+                if (v is Component part && fetchedByField.TryGetValue(f, out var more))
+                    foreach (var c in more) if (part.GetComponent(c) == null) Fill(part.gameObject.AddComponent(c), part.gameObject, depth + 1);
             }
     }
 
-    static object Value(Type ft, string field, GameObject owner, int depth)
+    static object Value(Type ft, string field, GameObject owner, int depth, List<object> taken = null)
     {
         if (ft == typeof(string)) return "";
+        if (ft.IsArray && ft.GetArrayRank() == 1 && field.Contains("State")) // a model's visual states (dropped, fill state): one blank state
+        {
+            var states = Array.CreateInstance(ft.GetElementType(), 1);
+            states.SetValue(Value(ft.GetElementType(), field, owner, depth, taken), 0);
+            return states;
+        }
+        if (ft == typeof(Color[]) && owner != null && owner.GetComponent<RectTransform>() != null) return new[] { Color.white, Color.grey }; // a UI script's colours (stripes, graph lines)
         if (ft.IsArray) return ft.GetArrayRank() == 1 ? Array.CreateInstance(ft.GetElementType(), 0) : null;
         if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
         bool prefabRef = owner == null || Regex.IsMatch(field, "(GO|Go|Prefab|prefab)$");
         if (typeof(Component).IsAssignableFrom(ft))
         {
             if (ft.IsAbstract || depth > MaxDepth) return null;
+            if (prefabRef && Regex.Match(field, "^(.+)WindowGO$") is var w && w.Success // a window named after the script it holds (trackBuilderWindowGO: TrackBuilder)
+                && types.TryGetValue(char.ToUpper(field[0]) + w.Groups[1].Value.Substring(1), out var held) && Usable(held, typeof(MonoBehaviour)) && !ft.IsAssignableFrom(held))
+            {
+                var content = Prefab(held).gameObject;
+                if (content.GetComponent(ft) == null) Fill(content.AddComponent(ft), content, depth + 1);
+                return content.GetComponent(ft);
+            }
+            if (prefabRef && typeof(Transform).IsAssignableFrom(ft) && Regex.Match(field, "^(.+)GO$") is var g && g.Success // a panel's transform named after its script
+                && types.TryGetValue(char.ToUpper(field[0]) + g.Groups[1].Value.Substring(1), out var script) && Usable(script, typeof(MonoBehaviour)))
+                return Prefab(script).GetComponent(ft);
             if (prefabRef) return Prefab(ft);
             if (typeof(SerializedMonoBehaviour).IsAssignableFrom(ft)) return null;
             var root = owner.transform.root.gameObject;
-            var have = root.GetComponentsInChildren(ft, true);
-            if (have.Length > 0) return have[0];
+            var have = Array.FindAll(root.GetComponentsInChildren(ft, true), h => taken == null || !taken.Contains(h));
+            if (have.Length > 0 && ft != typeof(Transform) && ft != typeof(RectTransform)) return have[0]; // a transform field names a child of its own
             var child = Child(owner, field, typeof(RectTransform).IsAssignableFrom(ft) || ft.Namespace == "UnityEngine.UI");
             if (ft == typeof(Transform) || ft == typeof(RectTransform)) return child.transform;
             var c = child.AddComponent(ft);
             Fill(c, child, depth + 1);
+            if (c is UnityEngine.UI.Slider slider) // a slider's fill graphic
+                slider.fillRect = (RectTransform)Child(child, "Fill", true).AddComponent<UnityEngine.UI.Image>().transform;
             return c;
         }
         if (ft == typeof(GameObject))
         {
             if (depth > MaxDepth) return null;
+            if (!prefabRef && types.TryGetValue(char.ToUpper(field[0]) + field.Substring(1), out var spawned) && Usable(spawned, typeof(SerializedMonoBehaviour)))
+                return Prefab(spawned).gameObject; // an object the script spawns, named after its class (a product's trash)
             if (!prefabRef) return Child(owner, field, false);
             var script = Regex.Replace(field, "(GO|Go|Prefab|prefab)$", "");
             if (script.Length > 0 && types.TryGetValue(char.ToUpper(script[0]) + script.Substring(1), out var st) && Usable(st, typeof(Component)))
                 return Prefab(st).gameObject;
             if (!blanks.TryGetValue(field, out var blank))
             {
-                blanks[field] = blank = EngineHost.CreatePrefab(field, typeof(MeshFilter), typeof(MeshRenderer)); // a model: blank mesh
-                blank.GetComponent<MeshFilter>().sharedMesh = new Mesh();
+                if (field.EndsWith("EntryGO")) // a UI list entry: a button, its image and a line of text
+                    blanks[field] = blank = EngineHost.CreatePrefab(field, typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button), typeof(UnityEngine.UI.Text));
+                else
+                {
+                    blanks[field] = blank = EngineHost.CreatePrefab(field, typeof(MeshFilter), typeof(MeshRenderer)); // a model: blank mesh
+                    blank.GetComponent<MeshFilter>().sharedMesh = new Mesh();
+                }
             }
             return blank;
         }
@@ -209,9 +422,11 @@ public static class GameAssets
         return null;
     }
 
-    // the components a script fetches from its own GameObject with GetComponent<T>(), which its prefab holds beside it
+    // the components a script fetches from its own GameObject with GetComponent<T>(), which its prefab holds beside it;
+    // also those other scripts fetch from an instance of it they hold in a local
     static void AddLookedUp(GameObject go, Type script)
     {
+        List<Type> list2 = null;
         if (!lookedUp.TryGetValue(script, out var list))
         {
             lookedUp[script] = list = new List<Type>();
@@ -225,16 +440,33 @@ public static class GameAssets
                         MethodBase called;
                         try { called = t.Module.ResolveMethod(BitConverter.ToInt32(il, i + 1)); } catch (Exception) { continue; }
                         bool onOwn = i >= 1 && il[i - 1] == 0x02 || i >= 6 && il[i - 6] == 0x02 && il[i - 5] == 0x28; // this.GetComponent, this.gameObject.GetComponent
-                        if (onOwn && called is MethodInfo mi && mi.IsGenericMethod && mi.Name == "GetComponent" && mi.DeclaringType.Assembly == typeof(Object).Assembly)
+                        int local = i >= 1 && il[i - 1] >= 0x06 && il[i - 1] <= 0x09 ? il[i - 1] - 0x06 : i >= 2 && il[i - 2] == 0x11 ? il[i - 1] : -1; // local.GetComponent
+                        var locals = m.GetMethodBody().LocalVariables;
+                        FieldInfo field = null; // field.GetComponent
+                        if (i >= 6 && il[i - 6] == 0x02 && il[i - 5] == 0x7B) try { field = t.Module.ResolveField(BitConverter.ToInt32(il, i - 4)); } catch (Exception) { }
+                        if (field != null && typeof(Transform).IsAssignableFrom(field.FieldType) && called.Name == "GetComponentInChildren") continue; // a container's children hold it
+                        var owner = onOwn || field != null ? script : local >= 0 && local < locals.Count && locals[local].LocalType.Assembly == game ? locals[local].LocalType : null;
+                        if (owner != null && called is MethodInfo mi && mi.IsGenericMethod && (mi.Name == "GetComponent" || mi.Name == "GetComponentInChildren") && mi.DeclaringType.Assembly == typeof(Object).Assembly)
                         {
                             var c = mi.GetGenericArguments()[0];
                             if (c == typeof(Renderer)) c = typeof(MeshRenderer); else if (c == typeof(Collider)) c = typeof(BoxCollider);
-                            if (typeof(Component).IsAssignableFrom(c) && c.Assembly == typeof(Object).Assembly && !c.IsAbstract && !list.Contains(c)) list.Add(c);
+                            if (field != null && !fetchedByField.TryGetValue(field, out list2)) fetchedByField[field] = list2 = new List<Type>();
+                            else if (owner != script && !fetchedFrom.TryGetValue(owner, out list2)) fetchedFrom[owner] = list2 = new List<Type>();
+                            var into = owner == script && field == null ? list : list2;
+                            if (typeof(Component).IsAssignableFrom(c) && (c.Assembly == typeof(Object).Assembly || field != null && c.Assembly == game || c.Assembly == game && mi.Name == "GetComponentInChildren" && il[i + 5] == 0x7D) && !c.IsAbstract && !into.Contains(c)) into.Add(c);
                         }
                     }
                 }
         }
-        foreach (var c in list) if (go.GetComponent(c) == null) go.AddComponent(c);
+        foreach (var c in list) // a script's part it keeps in a field, found in its children: a child holding it
+            if (c.Assembly == game) { if (go.GetComponentsInChildren(c, true).Length == 0) { var child = Child(go, c.Name, false); Fill(child.AddComponent(c), child, 2); } }
+            else if (go.GetComponent(c) == null)
+            {
+                go.AddComponent(c);
+                if (c == typeof(MeshFilter)) go.AddComponent<MeshRenderer>(); // a mesh shows through a renderer beside it
+                if (go.GetComponent<Renderer>() is Renderer r && r.sharedMaterial == null) r.sharedMaterial = (Material)Placeholder(typeof(Material), go.name); // with a material
+            }
+        if (fetchedFrom.TryGetValue(script, out list)) foreach (var c in list) if (go.GetComponent(c) == null) go.AddComponent(c);
     }
 
     static GameObject BodyPart(string name)

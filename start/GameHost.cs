@@ -90,6 +90,11 @@ public static class GameHost
             GameAssets.Fill(controller, gc, 1);
             var cam = NewCamera("Main Camera");
             GameAssets.Fill(cam.AddComponent<CameraController>(), cam, 1);
+            var statsView = cam.AddComponent<StatsViewImageEffect>(); // the overlays' image effect, off until one is shown
+            GameAssets.Fill(statsView, cam, 1);
+            statsView.enabled = false;
+            cam.AddComponent<UnityStandardAssets.ImageEffects.BlurOptimized>().enabled = false; // the menus' background blur
+            new GameObject("WorldSpaceUICamera", typeof(Camera)).AddComponent<CameraContdormeNiaSpaceUI>(); // renders the world-space UI
             var canvas = Canvas("UICanvas");
             GameAssets.Fill(canvas.AddComponent<UIWindowsController>(), canvas, 1);
             foreach (var t in new[] { typeof(UIMenuController), typeof(NotificationBar), typeof(UITooltipController), typeof(UIScaledOverlayController),
@@ -97,11 +102,17 @@ public static class GameHost
             {
                 var go = new GameObject(t.Name, typeof(RectTransform));
                 go.transform.SetParent(canvas.transform, false);
+                ((RectTransform)go.transform).anchorMin = Vector2.zero; // spanning the canvas
+                ((RectTransform)go.transform).anchorMax = Vector2.one;
+                ((RectTransform)go.transform).sizeDelta = Vector2.zero;
                 if (t == typeof(UITooltipController)) new GameObject("Tooltip", typeof(RectTransform), typeof(Text)).transform.SetParent(go.transform, false);
                 var ui = go.AddComponent(t);
                 if (ui is NotificationBar) // the bar's style list: the default style
-                    typeof(NotificationBar).GetField("notificationStyles", BindingFlags.Instance | BindingFlags.NonPublic)
-                        .SetValue(ui, new[] { new NotificationStyle { notificationType = Notification.Type.DEFAULT } });
+                {
+                    var style = new NotificationStyle { notificationType = Notification.Type.DEFAULT };
+                    GameAssets.Fill(style, go, 1);
+                    typeof(NotificationBar).GetField("notificationStyles", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ui, new[] { style });
+                }
                 GameAssets.Fill(ui, go, 1);
             }
             NewEventSystem();
@@ -113,7 +124,10 @@ public static class GameHost
     {
         var go = new GameObject(name, typeof(RectTransform));
         go.AddComponent<Canvas>();
-                return go;
+        var rect = (RectTransform)go.transform; // a screen-space canvas covers the screen
+        rect.sizeDelta = new Vector2(Screen.width, Screen.height);
+        rect.position = new Vector3(Screen.width / 2f, Screen.height / 2f);
+        return go;
     }
 
     static GameObject NewEventSystem() { var go = new GameObject("EventSystem"); go.AddComponent<EventSystem>(); return go; }

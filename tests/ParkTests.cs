@@ -16,10 +16,10 @@ public class ParkTests
     public void GuestsArriveThroughTheEntranceWithATicketAndMoney()
     {
         var park = GameSession.Park;
-        int before = park.getGuestCount();
-        GameSession.Frames(20000, () => park.getGuestCount() > before);
-        Assert.True(park.getGuestCount() > before);
-        var guest = park.getGuests()[park.getGuests().Count - 1];
+        var before = new System.Collections.Generic.HashSet<Guest>(park.getGuests());
+        Guest guest = null;
+        GameSession.Frames(20000, () => (guest = System.Linq.Enumerable.FirstOrDefault(park.getGuests(), g => !before.Contains(g))) != null);
+        Assert.NotNull(guest);
         Assert.False(string.IsNullOrEmpty(guest.getName()));
         Assert.NotNull(guest.getFromInventoryFirst<ParkTicket>());
         Assert.True(guest.Money > 0);

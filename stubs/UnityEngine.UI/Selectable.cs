@@ -98,8 +98,11 @@ namespace UnityEngine.UI
 
         public ToggleEvent onValueChanged = new ToggleEvent();
         public Graphic graphic;
-        bool on;
-        ToggleGroup toggleGroup;
+        [SerializeField] bool on;
+        [SerializeField] ToggleGroup toggleGroup;
+
+        // a copied toggle joins its group again, as Unity's does
+        protected override void OnEnable() { base.OnEnable(); if (toggleGroup != null) toggleGroup.RegisterToggle(this); }
 
         public bool isOn { get { return on; } set { Set(value, true); } }
 

@@ -534,10 +534,14 @@ public abstract class Person : SerializedMonoBehaviour, IPathfindingAgent, IAttr
 
     private int lastBinX = -1, lastBinZ = -1;
 
+    // A person free to be interrupted (roaming) lets the behaviours listening for new blocks take over (sweep, queue, shop...).
     protected virtual void onReachedNewBlock()
     {
-        if (currentBehaviour != null)
-            currentBehaviour.onReachedNewBlock();
+        if (currentBehaviour == null)
+            return;
+        currentBehaviour.onReachedNewBlock();
+        if (currentBehaviour.canBeInterrupted())
+            triggerOnReachedNewBlockListeners();
     }
 
     public void setPosition(Vector3 position)

@@ -58,7 +58,8 @@ namespace UnityEngine
         List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
         float _speed = 1f;
 
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        [SerializeField] RuntimeAnimatorController controller; // serialized: a copy keeps its controller
+        public RuntimeAnimatorController runtimeAnimatorController { get { return controller; } set { controller = value; } }
         public bool fireEvents { get; set; } = true;
         public bool applyRootMotion { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
@@ -152,6 +153,14 @@ namespace UnityEngine
         {
             Layer l = Sync(layer);
             AnimatorStateInfo s = l.state;
+            if (s.full != 0 && !s.looping && l.elapsed >= s.len)
+            {
+                // a clip that is not looped ends: its exit transition goes back to the layer's entry
+                l.state = new AnimatorStateInfo { len = 1f };
+                l.elapsed = 0f;
+                foreach (StateMachineBehaviour b in behaviours.ToArray()) b.OnStateExit(this, s, layer);
+                s = l.state;
+            }
             float n = s.len > 0f ? l.elapsed / s.len : 0f;
             s.time = n;
             return s;

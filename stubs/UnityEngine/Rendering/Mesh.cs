@@ -188,7 +188,7 @@ namespace UnityEngine
 
     public sealed class MeshFilter : Component
     {
-        Mesh shared;
+        [SerializeField] Mesh shared;
         public Mesh sharedMesh { get { return shared; } set { shared = value; } }
         // As in Unity, reading `mesh` gives this filter its own copy of a shared mesh the first time.
         public Mesh mesh

@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     public class Renderer : Component
     {
-        Material[] mats = new Material[0];
+        [SerializeField] Material[] mats = new Material[0];
         PropertySheet block = new PropertySheet();
 
         public bool enabled { get; set; } = true;

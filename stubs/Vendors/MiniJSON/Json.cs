@@ -1,6 +1,6 @@
 // Stand-in for MiniJSON (MiniJSON.Json): hands on to System.Text.Json. Deserialize gives Dictionary<string, object>,
 // List<object>, string, long (integers), double (other numbers), bool or null, and null for text that is not JSON;
-// Serialize writes dictionaries, lists, strings, chars, bools, numbers (invariant, round-trippable; NaN and
+// Serialize writes dictionaries, lists, strings, chars, bools, numbers (invariant, round-trippable, floats with a decimal point; NaN and
 // infinities, which JSON lacks, as strings), enums as numbers, other values as their ToString() text.
 using System;
 using System.Collections;
@@ -80,6 +80,12 @@ namespace MiniJSON
             }
         }
 
+        // a real number always keeps a decimal point or exponent, so it reads back as a double, not as a long
+        private static void writeReal(Utf8JsonWriter writer, string text)
+        {
+            writer.WriteRawValue(text.IndexOfAny(new[] { '.', 'E' }) < 0 ? text + ".0" : text);
+        }
+
         private static void write(Utf8JsonWriter writer, object value)
         {
             switch (value)
@@ -100,11 +106,11 @@ namespace MiniJSON
                     writer.WriteNumberValue(Convert.ToInt64(enumValue, CultureInfo.InvariantCulture));
                     break;
                 case float single:
-                    if (float.IsFinite(single)) writer.WriteNumberValue(single);
+                    if (float.IsFinite(single)) writeReal(writer, single.ToString("R", CultureInfo.InvariantCulture));
                     else writer.WriteStringValue(single.ToString(CultureInfo.InvariantCulture));
                     break;
                 case double real:
-                    if (double.IsFinite(real)) writer.WriteNumberValue(real);
+                    if (double.IsFinite(real)) writeReal(writer, real.ToString("R", CultureInfo.InvariantCulture));
                     else writer.WriteStringValue(real.ToString(CultureInfo.InvariantCulture));
                     break;
                 case IDictionary dictionary:

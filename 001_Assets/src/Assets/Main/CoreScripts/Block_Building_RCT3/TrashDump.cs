@@ -8,6 +8,7 @@ public class TrashDump : Block, ITrashBagReceiver
         if (!isPreview)
         {
             gameController.park.trashBagReceivers.Add(this);
+            ConnectivityMapper.Instance.triggerRemapping();
         }
     }
 
@@ -31,5 +32,7 @@ public class TrashDump : Block, ITrashBagReceiver
         base.onKill();
 
         gameController.park.trashBagReceivers.Remove(this);
+        if (!isPreview)
+            ConnectivityMapper.Instance.triggerRemapping();
     }
 }

@@ -72,6 +72,7 @@ public class TrackedRideStats : SerializedRawObject {
 
 	public void startTracking(TrackedRide trackedRide) {
 		startTime = Time.time;
+		trackedRide.startedRunningAtTime = startTime; // the run the ratings are measured on
 		previousMeasurementTime = startTime;
 		previousDataPointMeasurementTime = startTime;
 		minVertG = maxVertG = 1f;

@@ -32,6 +32,35 @@ public class Station : Straight4 {
 		this.stationPlatformBlock.Initialize();
 	}
 
+	// a station added to or removed from the track changes which stations form one station block
+	public override void onAddedToTrack() {
+		base.onAddedToTrack();
+		this.track.assignStationControllers();
+	}
+
+	public override void onRemovedFromTrack() {
+		base.onRemovedFromTrack();
+		this.track.assignStationControllers();
+	}
+
+	// stations move unpowered trains in and out at the speed of the lift hills
+	public override float getAcceleration() {
+		if (this.track.TrackedRide.isPowered) {
+			return 0f;
+		}
+		return this.track.TrackedRide.liftSpeed;
+	}
+
+	// trains queueing in a station move up behind each other (in continuous circuit mode they keep their distance by
+	// themselves); only the last segment of a station holds a train while the block ahead is taken
+	public override float getMaxSpeed(Train train, int trackSegmentIndex) {
+		if (this.track.TrackedRide.operationMode != TrackedRide.OperationMode.BLOCK_SECTIONED_MODE
+			|| this.track.trackSegments[this.track.getNextSegmentIndex(trackSegmentIndex)] is Station) {
+			return float.PositiveInfinity;
+		}
+		return base.getMaxSpeed(train, trackSegmentIndex);
+	}
+
 	public override bool isBlockSegment() {
 		return true;
 	}

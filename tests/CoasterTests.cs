@@ -1,0 +1,140 @@
+using System.Linq;
+using Parkitect.UI;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+// Coaster jobs J16-J21: a mini coaster built with the mouse and the track builder window in the region x 20..29, z 19..29.
+public class CoasterTests
+{
+    static Park Park { get { return GameSession.Park; } }
+
+    static void MouseOver(float x, float z)
+    {
+        var world = new Vector3(x, Park.getTerrain(new Vector3(x, 0, z)).getHighestHeight(), z);
+        var cam = Camera.main.transform;
+        cam.position = world + new Vector3(0, 12, -8);
+        cam.LookAt(world);
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
+    }
+
+    static void Click(float x, float z)
+    {
+        MouseOver(x, z); GameSession.Frames(3);
+        Input.SetMouseButton(0, true); GameSession.Frames(1);
+        Input.SetMouseButton(0, false); GameSession.Frames(2);
+    }
+
+    // a click on a track builder button: the first one picks it, one on the picked button builds
+    static void Press(Toggle toggle)
+    {
+        toggle.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        GameSession.Frames(1);
+    }
+
+    // the window's buttons call the builder as its prefab wires them
+    static void Wire(TrackBuilder tb)
+    {
+        tb.stationToggle.onValueChanged.AddListener(tb.changeUseStation);
+        foreach (var b in tb.curveButtons) b.toggle.onValueChanged.AddListener(tb.onSelectedCurveChanged);
+        foreach (var b in tb.slopeButtons) b.toggle.onValueChanged.AddListener(tb.onSelectedSlopeChanged);
+    }
+
+    static TrackBuilder OpenBuilder(Prefabs kind, int x, int z, out TrackedRide ride)
+    {
+        Park.parkInfo.setMoney(1000000f);
+        ScriptableSingleton<AssetManager>.Instance.getPrefab<TrackedRide>(kind).instantiateBuilder();
+        int count = Park.getAttractions().Count;
+        Click(x + 0.5f, z + 0.5f);
+        ride = (TrackedRide)Park.getAttractions()[count];
+        var tb = Object.FindObjectsOfType<TrackBuilder>().Single(b => b.gameObject.activeInHierarchy);
+        Wire(tb);
+        return tb;
+    }
+
+    static void Build(TrackBuilder tb, Toggle toggle, int times = 1)
+    {
+        if (!toggle.isOn) Press(toggle);
+        for (int i = 0; i < times; i++) Press(toggle);
+    }
+
+    static void Drag(int x0, int z0, int x1, int z1)
+    {
+        MouseOver(x0 + 0.5f, z0 + 0.5f); GameSession.Frames(2);
+        Input.SetMouseButton(0, true); GameSession.Frames(1);
+        MouseOver(x1 + 0.5f, z1 + 0.5f); GameSession.Frames(2);
+        Input.SetMouseButton(0, false); GameSession.Frames(2);
+    }
+
+    static TrackedRide coaster;
+
+    // a mini coaster: a two tile station at z=24 (x 22..23) heading west, a loop of straights and right curves back to it,
+    // its entrance and exit south of the station with a queue and a path from the park's cross path at z=13
+    static TrackedRide Coaster
+    {
+        get
+        {
+            if (coaster != null) return coaster;
+            coaster = Park.getAttractions().OfType<TrackedRide>().FirstOrDefault(r => (r.transform.position - new Vector3(23.5f, r.transform.position.y, 24.5f)).sqrMagnitude < 0.01f);
+            if (coaster != null) return coaster; // a loaded savegame holds it already
+            var tb = OpenBuilder(Prefabs.MiniCoaster, 23, 24, out coaster);
+            var straight = tb.curveButtons[2].toggle; var right = tb.curveButtons[4].toggle;
+            Press(tb.stationToggle);
+            Build(tb, straight);
+            Build(tb, right, 2);
+            Build(tb, straight, 4);
+            Build(tb, right, 2);
+            Build(tb, straight);
+            tb.startBuildingEntrance();
+            Click(23.5f, 23.5f);
+            Click(22.5f, 23.5f);
+            tb.GetComponentInParent<UIWindowFrame>().close();
+            var paths = UnityEngine.Object.Instantiate((PathBuilder)GameAssets.Prefab(typeof(PathBuilder)));
+            GameSession.Frames(2);
+            Drag(20, 13, 20, 22); Drag(20, 22, 22, 22);
+            paths.toggleQueue(true); GameSession.Frames(2);
+            Drag(23, 22, 23, 22);
+            UnityEngine.Object.Destroy(paths.gameObject);
+            GameSession.Frames(2);
+            return coaster;
+        }
+    }
+
+    // J17 design a coaster track; J18 generate track meshes
+    [Fact]
+    public void TheTrackBuilderClosesACircuitOfMeshedSegments()
+    {
+        var track = Coaster.Track;
+        Assert.True(track.isClosedTrack);
+        Assert.Equal(new[] { "Station", "Station", "Straight4", "RightCurve4", "RightCurve4" }, track.trackSegments.Take(5).Select(s => s.GetType().Name));
+        Assert.All(track.trackSegments, s =>
+        {
+            Assert.NotEmpty(s.GetComponent<MeshFilter>().sharedMesh.vertices);
+            Assert.NotNull(s.GetComponent<BoundingMesh>());
+            Assert.NotNull(s.GetComponentInChildren<MouseCollider>());
+        });
+        Assert.True(track.trackSegments[3].GetComponent<MeshFilter>().sharedMesh.vertexCount > track.trackSegments[2].GetComponent<MeshFilter>().sharedMesh.vertexCount);
+    }
+
+    // J20 run trains on a tracked ride; J21 ride ratings
+    [Fact]
+    public void TrainsCarryGuestsRoundTheCircuitAndTheFirstLapRatesTheRide()
+    {
+        var ride = Coaster;
+        ride.setEntranceFee(0f);
+        if (ride.state != Attraction.State.OPENED) ride.setState(Attraction.State.OPENED);
+        Assert.True(ride.Track.trains.Count > 0);
+        Assert.All(ride.Track.trains.SelectMany(t => t.cars), c => Assert.Equal(ride.carColors, c.customColors.getColors()));
+        GameSession.Frames(20000, () => ride.getGuestsOnRideCount() > 0 && ride.Track.trains.Any(t => t.velocity > 0 && t.cars.Any(c => c.getFilledAmount() > 0)));
+        var train = ride.Track.trains.First(t => t.velocity > 0 && t.cars.Any(c => c.getFilledAmount() > 0));
+        float position = train.currentTrackPosition;
+        GameSession.Frames(60);
+        Assert.NotEqual(position, train.currentTrackPosition);
+        GameSession.Frames(6000, () => ride.stats.rideLengthTime > 0);
+        Assert.True(ride.stats.rideLengthTime > 0 && ride.stats.maxVelocity > 0 && ride.stats.ratingIntensity > 0);
+        Assert.NotEmpty(ride.statsDataPoints.Count > 0 ? ride.statsDataPoints : ride.previousStatsDataPoints);
+        ride.setState(Attraction.State.CLOSED); // its trains leave the track
+        Assert.Empty(ride.Track.trains);
+    }
+}

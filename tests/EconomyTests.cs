@@ -1,0 +1,144 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class EconomyTests
+{
+    // the camera looks down on the region so the mouse can point at a tile
+    static void Hover(int x, int z)
+    {
+        var cam = Camera.main.transform;
+        cam.position = new Vector3(5f, 25f, 0f);
+        cam.rotation = Quaternion.LookRotation(new Vector3(5f, 0f, 14f) - cam.position);
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(x + 0.5f, GameSession.Park.getTerrain(x, z).getHighestHeight(), z + 0.5f)));
+        GameSession.Frames(3);
+    }
+
+    // the player presses the mouse on the first tile and lets go on the last with a builder of the catalog or a tool
+    static List<BuildableObject> Build(Builder builder, (int x, int z) from, (int x, int z) to)
+    {
+        var built = new List<BuildableObject>();
+        builder.OnBuilt += b => built.Add(b);
+        GameSession.Frames(2);
+        Hover(from.x, from.z);
+        Input.SetMouseButton(0, true);
+        GameSession.Frames(1);
+        Hover(to.x, to.z);
+        Input.SetMouseButton(0, false);
+        GameSession.Frames(2);
+        Object.Destroy(builder.gameObject);
+        GameSession.Frames(1);
+        return built;
+    }
+
+    static Builder Pick(Prefabs item) { return ((BuildableObject)AssetManager.Instance.getPrefab(item)).instantiateBuilder(); }
+
+    static Builder PathTool() { return Object.Instantiate((PathBuilder)GameAssets.Prefab(typeof(PathBuilder))); }
+
+    static ProductShop stall;
+
+    // a pretzel stall at (9,11) on the path the player drags along z=12 west from the entrance path, with its shopkeeper
+    static ProductShop Stall()
+    {
+        var park = GameSession.Park;
+        if (stall != null) return stall;
+        park.parkInfo.setMoney(100000f);
+        Build(PathTool(), (14, 12), (6, 12));
+        stall = (ProductShop)Build(Pick(Prefabs.PretzelStall), (9, 11), (9, 11)).Single();
+        GameSession.Frames(3000, () => stall.shopkeeper != null);
+        return stall;
+    }
+
+    // J30 shops
+    [Fact]
+    public void GuestBuysAPretzelAtThePlayersPriceFromTheStallsStock()
+    {
+        var park = GameSession.Park;
+        var shop = Stall();
+        var pretzel = shop.products.Single();
+        var flour = pretzel.ingredients.Single().resource;
+        Assert.Equal(100f, shop.stock.getAmount(flour));
+        Assert.True(park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.SUPPLIES) < 0);
+        // the price field of the product in the products tab of the shop's window
+        shop.onOpenInfoWindow();
+        var window = Object.FindObjectsOfType<Parkitect.UI.ShopInfoWindow>().Last();
+        var tab = Object.Instantiate((Parkitect.UI.ShopProductsInfo)GameAssets.Prefab(typeof(Parkitect.UI.ShopProductsInfo)), window.transform);
+        tab.setObject(shop);
+        tab.GetComponentInChildren<Parkitect.UI.ShopProductInfoEntry>().onPriceChanged(3.5f);
+        Object.Destroy(window.gameObject);
+        float food = park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.FOOD);
+        foreach (var g in park.getGuests()) g.Hunger = 0.9f; // hungry guests: hunger grows by chance, so the test sets it as it sets the money
+        System.Func<Guest> buyer = () => park.getGuests().FirstOrDefault(g => g.getFromInventoryFirst<ConsumableProduct>()?.boughtFrom == shop);
+        GameSession.Frames(8000, () => buyer() != null);
+        Assert.NotNull(buyer());
+        Assert.Equal(1, shop.customersCount);
+        Assert.Equal(99f, shop.stock.getAmount(flour));
+        Assert.Equal(3.5f, shop.transactionHistories.getHistories().Last().getSales(pretzel.getReferenceName()));
+        Assert.Equal(food + 3.5f, park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.FOOD));
+    }
+
+    // J32 finances and loans
+    [Fact]
+    public void LoanTakenInTheLoanTabIsBookedAndPaidBackInFull()
+    {
+        var park = GameSession.Park;
+        park.parkInfo.setMoney(100000f);
+        var tab = Object.Instantiate((LoanTab)GameAssets.Prefab(typeof(LoanTab)));
+        GameSession.Frames(1);
+        int i = System.Array.FindIndex(park.loanController.loanPlans, p => !p.isActive);
+        var plan = park.loanController.loanPlans[i];
+        var entry = tab.GetComponentsInChildren<LoanPlanEntry>()[i];
+        float loans = park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.LOAN);
+        entry.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.True(plan.isActive);
+        Assert.Equal(100000f + plan.amount, park.parkInfo.money, 1);
+        Assert.Equal(loans + plan.amount, park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.LOAN), 1);
+        Assert.StartsWith(park.loanController.activeLoanCount + "/", tab.activeLoansLabel.text);
+        float left = plan.amountLeft;
+        entry.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke(); // "Pay All"
+        Assert.False(plan.isActive);
+        Assert.Equal(100000f + plan.amount - left, park.parkInfo.money, 1);
+        Object.Destroy(tab.gameObject);
+    }
+
+    // J37 advertising
+    [Fact]
+    public void ParkCampaignStartedInTheCampaignTabIsPaidAndRuns()
+    {
+        var park = GameSession.Park;
+        park.parkInfo.setMoney(100000f);
+        var runner = park.campaignRunner;
+        var tab = Object.Instantiate((Parkitect.UI.CampaignTab)GameAssets.Prefab(typeof(Parkitect.UI.CampaignTab)));
+        int park_ = runner.advertisingCampaigns.FindIndex(c => c.getAdvertisableType() == AdvertisingCampaign.Advertisable.PARK);
+        tab.campaignDropdown.value = park_;
+        tab.onCampaignSelected(park_);
+        tab.onMediumSelected(0);
+        tab.onRuntimeSelected(0);
+        float ads = park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.ADVERTISING);
+        tab.onStart();
+        var campaign = (AdvertisingCampaign)runner.runningCampaigns.Last();
+        Assert.Same(park, campaign.advertisable);
+        Assert.True(campaign.getCost() > 0);
+        Assert.Equal(ads - campaign.getCost(), park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.ADVERTISING), 1);
+        Assert.Equal(100000f - campaign.getCost(), park.parkInfo.money, 1);
+        Object.Destroy(tab.gameObject);
+    }
+
+    // J33 park rating and statistics
+    [Fact]
+    public void ParkRatingCombinesTheGuestsRatingsAndTheStatsTabListsThem()
+    {
+        var park = GameSession.Park;
+        var info = park.parkInfo;
+        info.triggerRecalculateCurrentRatings();
+        float overall = info.getOverallRating();
+        Assert.InRange(overall, 0.01f, 1f);
+        Assert.Equal(ParkInfo.calculateOverallRating(info.RatingPriceSatisfaction, info.RatingExperiences, info.RatingCleanliness, info.RatingHappiness), overall);
+        var tab = Object.Instantiate((Parkitect.UI.ParkStatsTab)GameAssets.Prefab(typeof(Parkitect.UI.ParkStatsTab)));
+        GameSession.Frames(1);
+        var texts = tab.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text);
+        Assert.Contains(texts, t => t.Contains("Total guests:</b> " + TextUtility.formatNumber((long)info.totalGuests)));
+        Object.Destroy(tab.gameObject);
+    }
+}

@@ -1,0 +1,220 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Land and building jobs J01-J10, done with the mouse on the park's land in the region x 0..9, z 14..29.
+public class LandAndBuildingTests
+{
+    static Park Park { get { return GameSession.Park; } }
+
+    // a tool as its window holds it: the tool's prefab, instantiated when the player opens the window
+    static T OpenTool<T>() where T : Component
+    {
+        var park = Park;
+        return Object.Instantiate((T)GameAssets.Prefab(typeof(T)));
+    }
+
+    static void CloseTool(Component tool) { Object.Destroy(tool.gameObject); GameSession.Frames(1); }
+
+    // the camera looks down on the region so the mouse can point at its tiles
+    static void MouseAt(Vector3 world)
+    {
+        var cam = Camera.main.transform;
+        cam.position = new Vector3(5f, 25f, 10f);
+        cam.rotation = Quaternion.LookRotation(new Vector3(5f, 0f, 22f) - cam.position);
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
+    }
+
+    static Vector3 Tile(int x, int z) { return new Vector3(x + 0.5f, Park.getTerrain(x, z).getHighestHeight(), z + 0.5f); }
+
+    static void Press(int button, bool down) { Input.SetMouseButton(button, down); GameSession.Frames(1); }
+
+    // drag a rectangle from one tile to another with the given mouse button
+    static void Drag(int button, int x0, int z0, int x1, int z1)
+    {
+        MouseAt(Tile(x0, z0)); Press(button, true);
+        MouseAt(Tile(x1, z1)); GameSession.Frames(1);
+        Press(button, false);
+    }
+
+    // J01 terraform
+    [Fact]
+    public void TerraformerRaisesTheLandUnderTheBrush()
+    {
+        var tool = OpenTool<Terraformer>();
+        GameSession.Frames(1);
+        var patch = Park.getTerrain(2, 20);
+        float before = patch.getHighestHeight();
+        MouseAt(Tile(2, 20)); Press(0, true);
+        Input.SetMousePosition(Input.mousePosition + new Vector3(0f, 300f, 0f)); GameSession.Frames(1);
+        Press(0, false);
+        CloseTool(tool);
+        Assert.True(patch.getHighestHeight() > before);
+    }
+
+    // J03 land ownership
+    [Fact]
+    public void LandOwnershipToolBuysTilesForSaleAtTheLandPrice()
+    {
+        var park = Park;
+        for (int x = 0; x <= 1; x++) for (int z = 28; z <= 29; z++) park.getTerrain(x, z).Ownership = LandPatch.OwnershipState.FOR_SALE;
+        park.parkInfo.setMoney(100000f);
+        var tool = OpenTool<LandOwnershipTools>();
+        GameSession.Frames(1);
+        Drag(0, 0, 28, 1, 29);
+        CloseTool(tool);
+        Assert.Equal(LandPatch.OwnershipState.OWNED, park.getTerrain(1, 29).Ownership);
+        Assert.Equal(100000f - 4 * park.parkInfo.landTilePrice, park.parkInfo.money, 1);
+    }
+
+    // J04 zones
+    [Fact]
+    public void ZoningToolPaintsAZoneAndRemovesTiles()
+    {
+        var park = Park;
+        var tool = OpenTool<ZoningTools>();
+        GameSession.Frames(1);
+        Drag(0, 4, 24, 6, 26);
+        var zone = park.getTerrain(5, 25).Zone;
+        Assert.NotNull(zone);
+        Assert.Contains(zone, park.getZones());
+        Drag(1, 6, 26, 6, 26);
+        CloseTool(tool);
+        Assert.Null(park.getTerrain(6, 26).Zone);
+        Assert.Same(zone, park.getTerrain(4, 24).Zone);
+    }
+
+    // J02 water
+    [Fact]
+    public void WaterToolsFloodAPitUpToTheClickedHeight()
+    {
+        var park = Park;
+        var terraformer = OpenTool<Terraformer>();
+        GameSession.Frames(1);
+        MouseAt(Tile(3, 16)); Press(0, true);
+        Input.SetMousePosition(Input.mousePosition - new Vector3(0f, 300f, 0f)); GameSession.Frames(1);
+        Press(0, false);
+        CloseTool(terraformer);
+        var pit = park.getTerrain(3, 16);
+        var slope = park.getTerrain(4, 16);
+        Assert.True(slope.getLowestHeight() < slope.getHighestHeight());
+        var water = OpenTool<WaterTools>();
+        GameSession.Frames(2);
+        MouseAt(new Vector3(4.5f, (slope.getLowestHeight() + slope.getHighestHeight()) / 2f, 16.5f)); GameSession.Frames(2);
+        Press(0, true); Press(0, false);
+        CloseTool(water);
+        Assert.True(pit.WaterHeight > pit.getHighestHeight());
+        Assert.Equal(pit.WaterHeight, slope.WaterHeight);
+        Assert.False(park.getTerrain(0, 29).hasWater());
+    }
+
+    // the builder the player's click on a catalog entry starts (BuilderTab.getBuilderInstanceFor)
+    static Builder Pick(BuildableObject item) { var b = item.instantiateBuilder(); GameSession.Frames(2); return b; }
+
+    static void ClickAt(Vector3 world) { MouseAt(world); GameSession.Frames(3); Press(0, true); Press(0, false); }
+
+    static T[] Near<T>(int x, int z) where T : BuildableObject
+    {
+        return Object.FindObjectsOfType<T>().Where(o => !o.isPreview && Mathf.FloorToInt(o.transform.position.x) == x && Mathf.FloorToInt(o.transform.position.z) == z).ToArray();
+    }
+
+    // J05 place objects
+    [Fact]
+    public void ShopFromTheCatalogIsBuiltWhereTheGhostFollowsTheMouse()
+    {
+        var park = Park;
+        park.parkInfo.setMoney(50000f);
+        var shop = AssetManager.Instance.getShopObjects().First(s => s.isAvailable());
+        float price = shop.price;
+        shop.price = 800f; // the catalog entry's price as its asset would set it (placeholder assets cost nothing)
+        var builder = Pick(shop);
+        MouseAt(Tile(2, 25)); GameSession.Frames(30);
+        var ghost = GameObject.Find("Ghost");
+        Assert.Equal(2, Mathf.FloorToInt(ghost.transform.position.x));
+        Assert.Equal(25, Mathf.FloorToInt(ghost.transform.position.z));
+        var month = park.parkInfo.getMonthlyTransactions().Last();
+        float built = month.getSum(MonthlyTransactions.Transaction.CONSTRUCTION);
+        ClickAt(Tile(2, 25));
+        shop.price = price;
+        GameSession.Frames(120, () => builder == null);
+        Assert.Single(Near<Shop>(2, 25));
+        Assert.Equal(built - 800f, month.getSum(MonthlyTransactions.Transaction.CONSTRUCTION), 1);
+    }
+
+    // J05 can't-build reasons
+    [Fact]
+    public void BuildingOnLandTheParkDoesNotOwnFailsWithTheReason()
+    {
+        var park = Park;
+        var tile = park.getTerrain(9, 29);
+        tile.Ownership = LandPatch.OwnershipState.NONE;
+        var builder = Pick(AssetManager.Instance.getShopObjects().First(s => s.isAvailable()));
+        ClickAt(Tile(9, 29));
+        var bubble = Object.FindObjectOfType<Parkitect.UI.MessageBubble>();
+        Object.Destroy(builder.gameObject);
+        tile.Ownership = LandPatch.OwnershipState.OWNED;
+        Assert.Empty(Near<Shop>(9, 29));
+        Assert.Equal("The park does not own building rights for this location.", bubble.GetComponentInChildren<UnityEngine.UI.Text>().text);
+    }
+
+    static Path PathAt(int x, int z) { return Park.blockData.getBlock(new Vector3(x + 0.5f, Tile(x, z).y, z + 0.5f)) as Path; }
+
+    // drags the path from (10,13) west to (7,13) with the path tool
+    static void DragPath()
+    {
+        var builder = OpenTool<PathBuilder>();
+        GameSession.Frames(2);
+        MouseAt(Tile(10, 13)); GameSession.Frames(3);
+        Press(0, true);
+        MouseAt(Tile(7, 13)); GameSession.Frames(3);
+        Press(0, false);
+        CloseTool(builder);
+    }
+
+    // J06 paths
+    [Fact]
+    public void PathBuilderDragsConnectedPathTilesWestFromTheCrossPath()
+    {
+        var park = Park;
+        DragPath();
+        var west = park.blockData.getBlock(new Vector3(7.5f, Tile(7, 13).y, 13.5f)) as Path;
+        Assert.NotNull(west);
+        var joined = park.blockData.getBlock(new Vector3(10.5f, Tile(10, 13).y, 13.5f)) as Path;
+        Assert.NotNull(joined);
+        Assert.Contains(joined.findAdjacent(joined.centerPosition, park.blockData, false), n => n.block is Path && Mathf.FloorToInt(n.block.centerPosition.x) == 11);
+    }
+
+    // J07 path attachments
+    [Fact]
+    public void BenchIsAttachedToTheSideOfThePathUnderTheMouse()
+    {
+        if (PathAt(8, 13) == null) DragPath();
+        var bench = AssetManager.Instance.getPathAttachmentObjects().OfType<Seating>().First();
+        var builder = Pick(bench);
+        ClickAt(Tile(8, 13) + new Vector3(0f, 0f, 0.3f));
+        Object.Destroy(builder.gameObject);
+        var built = Near<PathAttachment>(8, 13);
+        Assert.NotEmpty(built);
+        Assert.Contains(built[0], PathAt(8, 13).GetComponentsInChildren<PathAttachment>());
+    }
+
+    // J08 scenery
+    [Fact]
+    public void DecoAndFenceArePlacedOnTheLand()
+    {
+        var park = Park;
+        var deco = AssetManager.Instance.getDecoObjects().First(d => d.GetType() == typeof(Deco) && d.isAvailable());
+        var builder = Pick(deco);
+        ClickAt(Tile(6, 20));
+        GameSession.Frames(120, () => builder == null);
+        Assert.NotEmpty(Near<Deco>(6, 20));
+        var fence = AssetManager.Instance.getDecoObjects().OfType<Fence>().First();
+        builder = Pick(fence);
+        MouseAt(Tile(6, 22)); GameSession.Frames(3);
+        Press(0, true);
+        MouseAt(Tile(8, 22)); GameSession.Frames(3);
+        Press(0, false);
+        Object.Destroy(builder.gameObject);
+        Assert.Equal(3, Object.FindObjectsOfType<Fence>().Count(f => !f.isPreview && f.transform.position.z == 23f && f.transform.position.x > 6f && f.transform.position.x < 9f));
+    }
+}

@@ -1,0 +1,218 @@
+using System.IO;
+using IOPath = System.IO.Path;
+using System.Linq;
+using System.Reflection;
+using Parkitect.UI;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// J41 options and settings, J42 mods, J45 game music and sounds, J49 debug tools
+public class OptionsAndToolsTests
+{
+    static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        GameSession.Frames(1);
+        Input.SetKey(key, false);
+        GameSession.Frames(1);
+    }
+
+    static T Field<T>(object target, string name)
+    {
+        return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+    }
+
+    // a settings tab as the settings window's prefab holds it
+    static T Tab<T>(SettingsWindow window) where T : Component
+    {
+        var tab = Object.Instantiate((T)GameAssets.Prefab(typeof(T)));
+        tab.transform.SetParent(window.transform, false);
+        GameSession.Frames(1);
+        return tab;
+    }
+
+    // the engine's GUI pass for one behaviour
+    static void Gui(MonoBehaviour behaviour)
+    {
+        behaviour.GetType().GetMethod("OnGUI", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(behaviour, null);
+    }
+
+    // an error window another test's repeated errors opened (the watcher shows one at a time) is closed first
+    static void CloseErrorWindows()
+    {
+        foreach (var w in Object.FindObjectsOfType<PerformanceIssuesWindow>()) w.windowFrame.close();
+        GameSession.Frames(2);
+    }
+
+    // J41 options menu, settings tabs, key rebinding, settings saved and read back
+    [Fact]
+    public void EscapeOpensTheOptionsWhoseTabsChangeAndSaveTheSettings()
+    {
+        GameSession.Frames(1, () => GameSession.Park != null);
+        CloseErrorWindows();
+        var settings = Settings.Instance;
+        float uiScale = settings.uiScale, music = settings.audioBackgroundMusicVolume, speed = Time.timeScale;
+        for (int i = 0; i < 100 && OptionsMenu.instance == null; i++) Press(KeyCode.Escape); // the cancel key closes open windows first
+        var menu = OptionsMenu.instance;
+        Assert.NotNull(menu);
+        Assert.Equal(0f, Time.timeScale);
+
+        menu.openSettings();
+        var window = Object.FindObjectOfType<SettingsWindow>();
+        var game = Tab<GameSettingsTab>(window);
+        game.onUIScaleChanged(12f);
+        game.onBackgroundMusicValueChanged(0.4f);
+        var entries = Tab<ControlSettingsTab>(window).GetComponentsInChildren<KeyRebindEntry>();
+        var scenery = entries.First(e => Field<UnityEngine.UI.Text>(e, "keyName").text == "HotkeyToggleScenery");
+        var underground = entries.First(e => Field<UnityEngine.UI.Text>(e, "keyName").text == "HotkeyToggleUnderground");
+        scenery.toggleIsListening();
+        Press(KeyCode.N);
+        Assert.Equal(KeyCode.N, settings.getKeyMapping("HotkeyToggleScenery"));
+        underground.toggleIsListening();
+        Press(KeyCode.N); // a key bound twice leaves the first binding
+        Assert.Equal(KeyCode.None, settings.getKeyMapping("HotkeyToggleScenery"));
+
+        settings.save();
+        var read = (Settings)typeof(Settings).GetMethod("load", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        Assert.Equal(1.2f, read.uiScale, 3);
+        Assert.Equal(0.4f, read.audioBackgroundMusicVolume, 3);
+        Assert.Equal(KeyCode.N, read.getKeyMapping("HotkeyToggleUnderground"));
+        Assert.Equal(KeyCode.None, read.getKeyMapping("HotkeyToggleScenery"));
+
+        scenery.resetKey();
+        underground.resetKey();
+        game.onUIScaleChanged(uiScale * 10f);
+        game.onBackgroundMusicValueChanged(music);
+        window.close();
+        Press(KeyCode.Escape);
+        GameSession.Frames(30, () => OptionsMenu.instance == null);
+        Assert.Null(OptionsMenu.instance);
+        Assert.Equal(speed, Time.timeScale);
+        settings.save();
+    }
+
+    // J42 mods: a mod in the user's Mods folder is listed, turned on and off one by one and all together
+    [Fact]
+    public void AModInTheModsFolderIsListedEnabledAndDisabled()
+    {
+        GameSession.Frames(1, () => GameSession.Park != null);
+        string folder = IOPath.Combine(GameController.modsPath, "OptionsTestMod");
+        Directory.CreateDirectory(folder);
+        File.Copy(typeof(OptionsTestMod).Assembly.Location, IOPath.Combine(folder, "OptionsTestMod.dll"), true);
+        typeof(ModManager).GetMethod("loadMods", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ModManager.Instance, null); // as the title screen does
+        var entry = ModManager.Instance.getModEntries().Single(e => e.mod.Identifier == OptionsTestMod.Id);
+        Assert.Equal(folder, IOPath.GetDirectoryName(entry.mod.GetType().Assembly.Location));
+
+        var window = Object.Instantiate(ScriptableSingleton<UIAssetManager>.Instance.settingsWindowGO);
+        var tab = Tab<ModsSettingsTab>(window);
+        Gui(tab);
+        Assert.Null(InputManager.Instance.getKeyMapping(OptionsTestMod.Id));
+        entry.setActive(true); // the mod's toggle
+        Assert.True(entry.isEnabled);
+        Assert.NotNull(InputManager.Instance.getKeyMapping(OptionsTestMod.Id));
+        tab.onDisableAllModsChanged(true);
+        Assert.Null(InputManager.Instance.getKeyMapping(OptionsTestMod.Id));
+        entry.setActive(true); // no mod runs while all are disabled
+        Assert.False(entry.isEnabled);
+        tab.onDisableAllModsChanged(false);
+        Assert.Equal(OptionsTestMod.Id, InputManager.Instance.getKeyMapping(OptionsTestMod.Id).keyGroupIdentifier);
+        entry.setActive(false);
+        Assert.False(entry.isEnabled);
+        Assert.Null(InputManager.Instance.getKeyMapping(OptionsTestMod.Id));
+        window.close();
+        GameSession.Frames(30, () => window == null);
+    }
+
+    // J45 background music mixed by zoom and by a pause
+    [Fact]
+    public void ZoomAndPauseSetTheBackgroundMusicMix()
+    {
+        GameSession.Frames(1, () => GameSession.Park != null);
+        var camera = Camera.main.GetComponent<CameraController>();
+        var fabric = Fabric.EventManager.Instance;
+        Input.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
+        float zoom = camera.getZoomPercentage(), wheel = zoom > 0.5f ? -20f : 20f;
+        for (int i = 0; i < 20; i++)
+        {
+            Input.SetAxis("Mouse ScrollWheel", wheel);
+            GameSession.Frames(1);
+        }
+        GameSession.Frames(120, () => Mathf.Abs(fabric.GetGlobalParameter("ZoomLevel") - camera.getZoomPercentage()) < 1e-5f);
+        Assert.NotEqual(zoom, camera.getZoomPercentage(), 2);
+        Assert.Equal(camera.getZoomPercentage(), fabric.GetGlobalParameter("ZoomLevel"), 3);
+
+        Press(KeyCode.Space); // pause: the music plays in full
+        GameSession.Frames(400, () => fabric.GetGlobalParameter("ZoomLevel") >= 1f);
+        Assert.Equal(1f, fabric.GetGlobalParameter("ZoomLevel"), 3);
+        Press(KeyCode.Space);
+        Assert.True(Time.timeScale > 0f);
+        GameSession.Frames(400, () => Mathf.Abs(fabric.GetGlobalParameter("ZoomLevel") - camera.getZoomPercentage()) < 1e-5f);
+        Assert.Equal(camera.getZoomPercentage(), fabric.GetGlobalParameter("ZoomLevel"), 3);
+
+        for (int i = 0; i < 60 && Mathf.Abs(camera.getZoomPercentage() - zoom) > 0.02f; i++)
+        {
+            Input.SetAxis("Mouse ScrollWheel", Mathf.Sign(zoom - camera.getZoomPercentage()) * 0.1f);
+            GameSession.Frames(1);
+        }
+    }
+
+    // J49 debug tools: spawn and settings menus, the console, the exception watcher's stack-trace window; J45 ambient sound
+    [Fact]
+    public void DebugMenusSpawnAndToggleRainAndRepeatedErrorsShowTheirStackTrace()
+    {
+        var park = GameSession.Park;
+        CloseErrorWindows();
+        var prefs = ScriptableSingleton<DebugPreferences>.Instance;
+        prefs.drawDebugUI = true;
+        var tools = new GameObject("DebugTools");
+        var spawn = tools.AddComponent<DebugSpawnMenu>();
+        var debugSettings = tools.AddComponent<DebugSettingsMenu>();
+        Global.PERSON_SPAWN = false; // only the menu spawns
+        int people = park.getPeople().Count;
+        GUI.PressNextButton("Spawn Guest");
+        spawn.OnGUI();
+        GameSession.Frames(2);
+        Global.PERSON_SPAWN = true;
+        Assert.Equal(people + 1, park.getPeople().Count);
+        Assert.IsType<Guest>(park.getPeople().Last());
+
+        bool raining = park.weatherController.IsRaining;
+        GUI.PressNextButton("Toggle Rain");
+        debugSettings.OnGUI();
+        Assert.NotEqual(raining, park.weatherController.IsRaining);
+        var sounds = ScriptableSingleton<SoundAssetManager>.Instance;
+        var posted = Fabric.EventManager.Instance.GetLastPosted();
+        Assert.Equal(sounds.ambient.name, posted.eventName);
+        Assert.Equal(raining ? sounds.ambientSun : sounds.ambientRain, posted.parameter);
+        GUI.PressNextButton("Toggle Rain");
+        debugSettings.OnGUI();
+        Assert.Equal(raining, park.weatherController.IsRaining);
+        prefs.drawDebugUI = false;
+        Object.Destroy(tools);
+
+        var console = DebugConsole.Instance;
+        console.toggleVisibility();
+        int windows = UIWindowsController.Instance.getWindows().Count;
+        for (int i = 0; i <= 50; i++) Debug.LogError("options test error");
+        Assert.Contains("options test error", Field<string>(console, "logText"));
+        console.toggleVisibility();
+        var window = UIWindowsController.Instance.getWindows().Last().GetComponentInChildren<PerformanceIssuesWindow>();
+        Assert.Equal(windows + 1, UIWindowsController.Instance.getWindows().Count);
+        Assert.Contains("options test error", Field<UnityEngine.UI.InputField>(window, "stacktraceInputComponent").text);
+        window.windowFrame.close();
+        GameSession.Frames(30, () => UIWindowsController.Instance.getWindows().Count == windows);
+    }
+}
+
+// a mod as a player installs one: it adds a key binding while it is enabled
+public class OptionsTestMod : IMod
+{
+    public const string Id = "OptionsTestMod";
+    private readonly KeyMapping mapping = new KeyMapping(Id, KeyCode.K, KeyCode.None);
+    public string Identifier { get { return Id; } }
+    public string Name { get { return "Options test mod"; } }
+    public string Description { get { return "Binds K"; } }
+    public void onEnabled() { InputManager.Instance.registerKeyMapping(mapping); }
+    public void onDisabled() { InputManager.Instance.unregisterKeyMapping(mapping); }
+}

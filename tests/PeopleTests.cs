@@ -1,0 +1,178 @@
+using System.Linq;
+using Parkitect.UI;
+using UnityEngine;
+using Xunit;
+
+// Guests and staff jobs J22-J29, in the region x 10..19, z 14..29 (paths north of the cross path at z=13).
+public class PeopleTests
+{
+    static Park Park { get { return GameSession.Park; } }
+
+    // a guest walking around inside the park with nothing planned
+    static Guest GuestInPark()
+    {
+        Guest guest = null;
+        GameSession.Frames(30000, () => (guest = Park.getGuests().FirstOrDefault(g => g.visitingState == Guest.VisitingState.IN_PARK
+            && g.longTermPlan == null && g.currentBehaviour is RoamingBehaviour && !g.isBanned)) != null);
+        Assert.NotNull(guest);
+        return guest;
+    }
+
+    static Vector3 Tile(int x, int z) { return new Vector3(x + 0.5f, Park.landHeight, z + 0.5f); }
+
+    // a path tile placed as the builders place it
+    static Path PathAt(int x, int z)
+    {
+        var block = Park.blockData.getBlock(Tile(x, z)) as Path;
+        if (block != null) return block;
+        var path = ScriptableSingleton<AssetManager>.Instance.instantiatePrefab<Path>(Prefabs.Path, Tile(x, z), Quaternion.identity);
+        path.Initialize();
+        return path;
+    }
+
+    // the player picks the person up (the person window's pick-up button) and clicks on a tile to drop them there
+    static void DropAt(Person person, int x, int z)
+    {
+        var tool = PersonPickUpTool.Instance;
+        tool.pickUpPerson(person);
+        var cam = Camera.main.transform;
+        cam.position = new Vector3(x + 0.5f, 20f, z - 7f);
+        cam.rotation = Quaternion.LookRotation(Tile(x, z) - cam.position);
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(Tile(x, z)));
+        GameSession.Frames(2);
+        Input.SetMouseButton(0, true); GameSession.Frames(1); Input.SetMouseButton(0, false);
+        GameSession.Frames(1);
+    }
+
+    // J22 guests choose plans; needs change
+    [Fact]
+    public void HungryGuestLooksForFoodAndABannedGuestLeavesThePark()
+    {
+        var guest = GuestInPark();
+        guest.Hunger = 1f; guest.Thirst = 0f; guest.ToiletUrgency = 0f; guest.Money = 0f; // can't buy food yet
+        float happiness = guest.Happiness;
+        GameSession.Frames(300);
+        Assert.True(guest.Thirst > 0f);
+        Assert.True(guest.Happiness < happiness);
+        guest.Money = 50f;
+        bool pickedFood = false;
+        GameSession.Frames(3000, () => { guest.triggerLongTermPlan(); pickedFood |= guest.longTermPlan is GetFoodPlan; return pickedFood || guest.hasCooldownOn(Person.COOLDOWN_GET_FOOD); });
+        Assert.True(pickedFood || guest.thoughts.Any(t => t.text.Contains("something to eat")));
+        int count = Park.getGuestCount();
+        guest.setIsBanned(true);
+        Assert.IsType<LeaveParkPlan>(guest.longTermPlan);
+        GameSession.Frames(5000, () => guest.visitingState == Guest.VisitingState.LEFT_PARK);
+        Assert.Equal(Guest.VisitingState.LEFT_PARK, guest.visitingState);
+        Assert.Contains(guest.experienceLog.getExperiences(), e => e is LeftParkExperience);
+        Assert.True(Park.getGuestCount() < count + 2);
+    }
+
+    // J24 walk and path-find
+    [Fact]
+    public void GuestFindsABlockPathAndWalksItButNotToAnUnconnectedPath()
+    {
+        for (int z = 14; z <= 17; z++) PathAt(12, z);
+        var island = PathAt(17, 22);
+        var guest = GuestInPark();
+        var go = guest.getBehaviour<GoToLocationBehaviour>();
+        go.targetPosition = Tile(12, 17);
+        guest.changeBehaviour(go);
+        bool reached = false;
+        go.addOnReachedLocationHandler(p => reached = true);
+        GameSession.Frames(3000, () => reached);
+        Assert.True(reached);
+        Assert.Same(PathAt(12, 17), guest.currentBlock);
+
+        guest.changeBehaviour(guest.getBehaviour<RoamingBehaviour>()); // a new walk, not the one just finished
+        go = guest.getBehaviour<GoToLocationBehaviour>();
+        go.targetPosition = island.centerPosition;
+        guest.changeBehaviour(go);
+        bool cantReach = false;
+        go.addOnCantReachLocationHandler(() => cantReach = true);
+        GameSession.Frames(600, () => cantReach);
+        Assert.True(cantReach);
+        Assert.NotSame(island, guest.currentBlock);
+    }
+
+    // J25 person appearance
+    [Fact]
+    public void GuestBodyIsStitchedWithHairAndAFaceAndTheHeadLooksAround()
+    {
+        var guest = GuestInPark();
+        var body = Assert.IsType<SkinnedMeshRenderer>(guest.bodyRenderer);
+        Assert.NotNull(body.sharedMesh);
+        Assert.True(guest.head.childCount > 0);
+        guest.Happiness = 1f; guest.Nausea = 0f;
+        GameSession.Frames(30);
+        var faces = ScriptableSingleton<PeopleFaceMaterialManager>.Instance.mouthMaterials;
+        Assert.Same(faces[(int)PeopleFaceMaterialManager.MouthType.VERY_HAPPY], guest.mouthRenderer.sharedMaterial);
+        guest.startHeadLook();
+        GameSession.Frames(30);
+        Assert.NotNull(guest.head.GetComponent<HeadLook>());
+        guest.stopHeadLook();
+    }
+
+    // J26 inspect people
+    [Fact]
+    public void GuestWindowRenamesAndThePickUpToolMovesTheGuest()
+    {
+        var guest = GuestInPark();
+        guest.onOpenInfoWindow();
+        GameSession.Frames(1);
+        var window = Object.FindObjectsOfType<GuestInfoWindow>().Last();
+        window.onNameChanged("Zed", "Zippy", "Zulu");
+        Assert.Equal("Zed Zulu", guest.getName());
+        Assert.Equal("Zed \"Zippy\" Zulu", guest.getNameForUI());
+
+        PathAt(12, 16);
+        DropAt(guest, 12, 16);
+        Assert.IsType<TerrainTraversalBehaviour>(guest.currentBehaviour);
+        Assert.Equal(12, Mathf.FloorToInt(guest.transform.position.x));
+        Assert.Equal(16, Mathf.FloorToInt(guest.transform.position.z));
+        Assert.IsNotType<PickedUpBehaviour>(guest.currentBehaviour);
+    }
+
+    // J27 hire and manage staff
+    [Fact]
+    public void StaffTabHiresAJanitorWhoIsPaidAndCanBeFired()
+    {
+        var park = Park;
+        var tab = Object.Instantiate((JanitorManagementTab)GameAssets.Prefab(typeof(JanitorManagementTab)));
+        GameSession.Frames(1);
+        int staff = park.getEmployees().Count;
+        tab.hire();
+        GameSession.Frames(1);
+        var janitor = Assert.IsType<Janitor>(park.getEmployees().Last());
+        Assert.Equal(staff + 1, park.getEmployees().Count);
+        Assert.NotNull(janitor.costume);
+        System.Func<float> wages = () => park.parkInfo.getMonthlyTransactions().Sum(m => m.getSum(MonthlyTransactions.Transaction.WAGES));
+        float paid = wages();
+        GameSession.Frames(5000, () => wages() < paid);
+        Assert.True(wages() < paid);
+
+        var entry = Object.Instantiate(ScriptableSingleton<UIAssetManager>.Instance.employeeEntryGO);
+        entry.setObject(janitor);
+        entry.fire(entry.GetComponent<RectTransform>());
+        Object.FindObjectOfType<ConfirmationBubble>().confirm();
+        GameSession.Frames(1);
+        Assert.DoesNotContain(janitor, park.getEmployees());
+        Object.Destroy(tab.gameObject);
+    }
+
+    // J29 litter and trash
+    [Fact]
+    public void SickGuestVomitsOnThePath()
+    {
+        for (int z = 14; z <= 17; z++) PathAt(12, z);
+        var guest = GuestInPark();
+        var old = Object.FindObjectsOfType<Vomit>();
+        DropAt(guest, 12, 16);
+        guest.Nausea = 1f;
+        guest.setPukeCountdown();
+        Vomit vomit = null;
+        GameSession.Frames(3000, () => (vomit = Object.FindObjectsOfType<Vomit>().Except(old).FirstOrDefault()) != null);
+        Assert.NotNull(vomit);
+        Assert.Contains(guest.thoughts, t => t.text == "I feel sick...");
+        Assert.IsType<Path>(Park.blockData.getBlock(vomit.transform.position));
+    }
+}

@@ -1,0 +1,138 @@
+using System.Collections.Generic;
+using System.Linq;
+using Parkitect.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Xunit.Abstractions;
+
+// Research and deliveries (J31, J38) in the region x 0..5, z 7..11, on a path along z=12 from x=1 to x=5.
+public class ResearchAndDeliveryTests
+{
+    public ResearchAndDeliveryTests(ITestOutputHelper o) { }
+
+    static Park Park { get { return GameSession.Park; } }
+
+    static Vector3 Tile(int x, int z) { return new Vector3(x + 0.5f, Park.landHeight, z + 0.5f); }
+
+    // the camera looks down on the region so the mouse can point at a tile
+    static void Hover(int x, int z)
+    {
+        var cam = Camera.main.transform;
+        cam.position = new Vector3(3f, 20f, 0f);
+        cam.rotation = Quaternion.LookRotation(new Vector3(3f, 0f, 10f) - cam.position);
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(Tile(x, z)));
+        GameSession.Frames(3);
+    }
+
+    // the player presses the mouse on the first tile and lets go on the last with a builder
+    static List<BuildableObject> Build(Builder builder, (int x, int z) from, (int x, int z) to)
+    {
+        var built = new List<BuildableObject>();
+        builder.OnBuilt += b => built.Add(b);
+        GameSession.Frames(2);
+        Hover(from.x, from.z);
+        Input.SetMouseButton(0, true);
+        GameSession.Frames(1);
+        Hover(to.x, to.z);
+        Input.SetMouseButton(0, false);
+        GameSession.Frames(2);
+        Object.Destroy(builder.gameObject);
+        GameSession.Frames(1);
+        return built;
+    }
+
+    static Builder Pick(Prefabs item) { return ((BuildableObject)AssetManager.Instance.getPrefab(item)).instantiateBuilder(); }
+
+    // J31 utility buildings and deliveries (the deliveries pad route; an order goes onto the pad, a handyman carries it)
+    [Fact]
+    public void HandymanCarriesTheOrderedCrateFromTheDeliveriesPadToTheShop()
+    {
+        var park = Park;
+        park.parkInfo.setMoney(100000f);
+        Build(Object.Instantiate((PathBuilder)GameAssets.Prefab(typeof(PathBuilder))), (5, 12), (1, 12));
+        // the scenario author's deliveries pad beside the path
+        var pad = ScriptableSingleton<AssetManager>.Instance.instantiatePrefab<DeliveriesPad>(Prefabs.DeliveriesPadStandalone, Tile(1, 11), Quaternion.identity);
+        pad.Initialize();
+        var hire = Object.Instantiate((HandymanManagementTab)GameAssets.Prefab(typeof(HandymanManagementTab)));
+        GameSession.Frames(1);
+        hire.hire();
+        GameSession.Frames(1);
+        var handyman = (Handyman)park.getEmployees().Last();
+        Object.Destroy(hire.gameObject);
+        PersonPickUpTool.Instance.pickUpPerson(handyman);
+        Hover(3, 12);
+        Input.SetMouseButton(0, true); GameSession.Frames(1); Input.SetMouseButton(0, false); GameSession.Frames(1);
+        try
+        {
+            var shop = (ProductShop)Build(Pick(Prefabs.PretzelStall), (4, 11), (4, 11)).Single();
+            var flour = shop.products.Single().ingredients.Single().resource;
+            var crate = pad.getDeliveries().Single();
+            Assert.Same(shop, crate.deliverTo);
+            Assert.Equal(0f, shop.stock.getAmount(flour));
+            Assert.NotNull(crate.deliveryJob);
+            GameSession.Frames(3000, () => shop.stock.getAmount(flour) > 0);
+            Assert.Equal(100f, shop.stock.getAmount(flour));
+            Assert.Empty(pad.getDeliveries());
+            Assert.Equal(1, handyman.cratesDelivered);
+        }
+        finally { pad.Kill(); }
+    }
+
+    // the scenario author's lock on an item in the scenario editor's research tab
+    static void LockInEditor(string referenceName, bool locked)
+    {
+        var editor = Object.Instantiate((ResearchEditorTab)GameAssets.Prefab(typeof(ResearchEditorTab)));
+        editor.GetComponentsInChildren<ResearchRuleEntry>().First(e => e.getObject().referenceName == referenceName).setLocked(locked);
+        Object.Destroy(editor.gameObject);
+    }
+
+    static float Research(Park park) { return park.parkInfo.getMonthlyTransactions().Sum(m => m.getSum(MonthlyTransactions.Transaction.RESEARCH)); }
+
+    // J38 research
+    [Fact]
+    public void ResearchTeamHiredInTheResearchTabUnlocksTheLockedShop()
+    {
+        var park = GameSession.Park;
+        var research = park.scenario.research;
+        var balloons = (Shop)AssetManager.Instance.getPrefab(Prefabs.BalloonShop);
+        string item = balloons.getResearchReferenceName();
+        park.isSandbox = false; // the scenario played as a new game, not in sandbox mode
+        LockInEditor(item, true);
+        float speed = Time.timeScale;
+        try
+        {
+            Assert.False(research.isUnlocked(item));
+            Assert.False(balloons.isAvailable());
+            park.parkInfo.setMoney(100000f);
+            float spent = Research(park);
+            var tab = Object.Instantiate((ResearchTab)GameAssets.Prefab(typeof(ResearchTab)));
+            var dropdown = tab.GetComponentInChildren<Dropdown>();
+            dropdown.value = dropdown.options.FindIndex(c => c.text == research.getCategory(ResearchCategoryType.SHOPS).name);
+            tab.GetComponentInChildren<Slider>().value = ResearchTeam.BUDGET_MAX;
+            tab.addTeam();
+            var team = research.getTeams().Single();
+            Assert.Equal(ResearchCategoryType.SHOPS, team.categoryType);
+            Assert.False(research.canAddNewTeam);
+            Object.Destroy(tab.gameObject);
+            GameController.Instance.setGameSpeed(3f); // the fastest speed button
+            GameSession.Frames(3000, () => team.getState() == ResearchTeam.State.IN_RESEARCH);
+            Assert.Equal(item, team.researchItem.referenceName);
+            GameSession.Frames(600);
+            Assert.InRange(team.getProgress(), 0.01f, 0.99f);
+            GameSession.Frames(30000, () => research.isUnlocked(item)); // a failed try (5%) is cleaned up and tried again
+            Assert.True(research.isUnlocked(item));
+            Assert.True(balloons.isAvailable());
+            Assert.True(team.budgetUsed > 0);
+            Assert.Equal(spent - team.budgetUsed, Research(park), 1);
+            research.removeTeam(team);
+        }
+        finally
+        {
+            GameController.Instance.setGameSpeed(speed);
+            LockInEditor(item, false);
+            park.isSandbox = true;
+        }
+        Assert.Empty(research.getRules());
+    }
+}

@@ -1,0 +1,108 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Ride jobs J14-J21, built with the mouse on the park's land in the region x 20..29, z 14..29.
+public class RideTests
+{
+    static Park Park { get { return GameSession.Park; } }
+
+    // the camera looks down on a point of the land and the mouse points at it
+    static void MouseOver(float x, float z)
+    {
+        var world = new Vector3(x, Park.getTerrain(new Vector3(x, 0, z)).getHighestHeight(), z);
+        var cam = Camera.main.transform;
+        cam.position = world + new Vector3(0, 12, -8);
+        cam.LookAt(world);
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
+    }
+
+    static void Click(float x, float z)
+    {
+        MouseOver(x, z); GameSession.Frames(3);
+        Input.SetMouseButton(0, true); GameSession.Frames(1);
+        Input.SetMouseButton(0, false); GameSession.Frames(2);
+    }
+
+    static void Drag(int x0, int z0, int x1, int z1)
+    {
+        MouseOver(x0 + 0.5f, z0 + 0.5f); GameSession.Frames(2);
+        Input.SetMouseButton(0, true); GameSession.Frames(1);
+        MouseOver(x1 + 0.5f, z1 + 0.5f); GameSession.Frames(2);
+        Input.SetMouseButton(0, false); GameSession.Frames(2);
+    }
+
+    // a 3x3 flat ride centred on tile (x, z) with its entrance and exit on the south side, a queue and a path to the
+    // park's path at z=13, built as the player does: pick it in the build tab, click, then place entrance and exit
+    static FlatRide BuildFlatRide(Prefabs kind, int x, int z)
+    {
+        var park = Park;
+        park.parkInfo.setMoney(1000000f);
+        var builder = ScriptableSingleton<AssetManager>.Instance.getPrefab<FlatRide>(kind).instantiateBuilder();
+        int count = park.getAttractions().Count;
+        Click(x + 0.5f, z + 0.5f);
+        var ride = (FlatRide)park.getAttractions()[count];
+        GameSession.Frames(120, () => ride.GetComponent<DropAnimator>() == null);
+        ride.getNewEntranceBuilderInstance();
+        Click(x - 0.3f, z - 1.4f);
+        ride.getNewExitBuilderInstance();
+        Click(x + 1.3f, z - 1.4f);
+        var paths = UnityEngine.Object.Instantiate((PathBuilder)GameAssets.Prefab(typeof(PathBuilder)));
+        GameSession.Frames(2);
+        Drag(20, 13, x + 1, 13); Drag(x + 1, z - 3, x + 1, z - 3);
+        paths.toggleQueue(true); GameSession.Frames(2);
+        Drag(x - 1, z - 3, x - 1, z - 3);
+        UnityEngine.Object.Destroy(paths.gameObject);
+        GameSession.Frames(2);
+        return ride;
+    }
+
+    static FlatRide teacups;
+
+    // the Teacups south of the park's cross path, built once and opened as the player opens it
+    static FlatRide Teacups
+    {
+        get
+        {
+            if (teacups != null) return teacups;
+            teacups = BuildFlatRide(Prefabs.Teacups, 24, 17);
+            teacups.setState(Attraction.State.OPENED);
+            return teacups;
+        }
+    }
+
+    // J14 build a flat ride and run it
+    [Fact]
+    public void AFlatRideLoadsQueuedGuestsRunsItsRoundsAndLetsThemOut()
+    {
+        var ride = Teacups;
+        Assert.NotNull(ride.getEntrance());
+        Assert.NotNull(ride.getExit());
+        Assert.Equal(9, ride.GetComponentsInChildren<FlatRidePlatform>().Length);
+        var station = ride.getStationControllers()[0];
+        var axis = ((Teacups)ride).mainAxis.localEulerAngles;
+        GameSession.Frames(20000, () => station.getState() == StationController.State.ACTIVE && ride.getGuestsOnRideCount() > 0);
+        Assert.Equal(StationController.State.ACTIVE, station.getState());
+        Assert.True(ride.getGuestsOnRideCount() > 0);
+        GameSession.Frames(30);
+        Assert.NotEqual(axis, ((Teacups)ride).mainAxis.localEulerAngles);
+        GameSession.Frames(6000, () => station.getState() == StationController.State.WAITING_FOR_ENTERING_GUESTS);
+        Assert.Equal(StationController.State.WAITING_FOR_ENTERING_GUESTS, station.getState());
+        Assert.Equal(0, ride.getGuestsOnRideCount());
+    }
+
+    // J15 operate an attraction
+    [Fact]
+    public void AnOpenRideEarnsEntranceFeesAndClosingSendsItsQueueAway()
+    {
+        var ride = Teacups;
+        ride.setEntranceFee(1f);
+        GameSession.Frames(20000, () => ride.getTotalRevenue() > 0f && ride.getQueueingGuestsCount() > 0);
+        Assert.True(ride.getTotalRevenue() > 0f);
+        var queued = ride.getStationControllers()[0].queueingPeople.ToList();
+        Assert.NotEmpty(queued);
+        ride.setState(Attraction.State.CLOSED);
+        Assert.All(queued, p => Assert.IsNotType<QueueingBehaviour>(p.currentBehaviour));
+        ride.setState(Attraction.State.OPENED);
+    }
+}

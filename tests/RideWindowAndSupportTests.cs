@@ -1,0 +1,219 @@
+using System.Linq;
+using Parkitect.UI;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+// Ride window and support jobs J16, J19, J21, built with the mouse in the region x 27..29, z 19..29.
+public class RideWindowAndSupportTests
+{
+    static Park Park { get { return GameSession.Park; } }
+
+    static void MouseOver(float x, float z)
+    {
+        var world = new Vector3(x, Park.getTerrain(new Vector3(x, 0, z)).getHighestHeight(), z);
+        var cam = Camera.main.transform;
+        cam.position = world + new Vector3(0, 12, -8);
+        cam.LookAt(world);
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
+    }
+
+    static void Click(float x, float z)
+    {
+        MouseOver(x, z); GameSession.Frames(3);
+        Input.SetMouseButton(0, true); GameSession.Frames(1);
+        Input.SetMouseButton(0, false); GameSession.Frames(2);
+    }
+
+    static void Drag(int x0, int z0, int x1, int z1)
+    {
+        MouseOver(x0 + 0.5f, z0 + 0.5f); GameSession.Frames(2);
+        Input.SetMouseButton(0, true); GameSession.Frames(1);
+        MouseOver(x1 + 0.5f, z1 + 0.5f); GameSession.Frames(2);
+        Input.SetMouseButton(0, false); GameSession.Frames(2);
+    }
+
+    // the terraformer's mouse dragged up (dy > 0) or down from a tile raises or lowers it
+    static void Terraform(int x, int z, float dy)
+    {
+        var tool = Object.Instantiate((Terraformer)GameAssets.Prefab(typeof(Terraformer)));
+        GameSession.Frames(1);
+        MouseOver(x + 0.5f, z + 0.5f); GameSession.Frames(1);
+        Input.SetMouseButton(0, true); GameSession.Frames(1);
+        Input.SetMousePosition(Input.mousePosition + new Vector3(0f, dy, 0f)); GameSession.Frames(1);
+        Input.SetMouseButton(0, false); GameSession.Frames(1);
+        Object.Destroy(tool.gameObject);
+        GameSession.Frames(2);
+    }
+
+    // a click on a track builder button: the first one picks it, one on the picked button builds
+    static void Press(Toggle toggle)
+    {
+        toggle.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        GameSession.Frames(1);
+    }
+
+    static void Build(Toggle toggle, int times = 1)
+    {
+        if (!toggle.isOn) Press(toggle);
+        for (int i = 0; i < times; i++) Press(toggle);
+    }
+
+    static FlatRide flatRide;
+
+    // Teacups centred on (28,27) with their entrance and exit on the south side
+    static FlatRide FlatRide
+    {
+        get
+        {
+            if (flatRide != null) return flatRide;
+            Park.parkInfo.setMoney(1000000f);
+            ScriptableSingleton<AssetManager>.Instance.getPrefab<FlatRide>(Prefabs.Teacups).instantiateBuilder();
+            int count = Park.getAttractions().Count;
+            Click(28.5f, 27.5f);
+            flatRide = (FlatRide)Park.getAttractions()[count];
+            GameSession.Frames(120, () => flatRide.GetComponent<DropAnimator>() == null);
+            flatRide.getNewEntranceBuilderInstance();
+            Click(27.7f, 25.6f);
+            flatRide.getNewExitBuilderInstance();
+            Click(29.3f, 25.6f);
+            return flatRide;
+        }
+    }
+
+    static TrackedRide coaster;
+
+    // a mini coaster heading north (the builder turned once with R) from a two tile station at x=27 (z 23..24), its loop
+    // of straights and right curves east of it (x 27..28, z 21..26); no entrance: it runs in test mode
+    static TrackedRide Coaster
+    {
+        get
+        {
+            if (coaster != null) return coaster;
+            Park.parkInfo.setMoney(1000000f);
+            ScriptableSingleton<AssetManager>.Instance.getPrefab<TrackedRide>(Prefabs.MiniCoaster).instantiateBuilder();
+            GameSession.Frames(2);
+            Input.SetKey(KeyCode.R, true); GameSession.Frames(1); Input.SetKey(KeyCode.R, false); GameSession.Frames(1);
+            int count = Park.getAttractions().Count;
+            Click(27.5f, 23.5f);
+            coaster = (TrackedRide)Park.getAttractions()[count];
+            var tb = Object.FindObjectsOfType<TrackBuilder>().Single(b => b.gameObject.activeInHierarchy);
+            tb.stationToggle.onValueChanged.AddListener(tb.changeUseStation);
+            foreach (var b in tb.curveButtons) b.toggle.onValueChanged.AddListener(tb.onSelectedCurveChanged);
+            foreach (var b in tb.slopeButtons) b.toggle.onValueChanged.AddListener(tb.onSelectedSlopeChanged);
+            var straight = tb.curveButtons[2].toggle; var right = tb.curveButtons[4].toggle;
+            Press(tb.stationToggle);
+            Build(straight);
+            Build(right, 2);
+            Build(straight, 4);
+            Build(right, 2);
+            Build(straight);
+            tb.GetComponentInParent<UIWindowFrame>().close();
+            GameSession.Frames(2);
+            return coaster;
+        }
+    }
+
+    // a tab of an attraction's window as the window holds it: the first one shown, the others set up while hidden, then shown
+    static T Tab<T>(Component window, Attraction ride, bool shown = false) where T : ObjectInfoTab<Attraction> { return (T)Tab(window, ride, typeof(T), shown); }
+
+    static ObjectInfoTab<Attraction> Tab(Component window, Attraction ride, System.Type type, bool shown = false)
+    {
+        var holder = new GameObject(type.Name, typeof(RectTransform));
+        holder.SetActive(shown);
+        holder.transform.SetParent(window.transform, false);
+        var tab = (ObjectInfoTab<Attraction>)Object.Instantiate(GameAssets.Prefab(type), holder.transform);
+        tab.setObject(ride);
+        holder.SetActive(true);
+        GameSession.Frames(2);
+        return tab;
+    }
+
+    static AttractionInfoWindow OpenWindow(Attraction ride)
+    {
+        ride.onOpenInfoWindow();
+        GameSession.Frames(1);
+        return Object.FindObjectsOfType<AttractionInfoWindow>().Last();
+    }
+
+    // J16 attraction windows and lists
+    [Fact]
+    public void TheRidesWindowChangesItsPriceAndSettingsAndTheOverviewSortsAllRides()
+    {
+        var ride = FlatRide;
+        var window = OpenWindow(ride);
+        Tab<AttractionStateTab>(window, ride, true).onChangeEntranceFee(3f);
+        Assert.Equal(3f, ride.entranceFee);
+        Tab<AttractionSettingsTab>(window, ride);
+        var settings = window.GetComponentInChildren<AttractionSettingsPanel>();
+        settings.onMaintenanceIntervalChanged(20);
+        settings.onFillAmountWaitChanged(0);
+        Assert.Equal(20 * 60, ride.maintenanceInterval);
+        Assert.Equal((Attraction.FillAmountWait)0, ride.fillAmountWait);
+        var finance = Tab(window, ride, typeof(AttractionStatsPanel).Assembly.GetType("Parkitect.UI.AttractionFinancePanel")).GetComponentInChildren<Text>().text;
+        Assert.Contains("<b>Total revenue:</b> " + TextUtility.formatMoney(ride.getTotalRevenue()), finance);
+        Tab<AttractionStatsTab>(window, ride);
+        Assert.Contains(window.GetComponentsInChildren<Text>(), t => t.text.Contains("<b>Customers:</b> " + ride.customersCount));
+        var revenue = Tab<AttractionRevenueGraphsTab>(window, ride).GetComponentInChildren<WMG_Axis_Graph>();
+        Assert.Equal(System.Math.Min(12, ride.transactionHistories.getHistories().Count - 1), revenue.lineSeries.Last().GetComponent<WMG_Series>().pointValues.Count);
+        window.GetComponentInParent<UIWindowFrame>().close();
+        GameSession.Frames(1);
+
+        var overview = Object.Instantiate((AttractionsOverviewTab)GameAssets.Prefab(typeof(AttractionsOverviewTab)));
+        GameSession.Frames(2);
+        overview.onSortChanged((int)AttractionListEntry.Sort.NAUSEA);
+        GameSession.Frames(2);
+        var listed = overview.GetComponentsInChildren<AttractionListEntry>().Select(e => e.getObject()).ToList();
+        var expected = Park.getAttractions().ToList();
+        expected.Sort(overview.sortAttractions);
+        Assert.Equal(expected.Select(a => a.getNauseaRating()), listed.Select(a => a.getNauseaRating()));
+        Object.Destroy(overview.gameObject);
+        GameSession.Frames(1);
+    }
+
+    // J19 auto-build supports
+    [Fact]
+    public void LandLoweredUnderTheTrackGrowsSteelSupportsDownToItAndRaisedAgainRemovesThem()
+    {
+        var track = Coaster.Track;
+        var segment = track.trackSegments.OfType<Straight4>().First(s => s.getPoint(0.5f).x > 28f);
+        Vector3 mid = segment.getPoint(0.5f);
+        int x = Mathf.FloorToInt(mid.x), z = Mathf.FloorToInt(mid.z);
+        Assert.Empty(segment.GetComponentsInChildren<Support>());
+        Terraform(x, z, -300f);
+        var supports = segment.GetComponentsInChildren<SupportSteel>();
+        Assert.NotEmpty(supports);
+        Assert.All(supports, s =>
+        {
+            Assert.Equal(Park.getTerrain(s.bottom).getPoint(s.bottom).y, s.bottom.y, 3);
+            Assert.True(s.transform.position.y - s.bottom.y > 0.25f);
+            Assert.NotEmpty(s.GetComponentInChildren<MeshFilter>().sharedMesh.vertices);
+        });
+        Terraform(x, z, 300f);
+        GameSession.Frames(1);
+        Assert.Empty(segment.GetComponentsInChildren<Support>());
+    }
+
+    // J21 ride ratings: G-force graphs and the track coloured by a stat
+    [Fact]
+    public void TheGraphsPanelPlotsATestRunsGForcesAndColoursTheTrackByThem()
+    {
+        var ride = Coaster;
+        ride.setState(Attraction.State.TESTING);
+        GameSession.Frames(8000, () => ride.previousStatsDataPoints.Count > 0);
+        Assert.NotEmpty(ride.previousStatsDataPoints);
+        var window = OpenWindow(ride);
+        var graphs = Tab<TrackedRideGraphsPanel>(window, ride);
+        var series = graphs.GetComponentInChildren<WMG_Axis_Graph>().lineSeries.Select(l => l.GetComponent<WMG_Series>()).ToList();
+        Assert.Contains(series[0].pointValues.list, v => v.y == ride.previousStatsDataPoints[0].vertG);
+        GameSession.Frames(3);
+        var visualizer = Object.FindObjectsOfType<VisualizeVerticalGs>().Single();
+        Assert.All(ride.Track.trackSegments, s => Assert.NotNull(s.GetComponent<MaterialReplacementManager>().getReplacementEntry("VisualizeVerticalGs")));
+        window.GetComponentInParent<UIWindowFrame>().close();
+        ride.setState(Attraction.State.CLOSED);
+        GameSession.Frames(300, () => visualizer == null);
+        Assert.True(visualizer == null);
+        Assert.All(ride.Track.trackSegments, s => Assert.Null(s.GetComponent<MaterialReplacementManager>()?.getReplacementEntry("VisualizeVerticalGs")));
+    }
+}

@@ -1,0 +1,176 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Parkitect.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class SavegameTests
+{
+    // the park as the player sees it: its name, money, every saved object by kind and place (a running ride's trains and cars by
+    // kind only: they move on in the frame the load ends, and a load sets each car behind its train), the guests and their money
+    static List<string> Snapshot()
+    {
+        var park = GameController.Instance.park;
+        var list = GameController.Instance.getSerializedObjects().Where(o => o != null && o.canBeSerialized() && !(o is Person))
+            .Select(o => o.getReferenceName() + (o is Car || o is Train ? "" : " " + o.transform.position.ToString("F2")))
+            .Concat(park.getGuests().Select(g => "guest " + g.getName() + " " + g.Money.ToString("F2"))).OrderBy(s => s).ToList();
+        list.Insert(0, park.parkName + " " + park.parkInfo.money.ToString("F2"));
+        return list;
+    }
+
+    // opens the load picker as the options menu does, picks the file and loads it; the loaded park replaces the old one
+    static Park LoadFromPicker(string file)
+    {
+        var old = GameController.Instance.park;
+        var window = UIWindowsController.Instance.spawnWindowFromPrefab(ScriptableSingleton<UIAssetManager>.Instance.loadGameWindowGO);
+        window.savegamePicker.setSavegameManager(SavegameManager.Savegames);
+        window.OnLoad += e => Loader.Instance.loadSavegame(e.savegameFile.path, GameController.GameMode.SANDBOX, true);
+        GameSession.Frames(1);
+        window.savegamePicker.setSelectedSavegameEntry(file);
+        Assert.Equal(file, window.savegamePicker.getSelectedSavegameEntry().savegameFile.path);
+        window.onLoadClicked();
+        GameSession.Frames(3000, () => GameHost.LoadedPark != null && GameHost.LoadedPark != old);
+        return GameHost.LoadedPark;
+    }
+
+    // J12 save and load savegames (.park gzipped from the save window, plain .txt)
+    [Fact]
+    public void ASavedParkLoadsBackEqualInBothForms()
+    {
+        var park = GameSession.Park;
+        GameSession.Frames(3000, () => park.getGuestCount() > 0);
+        GameController.Instance.setGameSpeed(0f); // paused, so no guest pays between the snapshot and the save
+        park.parkInfo.moneyTransaction(31234f - park.parkInfo.money, MonthlyTransactions.Transaction.REWARD);
+        var window = UIWindowsController.Instance.spawnWindowFromPrefab(ScriptableSingleton<UIAssetManager>.Instance.saveGameWindowGO);
+        GameSession.Frames(1);
+        window.GetComponentInChildren<InputField>(true).text = "saves-test";
+        var before = Snapshot();
+        int date = ParkInfo.ParkTime;
+        window.onSave();
+        string packed = GameController.savegamesPath + "saves-test.park", plain = GameController.savegamesPath + "saves-test.txt";
+        GameController.Instance.saveGame(plain, false);
+        Assert.Equal(new byte[] { 0x1f, 0x8b }, File.ReadAllBytes(packed).Take(2));
+        Assert.StartsWith("{\"@type\":\"SavegameHeader\"", File.ReadAllText(plain));
+
+        foreach (var file in new[] { plain, packed })
+        {
+            Assert.NotSame(park, park = LoadFromPicker(file));
+            Assert.Equal(before, Snapshot());
+            Assert.InRange(ParkInfo.ParkTime, date, date + 1);
+            GameController.Instance.setGameSpeed(0f);
+        }
+        GameController.Instance.setGameSpeed(1f);
+    }
+
+    // the camera looks down on the region x 21..29, z 7..13 so the mouse can point at its tiles
+    static void MouseAt(int x, int z)
+    {
+        var cam = Camera.main.transform;
+        cam.position = new Vector3(25f, 20f, 2f);
+        cam.rotation = Quaternion.LookRotation(new Vector3(25f, 3f, 10f) - cam.position);
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(x + 0.5f, GameController.Instance.park.getTerrain(x, z).getHighestHeight(), z + 0.5f)));
+        GameSession.Frames(2);
+    }
+
+    static void Click(bool down, bool up) { if (down) { Input.SetMouseButton(0, true); GameSession.Frames(1); } if (up) { Input.SetMouseButton(0, false); GameSession.Frames(1); } }
+
+    // a group of objects wherever it stands and however it is turned: each object as seen from each other one
+    static List<string> Shape(IEnumerable<BuildableObject> objects)
+    {
+        var list = objects.ToList();
+        return list.SelectMany(a => list.Where(b => b != a).Select(b => a.getReferenceName() + " > " + b.getReferenceName() + " "
+            + (Quaternion.Inverse(a.transform.rotation) * (b.transform.position - a.transform.position)).ToString("F2") + " "
+            + (Quaternion.Inverse(a.transform.rotation) * b.transform.rotation).eulerAngles.ToString("F0"))).OrderBy(s => s).ToList();
+    }
+
+    // J11 blueprints: select objects, save them as a PNG blueprint, build it again
+    [Fact]
+    public void SelectedObjectsBecomeABlueprintThatBuildsThemAgain()
+    {
+        var park = GameSession.Park;
+        park.parkInfo.moneyTransaction(100000f, MonthlyTransactions.Transaction.REWARD);
+        var deco = AssetManager.Instance.getDecoObjects().First(d => d.GetType() == typeof(Deco) && d.isAvailable());
+        foreach (var (x, z) in new[] { (22, 8), (23, 10) })
+        {
+            var builder = deco.instantiateBuilder();
+            MouseAt(x, z);
+            Click(true, true);
+            GameSession.Frames(120, () => builder == null);
+        }
+        var originals = Object.FindObjectsOfType<Deco>().Where(d => !d.isPreview && d.transform.position.x > 21f && d.transform.position.x < 25f && d.transform.position.z > 7f && d.transform.position.z < 12f).Cast<BuildableObject>().ToList();
+        Assert.Equal(2, originals.Count);
+
+        var panel = Object.Instantiate((BlueprintCreationPanel)GameAssets.Prefab(typeof(BlueprintCreationPanel)));
+        panel.individualSelectionToggle.isOn = true;
+        panel.onChangeIndividualSelection(true);
+        // the placeholder models have no mesh for the mouse to hit, so the objects are handed to what a click on them calls
+        var tool = typeof(BlueprintCreationPanel).GetField("objectSelectionTool", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
+        foreach (var o in originals) tool.GetType().GetMethod("addSelectedObject", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tool, new object[] { o });
+        Assert.True(panel.createButton.interactable);
+        panel.createBlueprint();
+        var window = UIWindowsController.Instance.getWindows().Select(w => w.GetComponentInChildren<SaveBlueprintWindow>(true)).Last(w => w != null);
+        GameSession.Frames(1);
+        window.transform.Find("filenameInput").GetComponent<InputField>().text = "saves-blueprint";
+        window.onSave();
+        Object.Destroy(panel.gameObject);
+        string file = GameController.blueprintsPath + "saves-blueprint.png";
+        Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(file).Take(4));
+        var listed = BlueprintManager.Instance.getAllBlueprints().Single(b => b.path == file);
+        Assert.Equal("saves-blueprint", listed.blueprintHeader.name);
+
+        var blueprintBuilder = Object.Instantiate(ScriptableSingleton<AssetManager>.Instance.blueprintBuilderGO);
+        blueprintBuilder.filePath = file;
+        MouseAt(27, 11);
+        Click(true, true);
+        GameSession.Frames(120, () => blueprintBuilder == null);
+        var copies = Object.FindObjectsOfType<Deco>().Where(d => !d.isPreview && d.transform.position.x > 25f && d.transform.position.z > 7f && d.transform.position.z < 14f).Cast<BuildableObject>().ToList();
+        Assert.Equal(Shape(originals), Shape(copies));
+    }
+
+    // J13 start a new park from the new game window (the title's Start); the park played before is loaded back afterwards
+    [Fact]
+    public void TheNewGameWindowStartsTheChosenScenario()
+    {
+        var park = GameSession.Park;
+        string kept = GameController.savegamesPath + "saves-kept.park";
+        GameController.Instance.saveGame(kept, false);
+        var before = Snapshot();
+        var window = UIWindowsController.Instance.spawnWindowFromPrefab(ScriptableSingleton<UIAssetManager>.Instance.newGameWindowGO);
+        window.savegamePicker.setSavegameManager(SavegameManager.Scenarios);
+        window.OnStart += (e, sandbox) => Loader.Instance.loadSavegame(e.savegameFile.path, sandbox ? GameController.GameMode.SANDBOX : GameController.GameMode.NORMAL, false);
+        GameSession.Frames(1);
+        window.savegamePicker.setSelectedSavegameEntry(GameController.builtInScenariosPath + "/Sandbox small.scenario");
+        window.sandboxToggle.isOn = false;
+        window.onStartClicked();
+        GameSession.Frames(3000, () => GameHost.LoadedPark != null && GameHost.LoadedPark != park);
+        var started = GameHost.LoadedPark;
+        Assert.Equal("Sandbox small", started.parkName);
+        Assert.False(started.isSandbox);
+        Assert.Equal(0, started.getGuestCount());
+        Assert.Null(GameController.Instance.loadedSavegamePath);
+
+        Loader.Instance.loadSavegame(kept, GameController.GameMode.NO_OVERRIDE, false);
+        GameSession.Frames(3000, () => GameHost.LoadedPark != null && GameHost.LoadedPark != started);
+        Assert.Equal(before, Snapshot());
+    }
+
+    // J12 the load picker refuses files that are no savegames (with the game's warning) and savegames of a newer version
+    [Fact]
+    public void ThePickerRefusesFilesThatAreNoSavegames()
+    {
+        var park = GameSession.Park;
+        string notASave = GameController.savegamesPath + "saves-notes.txt", newer = GameController.savegamesPath + "saves-newer.txt";
+        File.WriteAllText(notASave, "shopping list: popcorn, balloons\n");
+        File.WriteAllText(newer, "{\"@type\":\"SavegameHeader\",\"name\":\"Future park\",\"savegameVersion\":99,\"gameVersion\":99}\n");
+        var warnings = new List<string>();
+        Application.LogCallback log = (message, trace, type) => warnings.Add(message);
+        Application.logMessageReceived += log;
+        try { SavegameManager.Savegames.updateCache(); }
+        finally { Application.logMessageReceived -= log; File.Delete(notASave); File.Delete(newer); }
+        Assert.DoesNotContain(SavegameManager.Savegames.getFiles(), f => f.path == notASave || f.path == newer);
+        Assert.Contains(warnings, w => w.Contains("Might not be a savegame at all?"));
+    }
+}

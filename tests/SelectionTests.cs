@@ -1,0 +1,123 @@
+using System.Linq;
+using Parkitect.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Custom colours and size, select, bulldoze and pipette (J09, J10), with the mouse on the park's land in the region
+// x 0..9, z 20..29 (tiles x 0..1 and 7..8, z 23..27: away from the land and building tests' objects).
+public class SelectionTests
+{
+    static Park Park { get { return GameSession.Park; } }
+
+    // the camera looks down on the region so the mouse can point at its tiles
+    static void MouseAt(Vector3 world)
+    {
+        var cam = Camera.main.transform;
+        cam.position = new Vector3(5f, 25f, 10f);
+        cam.rotation = Quaternion.LookRotation(new Vector3(5f, 0f, 22f) - cam.position);
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
+    }
+
+    static Vector3 Tile(int x, int z) { return new Vector3(x + 0.5f, Park.getTerrain(x, z).getHighestHeight(), z + 0.5f); }
+
+    static void Press(int button, bool down) { Input.SetMouseButton(button, down); GameSession.Frames(1); }
+
+    static void ClickAt(Vector3 world) { MouseAt(world); GameSession.Frames(3); Press(0, true); Press(0, false); }
+
+    static Deco Built(BuildableObject item, int x, int z)
+    {
+        var builder = item.instantiateBuilder();
+        GameSession.Frames(2);
+        ClickAt(Tile(x, z));
+        GameSession.Frames(120, () => builder == null);
+        return Object.FindObjectsOfType<Deco>().Single(o => !o.isPreview && Mathf.FloorToInt(o.transform.position.x) == x && Mathf.FloorToInt(o.transform.position.z) == z);
+    }
+
+    static Deco Scenery(System.Func<Deco, bool> which)
+    {
+        var park = Park;
+        return AssetManager.Instance.getDecoObjects().First(d => d.GetType() == typeof(Deco) && d.isAvailable() && which(d));
+    }
+
+    // J09 custom colours and size
+    [Fact]
+    public void ColourAndSizeChosenInTheCatalogEntryAreBuilt()
+    {
+        var tree = Scenery(d => d.GetComponent<CustomSize>() != null);
+        var entry = Object.Instantiate((DecoBuilderEntry)GameAssets.Prefab(typeof(DecoBuilderEntry)));
+        entry.setObject(tree);
+        entry.GetComponentInChildren<UIColorPickerButton>().GetComponentInChildren<Button>().onClick.Invoke();
+        var picker = Object.FindObjectOfType<ColorPickerWindow>();
+        picker.greenSlider.value = 0f;
+        picker.blueSlider.value = 0f;
+        entry.GetComponentInChildren<UISizeChangerButton>().GetComponent<Toggle>().isOn = true;
+        Object.FindObjectOfType<SizeChangerWindow>().sizeSlider.value = 1.5f;
+        var built = Built(tree, 0, 26);
+        var colors = built.GetComponent<CustomColors>().getColors();
+        var block = new MaterialPropertyBlock();
+        built.GetComponentInChildren<Renderer>().GetPropertyBlock(block);
+        var scale = built.transform.localScale;
+        tree.GetComponent<CustomColors>().setColor(Color.white, 0);
+        tree.GetComponent<CustomSize>().setValue(1f);
+        Object.Destroy(entry.gameObject);
+        Assert.Equal(Color.red, colors[0]);
+        Assert.Equal(Color.red, block.GetColor("_CustomColor1"));
+        Assert.Equal(Vector3.one * 1.5f, scale);
+    }
+
+    // J10 select, bulldoze
+    [Fact]
+    public void BulldozerRectangleRemovesTheObjectsAndRefundsThem()
+    {
+        var park = Park;
+        var deco = Scenery(d => true);
+        float price = deco.price;
+        deco.price = 100f;
+        var built = new[] { Built(deco, 7, 26), Built(deco, 8, 27) };
+        deco.price = price;
+        var spared = Built(deco, 8, 25);
+        float refund = built.Sum(b => b.getRealPrice());
+        var button = Object.Instantiate((UIMenuToolButton)GameAssets.Prefab(typeof(UIMenuToolButton)));
+        button.toolGO = (MenuTool)GameAssets.Prefab(typeof(BulldozerTool));
+        button.GetComponent<Toggle>().isOn = true;
+        button.onChanged();
+        GameSession.Frames(2);
+        MouseAt(Tile(7, 26)); GameSession.Frames(1);
+        Press(0, true);
+        MouseAt(Tile(8, 27)); GameSession.Frames(1);
+        Press(0, false);
+        var bubble = Object.FindObjectsOfType<ConfirmationBubble>().Last();
+        var month = park.parkInfo.getMonthlyTransactions().Last();
+        float construction = month.getSum(MonthlyTransactions.Transaction.CONSTRUCTION);
+        bubble.confirm();
+        GameSession.Frames(3);
+        button.GetComponent<Toggle>().isOn = false;
+        button.onChanged();
+        Object.Destroy(button.gameObject);
+        Assert.All(built, b => Assert.True(b == null));
+        Assert.True(spared != null);
+        Assert.Equal(construction + refund, month.getSum(MonthlyTransactions.Transaction.CONSTRUCTION), 1);
+    }
+
+    // J10 pipette
+    [Fact]
+    public void PipetteCopiesAnObjectWithItsColoursIntoItsBuilder()
+    {
+        var source = Built(Scenery(d => d.GetComponent<CustomColors>() != null), 1, 23);
+        source.GetComponent<CustomColors>().setColor(Color.blue, 1);
+        var pipette = Object.Instantiate((ObjectPipetteButton)GameAssets.Prefab(typeof(ObjectPipetteButton)));
+        pipette.enabled = false; // as its prefab holds it: off until clicked
+        pipette.objectPipetteButtonClick();
+        GameSession.Frames(1);
+        ClickAt(Tile(1, 23) + Vector3.up * 0.99f);
+        var builder = Object.FindObjectOfType<Builder>();
+        GameSession.Frames(2);
+        ClickAt(Tile(1, 24));
+        var copy = Object.FindObjectsOfType<Deco>().Single(o => !o.isPreview && Mathf.FloorToInt(o.transform.position.x) == 1 && Mathf.FloorToInt(o.transform.position.z) == 24);
+        Object.Destroy(pipette.gameObject);
+        GameSession.Frames(1);
+        Assert.Equal(source.getReferenceName(), copy.getReferenceName());
+        Assert.Equal(Color.blue, copy.GetComponent<CustomColors>().getColors()[1]);
+    }
+}

@@ -1,0 +1,444 @@
+using System;
+using System.Linq;
+using Parkitect.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// The park's world around the guests: overlays, weather, time, scenario goals and the editor, camera, notifications, wildlife.
+public class WorldTests
+{
+    // J34 overlay visualizers
+    [Fact]
+    public void OverlaysColourPathsAndGuestsAndToggleGridAndUnderground()
+    {
+        var park = GameSession.Park;
+        GameSession.Frames(20000, () => park.getGuests().Count > 0);
+        var window = UIWindowsController.Instance.spawnWindowFromPrefab((ParkVisualizersWindow)GameAssets.Prefab(typeof(ParkVisualizersWindow)));
+        var effect = Camera.main.GetComponent<StatsViewImageEffect>();
+        bool grid = Settings.Instance.showGrid;
+        try
+        {
+            window.toggleShowTrash(true);
+            window.changePeopleVisualization(1);
+            var path = park.GetComponentsInChildren<Path>().First();
+            var guest = park.getGuests()[0];
+            GameSession.Frames(600, () => Replacement(path, "TrashVis") != null && Replacement(guest, "PersonStatVisualizerHappiness") != null);
+            Assert.True(effect.enabled);
+            Assert.NotNull(Replacement(path, "TrashVis"));
+            var happy = ScriptableSingleton<AssetManager>.Instance.negativeToPositiveColorPalette.gradient.Evaluate(guest.Happiness);
+            Assert.Equal(happy, Replacement(guest, "PersonStatVisualizerHappiness").replacementMaterial.color);
+
+            window.toggleShowGrid(!grid);
+            Assert.Equal(!grid, Settings.Instance.showGrid);
+            window.toggleShowUnderground(true);
+            Assert.True(park.undergroundModeUserRequestEnabled);
+            window.toggleShowUnderground(false);
+            Assert.False(park.undergroundModeUserRequestEnabled);
+
+            window.toggleShowTrash(false);
+            window.changePeopleVisualization(0);
+            GameSession.Frames(60);
+            Assert.Null(Replacement(path, "TrashVis"));
+            Assert.Null(Replacement(guest, "PersonStatVisualizerHappiness"));
+        }
+        finally
+        {
+            window.toggleShowGrid(grid);
+            window.windowFrame.close();
+            GameSession.Frames(60);
+        }
+        Assert.False(effect.enabled);
+    }
+
+    static MaterialReplacementManager.ReplacementEntry Replacement(Component c, string tag)
+    {
+        var manager = c.GetComponent<MaterialReplacementManager>();
+        return manager == null ? null : manager.getReplacementEntry(tag);
+    }
+
+    // J35 weather: climate editor, weather change, rain, lightning
+    [Fact]
+    public void TheClimateEditorsStormyMonthBringsAStormWithRainAndLightning()
+    {
+        var park = GameSession.Park;
+        var weather = park.weatherController;
+        var panel = Object.Instantiate((ClimateTabPanel)GameAssets.Prefab(typeof(ClimateTabPanel)), UIWindowsController.Instance.transform);
+        int change = Math.Max(NextWeek, 300); // the first month of a park is always sunny
+        int month = Calendar.getMonth(change) - 1;
+        var edited = weather.Climate[month];
+        var rates = edited.Weathers.Select(w => w.Rate).ToArray();
+        float min = edited.MinTemperature, max = edited.MaxTemperature;
+        var month_ = Field<Dropdown>(panel, "monthsDropdown");
+        try
+        {
+            Assert.Equal(12, month_.options.Count);
+            month_.value = month;
+            Field<Slider>(panel, "sunnySlider").value = 0f;
+            Field<Slider>(panel, "cloudySlider").value = 0f;
+            Field<Slider>(panel, "rainySlider").value = 0f;
+            Field<Slider>(panel, "stormySlider").value = 1f;
+            Field<RangeSlider>(panel, "temperatureSlider").set(30f, 31f);
+            Field<RangeSlider>(panel, "temperatureSlider").onValueChanged.Invoke(30f, 31f);
+            Assert.Equal(1f, edited.Weathers.OfType<WeatherController.Stormy>().Single().Rate);
+            Assert.Equal(30f, edited.MinTemperature);
+
+            var lightLight = new GameObject("KeyLight").AddComponent<Light>();
+            lightLight.intensity = 1f;
+            var mood = lightLight.gameObject.AddComponent<LightMoodController>();
+            mood.keyLight = lightLight;
+            GameSession.Frames(2);
+
+            JumpBefore(change);
+            GameSession.Frames(120, () => weather.IsStorming);
+            Assert.True(weather.IsStorming && weather.IsRaining);
+            Assert.Same(weather.stormySprite, weather.getCurrentWeatherSprite());
+            Assert.InRange(weather.Temperature, Mathf.Min(min, 30f) - 50f, 31f);
+            var rain = Object.FindObjectOfType<RainController>();
+            Assert.True(rain.lightning);
+            var before = Object.FindObjectsOfType<ParticleSystem>();
+            Func<ParticleSystem, bool> strike = p => !before.Contains(p) && !p.transform.IsChildOf(rain.transform) && p.transform.position.y <= park.ySize && new Rect(0, 0, park.xSize, park.zSize).Contains(new Vector2(p.transform.position.x, p.transform.position.z));
+            GameController.Instance.setGameSpeed(3f);
+            GameSession.Frames(700, () => Object.FindObjectsOfType<ParticleSystem>().Any(strike));
+            Assert.Contains(Object.FindObjectsOfType<ParticleSystem>(), p => strike(p)); // a lightning strike in the park
+            Assert.True(lightLight.intensity < 0.9f); // the light dims in the rain
+            Object.Destroy(lightLight.gameObject);
+        }
+        finally
+        {
+            GameController.Instance.setGameSpeed(1f);
+            Field<Slider>(panel, "rainySlider").value = rates[0];
+            for (int i = 0; i < edited.Weathers.Count; i++) edited.Weathers[i].Rate = rates[i];
+            Field<RangeSlider>(panel, "temperatureSlider").onValueChanged.Invoke(min, max);
+            Object.Destroy(panel.gameObject);
+        }
+    }
+
+    static T Field<T>(object o, string name)
+    {
+        return (T)o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(o);
+    }
+
+    // moves the park's clock to a second before `time` (a week starts every 75 seconds, a month every 300)
+    static void JumpBefore(int time)
+    {
+        int now = ParkInfo.ParkTime;
+        ParkInfo.ParkTime = 0;
+        int sinceLoad = ParkInfo.ParkTime;
+        ParkInfo.ParkTime = time - 1 - sinceLoad;
+    }
+
+    static int NextWeek { get { int now = ParkInfo.ParkTime; return now - now % 75 + 75; } }
+
+    // J36 time: calendar, speed buttons, pause
+    [Fact]
+    public void TheCalendarAdvancesByWeeksAndTheSpeedButtonsSetGameSpeedAndPause()
+    {
+        var park = GameSession.Park;
+        int weekBefore = Calendar.getWeek();
+        int changedTo = -1;
+        EventManager.OnWeekChangedHandler onWeek = w => changedTo = w;
+        EventManager.Instance.OnWeekChanged += onWeek;
+        var buttonPrefab = (TimeSpeedControlButton)GameAssets.Prefab(typeof(TimeSpeedControlButton));
+        try
+        {
+            JumpBefore(NextWeek);
+            GameSession.Frames(120, () => changedTo >= 0);
+            Assert.Equal(Calendar.getWeek(), changedTo);
+            Assert.NotEqual(weekBefore, changedTo);
+            Assert.Equal(Calendar.getMonth(ParkInfo.ParkTime), ParkInfo.ParkTime % 3600 / 300 + 1);
+
+            var fast = Object.Instantiate(buttonPrefab, UIWindowsController.Instance.transform);
+            fast.speedLevel = 3;
+            var pause = Object.Instantiate(buttonPrefab, UIWindowsController.Instance.transform);
+            pause.speedLevel = 0;
+            GameSession.Frames(1);
+            fast.OnPointerClick(null);
+            Assert.Equal(3f, Time.timeScale);
+            Assert.NotEqual(Color.white, fast.image.color);
+            float t = Time.time;
+            GameSession.Frames(60);
+            Assert.Equal(3f, Time.time - t, 1);
+
+            pause.OnPointerClick(null);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.Equal(Color.white, fast.image.color);
+            int parkTime = ParkInfo.ParkTime;
+            GameSession.Frames(120);
+            Assert.Equal(parkTime, ParkInfo.ParkTime);
+            Object.Destroy(fast.gameObject);
+            Object.Destroy(pause.gameObject);
+        }
+        finally
+        {
+            EventManager.Instance.OnWeekChanged -= onWeek;
+            GameController.Instance.setGameSpeed(1f);
+        }
+    }
+
+    // J39 scenario goals and rewards
+    [Fact]
+    public void AMetGoalIsRewardedAtTheWeeklyCheckAndShowsItsProgress()
+    {
+        var park = GameSession.Park;
+        var info = park.parkInfo;
+        if (info.money < 2000) info.moneyTransaction(2000, MonthlyTransactions.Transaction.REWARD);
+        var goals = park.scenario.goals;
+        var met = new MoneyGoal { value = 1000, isOptional = true };
+        met.addReward(new MoneyGoalReward { value = 700 });
+        var unmet = new MoneyGoal { value = info.money + 100000, isOptional = true };
+        goals.addGoal(met);
+        goals.addGoal(unmet);
+        try
+        {
+            goals.initialize();
+            var tab = Object.Instantiate((ParkGoalsTab)GameAssets.Prefab(typeof(ParkGoalsTab)), UIWindowsController.Instance.transform);
+            var panels = tab.GetComponentsInChildren<ParkGoalPanel>();
+            Assert.Equal(2, panels.Length);
+            Assert.Equal(unmet.progress, panels.Single(p => p.getObject() == unmet).GetComponentsInChildren<Slider>(true)[0].value, 3);
+            Object.Destroy(tab.gameObject);
+
+            JumpBefore(NextWeek);
+            float money = info.money;
+            GameSession.Frames(120, () => met.hasReceivedRewards);
+            Assert.True(met.hasReceivedRewards);
+            Assert.False(unmet.hasReceivedRewards);
+            Assert.True(info.money >= money + 700 - 100); // the reward less what the park spent meanwhile
+            Assert.Contains(NotificationBar.Instance.GetComponentsInChildren<Text>(true), t => t.text.Contains(met.description));
+        }
+        finally
+        {
+            goals.removeGoal(met);
+            goals.removeGoal(unmet);
+        }
+    }
+
+    // J40 edit a scenario, save it as a scenario and read it back
+    [Fact]
+    public void TheScenarioEditorsGoalsMoneyAndGuestSettingsAreSavedInTheScenario()
+    {
+        var park = GameSession.Park;
+        var info = park.parkInfo;
+        var goals = park.scenario.goals;
+        float money = info.money, landPrice = info.landTilePrice, spawnRate = park.settings.maxGuestMultiplicator;
+        var goalsTab = Object.Instantiate((GoalsEditorTab)GameAssets.Prefab(typeof(GoalsEditorTab)), UIWindowsController.Instance.transform);
+        string path = System.IO.Path.Combine(GameController.scenariosPath, "World test.scenario");
+        IScenarioGoal goal = null;
+        try
+        {
+            var goalTypes = Field<Dropdown>(goalsTab, "dropdown");
+            goalTypes.value = goalTypes.options.FindIndex(o => o.text == "Money");
+            goalsTab.addGoal();
+            goal = goals.getGoals().Last();
+            Assert.IsType<MoneyGoal>(goal);
+            GameSession.Frames(1);
+            var goalPanel = goalsTab.GetComponentsInChildren<GoalEditorPanel>().Single(p => p.getObject() == goal);
+            var rewardTypes = Field<Dropdown>(goalPanel, "rewardTypesDropdown");
+            rewardTypes.value = rewardTypes.options.FindIndex(o => o.text == "Money");
+            goalPanel.addReward();
+            goalPanel.optionalChanged(true);
+            Assert.IsType<MoneyGoalReward>(Assert.Single(goal.rewards));
+
+            var finance = Object.Instantiate((FinanceTabPanel)GameAssets.Prefab(typeof(FinanceTabPanel)), UIWindowsController.Instance.transform);
+            finance.setMoney(12345f);
+            finance.setLandTilePrice(40f);
+            Assert.Equal(12345f, info.money);
+            Assert.Equal(40f, info.landTilePrice);
+            var guestSettings = Object.Instantiate((ParkSettingsPanel)GameAssets.Prefab(typeof(ParkSettingsPanel)), UIWindowsController.Instance.transform);
+            Assert.Equal(spawnRate, guestSettings.maxGuestModifierSlider.value);
+            guestSettings.setSpawnRate(1.5f);
+            Object.Destroy(finance.gameObject);
+            Object.Destroy(guestSettings.gameObject);
+
+            // the park size window shows the size and refuses a size out of range
+            var sizeWindow = Object.Instantiate(UIAssetManager.Instance.parkSizeSettingsWindowGO);
+            GameSession.Frames(1);
+            Assert.Equal(park.xSize.ToString(), sizeWindow.widthText.text);
+            int xSize = park.xSize;
+            sizeWindow.widthText.text = "10";
+            sizeWindow.onParkSizeChanged();
+            Assert.Equal(xSize, park.xSize);
+            Object.Destroy(sizeWindow.gameObject);
+
+            GameController.Instance.isInScenarioEditor = true;
+            try { GameController.Instance.saveGame(path, false); }
+            finally { GameController.Instance.isInScenarioEditor = false; }
+            var file = SavegameManager.Scenarios.registerFile(path, AbstractGameContent.ContentSource.USER_CREATED);
+            var header = file.savegameHeader;
+            Assert.True(header.isScenario);
+            Assert.Equal(12345f, header.money);
+            Assert.Equal(1.5f, header.parkSettings.maxGuestMultiplicator);
+            var savedGoal = Assert.IsType<MoneyGoal>(header.scenario.goals.getGoals().Last());
+            Assert.True(savedGoal.isOptional);
+            Assert.Equal(500f, Assert.IsType<MoneyGoalReward>(Assert.Single(savedGoal.rewards)).value);
+        }
+        finally
+        {
+            if (goal != null) goals.removeGoal(goal);
+            Object.Destroy(goalsTab.gameObject);
+            info.setMoney(money);
+            info.landTilePrice = landPrice;
+            park.settings.maxGuestMultiplicator = spawnRate;
+            SavegameManager.Scenarios.unregisterFile(path);
+            if (System.IO.File.Exists(path)) System.IO.File.Delete(path);
+        }
+    }
+
+    // J43 camera: pan, rotate, zoom, focus and follow
+    [Fact]
+    public void TheCameraPansRotatesZoomsFocusesAndFollowsAGuest()
+    {
+        var park = GameSession.Park;
+        GameSession.Frames(20000, () => park.getGuests().Count > 0);
+        var controller = GameController.Instance.cameraController;
+        var cam = controller.transform;
+        var saved = controller.getSaveInfo();
+        var keys = new[] { "CameraMoveRight", "CameraRotateRight" }.Select(Bind).ToArray();
+        Input.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f));
+        try
+        {
+            controller.focusOn(new Vector3(15f, 0f, 15f));
+            GameSession.Frames(2);
+            var start = cam.position;
+            Input.SetKey(keys[0], true);
+            GameSession.Frames(30);
+            Input.SetKey(keys[0], false);
+            Assert.True(Vector3.Dot(cam.position - start, cam.right) > 0.5f);
+
+            float yaw = cam.eulerAngles.y;
+            Input.SetKey(keys[1], true);
+            GameSession.Frames(1);
+            Input.SetKey(keys[1], false);
+            GameSession.Frames(30);
+            Assert.NotEqual(yaw, cam.eulerAngles.y, 0); // turned to the next snap angle (a half turn when off the grid)
+            float offGrid = Mathf.Repeat(cam.eulerAngles.y - Settings.Instance.cameraRotationSnapAngle + 45f, 90f) - 45f;
+            Assert.Equal(0f, offGrid, 1);
+
+            float zoom = controller.getZoomPercentage();
+            Input.SetAxis("Zoom", 1f);
+            GameSession.Frames(10);
+            Input.SetAxis("Zoom", 0f);
+            GameSession.Frames(30);
+            Assert.True(controller.getZoomPercentage() > zoom);
+
+            var point = new Vector3(12f, 0f, 20f);
+            controller.focusOn(point);
+            Assert.True(Distance(controller, point) < 0.01f);
+
+            var guest = park.getGuests()[0];
+            controller.lockOnto(guest.gameObject);
+            GameSession.Frames(120);
+            Assert.Same(guest.gameObject, controller.lockedOnto);
+            Assert.True(Distance(controller, guest.transform.position) < 0.5f);
+        }
+        finally
+        {
+            controller.lockOnto(null);
+            controller.restoreFromSaveInfo(saved);
+            foreach (var id in new[] { "CameraMoveRight", "CameraRotateRight" }) Unbind(id);
+        }
+    }
+
+    // distance of a point from the camera's centre ray
+    static float Distance(CameraController controller, Vector3 point)
+    {
+        var ray = controller.GetComponent<Camera>().ViewportPointToRay(new Vector3(0.5f, 0.5f));
+        return Vector3.Cross(ray.direction, point - ray.origin).magnitude;
+    }
+
+    static readonly System.Collections.Generic.List<KeyMapping> added = new System.Collections.Generic.List<KeyMapping>();
+
+    // the key the player's binding gives an action (the input asset's default when bound there, else a free key)
+    static KeyCode Bind(string id)
+    {
+        var mapping = ScriptableSingleton<InputManager>.Instance.getKeyMapping(id);
+        if (mapping == null)
+        {
+            mapping = new KeyMapping(id, KeyCode.None, KeyCode.F13 + added.Count);
+            added.Add(mapping);
+            ScriptableSingleton<InputManager>.Instance.registerKeyMapping(mapping);
+        }
+        var key = Settings.Instance.getKeyMapping(id);
+        return key != KeyCode.None ? key : mapping.fixedKeyCode;
+    }
+
+    static void Unbind(string id)
+    {
+        var mapping = added.Find(m => m.keyIdentifier == id);
+        if (mapping == null) return;
+        ScriptableSingleton<InputManager>.Instance.unregisterKeyMapping(mapping);
+        added.Remove(mapping);
+    }
+
+    // J44 notifications and message bubbles
+    [Fact]
+    public void NotificationsShowInTheBarPanTheCameraOnClickAndSystemNotesAndBubblesFade()
+    {
+        GameSession.Park.ToString();
+        var controller = GameController.Instance.cameraController;
+        var saved = controller.getSaveInfo();
+        Input.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f)); // off the screen's edges, which scroll
+        try
+        {
+            var location = new Vector3(18f, 0f, 22f);
+            var entry = NotificationBar.Instance.addNotification(new Notification("World test", "a note", Notification.Type.DEFAULT, location));
+            Assert.True(entry.transform.IsChildOf(NotificationBar.Instance.transform));
+            Assert.Contains(entry.GetComponentsInChildren<Text>(true), t => t.text == "World test");
+            entry.onClick();
+            GameSession.Frames(90);
+            Assert.True(Distance(controller, location) < 0.1f);
+
+            SystemNotificationManager.Instance.spawnNotification("System", "content");
+            GameSession.Frames(2);
+            var note = SystemNotificationManager.Instance.GetComponentInChildren<SystemNotification>();
+            Assert.True(note.gameObject.activeInHierarchy);
+            var bubble = MessageBubble.launch("Hello");
+            Assert.Same(UIWindowsController.Instance.transform, bubble.transform.parent);
+            GameSession.Frames(600, () => note == null && bubble == null);
+            Assert.True(note == null && bubble == null);
+        }
+        finally
+        {
+            controller.restoreFromSaveInfo(saved);
+        }
+    }
+
+    // J48 ambient wildlife: birds, flies, things guests look at
+    [Fact]
+    public void BirdsFlyInFlocksFliesSwarmAndGuestsLookAtInterestingThings()
+    {
+        var park = GameSession.Park;
+        GameSession.Frames(20000, () => park.getGuests().Count > 0);
+        var spawner = Object.FindObjectOfType<BirdFlockSpawner>();
+        var origin = new Vector3(10f, 15f, 20f);
+        var flock = (Flock)typeof(BirdFlockSpawner).GetMethod("spawnFlock", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .Invoke(spawner, new object[] { spawner.summerBirds, origin });
+        Assert.InRange(flock.birds.Length, spawner.minBirdsPerFlock, spawner.maxBirdsPerFlock);
+        GameSession.Frames(120);
+        Assert.All(flock.birds, b => Assert.NotEqual(origin, b.transform.position));
+
+        var flies = Object.Instantiate(ScriptableSingleton<AssetManager>.Instance.flySwarmGO);
+        Assert.InRange(flies.GetComponentsInChildren<Fly>().Length, 3, 6);
+        flies.Kill();
+        GameSession.Frames(1500, () => flies == null);
+        Assert.True(flies == null);
+
+        var guest = park.getGuests()[0];
+        guest.startHeadLook();
+        var thing = new GameObject("Interesting");
+        thing.transform.position = guest.head.transform.position + guest.transform.forward * 2f;
+        thing.AddComponent<VisuallyInterestingObject>().value = 1f;
+        try
+        {
+            int layer = guest.animator.GetLayerIndex("Head Layer");
+            GameSession.Frames(60, () => guest.animator.GetLayerWeight(layer) > 0.5f);
+            Assert.True(guest.animator.GetLayerWeight(layer) > 0.5f);
+        }
+        finally
+        {
+            guest.stopHeadLook();
+            Object.Destroy(thing);
+        }
+    }
+}
