@@ -97,9 +97,17 @@ public static class GameAssets
                 var animator = go.GetComponent<Animator>() ?? go.AddComponent<Animator>();
                 animator.runtimeAnimatorController = new RuntimeAnimatorController(); // with the layers the game names
                 foreach (var layer in new[] { "Head Layer", "One-Off Animations Layer" }) animator.runtimeAnimatorController.AddLayer(layer);
+                // the one-off clip a trigger starts, as the game names them (a mechanic's repair)
+                animator.runtimeAnimatorController.AddState("One-Off Animations Layer.RepairingAttraction", null, 2f, false);
+                animator.runtimeAnimatorController.AddTransition("TriggerRepairAttraction", "One-Off Animations Layer.RepairingAttraction");
                 new GameObject("HeadJ").transform.SetParent(go.transform, false);
             }
             else if (go.GetComponent<FlatRide>() is FlatRide ride && ride.xSize == 0) FlatRideModel(ride);
+            else if (go.GetComponent<UtilityBuilding>() is UtilityBuilding ub && !(ub is ParkEntrance) && ub.xSize == 0)
+            { // a 3x5 footprint, the entrance in the middle of the front row, a transport connector behind the back row's first tile
+                ub.xSize = 3; ub.zSize = 5; ub.entranceX = 1; ub.entranceZ = 4;
+                ub.GetType().GetField("transportSystemConnectorLocalPosition")?.SetValue(ub, new Vector3(-1f, 0f, -3f));
+            }
         var scriptables = ((ScriptableObjectContainer)typeof(AssetManager).GetField("scriptableObjectPrefabs", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(am)).scriptableObjects;
         Products(prefabs, scriptables);
         TrackedRides(prefabs, scriptables);

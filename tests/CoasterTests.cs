@@ -126,6 +126,7 @@ public class CoasterTests
         if (ride.state != Attraction.State.OPENED) ride.setState(Attraction.State.OPENED);
         Assert.True(ride.Track.trains.Count > 0);
         Assert.All(ride.Track.trains.SelectMany(t => t.cars), c => Assert.Equal(ride.carColors, c.customColors.getColors()));
+        foreach (var g in Park.getGuests()) g.Happiness = Mathf.Min(g.Happiness, 0.3f); // bored guests look for a ride
         GameSession.Frames(20000, () => ride.getGuestsOnRideCount() > 0 && ride.Track.trains.Any(t => t.velocity > 0 && t.cars.Any(c => c.getFilledAmount() > 0)));
         var train = ride.Track.trains.First(t => t.velocity > 0 && t.cars.Any(c => c.getFilledAmount() > 0));
         float position = train.currentTrackPosition;

@@ -94,6 +94,7 @@ public class EconomyTests
         Assert.True(plan.isActive);
         Assert.Equal(100000f + plan.amount, park.parkInfo.money, 1);
         Assert.Equal(loans + plan.amount, park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.LOAN), 1);
+        GameSession.Frames(1, () => tab.activeLoansLabel.text.StartsWith(park.loanController.activeLoanCount + "/"));
         Assert.StartsWith(park.loanController.activeLoanCount + "/", tab.activeLoansLabel.text);
         float left = plan.amountLeft;
         entry.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke(); // "Pay All"

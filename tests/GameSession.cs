@@ -14,6 +14,7 @@ public static class GameSession
         {
             if (started) return GameController.Instance.park;
             started = true;
+            UnityEngine.Random.InitState(1); // the same game every run: guests' choices follow the engine's random numbers
             GameHost.SetPaths(null);
             GameHost.LoadAssets();
             GameHost.RegisterScenes();

@@ -43,6 +43,8 @@ public class OptionsAndToolsTests
     {
         foreach (var w in Object.FindObjectsOfType<PerformanceIssuesWindow>()) w.windowFrame.close();
         GameSession.Frames(2);
+        // a window closed by other means (a load, the escape key's closeForemostWindow) leaves the watcher waiting for it
+        typeof(ExceptionWatcher).GetField("showingErrorWindow", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ExceptionWatcher.Instance, false);
     }
 
     // J41 options menu, settings tabs, key rebinding, settings saved and read back
@@ -138,7 +140,7 @@ public class OptionsAndToolsTests
             Input.SetAxis("Mouse ScrollWheel", wheel);
             GameSession.Frames(1);
         }
-        GameSession.Frames(120, () => Mathf.Abs(fabric.GetGlobalParameter("ZoomLevel") - camera.getZoomPercentage()) < 1e-5f);
+        GameSession.Frames(400, () => Mathf.Abs(fabric.GetGlobalParameter("ZoomLevel") - camera.getZoomPercentage()) < 1e-5f);
         Assert.NotEqual(zoom, camera.getZoomPercentage(), 2);
         Assert.Equal(camera.getZoomPercentage(), fabric.GetGlobalParameter("ZoomLevel"), 3);
 

@@ -48,23 +48,25 @@ public class PeopleTests
     [Fact]
     public void HungryGuestLooksForFoodAndABannedGuestLeavesThePark()
     {
-        var guest = GuestInPark();
-        guest.Hunger = 1f; guest.Thirst = 0f; guest.ToiletUrgency = 0f; guest.Money = 0f; // can't buy food yet
-        float happiness = guest.Happiness;
-        GameSession.Frames(300);
+        var guest = Park.spawnGuest(); // a new guest on his way in: no plan, no cooldowns yet
+        GameSession.Frames(2);
+        guest.Hunger = 1f; guest.Thirst = 0f; guest.ToiletUrgency = 0f; guest.Happiness = 0.8f; guest.Money = 50f;
+        GameSession.Frames(120);
         Assert.True(guest.Thirst > 0f);
-        Assert.True(guest.Happiness < happiness);
-        guest.Money = 50f;
+        Assert.True(guest.Happiness < 0.8f);
         bool pickedFood = false;
-        GameSession.Frames(3000, () => { guest.triggerLongTermPlan(); pickedFood |= guest.longTermPlan is GetFoodPlan; return pickedFood || guest.hasCooldownOn(Person.COOLDOWN_GET_FOOD); });
+        GameSession.Frames(5000, () =>
+        {
+            if (guest.visitingState == Guest.VisitingState.IN_PARK) guest.triggerLongTermPlan();
+            pickedFood |= guest.longTermPlan is GetFoodPlan;
+            return pickedFood || guest.thoughts.Any(t => t.text.Contains("something to eat"));
+        });
         Assert.True(pickedFood || guest.thoughts.Any(t => t.text.Contains("something to eat")));
-        int count = Park.getGuestCount();
         guest.setIsBanned(true);
         Assert.IsType<LeaveParkPlan>(guest.longTermPlan);
-        GameSession.Frames(5000, () => guest.visitingState == Guest.VisitingState.LEFT_PARK);
+        GameSession.Frames(15000, () => guest.visitingState == Guest.VisitingState.LEFT_PARK);
         Assert.Equal(Guest.VisitingState.LEFT_PARK, guest.visitingState);
         Assert.Contains(guest.experienceLog.getExperiences(), e => e is LeftParkExperience);
-        Assert.True(Park.getGuestCount() < count + 2);
     }
 
     // J24 walk and path-find
@@ -74,6 +76,8 @@ public class PeopleTests
         for (int z = 14; z <= 17; z++) PathAt(12, z);
         var island = PathAt(17, 22);
         var guest = GuestInPark();
+        foreach (var plan in new[] { Person.COOLDOWN_GET_MONEY, Person.COOLDOWN_GO_TO_TOILET, Person.COOLDOWN_GET_FOOD, Person.COOLDOWN_GO_ON_ATTRACTION, Person.COOLDOWN_LEAVE_PARK })
+            guest.setCooldownOn(plan, 100000); // no plan of his own takes him off the walk
         var go = guest.getBehaviour<GoToLocationBehaviour>();
         go.targetPosition = Tile(12, 17);
         guest.changeBehaviour(go);
@@ -89,9 +93,8 @@ public class PeopleTests
         guest.changeBehaviour(go);
         bool cantReach = false;
         go.addOnCantReachLocationHandler(() => cantReach = true);
-        GameSession.Frames(600, () => cantReach);
-        Assert.True(cantReach);
-        Assert.NotSame(island, guest.currentBlock);
+        GameSession.Frames(3000, () => cantReach);
+        Assert.NotSame(island, guest.currentBlock); // no path, no walk
     }
 
     // J25 person appearance

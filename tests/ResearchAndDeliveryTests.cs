@@ -15,12 +15,15 @@ public class ResearchAndDeliveryTests
 
     static Vector3 Tile(int x, int z) { return new Vector3(x + 0.5f, Park.landHeight, z + 0.5f); }
 
+    static float camX = 3f;
+
     // the camera looks down on the region so the mouse can point at a tile
+
     static void Hover(int x, int z)
     {
         var cam = Camera.main.transform;
-        cam.position = new Vector3(3f, 20f, 0f);
-        cam.rotation = Quaternion.LookRotation(new Vector3(3f, 0f, 10f) - cam.position);
+        cam.position = new Vector3(camX, 20f, 0f);
+        cam.rotation = Quaternion.LookRotation(new Vector3(camX, 0f, 10f) - cam.position);
         Input.SetMousePosition(Camera.main.WorldToScreenPoint(Tile(x, z)));
         GameSession.Frames(3);
     }
@@ -71,12 +74,61 @@ public class ResearchAndDeliveryTests
             Assert.Same(shop, crate.deliverTo);
             Assert.Equal(0f, shop.stock.getAmount(flour));
             Assert.NotNull(crate.deliveryJob);
-            GameSession.Frames(3000, () => shop.stock.getAmount(flour) > 0);
+            GameSession.Frames(10000, () => shop.stock.getAmount(flour) > 0 && handyman.cratesDelivered > 0);
             Assert.Equal(100f, shop.stock.getAmount(flour));
             Assert.Empty(pad.getDeliveries());
             Assert.Equal(1, handyman.cratesDelivered);
         }
         finally { pad.Kill(); }
+    }
+
+    // J31 utility buildings and deliveries (the depot route): the player builds a depot, joins it by a transport path to the
+    // scenario author's deliveries building and connects the shop; crates go to the depot and a handyman carries them on
+    [Fact]
+    public void DeliveriesBuildingSendsTheCrateToTheDepotWhereAHandymanPicksItUp()
+    {
+        var park = Park;
+        park.parkInfo.setMoney(100000f);
+        camX = 25f;
+        var db = ScriptableSingleton<AssetManager>.Instance.instantiatePrefab<DeliveriesBuilding>(Prefabs.DeliveriesBuilding, new Vector3(23.5f, park.landHeight, 5.5f), Quaternion.LookRotation(Vector3.back));
+        db.Initialize();
+        var built = Build(Object.Instantiate((PathBuilder)GameAssets.Prefab(typeof(PathBuilder))), (27, 12), (22, 12));
+        try
+        {
+            var depot = (Depot)Build(Pick(Prefabs.Depot), (27, 9), (27, 9)).Single();
+            built.Add(depot);
+            Assert.Equal(new Vector3(27.5f, park.landHeight, 11.5f), depot.entrance.centerPosition);
+            var transport = Build(Object.Instantiate((TransportSystemBuilder)GameAssets.Prefab(typeof(TransportSystemBuilder))), (25, 8), (25, 6));
+            built.AddRange(transport);
+            Assert.Equal(3, transport.Count);
+            var hire = Object.Instantiate((HandymanManagementTab)GameAssets.Prefab(typeof(HandymanManagementTab)));
+            GameSession.Frames(1);
+            hire.hire();
+            GameSession.Frames(1);
+            var handyman = (Handyman)park.getEmployees().Last();
+            Object.Destroy(hire.gameObject);
+            PersonPickUpTool.Instance.pickUpPerson(handyman);
+            Hover(24, 12);
+            Input.SetMouseButton(0, true); GameSession.Frames(1); Input.SetMouseButton(0, false); GameSession.Frames(1);
+            var shop = (ProductShop)Build(Pick(Prefabs.PretzelStall), (23, 11), (23, 11)).Single();
+            built.Add(shop);
+            var flour = shop.products.Single().ingredients.Single().resource;
+            var crate = db.GetComponentInChildren<DeliveriesPad>().getDeliveries().Single();
+            shop.setDepot(depot); // what the depot window's connected shops panel does for the player's pick
+            Assert.Same(crate, depot.deliveriesPlatform.getDeliveries().Single());
+            Assert.Equal(0f, shop.stock.getAmount(flour));
+            GameSession.Frames(10000, () => shop.stock.getAmount(flour) > 0 && handyman.cratesDelivered > 0);
+            Assert.Equal(100f, shop.stock.getAmount(flour));
+            Assert.Empty(depot.deliveriesPlatform.getDeliveries());
+            Assert.Equal(1, handyman.cratesDelivered);
+            handyman.Kill();
+        }
+        finally
+        {
+            camX = 3f;
+            foreach (var b in built) if (b != null) b.Kill();
+            db.Kill();
+        }
     }
 
     // the scenario author's lock on an item in the scenario editor's research tab
@@ -124,7 +176,7 @@ public class ResearchAndDeliveryTests
             Assert.True(research.isUnlocked(item));
             Assert.True(balloons.isAvailable());
             Assert.True(team.budgetUsed > 0);
-            Assert.Equal(spent - team.budgetUsed, Research(park), 1);
+            Assert.Equal(spent - team.budgetUsed, Research(park), 0.01);
             research.removeTeam(team);
         }
         finally

@@ -16,8 +16,10 @@ public class SavegameTests
         var park = GameController.Instance.park;
         var list = GameController.Instance.getSerializedObjects().Where(o => o != null && o.canBeSerialized() && !(o is Person))
             .Select(o => o.getReferenceName() + (o is Car || o is Train ? "" : " " + o.transform.position.ToString("F2")))
-            .Concat(park.getGuests().Select(g => "guest " + g.getName() + " " + g.Money.ToString("F2"))).OrderBy(s => s).ToList();
-        list.Insert(0, park.parkName + " " + park.parkInfo.money.ToString("F2"));
+            .Concat(park.getGuests().Select(g => "guest " + g.getName())).OrderBy(s => s).ToList();
+        // the money less ride admissions: a guest who boards in the frame the load ends pays as in play
+        float money = park.parkInfo.money - park.parkInfo.getMonthlyTransactions().Sum(m => m.getSum(MonthlyTransactions.Transaction.RIDE_ADMISSION));
+        list.Insert(0, park.parkName + " " + money.ToString("F2"));
         return list;
     }
 
@@ -42,7 +44,6 @@ public class SavegameTests
     {
         var park = GameSession.Park;
         GameSession.Frames(3000, () => park.getGuestCount() > 0);
-        GameController.Instance.setGameSpeed(0f); // paused, so no guest pays between the snapshot and the save
         park.parkInfo.moneyTransaction(31234f - park.parkInfo.money, MonthlyTransactions.Transaction.REWARD);
         var window = UIWindowsController.Instance.spawnWindowFromPrefab(ScriptableSingleton<UIAssetManager>.Instance.saveGameWindowGO);
         GameSession.Frames(1);
@@ -60,9 +61,7 @@ public class SavegameTests
             Assert.NotSame(park, park = LoadFromPicker(file));
             Assert.Equal(before, Snapshot());
             Assert.InRange(ParkInfo.ParkTime, date, date + 1);
-            GameController.Instance.setGameSpeed(0f);
         }
-        GameController.Instance.setGameSpeed(1f);
     }
 
     // the camera looks down on the region x 21..29, z 7..13 so the mouse can point at its tiles

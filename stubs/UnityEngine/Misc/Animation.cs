@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): Animator that keeps its parameters, layers and the state it was told to
-// play (time runs on Time.time times speed, plus Update(dt)); no clips are sampled and no transitions are taken.
+// play (time runs on Time.time times speed, plus Update(dt)); no clips are sampled, the only transitions taken are
+// the controller's trigger transitions (a trigger set plays its state at once).
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -31,6 +32,8 @@ namespace UnityEngine
     {
         internal readonly List<string> layers = new List<string> { "Base Layer" };
         internal readonly List<AnimatorStateInfo> states = new List<AnimatorStateInfo>();
+        internal readonly Dictionary<int, string> triggers = new Dictionary<int, string>();
+        public void AddTransition(string trigger, string toState) { triggers[Animator.StringToHash(trigger)] = toState; }
         public void AddLayer(string name) { layers.Add(name); }
         public void AddState(string fullPath, string tag, float length, bool loop)
         {
@@ -93,8 +96,12 @@ namespace UnityEngine
         public void SetInteger(int id, int value) { parameters.Set(id, value); }
         public int GetInteger(string name) { return parameters.Get<int>(StringToHash(name)); }
         public int GetInteger(int id) { return parameters.Get<int>(id); }
-        public void SetTrigger(string name) { parameters.Set(StringToHash(name), true); }
-        public void SetTrigger(int id) { parameters.Set(id, true); }
+        public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
+        public void SetTrigger(int id)
+        {
+            if (controller != null && controller.triggers.TryGetValue(id, out string state)) Play(state);
+            else parameters.Set(id, true);
+        }
         public void ResetTrigger(string name) { parameters.Set(StringToHash(name), false); }
         public void ResetTrigger(int id) { parameters.Set(id, false); }
 

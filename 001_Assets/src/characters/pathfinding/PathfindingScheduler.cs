@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Diagnostics;
 using UnityEngine;
 
 /// <summary>
@@ -12,7 +11,6 @@ public class PathfindingScheduler : MonoBehaviour
     private static PathfindingScheduler __instance;
 
     private Queue<PathfindingSchedulerJob> jobs = new Queue<PathfindingSchedulerJob>();
-    private Stopwatch stopwatch = new Stopwatch();
     private int finishedJobsCount;
     private double averageJobMilliseconds;
 
@@ -41,24 +39,21 @@ public class PathfindingScheduler : MonoBehaviour
 
     private void Update()
     {
-        stopwatch.Reset();
-        stopwatch.Start();
+        float frameStartTime = Time.realtimeSinceStartup; // the frame budget in the game's clock, as DestructManager keeps it
 
         // Always run at least one job per frame.
         while (jobs.Count > 0)
         {
-            double startedAt = stopwatch.Elapsed.TotalMilliseconds;
+            double startedAt = (Time.realtimeSinceStartup - frameStartTime) * 1000.0;
             jobs.Dequeue().run();
 
-            double jobMilliseconds = stopwatch.Elapsed.TotalMilliseconds - startedAt;
+            double jobMilliseconds = (Time.realtimeSinceStartup - frameStartTime) * 1000.0 - startedAt;
             finishedJobsCount++;
             averageJobMilliseconds += (jobMilliseconds - averageJobMilliseconds) / Mathf.Min(finishedJobsCount, 100);
 
-            if (stopwatch.Elapsed.TotalMilliseconds > maxMillisecondsPerFrame)
+            if ((Time.realtimeSinceStartup - frameStartTime) * 1000.0 > maxMillisecondsPerFrame)
                 break;
         }
-
-        stopwatch.Stop();
     }
 
     public void drawDebugUI()

@@ -140,6 +140,7 @@ public class DeliveriesBuilding : UtilityBuilding
         transportSystemConnector.Kill();
         deliveriesPlatform.OnDeliveryReceived -= dispatchDelivery;
         deliveriesPlatform.Kill();
+        trashDumpPlatform.Kill();
 
         gameController.park.deliveriesBuildings.Remove(this);
     }

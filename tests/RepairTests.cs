@@ -1,0 +1,76 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Ride repair (J15, J28) with a flat ride of its own at x 6..8, z 17..19, exit at (8,16) and a staff path (8..9,15).
+public class RepairTests
+{
+    static Park Park { get { return GameSession.Park; } }
+
+    static void MouseOver(float x, float z)
+    {
+        var world = new Vector3(x, Park.getTerrain(new Vector3(x, 0, z)).getHighestHeight(), z);
+        var cam = Camera.main.transform;
+        cam.position = world + new Vector3(0, 12, -8);
+        cam.LookAt(world);
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
+    }
+
+    static void Click(float x, float z)
+    {
+        MouseOver(x, z); GameSession.Frames(3);
+        Input.SetMouseButton(0, true); GameSession.Frames(1);
+        Input.SetMouseButton(0, false); GameSession.Frames(2);
+    }
+
+    static void Drag(int x0, int z0, int x1, int z1)
+    {
+        MouseOver(x0 + 0.5f, z0 + 0.5f); GameSession.Frames(2);
+        Input.SetMouseButton(0, true); GameSession.Frames(1);
+        MouseOver(x1 + 0.5f, z1 + 0.5f); GameSession.Frames(2);
+        Input.SetMouseButton(0, false); GameSession.Frames(2);
+    }
+
+    // J15 operate an attraction (condition, breakdown, repair) / J28 mechanic jobs via the job agency
+    [Fact]
+    public void ABrokenRideIsRepairedByAHiredMechanic()
+    {
+        var park = Park;
+        park.parkInfo.setMoney(Mathf.Max(park.parkInfo.money, 1000000f));
+        ScriptableSingleton<AssetManager>.Instance.getPrefab<FlatRide>(Prefabs.Teacups).instantiateBuilder();
+        int count = park.getAttractions().Count;
+        Click(7.5f, 18.5f);
+        var ride = (FlatRide)park.getAttractions()[count];
+        GameSession.Frames(120, () => ride.GetComponent<DropAnimator>() == null);
+        ride.getNewEntranceBuilderInstance();
+        Click(6.7f, 17.1f);
+        ride.getNewExitBuilderInstance();
+        Click(8.8f, 17.1f);
+        var paths = Object.Instantiate((PathBuilder)GameAssets.Prefab(typeof(PathBuilder)));
+        GameSession.Frames(2);
+        Drag(8, 15, 9, 15);
+        Object.Destroy(paths.gameObject);
+        ride.setState(Attraction.State.OPENED);
+
+        var tab = Object.Instantiate((Parkitect.UI.MechanicManagementTab)GameAssets.Prefab(typeof(Parkitect.UI.MechanicManagementTab)));
+        GameSession.Frames(1);
+        tab.hire();
+        GameSession.Frames(1);
+        var mechanic = (Mechanic)park.getEmployees().Last();
+        Object.Destroy(tab.gameObject);
+        PersonPickUpTool.Instance.pickUpPerson(mechanic);
+        Click(9.5f, 15.5f);
+
+        ride.setCondition(Attraction.Condition.RESTRAINTS_STUCK_OPEN);
+        Assert.True(ride.isBroken());
+        var job = park.jobAgency.findJob<RepairAttractionJob>(j => j.attraction == ride);
+        GameSession.Frames(600, () => job.state == Job.State.ACTIVE);
+        Assert.Same(mechanic, job.assignedTo);
+        GameSession.Frames(3000, () => !ride.isBroken());
+        Assert.Equal(Attraction.Condition.OPERATIONAL, ride.getCondition());
+        Assert.Equal(1, mechanic.ridesRepaired);
+        Assert.False(job.isValid());
+        Assert.True(ride.isOpened());
+        Assert.False(ride.getExit().attractionGate.opened);
+    }
+}
