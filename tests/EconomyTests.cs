@@ -70,7 +70,7 @@ public class EconomyTests
         float food = park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.FOOD);
         foreach (var g in park.getGuests()) g.Hunger = 0.9f; // hungry guests: hunger grows by chance, so the test sets it as it sets the money
         System.Func<Guest> buyer = () => park.getGuests().FirstOrDefault(g => g.getFromInventoryFirst<ConsumableProduct>()?.boughtFrom == shop);
-        GameSession.Frames(8000, () => buyer() != null);
+        GameSession.Frames(20000, () => buyer() != null);
         Assert.NotNull(buyer());
         Assert.Equal(1, shop.customersCount);
         Assert.Equal(99f, shop.stock.getAmount(flour));

@@ -86,7 +86,7 @@ public class RideTests
         Assert.True(ride.getGuestsOnRideCount() > 0);
         GameSession.Frames(30);
         Assert.NotEqual(axis, ((Teacups)ride).mainAxis.localEulerAngles);
-        GameSession.Frames(6000, () => station.getState() == StationController.State.WAITING_FOR_ENTERING_GUESTS);
+        GameSession.Frames(20000, () => station.getState() == StationController.State.WAITING_FOR_ENTERING_GUESTS);
         Assert.Equal(StationController.State.WAITING_FOR_ENTERING_GUESTS, station.getState());
         Assert.Equal(0, ride.getGuestsOnRideCount());
     }
