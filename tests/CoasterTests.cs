@@ -10,21 +10,7 @@ public class CoasterTests
 {
     static Park Park { get { return GameSession.Park; } }
 
-    static void MouseOver(float x, float z)
-    {
-        var world = new Vector3(x, Park.getTerrain(new Vector3(x, 0, z)).getHighestHeight(), z);
-        var cam = Camera.main.transform;
-        cam.position = world + new Vector3(0, 12, -8);
-        cam.LookAt(world);
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
-    }
 
-    static void Click(float x, float z)
-    {
-        MouseOver(x, z); GameSession.Frames(3);
-        Input.SetMouseButton(0, true); GameSession.Frames(1);
-        Input.SetMouseButton(0, false); GameSession.Frames(2);
-    }
 
     // a click on a track builder button: the first one picks it, one on the picked button builds
     static void Press(Toggle toggle)
@@ -46,7 +32,7 @@ public class CoasterTests
         Park.parkInfo.setMoney(1000000f);
         ScriptableSingleton<AssetManager>.Instance.getPrefab<TrackedRide>(kind).instantiateBuilder();
         int count = Park.getAttractions().Count;
-        Click(x + 0.5f, z + 0.5f);
+        GameSession.Click(x + 0.5f, z + 0.5f);
         ride = (TrackedRide)Park.getAttractions()[count];
         var tb = Object.FindObjectsOfType<TrackBuilder>().Single(b => b.gameObject.activeInHierarchy);
         Wire(tb);
@@ -59,13 +45,6 @@ public class CoasterTests
         for (int i = 0; i < times; i++) Press(toggle);
     }
 
-    static void Drag(int x0, int z0, int x1, int z1)
-    {
-        MouseOver(x0 + 0.5f, z0 + 0.5f); GameSession.Frames(2);
-        Input.SetMouseButton(0, true); GameSession.Frames(1);
-        MouseOver(x1 + 0.5f, z1 + 0.5f); GameSession.Frames(2);
-        Input.SetMouseButton(0, false); GameSession.Frames(2);
-    }
 
     static TrackedRide coaster;
 
@@ -87,14 +66,14 @@ public class CoasterTests
             Build(tb, right, 2);
             Build(tb, straight);
             tb.startBuildingEntrance();
-            Click(23.5f, 23.5f);
-            Click(22.5f, 23.5f);
+            GameSession.Click(23.5f, 23.5f);
+            GameSession.Click(22.5f, 23.5f);
             tb.GetComponentInParent<UIWindowFrame>().close();
             var paths = UnityEngine.Object.Instantiate((PathBuilder)GameAssets.Prefab(typeof(PathBuilder)));
             GameSession.Frames(2);
-            Drag(20, 13, 20, 22); Drag(20, 22, 22, 22);
+            GameSession.Drag(20, 13, 20, 22); GameSession.Drag(20, 22, 22, 22);
             paths.toggleQueue(true); GameSession.Frames(2);
-            Drag(23, 22, 23, 22);
+            GameSession.Drag(23, 22, 23, 22);
             UnityEngine.Object.Destroy(paths.gameObject);
             GameSession.Frames(2);
             return coaster;

@@ -38,4 +38,29 @@ public static class GameSession
         }
         return count;
     }
+
+    // the player's mouse: the camera looks down on a point of the land and the mouse points at it
+    public static void MouseOver(float x, float z)
+    {
+        var world = new Vector3(x, GameSession.Park.getTerrain(new Vector3(x, 0, z)).getHighestHeight(), z);
+        var cam = Camera.main.transform;
+        cam.position = world + new Vector3(0, 12, -8);
+        cam.LookAt(world);
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
+    }
+
+    public static void Click(float x, float z)
+    {
+        MouseOver(x, z); GameSession.Frames(3);
+        Input.SetMouseButton(0, true); GameSession.Frames(1);
+        Input.SetMouseButton(0, false); GameSession.Frames(2);
+    }
+
+    public static void Drag(int x0, int z0, int x1, int z1)
+    {
+        MouseOver(x0 + 0.5f, z0 + 0.5f); GameSession.Frames(2);
+        Input.SetMouseButton(0, true); GameSession.Frames(1);
+        MouseOver(x1 + 0.5f, z1 + 0.5f); GameSession.Frames(2);
+        Input.SetMouseButton(0, false); GameSession.Frames(2);
+    }
 }

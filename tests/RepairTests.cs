@@ -7,29 +7,8 @@ public class RepairTests
 {
     static Park Park { get { return GameSession.Park; } }
 
-    static void MouseOver(float x, float z)
-    {
-        var world = new Vector3(x, Park.getTerrain(new Vector3(x, 0, z)).getHighestHeight(), z);
-        var cam = Camera.main.transform;
-        cam.position = world + new Vector3(0, 12, -8);
-        cam.LookAt(world);
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
-    }
 
-    static void Click(float x, float z)
-    {
-        MouseOver(x, z); GameSession.Frames(3);
-        Input.SetMouseButton(0, true); GameSession.Frames(1);
-        Input.SetMouseButton(0, false); GameSession.Frames(2);
-    }
 
-    static void Drag(int x0, int z0, int x1, int z1)
-    {
-        MouseOver(x0 + 0.5f, z0 + 0.5f); GameSession.Frames(2);
-        Input.SetMouseButton(0, true); GameSession.Frames(1);
-        MouseOver(x1 + 0.5f, z1 + 0.5f); GameSession.Frames(2);
-        Input.SetMouseButton(0, false); GameSession.Frames(2);
-    }
 
     // J15 operate an attraction (condition, breakdown, repair) / J28 mechanic jobs via the job agency
     [Fact]
@@ -39,16 +18,16 @@ public class RepairTests
         park.parkInfo.setMoney(Mathf.Max(park.parkInfo.money, 1000000f));
         ScriptableSingleton<AssetManager>.Instance.getPrefab<FlatRide>(Prefabs.Teacups).instantiateBuilder();
         int count = park.getAttractions().Count;
-        Click(7.5f, 18.5f);
+        GameSession.Click(7.5f, 18.5f);
         var ride = (FlatRide)park.getAttractions()[count];
         GameSession.Frames(120, () => ride.GetComponent<DropAnimator>() == null);
         ride.getNewEntranceBuilderInstance();
-        Click(6.7f, 17.1f);
+        GameSession.Click(6.7f, 17.1f);
         ride.getNewExitBuilderInstance();
-        Click(8.8f, 17.1f);
+        GameSession.Click(8.8f, 17.1f);
         var paths = Object.Instantiate((PathBuilder)GameAssets.Prefab(typeof(PathBuilder)));
         GameSession.Frames(2);
-        Drag(8, 15, 9, 15);
+        GameSession.Drag(8, 15, 9, 15);
         Object.Destroy(paths.gameObject);
         ride.setState(Attraction.State.OPENED);
 
@@ -59,7 +38,7 @@ public class RepairTests
         var mechanic = (Mechanic)park.getEmployees().Last();
         Object.Destroy(tab.gameObject);
         PersonPickUpTool.Instance.pickUpPerson(mechanic);
-        Click(9.5f, 15.5f);
+        GameSession.Click(9.5f, 15.5f);
 
         ride.setCondition(Attraction.Condition.RESTRAINTS_STUCK_OPEN);
         Assert.True(ride.isBroken());

@@ -7,30 +7,8 @@ public class RideTests
 {
     static Park Park { get { return GameSession.Park; } }
 
-    // the camera looks down on a point of the land and the mouse points at it
-    static void MouseOver(float x, float z)
-    {
-        var world = new Vector3(x, Park.getTerrain(new Vector3(x, 0, z)).getHighestHeight(), z);
-        var cam = Camera.main.transform;
-        cam.position = world + new Vector3(0, 12, -8);
-        cam.LookAt(world);
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
-    }
 
-    static void Click(float x, float z)
-    {
-        MouseOver(x, z); GameSession.Frames(3);
-        Input.SetMouseButton(0, true); GameSession.Frames(1);
-        Input.SetMouseButton(0, false); GameSession.Frames(2);
-    }
 
-    static void Drag(int x0, int z0, int x1, int z1)
-    {
-        MouseOver(x0 + 0.5f, z0 + 0.5f); GameSession.Frames(2);
-        Input.SetMouseButton(0, true); GameSession.Frames(1);
-        MouseOver(x1 + 0.5f, z1 + 0.5f); GameSession.Frames(2);
-        Input.SetMouseButton(0, false); GameSession.Frames(2);
-    }
 
     // a 3x3 flat ride centred on tile (x, z) with its entrance and exit on the south side, a queue and a path to the
     // park's path at z=13, built as the player does: pick it in the build tab, click, then place entrance and exit
@@ -40,18 +18,18 @@ public class RideTests
         park.parkInfo.setMoney(1000000f);
         var builder = ScriptableSingleton<AssetManager>.Instance.getPrefab<FlatRide>(kind).instantiateBuilder();
         int count = park.getAttractions().Count;
-        Click(x + 0.5f, z + 0.5f);
+        GameSession.Click(x + 0.5f, z + 0.5f);
         var ride = (FlatRide)park.getAttractions()[count];
         GameSession.Frames(120, () => ride.GetComponent<DropAnimator>() == null);
         ride.getNewEntranceBuilderInstance();
-        Click(x - 0.3f, z - 1.4f);
+        GameSession.Click(x - 0.3f, z - 1.4f);
         ride.getNewExitBuilderInstance();
-        Click(x + 1.3f, z - 1.4f);
+        GameSession.Click(x + 1.3f, z - 1.4f);
         var paths = UnityEngine.Object.Instantiate((PathBuilder)GameAssets.Prefab(typeof(PathBuilder)));
         GameSession.Frames(2);
-        Drag(20, 13, x + 1, 13); Drag(x + 1, z - 3, x + 1, z - 3);
+        GameSession.Drag(20, 13, x + 1, 13); GameSession.Drag(x + 1, z - 3, x + 1, z - 3);
         paths.toggleQueue(true); GameSession.Frames(2);
-        Drag(x - 1, z - 3, x - 1, z - 3);
+        GameSession.Drag(x - 1, z - 3, x - 1, z - 3);
         UnityEngine.Object.Destroy(paths.gameObject);
         GameSession.Frames(2);
         return ride;

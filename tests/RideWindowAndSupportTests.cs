@@ -10,36 +10,15 @@ public class RideWindowAndSupportTests
 {
     static Park Park { get { return GameSession.Park; } }
 
-    static void MouseOver(float x, float z)
-    {
-        var world = new Vector3(x, Park.getTerrain(new Vector3(x, 0, z)).getHighestHeight(), z);
-        var cam = Camera.main.transform;
-        cam.position = world + new Vector3(0, 12, -8);
-        cam.LookAt(world);
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
-    }
 
-    static void Click(float x, float z)
-    {
-        MouseOver(x, z); GameSession.Frames(3);
-        Input.SetMouseButton(0, true); GameSession.Frames(1);
-        Input.SetMouseButton(0, false); GameSession.Frames(2);
-    }
 
-    static void Drag(int x0, int z0, int x1, int z1)
-    {
-        MouseOver(x0 + 0.5f, z0 + 0.5f); GameSession.Frames(2);
-        Input.SetMouseButton(0, true); GameSession.Frames(1);
-        MouseOver(x1 + 0.5f, z1 + 0.5f); GameSession.Frames(2);
-        Input.SetMouseButton(0, false); GameSession.Frames(2);
-    }
 
     // the terraformer's mouse dragged up (dy > 0) or down from a tile raises or lowers it
     static void Terraform(int x, int z, float dy)
     {
         var tool = Object.Instantiate((Terraformer)GameAssets.Prefab(typeof(Terraformer)));
         GameSession.Frames(1);
-        MouseOver(x + 0.5f, z + 0.5f); GameSession.Frames(1);
+        GameSession.MouseOver(x + 0.5f, z + 0.5f); GameSession.Frames(1);
         Input.SetMouseButton(0, true); GameSession.Frames(1);
         Input.SetMousePosition(Input.mousePosition + new Vector3(0f, dy, 0f)); GameSession.Frames(1);
         Input.SetMouseButton(0, false); GameSession.Frames(1);
@@ -71,13 +50,13 @@ public class RideWindowAndSupportTests
             Park.parkInfo.setMoney(1000000f);
             ScriptableSingleton<AssetManager>.Instance.getPrefab<FlatRide>(Prefabs.Teacups).instantiateBuilder();
             int count = Park.getAttractions().Count;
-            Click(28.5f, 27.5f);
+            GameSession.Click(28.5f, 27.5f);
             flatRide = (FlatRide)Park.getAttractions()[count];
             GameSession.Frames(120, () => flatRide.GetComponent<DropAnimator>() == null);
             flatRide.getNewEntranceBuilderInstance();
-            Click(27.7f, 25.6f);
+            GameSession.Click(27.7f, 25.6f);
             flatRide.getNewExitBuilderInstance();
-            Click(29.3f, 25.6f);
+            GameSession.Click(29.3f, 25.6f);
             return flatRide;
         }
     }
@@ -96,7 +75,7 @@ public class RideWindowAndSupportTests
             GameSession.Frames(2);
             Input.SetKey(KeyCode.R, true); GameSession.Frames(1); Input.SetKey(KeyCode.R, false); GameSession.Frames(1);
             int count = Park.getAttractions().Count;
-            Click(27.5f, 23.5f);
+            GameSession.Click(27.5f, 23.5f);
             coaster = (TrackedRide)Park.getAttractions()[count];
             var tb = Object.FindObjectsOfType<TrackBuilder>().Single(b => b.gameObject.activeInHierarchy);
             tb.stationToggle.onValueChanged.AddListener(tb.changeUseStation);
