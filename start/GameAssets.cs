@@ -16,6 +16,7 @@ public static class GameAssets
     static readonly Dictionary<string, GameObject> blanks = new Dictionary<string, GameObject>();
     static readonly Dictionary<Type, List<Type>> lookedUp = new Dictionary<Type, List<Type>>(), fetchedFrom = new Dictionary<Type, List<Type>>();
     static readonly Dictionary<FieldInfo, List<Type>> fetchedByField = new Dictionary<FieldInfo, List<Type>>();
+    static readonly HashSet<(Type, Type)> inChildren = new HashSet<(Type, Type)>(); // a script's own GetComponentInChildren<T>(): a child may hold it
     const int MaxDepth = 4;
 
     // the prefabs the Prefabs enum names whose script has another name than the prefab (first existing type wins)
@@ -462,13 +463,14 @@ public static class GameAssets
                             else if (owner != script && !fetchedFrom.TryGetValue(owner, out list2)) fetchedFrom[owner] = list2 = new List<Type>();
                             var into = owner == script && field == null ? list : list2;
                             if (typeof(Component).IsAssignableFrom(c) && (c.Assembly == typeof(Object).Assembly || field != null && c.Assembly == game || c.Assembly == game && mi.Name == "GetComponentInChildren" && il[i + 5] == 0x7D) && !c.IsAbstract && !into.Contains(c)) into.Add(c);
+                            if (into == list && mi.Name == "GetComponentInChildren") inChildren.Add((script, c));
                         }
                     }
                 }
         }
         foreach (var c in list) // a script's part it keeps in a field, found in its children: a child holding it
             if (c.Assembly == game) { if (go.GetComponentsInChildren(c, true).Length == 0) { var child = Child(go, c.Name, false); Fill(child.AddComponent(c), child, 2); } }
-            else if (go.GetComponent(c) == null)
+            else if (go.GetComponent(c) == null && !(inChildren.Contains((script, c)) && go.GetComponentsInChildren(c, true).Length > 0))
             {
                 go.AddComponent(c);
                 if (c == typeof(MeshFilter)) go.AddComponent<MeshRenderer>(); // a mesh shows through a renderer beside it

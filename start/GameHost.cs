@@ -136,7 +136,7 @@ public static class GameHost
     {
         var go = new GameObject(name) { tag = "MainCamera" };
         go.AddComponent<Camera>();
-        go.AddComponent<AudioListener>();
+        new GameObject("AudioListener", typeof(AudioListener)).transform.SetParent(go.transform, false); // a child: CameraController moves it to the point looked at
         return go;
     }
 

@@ -8,10 +8,7 @@ public class EconomyTests
     // the camera looks down on the region so the mouse can point at a tile
     static void Hover(int x, int z)
     {
-        var cam = Camera.main.transform;
-        cam.position = new Vector3(5f, 25f, 0f);
-        cam.rotation = Quaternion.LookRotation(new Vector3(5f, 0f, 14f) - cam.position);
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(x + 0.5f, GameSession.Park.getTerrain(x, z).getHighestHeight(), z + 0.5f)));
+        GameSession.Look(new Vector3(5f, 25f, 0f), new Vector3(5f, 0f, 14f), new Vector3(x + 0.5f, GameSession.Park.getTerrain(x, z).getHighestHeight(), z + 0.5f));
         GameSession.Frames(3);
     }
 

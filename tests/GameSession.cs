@@ -1,5 +1,23 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
+
+[assembly: TestCollectionOrderer("ByName", "Tests")]
+[assembly: TestCaseOrderer("ByName", "Tests")]
+
+// The tests share one running game, so they run in the same order on every run and machine: by class, then by name.
+public class ByName : ITestCollectionOrderer, ITestCaseOrderer
+{
+    public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections)
+        => collections.OrderBy(c => c.DisplayName, StringComparer.Ordinal);
+
+    public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> cases) where T : ITestCase
+        => cases.OrderBy(c => c.TestMethod.Method.Name, StringComparer.Ordinal);
+}
 
 // The game as the start runs it (GameHost: paths, assets, scenes), started once for all tests: GameLoader, title
 // screen, then the park of "Sandbox small.scenario". The engine is global, so the tests run one after another.
@@ -43,10 +61,18 @@ public static class GameSession
     public static void MouseOver(float x, float z)
     {
         var world = new Vector3(x, GameSession.Park.getTerrain(new Vector3(x, 0, z)).getHighestHeight(), z);
-        var cam = Camera.main.transform;
-        cam.position = world + new Vector3(0, 12, -8);
-        cam.LookAt(world);
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
+        Look(world + new Vector3(0, 12, -8), world, world);
+    }
+
+    // the player's camera looks from `eye` at `target`, closer than the camera controller's zoom goes (so with a near clip
+    // plane to match), and the mouse points at `world`
+    public static void Look(Vector3 eye, Vector3 target, Vector3 world)
+    {
+        var cam = Camera.main;
+        cam.transform.position = eye;
+        cam.transform.rotation = Quaternion.LookRotation(target - eye);
+        cam.nearClipPlane = 0.3f;
+        Input.SetMousePosition(cam.WorldToScreenPoint(world));
     }
 
     public static void Click(float x, float z)

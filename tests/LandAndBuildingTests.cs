@@ -19,10 +19,7 @@ public class LandAndBuildingTests
     // the camera looks down on the region so the mouse can point at its tiles
     static void MouseAt(Vector3 world)
     {
-        var cam = Camera.main.transform;
-        cam.position = new Vector3(5f, 25f, 10f);
-        cam.rotation = Quaternion.LookRotation(new Vector3(5f, 0f, 22f) - cam.position);
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
+        GameSession.Look(new Vector3(5f, 25f, 10f), new Vector3(5f, 0f, 22f), world);
     }
 
     static Vector3 Tile(int x, int z) { return new Vector3(x + 0.5f, Park.getTerrain(x, z).getHighestHeight(), z + 0.5f); }
@@ -210,9 +207,9 @@ public class LandAndBuildingTests
         Assert.NotEmpty(Near<Deco>(6, 20));
         var fence = AssetManager.Instance.getDecoObjects().OfType<Fence>().First();
         builder = Pick(fence);
-        MouseAt(Tile(6, 22)); GameSession.Frames(3);
+        MouseAt(Tile(6, 22) + new Vector3(0f, 0f, 0.3f)); GameSession.Frames(3); // the tiles' north edge
         Press(0, true);
-        MouseAt(Tile(8, 22)); GameSession.Frames(3);
+        MouseAt(Tile(8, 22) + new Vector3(0f, 0f, 0.3f)); GameSession.Frames(3);
         Press(0, false);
         Object.Destroy(builder.gameObject);
         Assert.Equal(3, Object.FindObjectsOfType<Fence>().Count(f => !f.isPreview && f.transform.position.z == 23f && f.transform.position.x > 6f && f.transform.position.x < 9f));

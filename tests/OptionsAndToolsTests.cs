@@ -157,6 +157,8 @@ public class OptionsAndToolsTests
             Input.SetAxis("Mouse ScrollWheel", Mathf.Sign(zoom - camera.getZoomPercentage()) * 0.1f);
             GameSession.Frames(1);
         }
+        var at = camera.transform.position + Vector3.one; // the camera settles before the next test points the mouse
+        GameSession.Frames(600, () => { bool still = camera.transform.position == at; at = camera.transform.position; return still; });
     }
 
     // J49 debug tools: spawn and settings menus, the console, the exception watcher's stack-trace window; J45 ambient sound

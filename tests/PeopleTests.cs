@@ -35,10 +35,7 @@ public class PeopleTests
     {
         var tool = PersonPickUpTool.Instance;
         tool.pickUpPerson(person);
-        var cam = Camera.main.transform;
-        cam.position = new Vector3(x + 0.5f, 20f, z - 7f);
-        cam.rotation = Quaternion.LookRotation(Tile(x, z) - cam.position);
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(Tile(x, z)));
+        GameSession.Look(new Vector3(x + 0.5f, 20f, z - 7f), Tile(x, z), Tile(x, z));
         GameSession.Frames(2);
         Input.SetMouseButton(0, true); GameSession.Frames(1); Input.SetMouseButton(0, false);
         GameSession.Frames(1);

@@ -21,10 +21,7 @@ public class ResearchAndDeliveryTests
 
     static void Hover(int x, int z)
     {
-        var cam = Camera.main.transform;
-        cam.position = new Vector3(camX, 20f, 0f);
-        cam.rotation = Quaternion.LookRotation(new Vector3(camX, 0f, 10f) - cam.position);
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(Tile(x, z)));
+        GameSession.Look(new Vector3(camX, 20f, 0f), new Vector3(camX, 0f, 10f), Tile(x, z));
         GameSession.Frames(3);
     }
 

@@ -57,6 +57,7 @@ public class RideWindowAndSupportTests
             GameSession.Click(27.7f, 25.6f);
             flatRide.getNewExitBuilderInstance();
             GameSession.Click(29.3f, 25.6f);
+            GameSession.Frames(120, () => Object.FindObjectOfType<DropAnimator>() == null);
             return flatRide;
         }
     }

@@ -67,10 +67,7 @@ public class SavegameTests
     // the camera looks down on the region x 21..29, z 7..13 so the mouse can point at its tiles
     static void MouseAt(int x, int z)
     {
-        var cam = Camera.main.transform;
-        cam.position = new Vector3(25f, 20f, 2f);
-        cam.rotation = Quaternion.LookRotation(new Vector3(25f, 3f, 10f) - cam.position);
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(x + 0.5f, GameController.Instance.park.getTerrain(x, z).getHighestHeight(), z + 0.5f)));
+        GameSession.Look(new Vector3(25f, 20f, 2f), new Vector3(25f, 3f, 10f), new Vector3(x + 0.5f, GameController.Instance.park.getTerrain(x, z).getHighestHeight(), z + 0.5f));
         GameSession.Frames(2);
     }
 

@@ -13,10 +13,7 @@ public class SelectionTests
     // the camera looks down on the region so the mouse can point at its tiles
     static void MouseAt(Vector3 world)
     {
-        var cam = Camera.main.transform;
-        cam.position = new Vector3(5f, 25f, 10f);
-        cam.rotation = Quaternion.LookRotation(new Vector3(5f, 0f, 22f) - cam.position);
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
+        GameSession.Look(new Vector3(5f, 25f, 10f), new Vector3(5f, 0f, 22f), world);
     }
 
     static Vector3 Tile(int x, int z) { return new Vector3(x + 0.5f, Park.getTerrain(x, z).getHighestHeight(), z + 0.5f); }

@@ -26,10 +26,7 @@ public class StaffJobTests
     // the camera looks down on a tile and the player clicks it
     static void Click(Vector3 world)
     {
-        var cam = Camera.main.transform;
-        cam.position = world + new Vector3(0, 12, -8);
-        cam.LookAt(world);
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
+        GameSession.Look(world + new Vector3(0, 12, -8), world, world);
         GameSession.Frames(2);
         Input.SetMouseButton(0, true); GameSession.Frames(1); Input.SetMouseButton(0, false);
         GameSession.Frames(1);

@@ -91,7 +91,7 @@ public class WorldTests
             GameSession.Frames(2);
 
             JumpBefore(change);
-            GameSession.Frames(120, () => weather.IsStorming);
+            GameSession.Frames(120, () => ParkInfo.ParkTime >= change && weather.IsStorming);
             Assert.True(weather.IsStorming && weather.IsRaining);
             Assert.Same(weather.stormySprite, weather.getCurrentWeatherSprite());
             Assert.InRange(weather.Temperature, Mathf.Min(min, 30f) - 50f, 31f);
