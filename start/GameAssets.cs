@@ -98,9 +98,11 @@ public static class GameAssets
                 var animator = go.GetComponent<Animator>() ?? go.AddComponent<Animator>();
                 animator.runtimeAnimatorController = new RuntimeAnimatorController(); // with the layers the game names
                 foreach (var layer in new[] { "Head Layer", "One-Off Animations Layer" }) animator.runtimeAnimatorController.AddLayer(layer);
-                // the one-off clip a trigger starts, as the game names them (a mechanic's repair)
+                // the one-off clips a trigger starts, as the game names them (a mechanic's repair and inspection)
                 animator.runtimeAnimatorController.AddState("One-Off Animations Layer.RepairingAttraction", null, 2f, false);
                 animator.runtimeAnimatorController.AddTransition("TriggerRepairAttraction", "One-Off Animations Layer.RepairingAttraction");
+                animator.runtimeAnimatorController.AddState("One-Off Animations Layer.MaintainingAttraction", "MaintainingAttraction", 15f, false);
+                animator.runtimeAnimatorController.AddTransition("TriggerMaintainAttraction", "One-Off Animations Layer.MaintainingAttraction");
                 new GameObject("HeadJ").transform.SetParent(go.transform, false);
             }
             else if (go.GetComponent<FlatRide>() is FlatRide ride && ride.xSize == 0) FlatRideModel(ride);

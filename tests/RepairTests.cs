@@ -51,5 +51,14 @@ public class RepairTests
         Assert.False(job.isValid());
         Assert.True(ride.isOpened());
         Assert.False(ride.getExit().attractionGate.opened);
+
+        // J28 maintain: once the inspection interval (here none) has passed, the mechanic inspects the ride
+        int interval = ride.maintenanceInterval;
+        ride.maintenanceInterval = 0;
+        GameSession.Frames(3000, () => mechanic.ridesMaintained > 0);
+        ride.maintenanceInterval = interval;
+        Assert.Equal(1, mechanic.ridesMaintained);
+        Assert.InRange(ParkInfo.ParkTime - ride.lastInspectionTime, 0, 1);
+        Assert.False(ride.getExit().attractionGate.opened);
     }
 }
