@@ -75,6 +75,46 @@ public class EconomyTests
         Assert.Equal(food + 3.5f, park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.FOOD));
     }
 
+    // J30 toilets: a guest who needs to go walks to the toilets beside the entrance path, pays and is relieved
+    [Fact]
+    public void GuestUsesTheToiletsAndIsRelieved()
+    {
+        var park = GameSession.Park;
+        park.parkInfo.setMoney(100000f);
+        var toilet = (Toilet)Build(Pick(Prefabs.Toilets), (16, 8), (16, 8)).Single();
+        // the entrance fee field of the info tab of the toilets' window
+        toilet.onOpenInfoWindow();
+        var window = Object.FindObjectsOfType<Parkitect.UI.ShopInfoWindow>().Last();
+        var tab = Object.Instantiate((Parkitect.UI.ShopInfoTab)GameAssets.Prefab(typeof(Parkitect.UI.ShopInfoTab)), window.transform);
+        tab.setObject(toilet);
+        tab.onEntranceFeeChanged(0.5f);
+        window.windowFrame.close();
+        var guest = park.getGuests().OrderBy(g => Vector3.Distance(g.transform.position, toilet.centerPosition)).First();
+        float money = guest.Money, fees = park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.SHOP_ADMISSION);
+        guest.ToiletUrgency = 1f;
+        guest.startLongTermPlan(new GoToToiletPlan(guest));
+        GameSession.Frames(3000, () => guest.ToiletUrgency == 0f);
+        Assert.Equal(0f, guest.ToiletUrgency);
+        Assert.True(toilet.dirtiness > 0f);
+        Assert.Equal(money - 0.5f, guest.Money, 3);
+        Assert.True(park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.SHOP_ADMISSION) >= fees + 0.499f); // other guests may go too
+    }
+
+    // J30 cash machines: a guest out of money walks to the cash machine beside the entrance path and withdraws cash
+    [Fact]
+    public void GuestWithdrawsMoneyAtTheCashMachine()
+    {
+        var park = GameSession.Park;
+        park.parkInfo.setMoney(100000f);
+        var atm = (CashMachine)Build(Pick(Prefabs.CashMachine), (16, 10), (16, 10)).Single();
+        var guest = park.getGuests().OrderBy(g => Vector3.Distance(g.transform.position, atm.centerPosition)).First();
+        guest.Money = 0f;
+        guest.startLongTermPlan(new GetMoneyPlan(guest));
+        GameSession.Frames(3000, () => guest.Money > 0f);
+        Assert.InRange(guest.Money, Global.PERSON_SPAWN_MONEY_MIN, Global.PERSON_SPAWN_MONEY_MAX);
+        Assert.True(atm.customersCount >= 1);
+    }
+
     // J32 finances and loans
     [Fact]
     public void LoanTakenInTheLoanTabIsBookedAndPaidBackInFull()
