@@ -69,6 +69,7 @@ public class EconomyTests
         System.Func<Guest> buyer = () => park.getGuests().FirstOrDefault(g => g.getFromInventoryFirst<ConsumableProduct>()?.boughtFrom == shop);
         GameSession.Frames(20000, () => buyer() != null);
         Assert.NotNull(buyer());
+        Assert.NotNull(shop.shopkeeper); // J28: the stall sells only while a shopkeeper mans it
         Assert.Equal(1, shop.customersCount);
         Assert.Equal(99f, shop.stock.getAmount(flour));
         Assert.Equal(3.5f, shop.transactionHistories.getHistories().Last().getSales(pretzel.getReferenceName()));
