@@ -107,6 +107,12 @@ public static class GameAssets
                 new GameObject("HeadJ").transform.SetParent(go.transform, false);
             }
             else if (go.GetComponent<FlatRide>() is FlatRide ride && ride.xSize == 0) FlatRideModel(ride);
+            else if (go.GetComponent<ConnectedBlock>() != null) // a path's (queue's...) build volume: its tile's box, as ConnectedBlock.setSlope sets it back
+            {
+                var volume = go.AddComponent<BoundingBox>();
+                volume.layers = BoundingVolume.Layers.Buildvolume;
+                volume.setBounds(new Bounds(new Vector3(0, 0.5f, 0), Vector3.one));
+            }
             else if (go.GetComponent<UtilityBuilding>() is UtilityBuilding ub && !(ub is ParkEntrance) && ub.xSize == 0)
             { // a 3x5 footprint, the entrance in the middle of the front row, a transport connector behind the back row's first tile
                 ub.xSize = 3; ub.zSize = 5; ub.entranceX = 1; ub.entranceZ = 4;

@@ -99,6 +99,7 @@ public class EconomyTests
         Assert.True(toilet.dirtiness > 0f);
         Assert.Equal(money - 0.5f, guest.Money, 3);
         Assert.True(park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.SHOP_ADMISSION) >= fees + 0.499f); // other guests may go too
+        toilet.setPrice(0f); // free again for the tests after
     }
 
     // J30 cash machines: a guest out of money walks to the cash machine beside the entrance path and withdraws cash

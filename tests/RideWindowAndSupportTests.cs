@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// Ride window and support jobs J16, J19, J21, built with the mouse in the region x 27..29, z 19..29.
+// Ride window and support jobs J16, J19, J21, built with the mouse in the region x 27..29, z 19..29 (a path tile at x 7, z 9).
 public class RideWindowAndSupportTests
 {
     static Park Park { get { return GameSession.Park; } }
@@ -173,6 +173,32 @@ public class RideWindowAndSupportTests
         Terraform(x, z, 300f);
         GameSession.Frames(1);
         Assert.Empty(segment.GetComponentsInChildren<Support>());
+    }
+
+    // J19 supports under paths: land lowered under a path tile grows pillars down to it, raised again removes them
+    [Fact]
+    public void LandLoweredUnderAPathGrowsPillarsDownToItAndRaisedAgainRemovesThem()
+    {
+        var land = Park.getTerrain(7, 9);
+        float height = land.getHighestHeight();
+        var builder = Object.Instantiate((PathBuilder)GameAssets.Prefab(typeof(PathBuilder)));
+        GameSession.Frames(2);
+        GameSession.Click(7.5f, 9.5f);
+        Object.Destroy(builder.gameObject);
+        GameSession.Frames(1);
+        var path = (Path)Park.blockData.getBlock(new Vector3(7.5f, height, 9.5f));
+        Assert.Empty(path.GetComponentsInChildren<Support>());
+        Terraform(7, 9, -300f);
+        var supports = path.GetComponentsInChildren<SupportPillar>();
+        Assert.NotEmpty(supports);
+        Assert.All(supports, s =>
+        {
+            Assert.Equal(Park.getTerrain(s.bottom).getPoint(s.bottom).y, s.bottom.y, 3);
+            Assert.True(s.transform.position.y - s.bottom.y > 0.25f);
+        });
+        Terraform(7, 9, 300f);
+        Assert.Equal(height, land.getHighestHeight());
+        Assert.Empty(path.GetComponentsInChildren<Support>());
     }
 
     // J21 ride ratings: G-force graphs and the track coloured by a stat
