@@ -75,7 +75,7 @@ public static class GameAssets
         Content(ScriptableSingleton<AssetManager>.Instance);
     }
 
-    // what the asset files hold beyond art: a terrain type, a path style per path kind, a few names, a bird for the flocks
+    // what the asset files hold beyond art: a terrain type, a path style per path kind, a few names, a bird for the flocks, a ride song
     static void Content(AssetManager am)
     {
         var terrain = (TerrainType)Value(typeof(TerrainType), "terrainType", null, 1);
@@ -92,6 +92,10 @@ public static class GameAssets
         var birds = new[] { new BirdFlockSpawner.BirdType { birdGO = (Bird)Prefab(typeof(Bird)), spawnProbability = 1f } };
         am.birdSpawnerGO.summerBirds = am.birdSpawnerGO.winterBirds = birds;
         birds[0].birdGO.flyingStateObject.AddComponent<MeshRenderer>();
+        var song = new Jukebox.Song { title = "Carousel", songEvent = new FabricEvent { name = "Music/Rides/Carousel" } }; // the ride jukebox's song
+        Set(song, "referenceName", "Carousel");
+        Set(ScriptableSingleton<SoundAssetManager>.Instance.rideJukebox, "songs", new[] { song });
+        ScriptableSingleton<SoundAssetManager>.Instance.rideJukebox.OnEnable();
         var prefabs = ((GameObjectContainer)typeof(AssetManager).GetField("serializablePrefabs", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(am)).gameObjects;
         foreach (var go in prefabs)
             if (go.GetComponent<Person>() != null) // a person model: an animated skeleton

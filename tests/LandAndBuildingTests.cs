@@ -204,6 +204,7 @@ public class LandAndBuildingTests
         var builder = Pick(deco);
         ClickAt(Tile(6, 20));
         GameSession.Frames(120, () => builder == null);
+        if (builder != null) Object.Destroy(builder.gameObject); // a scenery builder stays open for the next one
         Assert.NotEmpty(Near<Deco>(6, 20));
         var fence = AssetManager.Instance.getDecoObjects().OfType<Fence>().First();
         builder = Pick(fence);

@@ -1,4 +1,5 @@
 using System.Linq;
+using Parkitect.UI;
 using UnityEngine;
 using Xunit;
 
@@ -82,5 +83,26 @@ public class RideTests
         ride.setState(Attraction.State.CLOSED);
         Assert.All(queued, p => Assert.IsNotType<QueueingBehaviour>(p.currentBehaviour));
         ride.setState(Attraction.State.OPENED);
+    }
+
+    // J45 ride music: the settings pick a song of the ride jukebox, it plays at the entrance; "None" stops it
+    [Fact]
+    public void TheRideSettingsPickASongThatPlaysAtItsEntrance()
+    {
+        var ride = Teacups;
+        ride.onOpenInfoWindow();
+        GameSession.Frames(1);
+        var window = Object.FindObjectsOfType<AttractionInfoWindow>().Last();
+        Object.Instantiate((AttractionSettingsTab)GameAssets.Prefab(typeof(AttractionSettingsTab)), window.transform).setObject(ride);
+        var settings = window.GetComponentInChildren<AttractionSettingsPanel>();
+        var song = ScriptableSingleton<SoundAssetManager>.Instance.rideJukebox.getSong(0);
+        settings.onRideMusicChanged(1);
+        var played = Fabric.EventManager.Instance.GetLastPosted(ride.getEntrance().gameObject);
+        Assert.Equal((song.songEvent.name, Fabric.EventAction.PlaySound), (played.eventName, played.action));
+        settings.onRideMusicChanged(0);
+        Assert.Equal(Fabric.EventAction.StopSound, Fabric.EventManager.Instance.GetLastPosted(ride.getEntrance().gameObject).action);
+        Assert.Null(ride.rideMusicReferenceName);
+        window.GetComponentInParent<UIWindowFrame>().close();
+        GameSession.Frames(1);
     }
 }

@@ -28,6 +28,7 @@ public class SelectionTests
         GameSession.Frames(2);
         ClickAt(Tile(x, z));
         GameSession.Frames(120, () => builder == null);
+        if (builder != null) Object.Destroy(builder.gameObject); // a scenery builder stays open for the next one
         return Object.FindObjectsOfType<Deco>().Single(o => !o.isPreview && Mathf.FloorToInt(o.transform.position.x) == x && Mathf.FloorToInt(o.transform.position.z) == z);
     }
 

@@ -375,7 +375,7 @@ public class WorldTests
     [Fact]
     public void NotificationsShowInTheBarPanTheCameraOnClickAndSystemNotesAndBubblesFade()
     {
-        GameSession.Park.ToString();
+        Assert.NotNull(GameSession.Park);
         var controller = GameController.Instance.cameraController;
         var saved = controller.getSaveInfo();
         Input.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f)); // off the screen's edges, which scroll
@@ -440,5 +440,20 @@ public class WorldTests
             guest.stopHeadLook();
             Object.Destroy(thing);
         }
+    }
+
+    // J44 tutorial hints: a scenery builder shows how to rotate, raise and snap its object; closing it brings back the hints before
+    [Fact]
+    public void TutorialHintsShowWhileABuilderIsOpen()
+    {
+        Assert.NotNull(GameSession.Park);
+        Func<string[]> hints = () => UIWindowsController.Instance.GetComponentsInChildren<TutorialEntry>().Select(e => e.GetComponentInChildren<Text>().text).ToArray();
+        var before = hints();
+        var builder = AssetManager.Instance.getDecoObjects().First().instantiateBuilder();
+        GameSession.Frames(2);
+        Assert.Equal(new[] { "Press R to rotate the object.", "Hold LeftShift and move the mouse up or down to change the height.", "Hold LeftControl to snap the object to the grid." }, hints());
+        Object.Destroy(builder.gameObject);
+        GameSession.Frames(1);
+        Assert.Equal(before, hints());
     }
 }
