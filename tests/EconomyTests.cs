@@ -63,7 +63,7 @@ public class EconomyTests
         var tab = Object.Instantiate((Parkitect.UI.ShopProductsInfo)GameAssets.Prefab(typeof(Parkitect.UI.ShopProductsInfo)), window.transform);
         tab.setObject(shop);
         tab.GetComponentInChildren<Parkitect.UI.ShopProductInfoEntry>().onPriceChanged(3.5f);
-        Object.Destroy(window.gameObject);
+        window.windowFrame.close();
         float food = park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.FOOD);
         foreach (var g in park.getGuests()) g.Hunger = 0.9f; // hungry guests: hunger grows by chance, so the test sets it as it sets the money
         System.Func<Guest> buyer = () => park.getGuests().FirstOrDefault(g => g.getFromInventoryFirst<ConsumableProduct>()?.boughtFrom == shop);
