@@ -1,7 +1,6 @@
 using System.Linq;
 using Parkitect.UI;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -9,15 +8,6 @@ using Xunit;
 public class CoasterTests
 {
     static Park Park { get { return GameSession.Park; } }
-
-
-
-    // a click on a track builder button: the first one picks it, one on the picked button builds
-    static void Press(Toggle toggle)
-    {
-        toggle.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
-        GameSession.Frames(1);
-    }
 
     // the window's buttons call the builder as its prefab wires them
     static void Wire(TrackBuilder tb)
@@ -39,13 +29,6 @@ public class CoasterTests
         return tb;
     }
 
-    static void Build(TrackBuilder tb, Toggle toggle, int times = 1)
-    {
-        if (!toggle.isOn) Press(toggle);
-        for (int i = 0; i < times; i++) Press(toggle);
-    }
-
-
     static TrackedRide coaster;
 
     // a mini coaster: a two tile station at z=24 (x 22..23) heading west, a loop of straights and right curves back to it,
@@ -59,12 +42,12 @@ public class CoasterTests
             if (coaster != null) return coaster; // a loaded savegame holds it already
             var tb = OpenBuilder(Prefabs.MiniCoaster, 23, 24, out coaster);
             var straight = tb.curveButtons[2].toggle; var right = tb.curveButtons[4].toggle;
-            Press(tb.stationToggle);
-            Build(tb, straight);
-            Build(tb, right, 2);
-            Build(tb, straight, 4);
-            Build(tb, right, 2);
-            Build(tb, straight);
+            GameSession.Press(tb.stationToggle);
+            GameSession.Build(straight);
+            GameSession.Build(right, 2);
+            GameSession.Build(straight, 4);
+            GameSession.Build(right, 2);
+            GameSession.Build(straight);
             tb.startBuildingEntrance();
             GameSession.Click(23.5f, 23.5f);
             GameSession.Click(22.5f, 23.5f);

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 using Xunit.Abstractions;
 using Xunit.Sdk;
@@ -73,6 +75,40 @@ public static class GameSession
         cam.transform.rotation = Quaternion.LookRotation(target - eye);
         cam.nearClipPlane = 0.3f;
         Input.SetMousePosition(cam.WorldToScreenPoint(world));
+    }
+
+    // the player picks a catalog entry: its builder
+    public static Builder Pick(Prefabs item) { return ((BuildableObject)AssetManager.Instance.getPrefab(item)).instantiateBuilder(); }
+
+    // the player presses the mouse on the first tile and lets go on the last (`hover` points the mouse at a tile) with a
+    // builder of the catalog or a tool, which is closed afterwards; what it built
+    public static List<BuildableObject> Build(Builder builder, (int x, int z) from, (int x, int z) to, Action<int, int> hover)
+    {
+        var built = new List<BuildableObject>();
+        builder.OnBuilt += b => built.Add(b);
+        Frames(2);
+        hover(from.x, from.z);
+        Input.SetMouseButton(0, true);
+        Frames(1);
+        hover(to.x, to.z);
+        Input.SetMouseButton(0, false);
+        Frames(2);
+        UnityEngine.Object.Destroy(builder.gameObject);
+        Frames(1);
+        return built;
+    }
+
+    // a click on a track builder button: the first one picks it, one on the picked button builds
+    public static void Press(Toggle toggle)
+    {
+        toggle.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        Frames(1);
+    }
+
+    public static void Build(Toggle toggle, int times = 1)
+    {
+        if (!toggle.isOn) Press(toggle);
+        for (int i = 0; i < times; i++) Press(toggle);
     }
 
     public static void Click(float x, float z)

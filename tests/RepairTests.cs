@@ -7,9 +7,6 @@ public class RepairTests
 {
     static Park Park { get { return GameSession.Park; } }
 
-
-
-
     // J15 operate an attraction (condition, breakdown, repair) / J28 mechanic jobs via the job agency
     [Fact]
     public void ABrokenRideIsRepairedByAHiredMechanic()

@@ -25,24 +25,9 @@ public class ResearchAndDeliveryTests
         GameSession.Frames(3);
     }
 
-    // the player presses the mouse on the first tile and lets go on the last with a builder
-    static List<BuildableObject> Build(Builder builder, (int x, int z) from, (int x, int z) to)
-    {
-        var built = new List<BuildableObject>();
-        builder.OnBuilt += b => built.Add(b);
-        GameSession.Frames(2);
-        Hover(from.x, from.z);
-        Input.SetMouseButton(0, true);
-        GameSession.Frames(1);
-        Hover(to.x, to.z);
-        Input.SetMouseButton(0, false);
-        GameSession.Frames(2);
-        Object.Destroy(builder.gameObject);
-        GameSession.Frames(1);
-        return built;
-    }
+    static List<BuildableObject> Build(Builder builder, (int x, int z) from, (int x, int z) to) { return GameSession.Build(builder, from, to, Hover); }
 
-    static Builder Pick(Prefabs item) { return ((BuildableObject)AssetManager.Instance.getPrefab(item)).instantiateBuilder(); }
+    static Builder Pick(Prefabs item) { return GameSession.Pick(item); }
 
     // J31 utility buildings and deliveries (the deliveries pad route; an order goes onto the pad, a handyman carries it)
     [Fact]

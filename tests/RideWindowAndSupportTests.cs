@@ -1,7 +1,6 @@
 using System.Linq;
 using Parkitect.UI;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -9,9 +8,6 @@ using Xunit;
 public class RideWindowAndSupportTests
 {
     static Park Park { get { return GameSession.Park; } }
-
-
-
 
     // the terraformer's mouse dragged up (dy > 0) or down from a tile raises or lowers it
     static void Terraform(int x, int z, float dy)
@@ -24,19 +20,6 @@ public class RideWindowAndSupportTests
         Input.SetMouseButton(0, false); GameSession.Frames(1);
         Object.Destroy(tool.gameObject);
         GameSession.Frames(2);
-    }
-
-    // a click on a track builder button: the first one picks it, one on the picked button builds
-    static void Press(Toggle toggle)
-    {
-        toggle.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
-        GameSession.Frames(1);
-    }
-
-    static void Build(Toggle toggle, int times = 1)
-    {
-        if (!toggle.isOn) Press(toggle);
-        for (int i = 0; i < times; i++) Press(toggle);
     }
 
     static FlatRide flatRide;
@@ -83,12 +66,12 @@ public class RideWindowAndSupportTests
             foreach (var b in tb.curveButtons) b.toggle.onValueChanged.AddListener(tb.onSelectedCurveChanged);
             foreach (var b in tb.slopeButtons) b.toggle.onValueChanged.AddListener(tb.onSelectedSlopeChanged);
             var straight = tb.curveButtons[2].toggle; var right = tb.curveButtons[4].toggle;
-            Press(tb.stationToggle);
-            Build(straight);
-            Build(right, 2);
-            Build(straight, 4);
-            Build(right, 2);
-            Build(straight);
+            GameSession.Press(tb.stationToggle);
+            GameSession.Build(straight);
+            GameSession.Build(right, 2);
+            GameSession.Build(straight, 4);
+            GameSession.Build(right, 2);
+            GameSession.Build(straight);
             tb.GetComponentInParent<UIWindowFrame>().close();
             GameSession.Frames(2);
             return coaster;
