@@ -113,6 +113,38 @@ public class ResearchAndDeliveryTests
         }
     }
 
+    // J31 staff rooms: a worn-out janitor walks into the staff room by the cross path, rests and comes out fit for jobs
+    [Fact]
+    public void AWornOutJanitorRestsInTheStaffRoom()
+    {
+        var park = Park;
+        park.parkInfo.setMoney(100000f);
+        camX = 12f;
+        try
+        {
+            var room = (StaffRoom)Build(Pick(Prefabs.StaffRoom), (12, 10), (12, 10)).Single();
+            var hire = Object.Instantiate((JanitorManagementTab)GameAssets.Prefab(typeof(JanitorManagementTab)));
+            GameSession.Frames(1);
+            hire.hire();
+            GameSession.Frames(1);
+            var janitor = (Janitor)park.getEmployees().Last();
+            Object.Destroy(hire.gameObject);
+            PersonPickUpTool.Instance.pickUpPerson(janitor);
+            Hover(14, 13);
+            Input.SetMouseButton(0, true); GameSession.Frames(1); Input.SetMouseButton(0, false); GameSession.Frames(1);
+            janitor.Tiredness = 1f; // as after a long day's walking
+            Assert.False(janitor.canWorkOnJob());
+            GameSession.Frames(600, () => room.staffInsideCount > 0);
+            Assert.IsType<TakeBreakBehaviour>(janitor.currentBehaviour);
+            GameSession.Frames(3000, () => room.staffServedCount > 0);
+            Assert.Equal(0, room.staffInsideCount);
+            Assert.True(janitor.canWorkOnJob());
+            janitor.Kill();
+            room.Kill();
+        }
+        finally { camX = 3f; }
+    }
+
     // the scenario author's lock on an item in the scenario editor's research tab
     static void LockInEditor(string referenceName, bool locked)
     {

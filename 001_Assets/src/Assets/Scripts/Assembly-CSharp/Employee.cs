@@ -40,6 +40,24 @@ public abstract class Employee : Person
         gameController.park.removeEmployee(this);
     }
 
+    // Worn out with nothing to do: a break in the closest staff room it can reach (TakeBreakBehaviour) rests it for new jobs.
+    protected override void tick()
+    {
+        base.tick();
+        if (canTakeBreak())
+            instantlyChangeBehaviour<TakeBreakBehaviour>();
+    }
+
+    private bool canTakeBreak()
+    {
+        if (!(currentBehaviour is RoamingBehaviour) || longTermPlan != null || Tiredness < tirednessThresholdIsTired)
+            return false;
+        foreach (UtilityBuilding building in gameController.park.getUtilityBuildings())
+            if (building is StaffRoom)
+                return true;
+        return false;
+    }
+
     protected override BodyPartsContainer getBodyPartsContainer()
     {
         return costume != null ? costume.bodyPartsContainer : null;
