@@ -76,16 +76,18 @@ public class EconomyTests
         tab.onEntranceFeeChanged(0.5f);
         window.windowFrame.close();
         var guest = park.getGuests().OrderBy(g => Vector3.Distance(g.transform.position, toilet.centerPosition)).First();
-        float money = guest.Money, fees = park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.SHOP_ADMISSION);
+        float money = guest.Money, fees = Fees(park);
         guest.ToiletUrgency = 1f;
         guest.startLongTermPlan(new GoToToiletPlan(guest));
         GameSession.Frames(3000, () => guest.ToiletUrgency == 0f);
         Assert.Equal(0f, guest.ToiletUrgency);
         Assert.True(toilet.dirtiness > 0f);
         Assert.Equal(money - 0.5f, guest.Money, 3);
-        Assert.True(park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.SHOP_ADMISSION) >= fees + 0.499f); // other guests may go too
+        Assert.True(Fees(park) >= fees + 0.499f); // other guests may go too
         toilet.setPrice(0f); // free again for the tests after
     }
+
+    static float Fees(Park park) { return park.parkInfo.getMonthlyTransactions().Sum(m => m.getSum(MonthlyTransactions.Transaction.SHOP_ADMISSION)); } // a month may end meanwhile
 
     // J30 cash machines: a guest out of money walks to the cash machine beside the entrance path and withdraws cash
     [Fact]
