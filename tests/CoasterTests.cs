@@ -9,26 +9,6 @@ public class CoasterTests
 {
     static Park Park { get { return GameSession.Park; } }
 
-    // the window's buttons call the builder as its prefab wires them
-    static void Wire(TrackBuilder tb)
-    {
-        tb.stationToggle.onValueChanged.AddListener(tb.changeUseStation);
-        foreach (var b in tb.curveButtons) b.toggle.onValueChanged.AddListener(tb.onSelectedCurveChanged);
-        foreach (var b in tb.slopeButtons) b.toggle.onValueChanged.AddListener(tb.onSelectedSlopeChanged);
-    }
-
-    static TrackBuilder OpenBuilder(Prefabs kind, int x, int z, out TrackedRide ride)
-    {
-        Park.parkInfo.setMoney(1000000f);
-        ScriptableSingleton<AssetManager>.Instance.getPrefab<TrackedRide>(kind).instantiateBuilder();
-        int count = Park.getAttractions().Count;
-        GameSession.Click(x + 0.5f, z + 0.5f);
-        ride = (TrackedRide)Park.getAttractions()[count];
-        var tb = Object.FindObjectsOfType<TrackBuilder>().Single(b => b.gameObject.activeInHierarchy);
-        Wire(tb);
-        return tb;
-    }
-
     static TrackedRide coaster;
 
     // a mini coaster: a two tile station at z=24 (x 22..23) heading west, a loop of straights and right curves back to it,
@@ -40,14 +20,8 @@ public class CoasterTests
             if (coaster != null) return coaster;
             coaster = Park.getAttractions().OfType<TrackedRide>().FirstOrDefault(r => (r.transform.position - new Vector3(23.5f, r.transform.position.y, 24.5f)).sqrMagnitude < 0.01f);
             if (coaster != null) return coaster; // a loaded savegame holds it already
-            var tb = OpenBuilder(Prefabs.MiniCoaster, 23, 24, out coaster);
-            var straight = tb.curveButtons[2].toggle; var right = tb.curveButtons[4].toggle;
-            GameSession.Press(tb.stationToggle);
-            GameSession.Build(straight);
-            GameSession.Build(right, 2);
-            GameSession.Build(straight, 4);
-            GameSession.Build(right, 2);
-            GameSession.Build(straight);
+            var tb = GameSession.OpenTrackBuilder(Prefabs.MiniCoaster, 23, 24, false, out coaster);
+            GameSession.BuildLoop(tb);
             tb.startBuildingEntrance();
             GameSession.Click(23.5f, 23.5f);
             GameSession.Click(22.5f, 23.5f);

@@ -98,6 +98,53 @@ public static class GameSession
         return built;
     }
 
+    // the player picks a tracked ride in the catalog, turns its builder once with R if asked, and clicks the station's
+    // first tile: the ride's track builder, its window's buttons calling it as the prefab wires them
+    public static TrackBuilder OpenTrackBuilder(Prefabs kind, int x, int z, bool turned, out TrackedRide ride)
+    {
+        Park.parkInfo.setMoney(1000000f);
+        ScriptableSingleton<AssetManager>.Instance.getPrefab<TrackedRide>(kind).instantiateBuilder();
+        if (turned)
+        {
+            Frames(2);
+            Input.SetKey(KeyCode.R, true); Frames(1); Input.SetKey(KeyCode.R, false); Frames(1);
+        }
+        int count = Park.getAttractions().Count;
+        Click(x + 0.5f, z + 0.5f);
+        ride = (TrackedRide)Park.getAttractions()[count];
+        var tb = UnityEngine.Object.FindObjectsOfType<TrackBuilder>().Single(b => b.gameObject.activeInHierarchy);
+        tb.stationToggle.onValueChanged.AddListener(tb.changeUseStation);
+        foreach (var b in tb.curveButtons) b.toggle.onValueChanged.AddListener(tb.onSelectedCurveChanged);
+        foreach (var b in tb.slopeButtons) b.toggle.onValueChanged.AddListener(tb.onSelectedSlopeChanged);
+        return tb;
+    }
+
+    // a station and a loop of straights and right curves back to it
+    public static void BuildLoop(TrackBuilder tb)
+    {
+        var straight = tb.curveButtons[2].toggle; var right = tb.curveButtons[4].toggle;
+        Press(tb.stationToggle);
+        Build(straight);
+        Build(right, 2);
+        Build(straight, 4);
+        Build(right, 2);
+        Build(straight);
+    }
+
+    // the player hires in a staff tab and drops the new employee where `drop` clicks
+    public static E Hire<Tab, E>(Action drop) where Tab : Parkitect.UI.EmployeeManagementTab<E> where E : Employee
+    {
+        var tab = UnityEngine.Object.Instantiate((Tab)GameAssets.Prefab(typeof(Tab)));
+        Frames(1);
+        tab.hire();
+        Frames(1);
+        var employee = (E)Park.getEmployees().Last();
+        UnityEngine.Object.Destroy(tab.gameObject);
+        PersonPickUpTool.Instance.pickUpPerson(employee);
+        drop();
+        return employee;
+    }
+
     // a click on a track builder button: the first one picks it, one on the picked button builds
     public static void Press(Toggle toggle)
     {

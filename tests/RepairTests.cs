@@ -28,14 +28,7 @@ public class RepairTests
         Object.Destroy(paths.gameObject);
         ride.setState(Attraction.State.OPENED);
 
-        var tab = Object.Instantiate((Parkitect.UI.MechanicManagementTab)GameAssets.Prefab(typeof(Parkitect.UI.MechanicManagementTab)));
-        GameSession.Frames(1);
-        tab.hire();
-        GameSession.Frames(1);
-        var mechanic = (Mechanic)park.getEmployees().Last();
-        Object.Destroy(tab.gameObject);
-        PersonPickUpTool.Instance.pickUpPerson(mechanic);
-        GameSession.Click(9.5f, 15.5f);
+        var mechanic = GameSession.Hire<Parkitect.UI.MechanicManagementTab, Mechanic>(() => GameSession.Click(9.5f, 15.5f));
 
         ride.setCondition(Attraction.Condition.RESTRAINTS_STUCK_OPEN);
         Assert.True(ride.isBroken());

@@ -25,6 +25,13 @@ public class ResearchAndDeliveryTests
         GameSession.Frames(3);
     }
 
+    // the person the pick-up tool holds is dropped on a tile with a click
+    static void Drop(int x, int z)
+    {
+        Hover(x, z);
+        Input.SetMouseButton(0, true); GameSession.Frames(1); Input.SetMouseButton(0, false); GameSession.Frames(1);
+    }
+
     static List<BuildableObject> Build(Builder builder, (int x, int z) from, (int x, int z) to) { return GameSession.Build(builder, from, to, Hover); }
 
     static Builder Pick(Prefabs item) { return GameSession.Pick(item); }
@@ -39,15 +46,7 @@ public class ResearchAndDeliveryTests
         // the scenario author's deliveries pad beside the path
         var pad = ScriptableSingleton<AssetManager>.Instance.instantiatePrefab<DeliveriesPad>(Prefabs.DeliveriesPadStandalone, Tile(1, 11), Quaternion.identity);
         pad.Initialize();
-        var hire = Object.Instantiate((HandymanManagementTab)GameAssets.Prefab(typeof(HandymanManagementTab)));
-        GameSession.Frames(1);
-        hire.hire();
-        GameSession.Frames(1);
-        var handyman = (Handyman)park.getEmployees().Last();
-        Object.Destroy(hire.gameObject);
-        PersonPickUpTool.Instance.pickUpPerson(handyman);
-        Hover(3, 12);
-        Input.SetMouseButton(0, true); GameSession.Frames(1); Input.SetMouseButton(0, false); GameSession.Frames(1);
+        var handyman = GameSession.Hire<HandymanManagementTab, Handyman>(() => Drop(3, 12));
         try
         {
             var shop = (ProductShop)Build(Pick(Prefabs.PretzelStall), (4, 11), (4, 11)).Single();
@@ -83,15 +82,7 @@ public class ResearchAndDeliveryTests
             var transport = Build(Object.Instantiate((TransportSystemBuilder)GameAssets.Prefab(typeof(TransportSystemBuilder))), (25, 8), (25, 6));
             built.AddRange(transport);
             Assert.Equal(3, transport.Count);
-            var hire = Object.Instantiate((HandymanManagementTab)GameAssets.Prefab(typeof(HandymanManagementTab)));
-            GameSession.Frames(1);
-            hire.hire();
-            GameSession.Frames(1);
-            var handyman = (Handyman)park.getEmployees().Last();
-            Object.Destroy(hire.gameObject);
-            PersonPickUpTool.Instance.pickUpPerson(handyman);
-            Hover(24, 12);
-            Input.SetMouseButton(0, true); GameSession.Frames(1); Input.SetMouseButton(0, false); GameSession.Frames(1);
+            var handyman = GameSession.Hire<HandymanManagementTab, Handyman>(() => Drop(24, 12));
             var shop = (ProductShop)Build(Pick(Prefabs.PretzelStall), (23, 11), (23, 11)).Single();
             built.Add(shop);
             var flour = shop.products.Single().ingredients.Single().resource;
@@ -123,15 +114,7 @@ public class ResearchAndDeliveryTests
         try
         {
             var room = (StaffRoom)Build(Pick(Prefabs.StaffRoom), (12, 10), (12, 10)).Single();
-            var hire = Object.Instantiate((JanitorManagementTab)GameAssets.Prefab(typeof(JanitorManagementTab)));
-            GameSession.Frames(1);
-            hire.hire();
-            GameSession.Frames(1);
-            var janitor = (Janitor)park.getEmployees().Last();
-            Object.Destroy(hire.gameObject);
-            PersonPickUpTool.Instance.pickUpPerson(janitor);
-            Hover(14, 13);
-            Input.SetMouseButton(0, true); GameSession.Frames(1); Input.SetMouseButton(0, false); GameSession.Frames(1);
+            var janitor = GameSession.Hire<JanitorManagementTab, Janitor>(() => Drop(14, 13));
             janitor.Tiredness = 1f; // as after a long day's walking
             Assert.False(janitor.canWorkOnJob());
             GameSession.Frames(600, () => room.staffInsideCount > 0);

@@ -54,24 +54,8 @@ public class RideWindowAndSupportTests
         get
         {
             if (coaster != null) return coaster;
-            Park.parkInfo.setMoney(1000000f);
-            ScriptableSingleton<AssetManager>.Instance.getPrefab<TrackedRide>(Prefabs.MiniCoaster).instantiateBuilder();
-            GameSession.Frames(2);
-            Input.SetKey(KeyCode.R, true); GameSession.Frames(1); Input.SetKey(KeyCode.R, false); GameSession.Frames(1);
-            int count = Park.getAttractions().Count;
-            GameSession.Click(27.5f, 23.5f);
-            coaster = (TrackedRide)Park.getAttractions()[count];
-            var tb = Object.FindObjectsOfType<TrackBuilder>().Single(b => b.gameObject.activeInHierarchy);
-            tb.stationToggle.onValueChanged.AddListener(tb.changeUseStation);
-            foreach (var b in tb.curveButtons) b.toggle.onValueChanged.AddListener(tb.onSelectedCurveChanged);
-            foreach (var b in tb.slopeButtons) b.toggle.onValueChanged.AddListener(tb.onSelectedSlopeChanged);
-            var straight = tb.curveButtons[2].toggle; var right = tb.curveButtons[4].toggle;
-            GameSession.Press(tb.stationToggle);
-            GameSession.Build(straight);
-            GameSession.Build(right, 2);
-            GameSession.Build(straight, 4);
-            GameSession.Build(right, 2);
-            GameSession.Build(straight);
+            var tb = GameSession.OpenTrackBuilder(Prefabs.MiniCoaster, 27, 23, true, out coaster);
+            GameSession.BuildLoop(tb);
             tb.GetComponentInParent<UIWindowFrame>().close();
             GameSession.Frames(2);
             return coaster;

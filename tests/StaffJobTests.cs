@@ -38,15 +38,7 @@ public class StaffJobTests
     static Janitor Janitor()
     {
         if (janitor != null && Park.getEmployees().Contains(janitor)) return janitor;
-        var tab = Object.Instantiate((Parkitect.UI.JanitorManagementTab)GameAssets.Prefab(typeof(Parkitect.UI.JanitorManagementTab)));
-        GameSession.Frames(1);
-        tab.hire();
-        GameSession.Frames(1);
-        janitor = (Janitor)Park.getEmployees().Last();
-        Object.Destroy(tab.gameObject);
-        PersonPickUpTool.Instance.pickUpPerson(janitor);
-        Click(Tile(11, 26));
-        return janitor;
+        return janitor = GameSession.Hire<Parkitect.UI.JanitorManagementTab, Janitor>(() => Click(Tile(11, 26)));
     }
 
     // J28 staff jobs via the job agency
