@@ -17,7 +17,7 @@ public static class GameAssets
     static readonly Dictionary<Type, List<Type>> lookedUp = new Dictionary<Type, List<Type>>(), fetchedFrom = new Dictionary<Type, List<Type>>();
     static readonly Dictionary<FieldInfo, List<Type>> fetchedByField = new Dictionary<FieldInfo, List<Type>>();
     static readonly HashSet<(Type, Type)> inChildren = new HashSet<(Type, Type)>(); // a script's own GetComponentInChildren<T>(): a child may hold it
-    static readonly HashSet<(Type, Type)> inParent = new HashSet<(Type, Type)>(); // a window's own GetComponentInParent<T>(): its prefab's root holds it beside
+    static readonly Dictionary<Type, List<Type>> inParent = new Dictionary<Type, List<Type>>(); // a window's own GetComponentInParent<T>(): its prefab's root holds it beside
     const int MaxDepth = 4;
 
     // the prefabs the Prefabs enum names whose script has another name than the prefab (first existing type wins)
@@ -479,7 +479,10 @@ public static class GameAssets
                             if (into == list && mi.Name == "GetComponentInChildren") inChildren.Add((script, c));
                         }
                         if (onOwn && called is MethodInfo pm && pm.IsGenericMethod && pm.Name == "GetComponentInParent" && typeof(Parkitect.UI.UIWindow).IsAssignableFrom(script))
-                            inParent.Add((script, pm.GetGenericArguments()[0]));
+                        {
+                            if (!inParent.TryGetValue(script, out var up)) inParent[script] = up = new List<Type>();
+                            if (!up.Contains(pm.GetGenericArguments()[0])) up.Add(pm.GetGenericArguments()[0]);
+                        }
                     }
                 }
         }
@@ -492,7 +495,7 @@ public static class GameAssets
                 if (go.GetComponent<Renderer>() is Renderer r && r.sharedMaterial == null) r.sharedMaterial = (Material)Placeholder(typeof(Material), go.name); // with a material
             }
         if (fetchedFrom.TryGetValue(script, out list)) foreach (var c in list) if (go.GetComponent(c) == null) go.AddComponent(c);
-        foreach (var (s, c) in inParent) if (s == script && go.GetComponent(c) == null) Fill(go.AddComponent(c), go, 2);
+        if (inParent.TryGetValue(script, out list)) foreach (var c in list) if (go.GetComponent(c) == null) Fill(go.AddComponent(c), go, 2);
         if (typeof(Parkitect.UI.UITabbedButtons).IsAssignableFrom(script) && go.transform.Find("Tabs") == null) Child(go, "Tabs", true); // its tab buttons' bar
     }
 
