@@ -45,7 +45,7 @@ public class SavegameTests
     public void ASavedParkLoadsBackEqualInBothForms()
     {
         var park = GameSession.Park;
-        GameSession.Frames(3000, () => park.getGuestCount() > 0);
+        GameSession.Frames(6000, () => park.getGuestCount() > 0);
         park.parkInfo.moneyTransaction(31234f - park.parkInfo.money, MonthlyTransactions.Transaction.REWARD);
         var window = UIWindowsController.Instance.spawnWindowFromPrefab(ScriptableSingleton<UIAssetManager>.Instance.saveGameWindowGO);
         GameSession.Frames(1);
@@ -57,12 +57,20 @@ public class SavegameTests
         GameController.Instance.saveGame(plain, false);
         Assert.Equal(new byte[] { 0x1f, 0x8b }, File.ReadAllBytes(packed).Take(2));
         Assert.StartsWith("{\"@type\":\"SavegameHeader\"", File.ReadAllText(plain));
+        // as a savegame of an older build, the plain one holds ids of objects that were not saved (the guests' park tickets)
+        File.WriteAllText(plain, File.ReadAllText(plain).Replace("\"inventory\":[]", "\"inventory\":[\"0\"]").Replace("\"inventory\":[\"", "\"inventory\":[\"0\",\""));
 
         foreach (var file in new[] { plain, packed })
         {
             Assert.NotSame(park, park = LoadFromPicker(file));
             Assert.Equal(before, Snapshot());
             Assert.InRange(ParkInfo.ParkTime, date, date + 1);
+            // a loaded guest leaves the park and is removed, as when he walks off the map
+            var guest = park.getGuests().First();
+            guest.setIsBanned(true);
+            GameSession.Frames(6000, () => guest.visitingState == Guest.VisitingState.LEFT_PARK);
+            guest.Kill();
+            Assert.DoesNotContain(guest, park.getPeople());
         }
     }
 

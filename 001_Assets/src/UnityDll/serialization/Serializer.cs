@@ -148,7 +148,8 @@ public static class Serializer {
 			return makeSerializable((Color)value);
 		}
 		if (value is SerializedMonoBehaviour) {
-			return ((SerializedMonoBehaviour)value).getId();
+			// an object that isn't saved can't be referenced
+			return ((SerializedMonoBehaviour)value).canBeSerialized() ? ((SerializedMonoBehaviour)value).getId() : null;
 		}
 		if (value is ISerialized) {
 			ISerialized serialized = (ISerialized)value;
@@ -170,7 +171,9 @@ public static class Serializer {
 		if (value is IEnumerable) {
 			List<object> list = new List<object>();
 			foreach (object element in (IEnumerable)value) {
-				list.Add(serializeValue(context, element, asReference));
+				if (!(element is SerializedMonoBehaviour) || ((SerializedMonoBehaviour)element).canBeSerialized()) {
+					list.Add(serializeValue(context, element, asReference));
+				}
 			}
 			return list;
 		}
@@ -256,15 +259,27 @@ public static class Serializer {
 			Type elementType = type.IsArray ? type.GetElementType() : (type.IsGenericType ? type.GetGenericArguments()[0] : typeof(object));
 			IList list = type.IsArray ? (IList)Array.CreateInstance(elementType, rawList.Count)
 				: (IList)Activator.CreateInstance(type.IsInterface ? typeof(List<>).MakeGenericType(elementType) : type);
+			bool[] isSet = new bool[rawList.Count];
 			for (int i = 0; i < rawList.Count; i++) {
 				int index = i;
 				if (!type.IsArray) {
 					list.Add(null);
 				}
-				object element = deserializeValue(context, rawList[i], elementType, null, false, v => list[index] = v);
+				object element = deserializeValue(context, rawList[i], elementType, null, false, v => { list[index] = v; isSet[index] = true; });
 				if (element != deferred) {
 					list[i] = element;
+					isSet[i] = true;
 				}
+			}
+			if (!type.IsArray && Array.IndexOf(isSet, false) >= 0) {
+				// runs after the references of the elements are resolved: an element that resolved to nothing leaves no gap
+				Deserializer.Instance.addAfterDeserializationHandler(() => {
+					for (int i = rawList.Count - 1; i >= 0; i--) {
+						if (!isSet[i]) {
+							list.RemoveAt(i);
+						}
+					}
+				});
 			}
 			return list;
 		}
