@@ -285,6 +285,85 @@ public class WorldTests
         }
     }
 
+    // the options menu the cancel key opens (closing open windows first)
+    static OptionsMenu Menu()
+    {
+        for (int i = 0; i < 100 && OptionsMenu.instance == null; i++)
+        {
+            Input.SetKey(KeyCode.Escape, true); GameSession.Frames(1); Input.SetKey(KeyCode.Escape, false); GameSession.Frames(1);
+        }
+        return OptionsMenu.instance;
+    }
+
+    // the park the loader switches to, once its loading screen is gone
+    static Park NextPark(Park old)
+    {
+        GameSession.Frames(3000, () => GameHost.LoadedPark != null && GameHost.LoadedPark != old && GameObject.FindGameObjectWithTag("LoadingScreen") == null);
+        return GameHost.LoadedPark;
+    }
+
+    // J40 from the title, the editor opens the shipped scenario, which saves with a goal added; J39 played, that goal is open
+    [Fact]
+    public void TheShippedScenarioOpenedInTheEditorSavesAndIsPlayedWithItsGoalsOpen()
+    {
+        GameSession.Frames(1, () => GameSession.Park != null);
+        NextPark(null); // the start's loading screen is gone
+        string kept = GameController.savegamesPath + "world-kept.park", path = GameController.scenariosPath + "World edited.scenario";
+        GameController.Instance.saveGame(kept, false);
+        try
+        {
+            Menu().onQuit();
+            Object.FindObjectOfType<ConfirmationBubble>().confirm();
+            GameSession.Frames(600, () => GameHost.TitleShown);
+            Object.FindObjectOfType<AlphaSplash>().clickNewScenario();
+            var blank = NextPark(null);
+            Menu().onLoad();
+            var load = Object.FindObjectOfType<LoadGameWindow>();
+            GameSession.Frames(1);
+            load.savegamePicker.setSelectedSavegameEntry(GameController.builtInScenariosPath + "/Sandbox small.scenario");
+            load.onLoadClicked();
+            var edited = NextPark(blank);
+            Assert.True(GameController.Instance.isInScenarioEditor);
+            Assert.Equal("Sandbox small", edited.parkName);
+
+            var goalsTab = Object.Instantiate((GoalsEditorTab)GameAssets.Prefab(typeof(GoalsEditorTab)), UIWindowsController.Instance.transform);
+            var goalTypes = Field<Dropdown>(goalsTab, "dropdown");
+            goalTypes.value = goalTypes.options.FindIndex(o => o.text == "Money");
+            goalsTab.addGoal();
+            Object.Destroy(goalsTab.gameObject);
+            var menu = Menu();
+            Assert.True(menu.saveButton.interactable);
+            menu.onSave();
+            var save = Object.FindObjectOfType<SaveGameWindow>();
+            GameSession.Frames(1);
+            Field<InputField>(save, "filenameInput").text = "World edited";
+            save.onSave();
+            Assert.True(System.IO.File.Exists(path));
+
+            Menu().onQuit();
+            Object.FindObjectOfType<ConfirmationBubble>().confirm();
+            GameSession.Frames(600, () => GameHost.TitleShown);
+            Object.FindObjectOfType<AlphaSplash>().clickStart();
+            var start = Object.FindObjectOfType<NewGameWindow>();
+            GameSession.Frames(1);
+            start.savegamePicker.setSelectedSavegameEntry(path);
+            start.sandboxToggle.isOn = false;
+            start.onStartClicked();
+            var played = NextPark(null);
+            Assert.False(GameController.Instance.isInScenarioEditor);
+            Assert.IsType<MoneyGoal>(Assert.Single(played.scenario.goals.getGoals()));
+            Assert.False(played.scenario.goals.hasCompletedAllParkGoals);
+        }
+        finally
+        {
+            var last = GameHost.LoadedPark;
+            Loader.Instance.loadSavegame(kept, GameController.GameMode.NO_OVERRIDE, false);
+            NextPark(last);
+            SavegameManager.Scenarios.unregisterFile(path);
+            if (System.IO.File.Exists(path)) System.IO.File.Delete(path);
+        }
+    }
+
     // J43 camera: pan, rotate, zoom, focus and follow
     [Fact]
     public void TheCameraPansRotatesZoomsFocusesAndFollowsAGuest()

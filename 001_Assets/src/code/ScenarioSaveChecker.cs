@@ -21,10 +21,6 @@ namespace Parkitect.UI
 			{
 				error = I18N.GetString("The park needs a spawn point for guests.");
 			}
-			else if (park.settings.resourcesEnabled && park.deliveriesBuildings.Count == 0)
-			{
-				error = I18N.GetString("Resources are enabled, so the park needs a deliveries building.");
-			}
 
 			return new Result { canSave = error == null, error = error };
 		}

@@ -70,6 +70,7 @@ public class Loader : MonoBehaviour
 
         SceneManager.SetActiveScene(SceneManager.GetSceneByName("main"));
         Debug.Log("Main scene loaded...");
+        GameController.Instance.isInScenarioEditor = gameMode == GameController.GameMode.SCENARIO_EDITOR;
 
         if (filePath != null) // if load was called with actual file
         {
@@ -84,7 +85,6 @@ public class Loader : MonoBehaviour
             yield return loadingGameCoroutine;
         }
 
-        GameController.Instance.isInScenarioEditor = gameMode == GameController.GameMode.SCENARIO_EDITOR;
         if (gameMode == GameController.GameMode.SCENARIO_EDITOR)
         {
             async = SceneManager.LoadSceneAsync("scenarioEditor", LoadSceneMode.Additive);
