@@ -126,6 +126,7 @@ public static class GameAssets
         Products(prefabs, scriptables);
         TrackedRides(prefabs, scriptables);
         TrackBuilderButtons(ScriptableSingleton<UIAssetManager>.Instance.trackBuilderWindowGO.GetComponent<TrackBuilder>());
+        Listeners(ScriptableSingleton<UIAssetManager>.Instance.trackBuilderWindowGO.gameObject);
         KeyBindings(ScriptableSingleton<InputManager>.Instance);
     }
 
@@ -237,6 +238,143 @@ public static class GameAssets
         tb.stationToggle.group = tb.specialSegmentToggleGroup; // a station is a special piece: choosing a curve or slope leaves it
     }
 
+    // the controls' persistent listeners, as a prefab stores them: a control a script holds calls the script's handler its
+    // name gives (stationToggle: changeUseStation, sortDropdown: onSortChanged, startButton: onStart, priceInput: onPriceChanged),
+    // else the one the table names (one a control of an array; no control: a button of its own named after the handler)
+    static readonly (string script, string control, string handler)[] handlers =
+    {
+        ("TrackBuilder", "curveButtons", "onSelectedCurveChanged"), ("TrackBuilder", "slopeButtons", "onSelectedSlopeChanged"),
+        ("ScenarioLandTools", "noneToggle", "onOwnershipNone"), ("ScenarioLandTools", "forSaleToggle", "onOwnershipForSale"),
+        ("ScenarioLandTools", "ownedToggle", "onOwnershipOwned"), ("PathBuilder", "pathTypeToggles", "togglePath toggleEmployeePath toggleQueue"),
+        ("ParkStateTab", "entranceFeeInput", "onParkEntranceFeeChanged"), ("CampaignTab", "mediaDropdown", "onMediumSelected"),
+        ("CampaignTab", "shopSelectButton", "onStartSelectingShop"), ("CampaignTab", "attractionSelectButton", "onStartSelectingAttraction"),
+        ("ResearchTab", "hireButton", "addTeam"), ("BlueprintCreationPanel", "createButton", "createBlueprint"),
+        ("EmployeeInfoTab", "zoneSelectionDropdown", "setAssignedZone"), ("EmployeeEntry", "zoneSelectionDropdown", "setAssignedZone"),
+        ("ZoneSelectionDropdown", "dropdown", "onValueChanged"), ("UIMenuButton", "toggle", "onChanged"),
+        ("ParkVisualizersWindow", "undergroundToggle", "toggleShowUnderground"), ("ParkVisualizersWindow", "terrainGridToggle", "toggleShowGrid"),
+        ("ParkVisualizersWindow", "seeThoughObjectsAlphaSlider", "onChangeSeeThroughObjectsAlpha"),
+        ("ControlSettingsTab", "lockCursorToggle", "onCursorLockChanged"), ("ControlSettingsTab", "cameraSnapDefaultToggle", "onCameraSnapAngleDefaultChanged"),
+        ("ControlSettingsTab", "cameraSnapIsoToggle", "onCameraSnapAngleIsoChanged"), ("ControlSettingsTab", "cameraRotationSpeedSlider", "onRotationSpeedValueChanged"),
+        ("KeyRebindEntry", "rebindButton", "toggleIsListening"), ("KeyRebindEntry", "resetButton", "resetKey"),
+        ("FinanceTabPanel", "moneyText", "setMoney"), ("FinanceTabPanel", "landTilePriceText", "setLandTilePrice"),
+        ("ParkSettingsPanel", "maxGuestModifierSlider", "setSpawnRate"), ("ParkSettingsPanel", "intensitySlider", "setIntensityMean"),
+        ("ParkSizeSettingsWindow", "widthText", "onParkSizeChanged"), ("ParkSizeSettingsWindow", "lengthText", "onParkSizeChanged"),
+        ("ParkSizeSettingsWindow", "heightText", "onParkSizeChanged"), ("ParkSizeSettingsWindow", "landHeightText", "onParkSizeChanged"),
+        ("RenameWindow", null, "confirm"), ("PersonRenameWindow", null, "confirm"), ("LoadGameWindow", null, "onLoadClicked"), ("NewGameWindow", null, "onStartClicked"),
+        ("ParkVisualizersWindow", null, "toggleShowTrash"), ("ParkVisualizersWindow", null, "toggleShowVandalism"), ("GoalsEditorTab", null, "addGoal"),
+        ("OptionsMenu", null, "openSettings"), ("OptionsMenu", null, "onLoad"), ("OptionsMenu", null, "onOpenContentManager"),
+        ("ConfirmationBubble", null, "confirm"), ("NotificationBarEntry", null, "onClick"), ("ObjectPipetteButton", null, "objectPipetteButtonClick"),
+    };
+
+    // a wired slider's range where the code doesn't set it: the UI scale in tenths
+    static readonly (string script, string slider, float min, float max)[] sliderRanges = { ("GameSettingsTab", "uiScaleSlider", 5f, 20f) };
+
+    // toggles of which one is on, as a toggle group of the prefab holds them
+    static readonly (string script, string toggles)[] toggleGroups =
+    {
+        ("AttractionStatusToggles", "openedToggle testingToggle closedToggle"), ("ParkStateTab", "openedToggle closedToggle closedSendGuestsHomeToggle"),
+        ("ScenarioLandTools", "noneToggle forSaleToggle ownedToggle"),
+    };
+
+    static HashSet<MethodBase> delegated; // the methods the game's code makes delegates of (its own listeners)
+
+    static void Listeners(GameObject prefab)
+    {
+        foreach (var script in prefab.GetComponentsInChildren<MonoBehaviour>(true))
+        {
+            if (script.GetType().Assembly != game) continue;
+            if (script is PathBuilder paths && paths.pathTypeToggles.Length == 0) // path, staff path, queue: one of a group on
+            {
+                var group = Child(paths.gameObject, "PathTypes", true).AddComponent<UnityEngine.UI.ToggleGroup>();
+                paths.pathTypeToggles = Array.ConvertAll(new[] { "Path", "EmployeePath", "Queue" }, n => Child(group.gameObject, n, true).AddComponent<UnityEngine.UI.Toggle>());
+                foreach (var t in paths.pathTypeToggles) t.group = group;
+                paths.pathTypeToggles[0].isOn = true;
+            }
+            var names = new List<string>();
+            for (var t = script.GetType(); t != null && t.Assembly == game; t = t.BaseType) names.Add(t.Name);
+            foreach (var g in toggleGroups)
+                if (names.Contains(g.script) && script.GetComponent<UnityEngine.UI.ToggleGroup>() == null)
+                {
+                    var group = script.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
+                    foreach (var name in g.toggles.Split(' ')) ((UnityEngine.UI.Toggle)script.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(script)).group = group;
+                }
+            foreach (var r in sliderRanges)
+                if (names.Contains(r.script) && script.GetType().GetField(r.slider, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(script) is UnityEngine.UI.Slider slider)
+                { slider.minValue = r.min; slider.maxValue = r.max; }
+            foreach (var h in handlers)
+                if (h.control == null && names.Contains(h.script) && script.transform.Find(h.handler) == null) // a toggle for a handler taking a bool
+                    Listen(Child(script.gameObject, h.handler, true).AddComponent(script.GetType().GetMethod(h.handler).GetParameters().Length == 1 ? typeof(UnityEngine.UI.Toggle) : typeof(UnityEngine.UI.Button)), script, h.handler);
+            for (var t = script.GetType(); t != null && t.Assembly == game; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var entry = Array.Find(handlers, h => h.control == f.Name && names.Contains(h.script));
+                    var value = f.GetValue(script) ?? (entry.handler != null && typeof(Component).IsAssignableFrom(f.FieldType) ? script.GetComponent(f.FieldType) : null);
+                    var controls = new List<Component>();
+                    foreach (var e in value is Array many ? many : new[] { value })
+                        if (e is UnityEngine.UI.Selectable || e is Parkitect.UI.UIUnitInputField || e is Component && entry.handler != null) controls.Add((Component)e);
+                        else if (e != null && e.GetType().IsClass && !(e is Object)) foreach (var g in e.GetType().GetFields()) if (g.GetValue(e) is UnityEngine.UI.Selectable s) { controls.Add(s); break; }
+                    controls.RemoveAll(c => c.transform.root != script.transform.root); // another prefab's control is no part of this one
+                    var chosen = entry.handler?.Split(' ');
+                    for (int i = 0; i < controls.Count; i++)
+                        Listen(controls[i], script, chosen != null ? chosen[Math.Min(i, chosen.Length - 1)]
+                            : Regex.Replace("^((on|change|changeUse|onChange|toggle)?STEM(Changed|ValueChanged|Selected)?|setSTEMMultiplicator)$", "STEM",
+                                Regex.Replace(Regex.Replace(f.Name, "(Toggle|Button|Slider|Dropdown|InputField|Input)$", ""), "Selection$", "(Selection)?")));
+                }
+        }
+    }
+
+    // the control's event (a number field's: its validator's, 0 to 1000000) calls the script's handler of that name (or pattern,
+    // the longest name first) that takes the event's value or nothing, unless it does already or the game's code makes it a listener
+    static void Listen(Component control, MonoBehaviour script, string handler)
+    {
+        if (delegated == null)
+        {
+            delegated = new HashSet<MethodBase>();
+            foreach (var t in game.GetTypes())
+                foreach (var mb in t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var il = mb.GetMethodBody()?.GetILAsByteArray();
+                    for (int i = 0; il != null && i + 5 < il.Length; i++)
+                        if (il[i] == 0xFE && (il[i + 1] == 0x06 || il[i + 1] == 0x07))
+                            try { delegated.Add(t.Module.ResolveMethod(BitConverter.ToInt32(il, i + 2))); } catch (Exception) { }
+                }
+        }
+        object Event(MethodInfo m)
+        {
+            if (control is UnityEngine.UI.Button b) return b.onClick;
+            var field = control as UnityEngine.UI.InputField ?? (control is Parkitect.UI.UIUnitInputField ? control.GetComponent<UnityEngine.UI.InputField>() : null);
+            var number = m.GetParameters().Length == 1 ? m.GetParameters()[0].ParameterType : null;
+            if (field != null && (number == typeof(int) || number == typeof(float)))
+            {
+                var vt = number == typeof(int) ? typeof(Parkitect.UI.InputFieldValidatorInteger) : typeof(Parkitect.UI.InputFieldValidatorFloat);
+                var v = field.GetComponent(vt);
+                if (v == null) { v = field.gameObject.AddComponent(vt); vt.GetField("maxValue").SetValue(v, Convert.ChangeType(1000000, number)); Fill(v, field.gameObject, 2); }
+                return vt.GetField("onValueSet").GetValue(v);
+            }
+            if (field != null) return number == typeof(string) && m.Name.EndsWith("Changed") ? field.onValueChanged : field.onEndEdit; // a text as typed, else once typed
+            foreach (var f in control.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                if (typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(f.FieldType)) return f.GetValue(control);
+            return null;
+        }
+        var methods = script.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public);
+        Array.Sort(methods, (a, b) => b.Name.Length.CompareTo(a.Name.Length));
+        foreach (var m in methods)
+        {
+            if (m.ReturnType != typeof(void) || m.GetParameters().Length > 1 || !(m.Name == handler || Regex.IsMatch(m.Name, handler, RegexOptions.IgnoreCase) && handler.StartsWith("^"))) continue;
+            if (delegated.Contains(m) || m.DeclaringType != m.ReflectedType && delegated.Contains(m.DeclaringType.GetMethod(m.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly, null, Array.ConvertAll(m.GetParameters(), p => p.ParameterType), null))) return;
+            var ev = (UnityEngine.Events.UnityEventBase)Event(m);
+            Type arg = null;
+            for (var t = ev?.GetType(); t != null; t = t.BaseType) if (t.IsGenericType) arg = t.GetGenericArguments()[0];
+            var ps = m.GetParameters();
+            if (ev == null || ps.Length == 1 && ps[0].ParameterType != arg) continue;
+            for (int i = 0; i < ev.GetPersistentEventCount(); i++) if (ev.GetPersistentTarget(i) == script && ev.GetPersistentMethodName(i) == m.Name) return;
+            if (ps.Length == 0) UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(ev, (UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), script, m));
+            else Array.Find(typeof(UnityEditor.Events.UnityEventTools).GetMethods(), a => a.IsGenericMethod).MakeGenericMethod(arg)
+                .Invoke(null, new object[] { ev, Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction<>).MakeGenericType(arg), script, m) });
+            return;
+        }
+    }
+
     // a flat ride model: a 3x3 tile footprint, middling ratings, four seats and a grid of connected waypoints over the tiles (the outer ring outer)
     static void FlatRideModel(FlatRide ride)
     {
@@ -335,6 +473,7 @@ public static class GameAssets
         shared[t] = c;
         Fill(c, go, 1);
         SetLayers(go);
+        Listeners(go);
         return c;
     }
 

@@ -29,7 +29,7 @@ public class CoasterTests
             var paths = UnityEngine.Object.Instantiate((PathBuilder)GameAssets.Prefab(typeof(PathBuilder)));
             GameSession.Frames(2);
             GameSession.Drag(20, 13, 20, 22); GameSession.Drag(20, 22, 22, 22);
-            paths.toggleQueue(true); GameSession.Frames(2);
+            GameSession.Press(paths.pathTypeToggles[2]); GameSession.Frames(1);
             GameSession.Drag(23, 22, 23, 22);
             UnityEngine.Object.Destroy(paths.gameObject);
             GameSession.Frames(2);

@@ -47,7 +47,7 @@ public class EconomyTests
         var window = Object.FindObjectsOfType<Parkitect.UI.ShopInfoWindow>().Last();
         var tab = Object.Instantiate((Parkitect.UI.ShopProductsInfo)GameAssets.Prefab(typeof(Parkitect.UI.ShopProductsInfo)), window.transform);
         tab.setObject(shop);
-        tab.GetComponentInChildren<Parkitect.UI.ShopProductInfoEntry>().onPriceChanged(3.5f);
+        GameSession.Type(tab.GetComponentInChildren<Parkitect.UI.ShopProductInfoEntry>().transform.Find("priceInput").GetComponent<UnityEngine.UI.InputField>(), "3.5");
         window.windowFrame.close();
         float food = park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.FOOD);
         foreach (var g in park.getGuests()) g.Hunger = 0.9f; // hungry guests: hunger grows by chance, so the test sets it as it sets the money
@@ -116,14 +116,14 @@ public class EconomyTests
         var plan = park.loanController.loanPlans[i];
         var entry = tab.GetComponentsInChildren<LoanPlanEntry>()[i];
         float loans = park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.LOAN);
-        entry.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+        GameSession.Press(entry.GetComponentInChildren<UnityEngine.UI.Button>());
         Assert.True(plan.isActive);
         Assert.Equal(100000f + plan.amount, park.parkInfo.money, 1);
         Assert.Equal(loans + plan.amount, park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.LOAN), 1);
         GameSession.Frames(1, () => tab.activeLoansLabel.text.StartsWith(park.loanController.activeLoanCount + "/"));
         Assert.StartsWith(park.loanController.activeLoanCount + "/", tab.activeLoansLabel.text);
         float left = plan.amountLeft;
-        entry.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke(); // "Pay All"
+        GameSession.Press(entry.GetComponentInChildren<UnityEngine.UI.Button>()); // "Pay All"
         Assert.False(plan.isActive);
         Assert.Equal(100000f + plan.amount - left, park.parkInfo.money, 1);
         Object.Destroy(tab.gameObject);
@@ -139,11 +139,8 @@ public class EconomyTests
         var tab = Object.Instantiate((Parkitect.UI.CampaignTab)GameAssets.Prefab(typeof(Parkitect.UI.CampaignTab)));
         int park_ = runner.advertisingCampaigns.FindIndex(c => c.getAdvertisableType() == AdvertisingCampaign.Advertisable.PARK);
         tab.campaignDropdown.value = park_;
-        tab.onCampaignSelected(park_);
-        tab.onMediumSelected(0);
-        tab.onRuntimeSelected(0);
         float ads = park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.ADVERTISING);
-        tab.onStart();
+        GameSession.Press(tab.startButton);
         var campaign = (AdvertisingCampaign)runner.runningCampaigns.Last();
         Assert.Same(park, campaign.advertisable);
         Assert.True(campaign.getCost() > 0);

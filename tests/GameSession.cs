@@ -112,11 +112,7 @@ public static class GameSession
         int count = Park.getAttractions().Count;
         Click(x + 0.5f, z + 0.5f);
         ride = (TrackedRide)Park.getAttractions()[count];
-        var tb = UnityEngine.Object.FindObjectsOfType<TrackBuilder>().Single(b => b.gameObject.activeInHierarchy);
-        tb.stationToggle.onValueChanged.AddListener(tb.changeUseStation);
-        foreach (var b in tb.curveButtons) b.toggle.onValueChanged.AddListener(tb.onSelectedCurveChanged);
-        foreach (var b in tb.slopeButtons) b.toggle.onValueChanged.AddListener(tb.onSelectedSlopeChanged);
-        return tb;
+        return UnityEngine.Object.FindObjectsOfType<TrackBuilder>().Single(b => b.gameObject.activeInHierarchy);
     }
 
     // a station and a loop of straights and right curves back to it
@@ -136,8 +132,7 @@ public static class GameSession
     {
         var tab = UnityEngine.Object.Instantiate((Tab)GameAssets.Prefab(typeof(Tab)));
         Frames(1);
-        tab.hire();
-        Frames(1);
+        Press(tab.transform.Find("hireButton").GetComponent<Button>());
         var employee = (E)Park.getEmployees().Last();
         UnityEngine.Object.Destroy(tab.gameObject);
         PersonPickUpTool.Instance.pickUpPerson(employee);
@@ -149,6 +144,36 @@ public static class GameSession
     public static void Press(Toggle toggle)
     {
         toggle.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        Frames(1);
+    }
+
+    // a click on a window's button
+    public static void Press(Button button)
+    {
+        button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        Frames(1);
+    }
+
+    // the player clicks into a text field, types the text and leaves the field
+    public static void Type(InputField field, string text)
+    {
+        field.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        field.text = text;
+        EventSystem.current.SetSelectedGameObject(null);
+        Frames(1);
+    }
+
+    // the player opens the ride's window and clicks its state tab's "opened", "testing" or "closed" toggle
+    public static void SetStatus(Attraction ride, string toggle)
+    {
+        ride.onOpenInfoWindow();
+        Frames(1);
+        var window = UnityEngine.Object.FindObjectsOfType<Parkitect.UI.AttractionInfoWindow>().Last();
+        var tab = UnityEngine.Object.Instantiate((Parkitect.UI.AttractionStateTab)GameAssets.Prefab(typeof(Parkitect.UI.AttractionStateTab)), window.transform);
+        tab.setObject(ride);
+        Frames(1);
+        Press(tab.GetComponentInChildren<Parkitect.UI.AttractionStatusToggles>().transform.Find(toggle + "Toggle").GetComponent<Toggle>());
+        window.GetComponentInParent<Parkitect.UI.UIWindowFrame>().close();
         Frames(1);
     }
 

@@ -54,7 +54,12 @@ public class LandAndBuildingTests
     public void LandOwnershipToolBuysTilesForSaleAtTheLandPrice()
     {
         var park = Park;
-        for (int x = 0; x <= 1; x++) for (int z = 28; z <= 29; z++) park.getTerrain(x, z).Ownership = LandPatch.OwnershipState.FOR_SALE;
+        var editor = OpenTool<Parkitect.UI.ScenarioLandTools>(); // the scenario editor's land tools mark the tiles for sale
+        GameSession.Frames(1);
+        GameSession.Press(editor.transform.Find("forSaleToggle").GetComponent<UnityEngine.UI.Toggle>());
+        Drag(0, 0, 28, 1, 29);
+        CloseTool(editor);
+        Assert.Equal(LandPatch.OwnershipState.FOR_SALE, park.getTerrain(0, 28).Ownership);
         park.parkInfo.setMoney(100000f);
         var tool = OpenTool<LandOwnershipTools>();
         GameSession.Frames(1);
@@ -193,6 +198,18 @@ public class LandAndBuildingTests
         var built = Near<PathAttachment>(8, 13);
         Assert.NotEmpty(built);
         Assert.Contains(built[0], PathAt(8, 13).GetComponentsInChildren<PathAttachment>());
+        // a text sign on the other side, its text typed into its window
+        builder = Pick(AssetManager.Instance.getPathAttachmentObjects().OfType<PathTextSign>().First());
+        ClickAt(Tile(8, 13) + new Vector3(0f, 0f, -0.3f));
+        Object.Destroy(builder.gameObject);
+        var sign = Near<PathTextSign>(8, 13).Single();
+        sign.onOpenInfoWindow();
+        GameSession.Frames(1);
+        var window = Object.FindObjectsOfType<Parkitect.UI.PathTextSignInfoWindow>().Last();
+        GameSession.Type(window.transform.Find("textInput").GetComponent<UnityEngine.UI.InputField>(), "Exit");
+        Assert.Equal("Exit", sign.text);
+        window.GetComponentInParent<Parkitect.UI.UIWindowFrame>().close();
+        GameSession.Frames(1);
     }
 
     // J08 scenery

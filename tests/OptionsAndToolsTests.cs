@@ -60,18 +60,18 @@ public class OptionsAndToolsTests
         Assert.NotNull(menu);
         Assert.Equal(0f, Time.timeScale);
 
-        menu.openSettings();
+        GameSession.Press(menu.transform.Find("openSettings").GetComponent<UnityEngine.UI.Button>());
         var window = Object.FindObjectOfType<SettingsWindow>();
         var game = Tab<GameSettingsTab>(window);
-        game.onUIScaleChanged(12f);
-        game.onBackgroundMusicValueChanged(0.4f);
+        Field<UnityEngine.UI.Slider>(game, "uiScaleSlider").value = 12f;
+        Field<UnityEngine.UI.Slider>(game, "backgroundMusicSlider").value = 0.4f;
         var entries = Tab<ControlSettingsTab>(window).GetComponentsInChildren<KeyRebindEntry>();
         var scenery = entries.First(e => Field<UnityEngine.UI.Text>(e, "keyName").text == "HotkeyToggleScenery");
         var underground = entries.First(e => Field<UnityEngine.UI.Text>(e, "keyName").text == "HotkeyToggleUnderground");
-        scenery.toggleIsListening();
+        GameSession.Press(Field<UnityEngine.UI.Button>(scenery, "rebindButton"));
         Press(KeyCode.N);
         Assert.Equal(KeyCode.N, settings.getKeyMapping("HotkeyToggleScenery"));
-        underground.toggleIsListening();
+        GameSession.Press(Field<UnityEngine.UI.Button>(underground, "rebindButton"));
         Press(KeyCode.N); // a key bound twice leaves the first binding
         Assert.Equal(KeyCode.None, settings.getKeyMapping("HotkeyToggleScenery"));
 
@@ -82,10 +82,10 @@ public class OptionsAndToolsTests
         Assert.Equal(KeyCode.N, read.getKeyMapping("HotkeyToggleUnderground"));
         Assert.Equal(KeyCode.None, read.getKeyMapping("HotkeyToggleScenery"));
 
-        scenery.resetKey();
-        underground.resetKey();
-        game.onUIScaleChanged(uiScale * 10f);
-        game.onBackgroundMusicValueChanged(music);
+        GameSession.Press(Field<UnityEngine.UI.Button>(scenery, "resetButton"));
+        GameSession.Press(Field<UnityEngine.UI.Button>(underground, "resetButton"));
+        Field<UnityEngine.UI.Slider>(game, "uiScaleSlider").value = uiScale * 10f;
+        Field<UnityEngine.UI.Slider>(game, "backgroundMusicSlider").value = music;
         window.close();
         Press(KeyCode.Escape);
         GameSession.Frames(30, () => OptionsMenu.instance == null);

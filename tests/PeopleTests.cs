@@ -120,7 +120,11 @@ public class PeopleTests
         guest.onOpenInfoWindow();
         GameSession.Frames(1);
         var window = Object.FindObjectsOfType<GuestInfoWindow>().Last();
-        window.onNameChanged("Zed", "Zippy", "Zulu");
+        GameSession.Press(window.GetComponentInParent<UIWindowFrame>().GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name.EndsWith("(Clone)"))); // the title bar's rename button
+        var rename = Object.FindObjectsOfType<PersonRenameWindow>().Last();
+        foreach (var (field, name) in new[] { ("firstNameInput", "Zed"), ("nicknameInput", "Zippy"), ("lastNameInput", "Zulu") })
+            GameSession.Type(rename.transform.Find(field).GetComponent<UnityEngine.UI.InputField>(), name);
+        GameSession.Press(rename.transform.Find("confirm").GetComponent<UnityEngine.UI.Button>());
         Assert.Equal("Zed Zulu", guest.getName());
         Assert.Equal("Zed \"Zippy\" Zulu", guest.getNameForUI());
 
@@ -140,8 +144,7 @@ public class PeopleTests
         var tab = Object.Instantiate((JanitorManagementTab)GameAssets.Prefab(typeof(JanitorManagementTab)));
         GameSession.Frames(1);
         int staff = park.getEmployees().Count;
-        tab.hire();
-        GameSession.Frames(1);
+        GameSession.Press(tab.transform.Find("hireButton").GetComponent<UnityEngine.UI.Button>());
         var janitor = Assert.IsType<Janitor>(park.getEmployees().Last());
         Assert.Equal(staff + 1, park.getEmployees().Count);
         Assert.NotNull(janitor.costume);
@@ -152,8 +155,13 @@ public class PeopleTests
 
         var entry = Object.Instantiate(ScriptableSingleton<UIAssetManager>.Instance.employeeEntryGO);
         entry.setObject(janitor);
+        // J04: the zone chosen in the zone dropdown of his staff list entry confines him
+        var zone = park.getZones().First();
+        var zones = entry.GetComponentInChildren<ZoneSelectionDropdown>().GetComponent<UnityEngine.UI.Dropdown>();
+        zones.value = zones.options.FindIndex(o => o.text == zone.Name);
+        Assert.Same(zone, janitor.assignedToZone);
         entry.fire(entry.GetComponent<RectTransform>());
-        Object.FindObjectOfType<ConfirmationBubble>().confirm();
+        GameSession.Press(Object.FindObjectOfType<ConfirmationBubble>().transform.Find("confirm").GetComponent<UnityEngine.UI.Button>());
         GameSession.Frames(1);
         Assert.DoesNotContain(janitor, park.getEmployees());
         Object.Destroy(tab.gameObject);

@@ -159,7 +159,7 @@ public class ResearchAndDeliveryTests
             var dropdown = tab.GetComponentInChildren<Dropdown>();
             dropdown.value = dropdown.options.FindIndex(c => c.text == research.getCategory(ResearchCategoryType.SHOPS).name);
             tab.GetComponentInChildren<Slider>().value = ResearchTeam.BUDGET_MAX;
-            tab.addTeam();
+            GameSession.Press(tab.transform.Find("hireButton").GetComponent<Button>());
             var team = research.getTeams().Single();
             Assert.Equal(ResearchCategoryType.SHOPS, team.categoryType);
             Assert.False(research.canAddNewTeam);

@@ -29,7 +29,7 @@ public class RideTests
         var paths = UnityEngine.Object.Instantiate((PathBuilder)GameAssets.Prefab(typeof(PathBuilder)));
         GameSession.Frames(2);
         GameSession.Drag(20, 13, x + 1, 13); GameSession.Drag(x + 1, z - 3, x + 1, z - 3);
-        paths.toggleQueue(true); GameSession.Frames(2);
+        GameSession.Press(paths.pathTypeToggles[2]); GameSession.Frames(1);
         GameSession.Drag(x - 1, z - 3, x - 1, z - 3);
         UnityEngine.Object.Destroy(paths.gameObject);
         GameSession.Frames(2);
@@ -45,7 +45,7 @@ public class RideTests
         {
             if (teacups != null) return teacups;
             teacups = BuildFlatRide(Prefabs.Teacups, 24, 17);
-            teacups.setState(Attraction.State.OPENED);
+            GameSession.SetStatus(teacups, "opened");
             return teacups;
         }
     }
@@ -80,9 +80,9 @@ public class RideTests
         Assert.True(ride.getTotalRevenue() > 0f);
         var queued = ride.getStationControllers()[0].queueingPeople.ToList();
         Assert.NotEmpty(queued);
-        ride.setState(Attraction.State.CLOSED);
+        GameSession.SetStatus(ride, "closed");
         Assert.All(queued, p => Assert.IsNotType<QueueingBehaviour>(p.currentBehaviour));
-        ride.setState(Attraction.State.OPENED);
+        GameSession.SetStatus(ride, "opened");
     }
 
     // J45 ride music: the settings pick a song of the ride jukebox, it plays at the entrance; "None" stops it
@@ -96,12 +96,20 @@ public class RideTests
         Object.Instantiate((AttractionSettingsTab)GameAssets.Prefab(typeof(AttractionSettingsTab)), window.transform).setObject(ride);
         var settings = window.GetComponentInChildren<AttractionSettingsPanel>();
         var song = ScriptableSingleton<SoundAssetManager>.Instance.rideJukebox.getSong(0);
-        settings.onRideMusicChanged(1);
+        var music = settings.transform.Find("rideMusicDropdown").GetComponent<UnityEngine.UI.Dropdown>();
+        music.value = 1;
         var played = Fabric.EventManager.Instance.GetLastPosted(ride.getEntrance().gameObject);
         Assert.Equal((song.songEvent.name, Fabric.EventAction.PlaySound), (played.eventName, played.action));
-        settings.onRideMusicChanged(0);
+        music.value = 0;
         Assert.Equal(Fabric.EventAction.StopSound, Fabric.EventManager.Instance.GetLastPosted(ride.getEntrance().gameObject).action);
         Assert.Null(ride.rideMusicReferenceName);
+        // J14 rounds: the player drags the rounds slider to its end, and back
+        var roundsUI = window.GetComponentInChildren<AttractionSettingRoundsUI>();
+        var rounds = roundsUI.transform.Find("roundsCountSlider").GetComponent<UnityEngine.UI.Slider>();
+        float was = rounds.value;
+        rounds.value = rounds.maxValue;
+        Assert.Equal(((int)rounds.maxValue).ToString(), roundsUI.transform.Find("roundsCountText").GetComponent<UnityEngine.UI.Text>().text);
+        rounds.value = was;
         window.GetComponentInParent<UIWindowFrame>().close();
         GameSession.Frames(1);
     }

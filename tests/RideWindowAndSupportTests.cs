@@ -90,12 +90,12 @@ public class RideWindowAndSupportTests
     {
         var ride = FlatRide;
         var window = OpenWindow(ride);
-        Tab<AttractionStateTab>(window, ride, true).onChangeEntranceFee(3f);
+        GameSession.Type(Tab<AttractionStateTab>(window, ride, true).transform.Find("entranceFeeInput").GetComponent<InputField>(), "3");
         Assert.Equal(3f, ride.entranceFee);
         Tab<AttractionSettingsTab>(window, ride);
         var settings = window.GetComponentInChildren<AttractionSettingsPanel>();
-        settings.onMaintenanceIntervalChanged(20);
-        settings.onFillAmountWaitChanged(0);
+        GameSession.Type(settings.transform.Find("maintenanceIntervalInput").GetComponent<InputField>(), "20");
+        settings.transform.Find("fillAmountWaitDropdown").GetComponent<Dropdown>().value = 0;
         Assert.Equal(20 * 60, ride.maintenanceInterval);
         Assert.Equal((Attraction.FillAmountWait)0, ride.fillAmountWait);
         var finance = Tab(window, ride, typeof(AttractionStatsPanel).Assembly.GetType("Parkitect.UI.AttractionFinancePanel")).GetComponentInChildren<Text>().text;
@@ -104,12 +104,17 @@ public class RideWindowAndSupportTests
         Assert.Contains(window.GetComponentsInChildren<Text>(), t => t.text.Contains("<b>Customers:</b> " + ride.customersCount));
         var revenue = Tab<AttractionRevenueGraphsTab>(window, ride).GetComponentInChildren<WMG_Axis_Graph>();
         Assert.Equal(System.Math.Min(12, ride.transactionHistories.getHistories().Count - 1), revenue.lineSeries.Last().GetComponent<WMG_Series>().pointValues.Count);
+        GameSession.Press(window.GetComponentInParent<UIWindowFrame>().GetComponentsInChildren<Button>().Single(b => b.name.EndsWith("(Clone)"))); // the title bar's rename button
+        var rename = Object.FindObjectsOfType<RenameWindow>().Last();
+        GameSession.Type(rename.transform.Find("nameInput").GetComponent<InputField>(), "Spinner");
+        GameSession.Press(rename.transform.Find("confirm").GetComponent<Button>());
+        Assert.Equal("Spinner", ride.getCustomizedName());
         window.GetComponentInParent<UIWindowFrame>().close();
         GameSession.Frames(1);
 
         var overview = Object.Instantiate((AttractionsOverviewTab)GameAssets.Prefab(typeof(AttractionsOverviewTab)));
         GameSession.Frames(2);
-        overview.onSortChanged((int)AttractionListEntry.Sort.NAUSEA);
+        overview.transform.Find("sortDropdown").GetComponent<Dropdown>().value = (int)AttractionListEntry.Sort.NAUSEA;
         GameSession.Frames(2);
         var listed = overview.GetComponentsInChildren<AttractionListEntry>().Select(e => e.getObject()).ToList();
         var expected = Park.getAttractions().ToList();

@@ -35,7 +35,7 @@ public class SavegameTests
         GameSession.Frames(1);
         window.savegamePicker.setSelectedSavegameEntry(file);
         Assert.Equal(file, window.savegamePicker.getSelectedSavegameEntry().savegameFile.path);
-        window.onLoadClicked();
+        GameSession.Press(window.transform.Find("onLoadClicked").GetComponent<Button>());
         GameSession.Frames(3000, () => GameHost.LoadedPark != null && GameHost.LoadedPark != old);
         return GameHost.LoadedPark;
     }
@@ -49,12 +49,12 @@ public class SavegameTests
         park.parkInfo.moneyTransaction(31234f - park.parkInfo.money, MonthlyTransactions.Transaction.REWARD);
         var window = UIWindowsController.Instance.spawnWindowFromPrefab(ScriptableSingleton<UIAssetManager>.Instance.saveGameWindowGO);
         GameSession.Frames(1);
-        window.GetComponentInChildren<InputField>(true).text = "saves-test";
+        GameSession.Type(window.GetComponentInChildren<InputField>(true), "saves-test");
         var before = Snapshot();
         int date = ParkInfo.ParkTime;
-        window.onSave();
         string packed = GameController.savegamesPath + "saves-test.park", plain = GameController.savegamesPath + "saves-test.txt";
         GameController.Instance.saveGame(plain, false);
+        GameSession.Press(window.transform.Find("saveButton").GetComponent<Button>());
         Assert.Equal(new byte[] { 0x1f, 0x8b }, File.ReadAllBytes(packed).Take(2));
         Assert.StartsWith("{\"@type\":\"SavegameHeader\"", File.ReadAllText(plain));
 
@@ -102,17 +102,16 @@ public class SavegameTests
         Assert.Equal(2, originals.Count);
 
         var panel = Object.Instantiate((BlueprintCreationPanel)GameAssets.Prefab(typeof(BlueprintCreationPanel)));
-        panel.individualSelectionToggle.isOn = true;
-        panel.onChangeIndividualSelection(true);
+        GameSession.Press(panel.individualSelectionToggle);
         // the placeholder models have no mesh for the mouse to hit, so the objects are handed to what a click on them calls
         var tool = typeof(BlueprintCreationPanel).GetField("objectSelectionTool", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
         foreach (var o in originals) tool.GetType().GetMethod("addSelectedObject", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tool, new object[] { o });
         Assert.True(panel.createButton.interactable);
-        panel.createBlueprint();
+        GameSession.Press(panel.createButton);
         var window = UIWindowsController.Instance.getWindows().Select(w => w.GetComponentInChildren<SaveBlueprintWindow>(true)).Last(w => w != null);
         GameSession.Frames(1);
-        window.transform.Find("filenameInput").GetComponent<InputField>().text = "saves-blueprint";
-        window.onSave();
+        GameSession.Type(window.transform.Find("filenameInput").GetComponent<InputField>(), "saves-blueprint");
+        GameSession.Press(window.transform.Find("saveButton").GetComponent<Button>());
         Object.Destroy(panel.gameObject);
         string file = GameController.blueprintsPath + "saves-blueprint.png";
         Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(file).Take(4));
@@ -142,7 +141,7 @@ public class SavegameTests
         GameSession.Frames(1);
         window.savegamePicker.setSelectedSavegameEntry(GameController.builtInScenariosPath + "/Sandbox small.scenario");
         window.sandboxToggle.isOn = false;
-        window.onStartClicked();
+        GameSession.Press(window.transform.Find("onStartClicked").GetComponent<Button>());
         GameSession.Frames(3000, () => GameHost.LoadedPark != null && GameHost.LoadedPark != park);
         var started = GameHost.LoadedPark;
         Assert.Equal("Sandbox small", started.parkName);

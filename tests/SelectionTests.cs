@@ -45,11 +45,11 @@ public class SelectionTests
         var tree = Scenery(d => d.GetComponent<CustomSize>() != null);
         var entry = Object.Instantiate((DecoBuilderEntry)GameAssets.Prefab(typeof(DecoBuilderEntry)));
         entry.setObject(tree);
-        entry.GetComponentInChildren<UIColorPickerButton>().GetComponentInChildren<Button>().onClick.Invoke();
+        GameSession.Press(entry.GetComponentInChildren<UIColorPickerButton>().GetComponentInChildren<Button>());
         var picker = Object.FindObjectOfType<ColorPickerWindow>();
         picker.greenSlider.value = 0f;
         picker.blueSlider.value = 0f;
-        entry.GetComponentInChildren<UISizeChangerButton>().GetComponent<Toggle>().isOn = true;
+        GameSession.Press(entry.GetComponentInChildren<UISizeChangerButton>().GetComponent<Toggle>());
         Object.FindObjectOfType<SizeChangerWindow>().sizeSlider.value = 1.5f;
         var built = Built(tree, 0, 26);
         var colors = built.GetComponent<CustomColors>().getColors();
@@ -78,8 +78,7 @@ public class SelectionTests
         float refund = built.Sum(b => b.getRealPrice());
         var button = Object.Instantiate((UIMenuToolButton)GameAssets.Prefab(typeof(UIMenuToolButton)));
         button.toolGO = (MenuTool)GameAssets.Prefab(typeof(BulldozerTool));
-        button.GetComponent<Toggle>().isOn = true;
-        button.onChanged();
+        GameSession.Press(button.GetComponent<Toggle>());
         GameSession.Frames(2);
         MouseAt(Tile(7, 26)); GameSession.Frames(1);
         Press(0, true);
@@ -88,10 +87,9 @@ public class SelectionTests
         var bubble = Object.FindObjectsOfType<ConfirmationBubble>().Last();
         var month = park.parkInfo.getMonthlyTransactions().Last();
         float construction = month.getSum(MonthlyTransactions.Transaction.CONSTRUCTION);
-        bubble.confirm();
+        GameSession.Press(bubble.transform.Find("confirm").GetComponent<Button>());
         GameSession.Frames(3);
-        button.GetComponent<Toggle>().isOn = false;
-        button.onChanged();
+        GameSession.Press(button.GetComponent<Toggle>());
         Object.Destroy(button.gameObject);
         Assert.All(built, b => Assert.True(b == null));
         Assert.True(spared != null);
@@ -106,7 +104,7 @@ public class SelectionTests
         source.GetComponent<CustomColors>().setColor(Color.blue, 1);
         var pipette = Object.Instantiate((ObjectPipetteButton)GameAssets.Prefab(typeof(ObjectPipetteButton)));
         pipette.enabled = false; // as its prefab holds it: off until clicked
-        pipette.objectPipetteButtonClick();
+        GameSession.Press(pipette.transform.Find("objectPipetteButtonClick").GetComponent<Button>());
         GameSession.Frames(1);
         ClickAt(Tile(1, 23) + Vector3.up * 0.99f);
         var builder = Object.FindObjectOfType<Builder>();

@@ -18,10 +18,12 @@ public class WorldTests
         var window = UIWindowsController.Instance.spawnWindowFromPrefab((ParkVisualizersWindow)GameAssets.Prefab(typeof(ParkVisualizersWindow)));
         var effect = Camera.main.GetComponent<StatsViewImageEffect>();
         bool grid = Settings.Instance.showGrid;
+        Toggle Control(string name) { return window.transform.Find(name).GetComponent<Toggle>(); }
+        var people = window.transform.Find("peopleVisualizationDropdown").GetComponent<Dropdown>();
         try
         {
-            window.toggleShowTrash(true);
-            window.changePeopleVisualization(1);
+            GameSession.Press(Control("toggleShowTrash"));
+            people.value = 1;
             var path = park.GetComponentsInChildren<Path>().First();
             var guest = park.getGuests()[0];
             GameSession.Frames(600, () => Replacement(path, "TrashVis") != null && Replacement(guest, "PersonStatVisualizerHappiness") != null);
@@ -30,22 +32,22 @@ public class WorldTests
             var happy = ScriptableSingleton<AssetManager>.Instance.negativeToPositiveColorPalette.gradient.Evaluate(guest.Happiness);
             Assert.Equal(happy, Replacement(guest, "PersonStatVisualizerHappiness").replacementMaterial.color);
 
-            window.toggleShowGrid(!grid);
+            GameSession.Press(Control("terrainGridToggle"));
             Assert.Equal(!grid, Settings.Instance.showGrid);
-            window.toggleShowUnderground(true);
+            GameSession.Press(Control("undergroundToggle"));
             Assert.True(park.undergroundModeUserRequestEnabled);
-            window.toggleShowUnderground(false);
+            GameSession.Press(Control("undergroundToggle"));
             Assert.False(park.undergroundModeUserRequestEnabled);
 
-            window.toggleShowTrash(false);
-            window.changePeopleVisualization(0);
+            GameSession.Press(Control("toggleShowTrash"));
+            people.value = 0;
             GameSession.Frames(60);
             Assert.Null(Replacement(path, "TrashVis"));
             Assert.Null(Replacement(guest, "PersonStatVisualizerHappiness"));
         }
         finally
         {
-            window.toggleShowGrid(grid);
+            if (Settings.Instance.showGrid != grid) GameSession.Press(Control("terrainGridToggle"));
             window.windowFrame.close();
             GameSession.Frames(60);
         }
@@ -229,25 +231,25 @@ public class WorldTests
         {
             var goalTypes = Field<Dropdown>(goalsTab, "dropdown");
             goalTypes.value = goalTypes.options.FindIndex(o => o.text == "Money");
-            goalsTab.addGoal();
+            GameSession.Press(goalsTab.transform.Find("addGoal").GetComponent<Button>());
             goal = goals.getGoals().Last();
             Assert.IsType<MoneyGoal>(goal);
             GameSession.Frames(1);
             var goalPanel = goalsTab.GetComponentsInChildren<GoalEditorPanel>().Single(p => p.getObject() == goal);
             var rewardTypes = Field<Dropdown>(goalPanel, "rewardTypesDropdown");
             rewardTypes.value = rewardTypes.options.FindIndex(o => o.text == "Money");
-            goalPanel.addReward();
-            goalPanel.optionalChanged(true);
+            GameSession.Press(Field<Button>(goalPanel, "addRewardButton"));
+            GameSession.Press(Field<Toggle>(goalPanel, "optionalToggle"));
             Assert.IsType<MoneyGoalReward>(Assert.Single(goal.rewards));
 
             var finance = Object.Instantiate((FinanceTabPanel)GameAssets.Prefab(typeof(FinanceTabPanel)), UIWindowsController.Instance.transform);
-            finance.setMoney(12345f);
-            finance.setLandTilePrice(40f);
+            GameSession.Type(Field<InputField>(finance, "moneyText"), "12345");
+            GameSession.Type(Field<InputField>(finance, "landTilePriceText"), "40");
             Assert.Equal(12345f, info.money);
             Assert.Equal(40f, info.landTilePrice);
             var guestSettings = Object.Instantiate((ParkSettingsPanel)GameAssets.Prefab(typeof(ParkSettingsPanel)), UIWindowsController.Instance.transform);
             Assert.Equal(spawnRate, guestSettings.maxGuestModifierSlider.value);
-            guestSettings.setSpawnRate(1.5f);
+            guestSettings.maxGuestModifierSlider.value = 0.5f;
             Object.Destroy(finance.gameObject);
             Object.Destroy(guestSettings.gameObject);
 
@@ -256,8 +258,7 @@ public class WorldTests
             GameSession.Frames(1);
             Assert.Equal(park.xSize.ToString(), sizeWindow.widthText.text);
             int xSize = park.xSize;
-            sizeWindow.widthText.text = "10";
-            sizeWindow.onParkSizeChanged();
+            GameSession.Type(sizeWindow.widthText, "10");
             Assert.Equal(xSize, park.xSize);
             Object.Destroy(sizeWindow.gameObject);
 
@@ -268,7 +269,7 @@ public class WorldTests
             var header = file.savegameHeader;
             Assert.True(header.isScenario);
             Assert.Equal(12345f, header.money);
-            Assert.Equal(1.5f, header.parkSettings.maxGuestMultiplicator);
+            Assert.Equal(0.5f, header.parkSettings.maxGuestMultiplicator);
             var savedGoal = Assert.IsType<MoneyGoal>(header.scenario.goals.getGoals().Last());
             Assert.True(savedGoal.isOptional);
             Assert.Equal(500f, Assert.IsType<MoneyGoalReward>(Assert.Single(savedGoal.rewards)).value);
@@ -385,7 +386,7 @@ public class WorldTests
             var entry = NotificationBar.Instance.addNotification(new Notification("World test", "a note", Notification.Type.DEFAULT, location));
             Assert.True(entry.transform.IsChildOf(NotificationBar.Instance.transform));
             Assert.Contains(entry.GetComponentsInChildren<Text>(true), t => t.text == "World test");
-            entry.onClick();
+            GameSession.Press(entry.transform.Find("onClick").GetComponent<Button>());
             GameSession.Frames(90);
             Assert.True(Distance(controller, location) < 0.1f);
 

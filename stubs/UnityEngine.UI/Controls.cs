@@ -12,8 +12,8 @@ namespace UnityEngine.UI
 
         public SliderEvent onValueChanged = new SliderEvent();
         public RectTransform fillRect;
-        float min, max = 1f, current;
-        bool whole;
+        [SerializeField] float min, max = 1f, current;
+        [SerializeField] bool whole;
 
         public float minValue { get { return min; } set { min = value; Set(current); } }
         public float maxValue { get { return max; } set { max = value; Set(current); } }
