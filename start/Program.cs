@@ -44,8 +44,9 @@ public static class Program
         });
         var loaded = GameHost.LoadedPark;
         Console.WriteLine("[start] ran " + ran + " frames; " + (loaded == null ? "no park loaded" : "park '" + loaded.parkName + "' with " + loaded.getGuestCount() + " guests") + "; " + errors + " errors");
+        int result = loaded != null && errors == 0 ? 0 : 1; // decided before quitting: a destroyed park compares equal to null
         EngineHost.Quit();
-        return loaded != null && errors == 0 ? 0 : 1;
+        return result;
     }
 
     static int MakeScenario(string path, ref int errors)
@@ -59,12 +60,13 @@ public static class Program
             if (!clicked && GameHost.TitleShown) { clicked = true; UnityEngine.Object.FindObjectOfType<AlphaSplash>().clickNewScenario(); }
             var park = GameHost.LoadedPark;
             if (park == null || !GameController.Instance.isInScenarioEditor) return true;
-            if (builtAt < 0) { ScenarioMaker.Build(park); builtAt = frame; }
+            if (builtAt < 0) { if (ScenarioMaker.Resize()) { ScenarioMaker.Build(park); builtAt = frame; } }
             else if (frame > builtAt + 30) { GameController.Instance.saveGame(path); saved = true; return false; }
             return true;
         });
         Console.WriteLine("[start] " + (saved ? "saved " + path : "no scenario saved") + "; " + errors + " errors");
+        int result = saved && errors == 0 ? 0 : 1;
         EngineHost.Quit();
-        return saved && errors == 0 ? 0 : 1;
+        return result;
     }
 }
