@@ -32,12 +32,6 @@ public class OptionsAndToolsTests
         return tab;
     }
 
-    // the engine's GUI pass for one behaviour
-    static void Gui(MonoBehaviour behaviour)
-    {
-        behaviour.GetType().GetMethod("OnGUI", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(behaviour, null);
-    }
-
     // an error window another test's repeated errors opened (the watcher shows one at a time) is closed first
     static void CloseErrorWindows()
     {
@@ -94,7 +88,7 @@ public class OptionsAndToolsTests
         settings.save();
     }
 
-    // J42 mods: a mod in the user's Mods folder is listed, turned on and off one by one and all together
+    // J42 mods: a mod in the user's Mods folder is listed, shows its settings, is turned on and off one by one and all together
     [Fact]
     public void AModInTheModsFolderIsListedEnabledAndDisabled()
     {
@@ -108,7 +102,9 @@ public class OptionsAndToolsTests
 
         var window = Object.Instantiate(ScriptableSingleton<UIAssetManager>.Instance.settingsWindowGO);
         var tab = Tab<ModsSettingsTab>(window);
-        Gui(tab);
+        GUI.PressNextButton(I18N.GetString("Settings")); // the mod's settings button, drawn in the frame's GUI pass
+        GameSession.Frames(2);
+        Assert.True(Field<bool>(entry.mod, "settingsOpen") && Field<int>(entry.mod, "drawn") > 0); // the mod's own copy of the class
         Assert.Null(InputManager.Instance.getKeyMapping(OptionsTestMod.Id));
         entry.setActive(true); // the mod's toggle
         Assert.True(entry.isEnabled);
@@ -124,6 +120,7 @@ public class OptionsAndToolsTests
         Assert.Null(InputManager.Instance.getKeyMapping(OptionsTestMod.Id));
         window.close();
         GameSession.Frames(30, () => window == null);
+        Assert.False(Field<bool>(entry.mod, "settingsOpen"));
     }
 
     // J45 background music mixed by zoom and by a pause
@@ -170,12 +167,11 @@ public class OptionsAndToolsTests
         var prefs = ScriptableSingleton<DebugPreferences>.Instance;
         prefs.drawDebugUI = true;
         var tools = new GameObject("DebugTools");
-        var spawn = tools.AddComponent<DebugSpawnMenu>();
-        var debugSettings = tools.AddComponent<DebugSettingsMenu>();
+        tools.AddComponent<DebugSpawnMenu>();
+        tools.AddComponent<DebugSettingsMenu>();
         Global.PERSON_SPAWN = false; // only the menu spawns
         int people = park.getPeople().Count;
-        GUI.PressNextButton("Spawn Guest");
-        spawn.OnGUI();
+        GUI.PressNextButton("Spawn Guest"); // drawn in the frame's GUI pass
         GameSession.Frames(2);
         Global.PERSON_SPAWN = true;
         Assert.Equal(people + 1, park.getPeople().Count);
@@ -183,14 +179,14 @@ public class OptionsAndToolsTests
 
         bool raining = park.weatherController.IsRaining;
         GUI.PressNextButton("Toggle Rain");
-        debugSettings.OnGUI();
+        GameSession.Frames(1);
         Assert.NotEqual(raining, park.weatherController.IsRaining);
         var sounds = ScriptableSingleton<SoundAssetManager>.Instance;
         var posted = Fabric.EventManager.Instance.GetLastPosted();
         Assert.Equal(sounds.ambient.name, posted.eventName);
         Assert.Equal(raining ? sounds.ambientSun : sounds.ambientRain, posted.parameter);
         GUI.PressNextButton("Toggle Rain");
-        debugSettings.OnGUI();
+        GameSession.Frames(1);
         Assert.Equal(raining, park.weatherController.IsRaining);
         prefs.drawDebugUI = false;
         Object.Destroy(tools);
@@ -209,9 +205,14 @@ public class OptionsAndToolsTests
     }
 }
 
-// a mod as a player installs one: it adds a key binding while it is enabled
-public class OptionsTestMod : IMod
+// a mod as a player installs one: it adds a key binding while it is enabled and draws its settings
+public class OptionsTestMod : IMod, IModSettings
 {
+    public bool settingsOpen;
+    public int drawn;
+    public void onSettingsOpened() { settingsOpen = true; }
+    public void onDrawSettingsUI() { drawn++; }
+    public void onSettingsClosed() { settingsOpen = false; }
     public const string Id = "OptionsTestMod";
     private readonly KeyMapping mapping = new KeyMapping(Id, KeyCode.K, KeyCode.None);
     public string Identifier { get { return Id; } }

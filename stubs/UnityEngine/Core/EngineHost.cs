@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): the player loop the host program drives — lifecycle messages, coroutines, Invoke, destroys.
+// Stand-in for the Unity engine (UnityEngine): the player loop the host program drives — lifecycle messages, the GUI pass, coroutines, Invoke, destroys.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,7 +10,7 @@ namespace UnityEngine
     public static class EngineHost
     {
         internal sealed class Invocation { public MonoBehaviour owner; public string method; public float time, rate; }
-        sealed class Messages { public MethodInfo Awake, OnEnable, Start, Update, FixedUpdate, LateUpdate, OnDisable, OnDestroy, OnApplicationQuit; }
+        sealed class Messages { public MethodInfo Awake, OnEnable, Start, Update, FixedUpdate, LateUpdate, OnGUI, OnDisable, OnDestroy, OnApplicationQuit; }
 
         static readonly Dictionary<Type, Messages> messages = new Dictionary<Type, Messages>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -47,6 +47,7 @@ namespace UnityEngine
                 : c.wait is Coroutine ch && ch.done);
             Broadcast(m => m.LateUpdate);
             ProcessDestroys();
+            Broadcast(m => m.OnGUI); // once a frame, after the scene is drawn
             Resume(c => c.wait is WaitForEndOfFrame);
             ProcessDestroys();
             EndOfFrame?.Invoke();
