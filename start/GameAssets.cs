@@ -127,6 +127,22 @@ public static class GameAssets
         TrackedRides(prefabs, scriptables);
         TrackBuilderButtons(ScriptableSingleton<UIAssetManager>.Instance.trackBuilderWindowGO.GetComponent<TrackBuilder>());
         KeyBindings(ScriptableSingleton<InputManager>.Instance);
+        PipetteButton((ObjectPipetteButton)Prefab(typeof(ObjectPipetteButton)));
+        ParkSizeWindow(ScriptableSingleton<UIAssetManager>.Instance.parkSizeSettingsWindowGO);
+    }
+
+    // the park size window's editor controller is the scenario editor scene's, which sets itself there: the prefab holds none
+    static void ParkSizeWindow(Parkitect.UI.ParkSizeSettingsWindow window)
+    {
+        if (window.scenarioEditorController != null) Object.DestroyImmediate(window.scenarioEditorController.gameObject);
+        window.scenarioEditorController = null;
+    }
+
+    // the pipette's button: off (its image hidden) until a click turns it on
+    static void PipetteButton(ObjectPipetteButton pipette)
+    {
+        pipette.enabled = false;
+        pipette.GetComponent<UnityEngine.UI.Image>().enabled = false;
     }
 
     // the input asset's default key bindings, by group: identifier, default key, fixed key (as the game's code names them)

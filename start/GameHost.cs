@@ -37,7 +37,11 @@ public static class GameHost
 
     static string SourceFile([System.Runtime.CompilerServices.CallerFilePath] string path = "") { return path; }
 
-    public static void LoadAssets() { GameAssets.Load(); }
+    public static void LoadAssets()
+    {
+        GameAssets.Load();
+        foreach (var t in menuWindows) GameAssets.Prefab(t); // the menu's windows are assets too
+    }
 
     // the build settings' scenes: loading (GameLoader), title, the loader's loading screen, audio, the park and the scenario editor
     public static void RegisterScenes()
@@ -89,11 +93,18 @@ public static class GameHost
             controller.parkGO = GameAssets.Prefab(typeof(Park)).gameObject;
             GameAssets.Fill(controller, gc, 1);
             var cam = NewCamera("Main Camera");
+            cam.transform.eulerAngles = new Vector3(45f, 0f, 0f); // the controller's pitch out of the map view (it keeps 45° to 90°), at its base zoom
+            cam.transform.position = -cam.transform.forward * CameraController.baseZoom;
             GameAssets.Fill(cam.AddComponent<CameraController>(), cam, 1);
             var statsView = cam.AddComponent<StatsViewImageEffect>(); // the overlays' image effect, off until one is shown
             GameAssets.Fill(statsView, cam, 1);
             statsView.enabled = false;
             cam.AddComponent<UnityStandardAssets.ImageEffects.BlurOptimized>().enabled = false; // the menus' background blur
+            var keyLight = new GameObject("Directional Light").AddComponent<Light>(); // the sun, dimmed in the rain by the light mood
+            keyLight.transform.rotation = Quaternion.Euler(35f, 315f, 0f);
+            var mood = keyLight.gameObject.AddComponent<LightMoodController>();
+            mood.keyLight = keyLight;
+            mood.c = cam.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionCurves>();
             new GameObject("WorldSpaceUICamera", typeof(Camera)).AddComponent<CameraContdormeNiaSpaceUI>(); // renders the world-space UI
             var canvas = Canvas("UICanvas");
             GameAssets.Fill(canvas.AddComponent<UIWindowsController>(), canvas, 1);
@@ -115,9 +126,35 @@ public static class GameHost
                 }
                 GameAssets.Fill(ui, go, 1);
             }
+            MenuBar(canvas.GetComponentInChildren<UIMenuController>().gameObject); // after the canvas's fills, which take the first part they find
             NewEventSystem();
         });
-        SceneManager.RegisterScene("scenarioEditor", s => { });
+        SceneManager.RegisterScene("scenarioEditor", s =>
+        {
+            var canvas = Canvas("ScenarioEditorCanvas"); // the editor's menu, shown once the park size is set
+            var menu = new GameObject("ScenarioEditorMenu", typeof(RectTransform));
+            menu.transform.SetParent(canvas.transform, false);
+            canvas.AddComponent<ScenarioEditorController>().menus = new[] { menu };
+        });
+    }
+
+    // the menu bar's buttons: the bulldozer and one a window the player opens from the menu (finances, also opened from
+    // the money display; staff, overlays and utility buildings, which no game code opens), each toggle calling its onChanged
+    static readonly Type[] menuWindows = { typeof(ParkFinanceWindow), typeof(StaffManagementWindow), typeof(ParkVisualizersWindow), typeof(UtilityBuildingBuilderWindow) };
+
+    static void MenuBar(GameObject menu)
+    {
+        T Button<T>(string name) where T : UIMenuButton
+        {
+            var go = new GameObject(name, typeof(RectTransform), typeof(Image));
+            go.transform.SetParent(menu.transform, false);
+            var toggle = go.AddComponent<Toggle>();
+            var button = go.AddComponent<T>();
+            toggle.onValueChanged.AddListener(on => button.onChanged());
+            return button;
+        }
+        Button<UIMenuToolButton>("Bulldozer").toolGO = (MenuTool)GameAssets.Prefab(typeof(BulldozerTool));
+        foreach (var t in menuWindows) Button<UIMenuWindowButton>(t.Name).windowContentGO = (UIWindow)GameAssets.Prefab(t);
     }
 
     static GameObject Canvas(string name)

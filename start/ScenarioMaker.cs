@@ -1,15 +1,25 @@
 using UnityEngine;
 
 // Makes the small park of StreamingAssets/Scenarios/Sandbox small.scenario in the scenario editor with the game's own
-// code: land ownership, a road with a guest spawn leading to the park entrance, a path inside; GameController.saveGame writes it.
+// code: the park size window, land ownership, a road with a guest spawn leading to the park entrance, a path inside; GameController.saveGame writes it.
 public static class ScenarioMaker
 {
     public const int Size = 30, EntranceX = 15, EntranceZ = 6;
 
+    // the new scenario's park size window, once shown: 30x30 and done, confirmed in its bubble; false until it is shown
+    public static bool Resize()
+    {
+        var window = Object.FindObjectOfType<Parkitect.UI.ParkSizeSettingsWindow>();
+        if (window == null || window.widthText.text == "") return false;
+        window.widthText.text = window.lengthText.text = Size.ToString();
+        window.onDone();
+        Object.FindObjectOfType<Parkitect.UI.ConfirmationBubble>().confirm();
+        return true;
+    }
+
     public static void Build(Park park)
     {
         park.setParkName("Sandbox small");
-        park.resize(Size, park.ySize, Size, park.landHeight);
         park.isSandbox = true;
         for (int x = 0; x < Size; x++)
             for (int z = EntranceZ; z < Size; z++) park.getTerrain(x, z).Ownership = LandPatch.OwnershipState.OWNED;

@@ -110,6 +110,7 @@ public class EconomyTests
     {
         var park = GameSession.Park;
         park.parkInfo.setMoney(100000f);
+        var window = GameSession.OpenFromMenu<Parkitect.UI.ParkFinanceWindow>();
         var tab = Object.Instantiate((LoanTab)GameAssets.Prefab(typeof(LoanTab)));
         GameSession.Frames(1);
         int i = System.Array.FindIndex(park.loanController.loanPlans, p => !p.isActive);
@@ -127,6 +128,7 @@ public class EconomyTests
         Assert.False(plan.isActive);
         Assert.Equal(100000f + plan.amount - left, park.parkInfo.money, 1);
         Object.Destroy(tab.gameObject);
+        window.windowFrame.close();
     }
 
     // J37 advertising

@@ -131,15 +131,25 @@ public static class GameSession
         Build(straight);
     }
 
-    // the player hires in a staff tab and drops the new employee where `drop` clicks
+    // the player clicks the menu bar's button of a window: the window it opens
+    public static W OpenFromMenu<W>() where W : Parkitect.UI.UIWindow
+    {
+        var button = Parkitect.UI.UIMenuController.Instance.GetComponentsInChildren<Parkitect.UI.UIMenuWindowButton>().Single(b => b.windowContentGO is W);
+        Press(button.GetComponent<Toggle>());
+        return Parkitect.UI.UIWindowsController.Instance.getWindows().Last().GetComponentInChildren<W>();
+    }
+
+    // the player hires in a staff tab of the staff window and drops the new employee where `drop` clicks
     public static E Hire<Tab, E>(Action drop) where Tab : Parkitect.UI.EmployeeManagementTab<E> where E : Employee
     {
+        var window = OpenFromMenu<Parkitect.UI.StaffManagementWindow>();
         var tab = UnityEngine.Object.Instantiate((Tab)GameAssets.Prefab(typeof(Tab)));
         Frames(1);
         tab.hire();
         Frames(1);
         var employee = (E)Park.getEmployees().Last();
         UnityEngine.Object.Destroy(tab.gameObject);
+        window.windowFrame.close();
         PersonPickUpTool.Instance.pickUpPerson(employee);
         drop();
         return employee;

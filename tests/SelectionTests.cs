@@ -76,11 +76,9 @@ public class SelectionTests
         deco.price = price;
         var spared = Built(deco, 8, 25);
         float refund = built.Sum(b => b.getRealPrice());
-        var button = Object.Instantiate((UIMenuToolButton)GameAssets.Prefab(typeof(UIMenuToolButton)));
-        button.toolGO = (MenuTool)GameAssets.Prefab(typeof(BulldozerTool));
-        button.GetComponent<Toggle>().isOn = true;
-        button.onChanged();
-        GameSession.Frames(2);
+        var button = UIMenuController.Instance.GetComponentInChildren<UIMenuToolButton>(); // the menu bar's bulldozer
+        GameSession.Press(button.GetComponent<Toggle>());
+        GameSession.Frames(1);
         MouseAt(Tile(7, 26)); GameSession.Frames(1);
         Press(0, true);
         MouseAt(Tile(8, 27)); GameSession.Frames(1);
@@ -90,9 +88,7 @@ public class SelectionTests
         float construction = month.getSum(MonthlyTransactions.Transaction.CONSTRUCTION);
         bubble.confirm();
         GameSession.Frames(3);
-        button.GetComponent<Toggle>().isOn = false;
-        button.onChanged();
-        Object.Destroy(button.gameObject);
+        GameSession.Press(button.GetComponent<Toggle>());
         Assert.All(built, b => Assert.True(b == null));
         Assert.True(spared != null);
         Assert.Equal(construction + refund, month.getSum(MonthlyTransactions.Transaction.CONSTRUCTION), 1);
@@ -105,7 +101,6 @@ public class SelectionTests
         var source = Built(Scenery(d => d.GetComponent<CustomColors>() != null), 1, 23);
         source.GetComponent<CustomColors>().setColor(Color.blue, 1);
         var pipette = Object.Instantiate((ObjectPipetteButton)GameAssets.Prefab(typeof(ObjectPipetteButton)));
-        pipette.enabled = false; // as its prefab holds it: off until clicked
         pipette.objectPipetteButtonClick();
         GameSession.Frames(1);
         ClickAt(Tile(1, 23) + Vector3.up * 0.99f);

@@ -15,7 +15,7 @@ public class WorldTests
     {
         var park = GameSession.Park;
         GameSession.Frames(20000, () => park.getGuests().Count > 0);
-        var window = UIWindowsController.Instance.spawnWindowFromPrefab((ParkVisualizersWindow)GameAssets.Prefab(typeof(ParkVisualizersWindow)));
+        var window = GameSession.OpenFromMenu<ParkVisualizersWindow>();
         var effect = Camera.main.GetComponent<StatsViewImageEffect>();
         bool grid = Settings.Instance.showGrid;
         try
@@ -84,11 +84,7 @@ public class WorldTests
             Assert.Equal(1f, edited.Weathers.OfType<WeatherController.Stormy>().Single().Rate);
             Assert.Equal(30f, edited.MinTemperature);
 
-            var lightLight = new GameObject("KeyLight").AddComponent<Light>();
-            lightLight.intensity = 1f;
-            var mood = lightLight.gameObject.AddComponent<LightMoodController>();
-            mood.keyLight = lightLight;
-            GameSession.Frames(2);
+            var lightLight = Object.FindObjectOfType<LightMoodController>().keyLight; // the scene's sun
 
             JumpBefore(change);
             GameSession.Frames(120, () => ParkInfo.ParkTime >= change && weather.IsStorming);
@@ -103,7 +99,6 @@ public class WorldTests
             GameSession.Frames(700, () => Object.FindObjectsOfType<ParticleSystem>().Any(strike));
             Assert.Contains(Object.FindObjectsOfType<ParticleSystem>(), p => strike(p)); // a lightning strike in the park
             Assert.True(lightLight.intensity < 0.9f); // the light dims in the rain
-            Object.Destroy(lightLight.gameObject);
         }
         finally
         {
@@ -294,7 +289,7 @@ public class WorldTests
         var controller = GameController.Instance.cameraController;
         var cam = controller.transform;
         var saved = controller.getSaveInfo();
-        var keys = new[] { "CameraMoveRight", "CameraRotateRight" }.Select(Bind).ToArray();
+        var keys = new[] { "CameraMoveUp", "CameraRotateRight" }.Select(Bind).ToArray();
         Input.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f));
         try
         {
@@ -304,7 +299,7 @@ public class WorldTests
             Input.SetKey(keys[0], true);
             GameSession.Frames(30);
             Input.SetKey(keys[0], false);
-            Assert.True(Vector3.Dot(cam.position - start, cam.right) > 0.5f);
+            Assert.True(Vector3.Dot(cam.position - start, new Vector3(cam.forward.x, 0f, cam.forward.z)) > 0.5f); // W: ahead over the land
 
             float yaw = cam.eulerAngles.y;
             Input.SetKey(keys[1], true);
@@ -336,7 +331,7 @@ public class WorldTests
         {
             controller.lockOnto(null);
             controller.restoreFromSaveInfo(saved);
-            foreach (var id in new[] { "CameraMoveRight", "CameraRotateRight" }) Unbind(id);
+            foreach (var id in new[] { "CameraMoveUp", "CameraRotateRight" }) Unbind(id);
         }
     }
 
