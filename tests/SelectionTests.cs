@@ -76,10 +76,9 @@ public class SelectionTests
         deco.price = price;
         var spared = Built(deco, 8, 25);
         float refund = built.Sum(b => b.getRealPrice());
-        var button = Object.Instantiate((UIMenuToolButton)GameAssets.Prefab(typeof(UIMenuToolButton)));
-        button.toolGO = (MenuTool)GameAssets.Prefab(typeof(BulldozerTool));
+        var button = UIMenuController.Instance.GetComponentInChildren<UIMenuToolButton>(); // the menu bar's bulldozer
         GameSession.Press(button.GetComponent<Toggle>());
-        GameSession.Frames(2);
+        GameSession.Frames(1);
         MouseAt(Tile(7, 26)); GameSession.Frames(1);
         Press(0, true);
         MouseAt(Tile(8, 27)); GameSession.Frames(1);
@@ -90,7 +89,6 @@ public class SelectionTests
         GameSession.Press(bubble.transform.Find("confirm").GetComponent<Button>());
         GameSession.Frames(3);
         GameSession.Press(button.GetComponent<Toggle>());
-        Object.Destroy(button.gameObject);
         Assert.All(built, b => Assert.True(b == null));
         Assert.True(spared != null);
         Assert.Equal(construction + refund, month.getSum(MonthlyTransactions.Transaction.CONSTRUCTION), 1);
@@ -103,7 +101,6 @@ public class SelectionTests
         var source = Built(Scenery(d => d.GetComponent<CustomColors>() != null), 1, 23);
         source.GetComponent<CustomColors>().setColor(Color.blue, 1);
         var pipette = Object.Instantiate((ObjectPipetteButton)GameAssets.Prefab(typeof(ObjectPipetteButton)));
-        pipette.enabled = false; // as its prefab holds it: off until clicked
         GameSession.Press(pipette.transform.Find("objectPipetteButtonClick").GetComponent<Button>());
         GameSession.Frames(1);
         ClickAt(Tile(1, 23) + Vector3.up * 0.99f);
