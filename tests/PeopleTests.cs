@@ -61,9 +61,10 @@ public class PeopleTests
         Assert.True(pickedFood || guest.thoughts.Any(t => t.text.Contains("something to eat")));
         guest.setIsBanned(true);
         Assert.IsType<LeaveParkPlan>(guest.longTermPlan);
-        GameSession.Frames(15000, () => guest.visitingState == Guest.VisitingState.LEFT_PARK);
+        GameSession.Frames(15000, () => !Park.getPeople().Contains(guest)); // he walks off the park to the spawn and is removed there
         Assert.Equal(Guest.VisitingState.LEFT_PARK, guest.visitingState);
         Assert.Contains(guest.experienceLog.getExperiences(), e => e is LeftParkExperience);
+        Assert.DoesNotContain(guest, Park.getPeople());
     }
 
     // J24 walk and path-find

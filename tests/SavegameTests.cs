@@ -65,11 +65,11 @@ public class SavegameTests
             Assert.NotSame(park, park = LoadFromPicker(file));
             Assert.Equal(before, Snapshot());
             Assert.InRange(ParkInfo.ParkTime, date, date + 1);
-            // a loaded guest leaves the park and is removed, as when he walks off the map
+            // a loaded guest leaves the park, walks off the map at the spawn and is removed
             var guest = park.getGuests().First();
             guest.setIsBanned(true);
-            GameSession.Frames(6000, () => guest.visitingState == Guest.VisitingState.LEFT_PARK);
-            guest.Kill();
+            GameSession.Frames(12000, () => !park.getPeople().Contains(guest));
+            Assert.Equal(Guest.VisitingState.LEFT_PARK, guest.visitingState);
             Assert.DoesNotContain(guest, park.getPeople());
         }
     }

@@ -407,9 +407,17 @@ public abstract class Person : SerializedMonoBehaviour, IPathfindingAgent, IAttr
 
     public void startLongTermPlan(LongTermPlan plan)
     {
+        // a person who can despawn has left the park and is gone once the plan to leave ends on a spawn
+        bool leftAtSpawn = plan == null && longTermPlan is LeaveParkPlan && canDespawn() && currentBlock != null
+            && gameController.park.spawns.Exists(spawn => spawn.intPosition == currentBlock.intPosition);
         longTermPlan = plan;
         if (plan != null)
             plan.Initialize();
+        if (leftAtSpawn)
+        {
+            onLeavePark();
+            Kill();
+        }
     }
 
     public virtual void triggerLongTermPlan()
