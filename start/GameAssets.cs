@@ -127,6 +127,91 @@ public static class GameAssets
         TrackedRides(prefabs, scriptables);
         TrackBuilderButtons(ScriptableSingleton<UIAssetManager>.Instance.trackBuilderWindowGO.GetComponent<TrackBuilder>());
         KeyBindings(ScriptableSingleton<InputManager>.Instance);
+        WindowTabs(ScriptableSingleton<UIAssetManager>.Instance);
+        CatalogEntries();
+        TerrainTypeEntryToggle();
+    }
+
+    // the tabs of the park's windows, which no code names (the first one shown first)
+    static readonly Dictionary<string, string[]> menuWindowTabs = new Dictionary<string, string[]>
+    {
+        ["ParkInfoWindow"] = new[] { "ParkStateTab", "ParkGoalsTab", "AverageGuestStatsTab" },
+        ["ParkFinanceWindow"] = new[] { "FinancesOverviewTab", "FinanceGraphsTab", "LoanTab", "CampaignTab", "MarketResearchTab", "ResearchTab", "ParkStatsTab" },
+    };
+
+    // a window of the UIAssetManager holds the tabs its code looks up among its children (GetComponentsInChildren<ObjectInfoTab<T>>):
+    // each concrete tab of that type but the panels the UIAssetManager holds (an attraction's or a shop's panels, which
+    // the tabs place), each a page of the window's tab group: a button in "Tabs", a page in "Content"
+    static void WindowTabs(UIAssetManager ui)
+    {
+        ui.trackedRideColorsSettingsPanelGO = (RectTransform)Prefab(typeof(Parkitect.UI.TrackedRideColorsPanel)).transform; // panels not named after their script
+        ui.flatRideColorSettingsPanelGO = (RectTransform)Prefab(typeof(Parkitect.UI.FlatRideColorsPanel)).transform;
+        var panels = new List<Type>();
+        foreach (var f in typeof(UIAssetManager).GetFields())
+            if (f.GetValue(ui) is RectTransform panel) foreach (var c in panel.GetComponents<MonoBehaviour>()) panels.Add(c.GetType());
+        foreach (var f in typeof(UIAssetManager).GetFields())
+        {
+            if (!(f.GetValue(ui) is Parkitect.UI.UIWindow window)) continue;
+            var tabs = new List<Type>();
+            if (menuWindowTabs.TryGetValue(window.GetType().Name, out var named)) tabs.AddRange(Array.ConvertAll(named, n => types[n]));
+            foreach (var looked in TabsLookedUp(window.GetType()))
+                foreach (var t in game.GetTypes()) if (!t.IsAbstract && looked.IsAssignableFrom(t) && !panels.Contains(t) && !tabs.Contains(t)) tabs.Add(t);
+            if (tabs.Count == 0 || window.transform.Find("Content") != null) continue;
+            var first = tabs.FindAll(t => Regex.IsMatch(t.Name, "(Info|State)Tab$")); // the object's info or state shown first
+            tabs.RemoveAll(first.Contains);
+            tabs.InsertRange(0, first);
+            if (window.GetComponent<Parkitect.UI.UITabGroup>() == null) Fill(window.gameObject.AddComponent<Parkitect.UI.UITabGroup>(), window.gameObject, 2);
+            var content = Child(window.gameObject, "Content", true);
+            foreach (var t in tabs)
+            {
+                Child(window.transform.Find("Tabs").gameObject, t.Name, true).AddComponent<UnityEngine.UI.Button>();
+                Object.Instantiate(Prefab(t).gameObject, content.transform).name = t.Name;
+            }
+        }
+    }
+
+    // the ObjectInfoTab<T> types a window's code looks up with GetComponentsInChildren<T>()
+    static List<Type> TabsLookedUp(Type window)
+    {
+        var found = new List<Type>();
+        for (var t = window; t != null && t.Assembly == game; t = t.BaseType)
+            foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                var il = m.GetMethodBody()?.GetILAsByteArray();
+                for (int i = 0; il != null && i + 4 < il.Length; i++)
+                {
+                    if (il[i] != 0x28 && il[i] != 0x6F) continue;
+                    MethodBase called;
+                    try { called = t.Module.ResolveMethod(BitConverter.ToInt32(il, i + 1), t.IsGenericType ? t.GetGenericArguments() : null, null); } catch (Exception) { continue; }
+                    if (called is MethodInfo mi && mi.IsGenericMethod && mi.Name == "GetComponentsInChildren" && mi.GetGenericArguments()[0] is var c
+                        && c.IsGenericType && c.GetGenericTypeDefinition() == typeof(Parkitect.UI.ObjectInfoTab<>) && !found.Contains(c)) found.Add(c);
+                }
+            }
+        return found;
+    }
+
+    // a catalog tab's entries: the entry named after it (ShopBuilderTab: ShopBuilderEntry), the scenery entry (colours and
+    // size) in the themed tabs, the flat ride entry in the attractions' tab, the plain shop entry elsewhere
+    static void CatalogEntries()
+    {
+        foreach (var t in game.GetTypes())
+        {
+            if (!Usable(t, typeof(Parkitect.UI.BuilderTab))) continue;
+            var tab = (Parkitect.UI.BuilderTab)Prefab(t);
+            if (tab.builderItemEntryGO != null) continue;
+            var entry = types.TryGetValue(t.Name.Replace("Tab", "Entry"), out var e) && Usable(e, typeof(Parkitect.UI.UIItemEntry)) ? e
+                : typeof(Parkitect.UI.ThemedBuilderTab).IsAssignableFrom(t) ? typeof(Parkitect.UI.DecoBuilderEntry)
+                : t == typeof(Parkitect.UI.AttractionBuilderTab) ? typeof(Parkitect.UI.FlatRideBuilderEntry) : typeof(Parkitect.UI.ShopBuilderEntry);
+            tab.builderItemEntryGO = (Parkitect.UI.UIItemEntry)Prefab(entry);
+        }
+    }
+
+    // the terrain type tool's entry is its toggle (the tool finds the entry on the group's active toggle)
+    static void TerrainTypeEntryToggle()
+    {
+        var entry = (TerrainTypeEntry)Prefab(typeof(TerrainTypeEntry));
+        if (entry.toggle != null && entry.toggle.gameObject != entry.gameObject) Object.DestroyImmediate(entry.toggle.gameObject);
+        entry.toggle = entry.GetComponent<UnityEngine.UI.Toggle>() ?? entry.gameObject.AddComponent<UnityEngine.UI.Toggle>();
     }
 
     // the input asset's default key bindings, by group: identifier, default key, fixed key (as the game's code names them)

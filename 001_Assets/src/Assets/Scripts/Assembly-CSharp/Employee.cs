@@ -1,3 +1,4 @@
+using Parkitect.UI;
 using UnityEngine;
 
 /// <summary>
@@ -56,6 +57,12 @@ public abstract class Employee : Person
             if (building is StaffRoom)
                 return true;
         return false;
+    }
+
+    public override void onOpenInfoWindow()
+    {
+        EmployeeInfoWindow employeeInfoWindow = UIWindowsController.Instance.spawnWindowFromPrefab<EmployeeInfoWindow>(ScriptableSingleton<UIAssetManager>.Instance.employeeInfoWindowGO, this);
+        employeeInfoWindow.setObject(this);
     }
 
     protected override BodyPartsContainer getBodyPartsContainer()
