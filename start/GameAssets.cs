@@ -132,11 +132,12 @@ public static class GameAssets
         TerrainTypeEntryToggle();
     }
 
-    // the tabs of the park's windows, which no code names (the first one shown first)
+    // the tabs of the park's and the settings windows, which no code names (the first one shown first)
     static readonly Dictionary<string, string[]> menuWindowTabs = new Dictionary<string, string[]>
     {
         ["ParkInfoWindow"] = new[] { "ParkStateTab", "ParkGoalsTab", "AverageGuestStatsTab" },
         ["ParkFinanceWindow"] = new[] { "FinancesOverviewTab", "FinanceGraphsTab", "LoanTab", "CampaignTab", "MarketResearchTab", "ResearchTab", "ParkStatsTab" },
+        ["SettingsWindow"] = new[] { "GameSettingsTab", "GraphicsSettingsTab", "ControlSettingsTab", "ModsSettingsTab" },
     };
 
     // a window of the UIAssetManager holds the tabs its code looks up among its children (GetComponentsInChildren<ObjectInfoTab<T>>):
@@ -151,7 +152,7 @@ public static class GameAssets
             if (f.GetValue(ui) is RectTransform panel) foreach (var c in panel.GetComponents<MonoBehaviour>()) panels.Add(c.GetType());
         foreach (var f in typeof(UIAssetManager).GetFields())
         {
-            if (!(f.GetValue(ui) is Parkitect.UI.UIWindow window)) continue;
+            if (!(f.GetValue(ui) is UnityEngine.EventSystems.UIBehaviour window)) continue;
             var tabs = new List<Type>();
             if (menuWindowTabs.TryGetValue(window.GetType().Name, out var named)) tabs.AddRange(Array.ConvertAll(named, n => types[n]));
             foreach (var looked in TabsLookedUp(window.GetType()))

@@ -45,8 +45,7 @@ public class EconomyTests
         // the price field of the product in the products tab of the shop's window
         shop.onOpenInfoWindow();
         var window = Object.FindObjectsOfType<Parkitect.UI.ShopInfoWindow>().Last();
-        var tab = Object.Instantiate((Parkitect.UI.ShopProductsInfo)GameAssets.Prefab(typeof(Parkitect.UI.ShopProductsInfo)), window.transform);
-        tab.setObject(shop);
+        var tab = GameSession.OpenTab<Parkitect.UI.ShopProductsInfo>(window);
         tab.GetComponentInChildren<Parkitect.UI.ShopProductInfoEntry>().onPriceChanged(3.5f);
         window.windowFrame.close();
         float food = park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.FOOD);
@@ -71,8 +70,7 @@ public class EconomyTests
         // the entrance fee field of the info tab of the toilets' window
         toilet.onOpenInfoWindow();
         var window = Object.FindObjectsOfType<Parkitect.UI.ShopInfoWindow>().Last();
-        var tab = Object.Instantiate((Parkitect.UI.ShopInfoTab)GameAssets.Prefab(typeof(Parkitect.UI.ShopInfoTab)), window.transform);
-        tab.setObject(toilet);
+        var tab = window.GetComponentInChildren<Parkitect.UI.ShopInfoTab>(); // the first tab, shown
         tab.onEntranceFeeChanged(0.5f);
         window.windowFrame.close();
         var guest = park.getGuests().OrderBy(g => Vector3.Distance(g.transform.position, toilet.centerPosition)).First();
@@ -104,14 +102,22 @@ public class EconomyTests
         Assert.True(atm.customersCount >= 1);
     }
 
+    // the finances window as the menu's button opens it
+    static Parkitect.UI.UIWindow FinanceWindow()
+    {
+        var window = Parkitect.UI.UIWindowsController.Instance.spawnWindowFromPrefab(ScriptableSingleton<UIAssetManager>.Instance.parkFinanceWindowGo);
+        GameSession.Frames(1);
+        return window;
+    }
+
     // J32 finances and loans
     [Fact]
     public void LoanTakenInTheLoanTabIsBookedAndPaidBackInFull()
     {
         var park = GameSession.Park;
         park.parkInfo.setMoney(100000f);
-        var tab = Object.Instantiate((LoanTab)GameAssets.Prefab(typeof(LoanTab)));
-        GameSession.Frames(1);
+        var window = FinanceWindow();
+        var tab = GameSession.OpenTab<LoanTab>(window);
         int i = System.Array.FindIndex(park.loanController.loanPlans, p => !p.isActive);
         var plan = park.loanController.loanPlans[i];
         var entry = tab.GetComponentsInChildren<LoanPlanEntry>()[i];
@@ -126,7 +132,7 @@ public class EconomyTests
         entry.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke(); // "Pay All"
         Assert.False(plan.isActive);
         Assert.Equal(100000f + plan.amount - left, park.parkInfo.money, 1);
-        Object.Destroy(tab.gameObject);
+        window.windowFrame.close();
     }
 
     // J37 advertising
@@ -136,7 +142,8 @@ public class EconomyTests
         var park = GameSession.Park;
         park.parkInfo.setMoney(100000f);
         var runner = park.campaignRunner;
-        var tab = Object.Instantiate((Parkitect.UI.CampaignTab)GameAssets.Prefab(typeof(Parkitect.UI.CampaignTab)));
+        var window = FinanceWindow();
+        var tab = GameSession.OpenTab<Parkitect.UI.CampaignTab>(window);
         int park_ = runner.advertisingCampaigns.FindIndex(c => c.getAdvertisableType() == AdvertisingCampaign.Advertisable.PARK);
         tab.campaignDropdown.value = park_;
         tab.onCampaignSelected(park_);
@@ -149,7 +156,7 @@ public class EconomyTests
         Assert.True(campaign.getCost() > 0);
         Assert.Equal(ads - campaign.getCost(), park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.ADVERTISING), 1);
         Assert.Equal(100000f - campaign.getCost(), park.parkInfo.money, 1);
-        Object.Destroy(tab.gameObject);
+        window.windowFrame.close();
     }
 
     // J33 park rating and statistics
@@ -162,10 +169,10 @@ public class EconomyTests
         float overall = info.getOverallRating();
         Assert.InRange(overall, 0.01f, 1f);
         Assert.Equal(ParkInfo.calculateOverallRating(info.RatingPriceSatisfaction, info.RatingExperiences, info.RatingCleanliness, info.RatingHappiness), overall);
-        var tab = Object.Instantiate((Parkitect.UI.ParkStatsTab)GameAssets.Prefab(typeof(Parkitect.UI.ParkStatsTab)));
-        GameSession.Frames(1);
+        var window = FinanceWindow();
+        var tab = GameSession.OpenTab<Parkitect.UI.ParkStatsTab>(window);
         var texts = tab.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text);
         Assert.Contains(texts, t => t.Contains("Total guests:</b> " + TextUtility.formatNumber((long)info.totalGuests)));
-        Object.Destroy(tab.gameObject);
+        window.windowFrame.close();
     }
 }

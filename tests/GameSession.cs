@@ -145,6 +145,15 @@ public static class GameSession
         return employee;
     }
 
+    // a click on the button of a window's tab: the tab group opens the tab's page (its buttons in "Tabs", its pages in "Content")
+    public static T OpenTab<T>(Component window) where T : Component
+    {
+        var tab = window.GetComponentInChildren<T>(true);
+        window.transform.Find("Tabs").GetChild(tab.transform.GetSiblingIndex()).GetComponent<Button>().onClick.Invoke();
+        Frames(2);
+        return tab;
+    }
+
     // a click on a track builder button: the first one picks it, one on the picked button builds
     public static void Press(Toggle toggle)
     {

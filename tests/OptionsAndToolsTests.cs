@@ -23,14 +23,8 @@ public class OptionsAndToolsTests
         return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
     }
 
-    // a settings tab as the settings window's prefab holds it
-    static T Tab<T>(SettingsWindow window) where T : Component
-    {
-        var tab = Object.Instantiate((T)GameAssets.Prefab(typeof(T)));
-        tab.transform.SetParent(window.transform, false);
-        GameSession.Frames(1);
-        return tab;
-    }
+    // a settings tab as the settings window's prefab holds it, opened with its tab button
+    static T Tab<T>(SettingsWindow window) where T : Component { return GameSession.OpenTab<T>(window); }
 
     // the engine's GUI pass for one behaviour
     static void Gui(MonoBehaviour behaviour)

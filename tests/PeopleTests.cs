@@ -150,9 +150,10 @@ public class PeopleTests
         GameSession.Frames(5000, () => wages() < paid);
         Assert.True(wages() < paid);
 
-        var entry = Object.Instantiate(ScriptableSingleton<UIAssetManager>.Instance.employeeEntryGO);
-        entry.setObject(janitor);
-        entry.fire(entry.GetComponent<RectTransform>());
+        janitor.onOpenInfoWindow(); // a click on the janitor
+        GameSession.Frames(1);
+        var info = Object.FindObjectsOfType<EmployeeInfoWindow>().Last().GetComponentInChildren<EmployeeInfoTab>();
+        info.fire(info.GetComponent<RectTransform>());
         Object.FindObjectOfType<ConfirmationBubble>().confirm();
         GameSession.Frames(1);
         Assert.DoesNotContain(janitor, park.getEmployees());

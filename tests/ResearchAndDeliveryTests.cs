@@ -155,7 +155,9 @@ public class ResearchAndDeliveryTests
             Assert.False(balloons.isAvailable());
             park.parkInfo.setMoney(100000f);
             float spent = Research(park);
-            var tab = Object.Instantiate((ResearchTab)GameAssets.Prefab(typeof(ResearchTab)));
+            var window = UIWindowsController.Instance.spawnWindowFromPrefab(ScriptableSingleton<UIAssetManager>.Instance.parkFinanceWindowGo); // as the menu's button opens it
+            GameSession.Frames(1);
+            var tab = GameSession.OpenTab<ResearchTab>(window);
             var dropdown = tab.GetComponentInChildren<Dropdown>();
             dropdown.value = dropdown.options.FindIndex(c => c.text == research.getCategory(ResearchCategoryType.SHOPS).name);
             tab.GetComponentInChildren<Slider>().value = ResearchTeam.BUDGET_MAX;
@@ -163,7 +165,7 @@ public class ResearchAndDeliveryTests
             var team = research.getTeams().Single();
             Assert.Equal(ResearchCategoryType.SHOPS, team.categoryType);
             Assert.False(research.canAddNewTeam);
-            Object.Destroy(tab.gameObject);
+            window.windowFrame.close();
             GameController.Instance.setGameSpeed(3f); // the fastest speed button
             GameSession.Frames(3000, () => team.getState() == ResearchTeam.State.IN_RESEARCH);
             Assert.Equal(item, team.researchItem.referenceName);

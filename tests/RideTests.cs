@@ -93,7 +93,7 @@ public class RideTests
         ride.onOpenInfoWindow();
         GameSession.Frames(1);
         var window = Object.FindObjectsOfType<AttractionInfoWindow>().Last();
-        Object.Instantiate((AttractionSettingsTab)GameAssets.Prefab(typeof(AttractionSettingsTab)), window.transform).setObject(ride);
+        GameSession.OpenTab<AttractionSettingsTab>(window);
         var settings = window.GetComponentInChildren<AttractionSettingsPanel>();
         var song = ScriptableSingleton<SoundAssetManager>.Instance.rideJukebox.getSong(0);
         settings.onRideMusicChanged(1);

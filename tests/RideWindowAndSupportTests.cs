@@ -62,21 +62,6 @@ public class RideWindowAndSupportTests
         }
     }
 
-    // a tab of an attraction's window as the window holds it: the first one shown, the others set up while hidden, then shown
-    static T Tab<T>(Component window, Attraction ride, bool shown = false) where T : ObjectInfoTab<Attraction> { return (T)Tab(window, ride, typeof(T), shown); }
-
-    static ObjectInfoTab<Attraction> Tab(Component window, Attraction ride, System.Type type, bool shown = false)
-    {
-        var holder = new GameObject(type.Name, typeof(RectTransform));
-        holder.SetActive(shown);
-        holder.transform.SetParent(window.transform, false);
-        var tab = (ObjectInfoTab<Attraction>)Object.Instantiate(GameAssets.Prefab(type), holder.transform);
-        tab.setObject(ride);
-        holder.SetActive(true);
-        GameSession.Frames(2);
-        return tab;
-    }
-
     static AttractionInfoWindow OpenWindow(Attraction ride)
     {
         ride.onOpenInfoWindow();
@@ -90,19 +75,19 @@ public class RideWindowAndSupportTests
     {
         var ride = FlatRide;
         var window = OpenWindow(ride);
-        Tab<AttractionStateTab>(window, ride, true).onChangeEntranceFee(3f);
+        GameSession.OpenTab<AttractionStateTab>(window).onChangeEntranceFee(3f);
         Assert.Equal(3f, ride.entranceFee);
-        Tab<AttractionSettingsTab>(window, ride);
+        GameSession.OpenTab<AttractionSettingsTab>(window);
         var settings = window.GetComponentInChildren<AttractionSettingsPanel>();
         settings.onMaintenanceIntervalChanged(20);
         settings.onFillAmountWaitChanged(0);
         Assert.Equal(20 * 60, ride.maintenanceInterval);
         Assert.Equal((Attraction.FillAmountWait)0, ride.fillAmountWait);
-        var finance = Tab(window, ride, typeof(AttractionStatsPanel).Assembly.GetType("Parkitect.UI.AttractionFinancePanel")).GetComponentInChildren<Text>().text;
+        GameSession.OpenTab<AttractionStatsTab>(window);
+        var finance = window.GetComponentsInChildren<ObjectInfoTab<Attraction>>().Single(p => p.GetType().Name == "AttractionFinancePanel").GetComponentInChildren<Text>().text;
         Assert.Contains("<b>Total revenue:</b> " + TextUtility.formatMoney(ride.getTotalRevenue()), finance);
-        Tab<AttractionStatsTab>(window, ride);
         Assert.Contains(window.GetComponentsInChildren<Text>(), t => t.text.Contains("<b>Customers:</b> " + ride.customersCount));
-        var revenue = Tab<AttractionRevenueGraphsTab>(window, ride).GetComponentInChildren<WMG_Axis_Graph>();
+        var revenue = GameSession.OpenTab<AttractionRevenueGraphsTab>(window).GetComponentInChildren<WMG_Axis_Graph>();
         Assert.Equal(System.Math.Min(12, ride.transactionHistories.getHistories().Count - 1), revenue.lineSeries.Last().GetComponent<WMG_Series>().pointValues.Count);
         window.GetComponentInParent<UIWindowFrame>().close();
         GameSession.Frames(1);
@@ -177,7 +162,7 @@ public class RideWindowAndSupportTests
         GameSession.Frames(8000, () => ride.previousStatsDataPoints.Count > 0);
         Assert.NotEmpty(ride.previousStatsDataPoints);
         var window = OpenWindow(ride);
-        var graphs = Tab<TrackedRideGraphsPanel>(window, ride);
+        var graphs = GameSession.OpenTab<TrackedRideGraphsPanel>(window);
         var series = graphs.GetComponentInChildren<WMG_Axis_Graph>().lineSeries.Select(l => l.GetComponent<WMG_Series>()).ToList();
         Assert.Contains(series[0].pointValues.list, v => v.y == ride.previousStatsDataPoints[0].vertG);
         GameSession.Frames(3);
