@@ -129,7 +129,7 @@ public static class GameAssets
         KeyBindings(ScriptableSingleton<InputManager>.Instance);
         WindowTabs(ScriptableSingleton<UIAssetManager>.Instance);
         CatalogEntries();
-        TerrainTypeEntryToggle();
+        TerrainTypeEntryToggle(am);
     }
 
     // the tabs of the park's and the settings windows, which no code names (the first one shown first)
@@ -207,9 +207,10 @@ public static class GameAssets
         }
     }
 
-    // the terrain type tool's entry is its toggle (the tool finds the entry on the group's active toggle)
-    static void TerrainTypeEntryToggle()
+    // the terrain type tool's entry is its toggle (the tool finds the entry on the group's active toggle); a second type to paint
+    static void TerrainTypeEntryToggle(AssetManager am)
     {
+        if (am.terrainTypes.Length == 1) am.terrainTypes = new[] { am.terrainTypes[0], (TerrainType)Value(typeof(TerrainType), "terrainType", null, 1) };
         var entry = (TerrainTypeEntry)Prefab(typeof(TerrainTypeEntry));
         if (entry.toggle != null && entry.toggle.gameObject != entry.gameObject) Object.DestroyImmediate(entry.toggle.gameObject);
         entry.toggle = entry.GetComponent<UnityEngine.UI.Toggle>() ?? entry.gameObject.AddComponent<UnityEngine.UI.Toggle>();

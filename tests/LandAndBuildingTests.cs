@@ -47,6 +47,13 @@ public class LandAndBuildingTests
         Press(0, false);
         CloseTool(tool);
         Assert.True(patch.getHighestHeight() > before);
+
+        var painter = OpenTool<TerrainTypeTool>(); // repaint: the second type picked in the tool's window
+        GameSession.Frames(1);
+        painter.GetComponentsInChildren<TerrainTypeEntry>()[1].toggle.isOn = true;
+        Drag(0, 2, 20, 2, 20);
+        CloseTool(painter);
+        Assert.Equal(1, patch.TerrainType);
     }
 
     // J03 land ownership
