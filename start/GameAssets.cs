@@ -147,6 +147,10 @@ public static class GameAssets
     {
         ui.trackedRideColorsSettingsPanelGO = (RectTransform)Prefab(typeof(Parkitect.UI.TrackedRideColorsPanel)).transform; // panels not named after their script
         ui.flatRideColorSettingsPanelGO = (RectTransform)Prefab(typeof(Parkitect.UI.FlatRideColorsPanel)).transform;
+        var toggle = Prefab(typeof(UnityEngine.UI.Toggle)).gameObject; // a toggle prefab has its label, as Unity's UI toggle (the graph tabs' line toggles name their line)
+        if (toggle.GetComponentInChildren<UnityEngine.UI.Text>(true) == null) Child(toggle, "Label", true).AddComponent<UnityEngine.UI.Text>();
+        if (ui.thoughtEmotionIcons.Length == 0) // the thoughts and opinions tabs' icons: a blank one per emotion
+            ui.thoughtEmotionIcons = Array.ConvertAll(Enum.GetNames(typeof(Thought.Emotion)), n => (Sprite)Placeholder(typeof(Sprite), n));
         var panels = new List<Type>();
         foreach (var f in typeof(UIAssetManager).GetFields())
             if (f.GetValue(ui) is RectTransform panel) foreach (var c in panel.GetComponents<MonoBehaviour>()) panels.Add(c.GetType());
@@ -168,6 +172,24 @@ public static class GameAssets
                 Child(window.transform.Find("Tabs").gameObject, t.Name, true).AddComponent<UnityEngine.UI.Button>();
                 Object.Instantiate(Prefab(t).gameObject, content.transform).name = t.Name;
             }
+            TabButtonFields(window, tabs);
+        }
+    }
+
+    // a window's field naming a tab's button (campaignButton: CampaignTab's, graphsTabButton: ShopSalesGraphsTab's), which
+    // its code hides for objects the tab is not written for: the button in "Tabs"
+    static void TabButtonFields(Component window, List<Type> tabs)
+    {
+        foreach (var f in window.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+        {
+            var m = Regex.Match(f.Name, "^(.+?)(Tab)?Button$");
+            if (!m.Success || !(f.GetValue(window) is Object old)) continue;
+            string stem = char.ToUpper(m.Groups[1].Value[0]) + m.Groups[1].Value.Substring(1);
+            var tab = tabs.Find(t => t.Name.StartsWith(stem)) ?? tabs.Find(t => t.Name.Contains(stem));
+            if (tab == null) continue;
+            var button = window.transform.Find("Tabs").GetChild(tabs.IndexOf(tab));
+            f.SetValue(window, f.FieldType == typeof(GameObject) ? button.gameObject : (object)button.GetComponent(f.FieldType));
+            Object.DestroyImmediate(old is GameObject go ? go : ((Component)old).gameObject);
         }
     }
 

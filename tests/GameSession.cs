@@ -149,7 +149,9 @@ public static class GameSession
     public static T OpenTab<T>(Component window) where T : Component
     {
         var tab = window.GetComponentInChildren<T>(true);
-        window.transform.Find("Tabs").GetChild(tab.transform.GetSiblingIndex()).GetComponent<Button>().onClick.Invoke();
+        var button = window.transform.Find("Tabs").GetChild(tab.transform.GetSiblingIndex()).GetComponent<Button>();
+        Assert.True(button.gameObject.activeInHierarchy); // the window shows the tab's button for its object
+        button.onClick.Invoke();
         Frames(2);
         return tab;
     }
