@@ -43,8 +43,14 @@ public class SelectionTests
     public void ColourAndSizeChosenInTheCatalogEntryAreBuilt()
     {
         var tree = Scenery(d => d.GetComponent<CustomSize>() != null);
-        var entry = Object.Instantiate((DecoBuilderEntry)GameAssets.Prefab(typeof(DecoBuilderEntry)));
-        entry.setObject(tree);
+        var tab = Object.Instantiate((DecoBuilderTab)GameAssets.Prefab(typeof(DecoBuilderTab))); // the scenery window's catalog
+        GameSession.Frames(1);
+        DecoBuilderEntry entry;
+        for (int page = 0; (entry = tab.GetComponentsInChildren<DecoBuilderEntry>().FirstOrDefault(e => e.item == tree)) == null && page < 50; page++)
+        {
+            tab.GetComponentInChildren<UIListPanel>().showNextPage(); // the catalog's next page button
+            GameSession.Frames(1);
+        }
         entry.GetComponentInChildren<UIColorPickerButton>().GetComponentInChildren<Button>().onClick.Invoke();
         var picker = Object.FindObjectOfType<ColorPickerWindow>();
         picker.greenSlider.value = 0f;
@@ -58,7 +64,7 @@ public class SelectionTests
         var scale = built.transform.localScale;
         tree.GetComponent<CustomColors>().setColor(Color.white, 0);
         tree.GetComponent<CustomSize>().setValue(1f);
-        Object.Destroy(entry.gameObject);
+        Object.Destroy(tab.gameObject);
         Assert.Equal(Color.red, colors[0]);
         Assert.Equal(Color.red, block.GetColor("_CustomColor1"));
         Assert.Equal(Vector3.one * 1.5f, scale);
