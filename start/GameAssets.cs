@@ -130,6 +130,9 @@ public static class GameAssets
         KeyBindings(ScriptableSingleton<InputManager>.Instance);
         PipetteButton((ObjectPipetteButton)Prefab(typeof(ObjectPipetteButton)));
         ParkSizeWindow(ScriptableSingleton<UIAssetManager>.Instance.parkSizeSettingsWindowGO);
+        WindowTabs(ScriptableSingleton<UIAssetManager>.Instance);
+        CatalogEntries();
+        TerrainTypeEntryToggle(am);
     }
 
     // the park size window's editor controller is the scenario editor scene's, which sets itself there: the prefab holds none
@@ -144,6 +147,112 @@ public static class GameAssets
     {
         pipette.enabled = false;
         pipette.GetComponent<UnityEngine.UI.Image>().enabled = false;
+    }
+
+    // the tabs of the park's and the settings windows, which no code names (the first one shown first)
+    static readonly Dictionary<string, string[]> menuWindowTabs = new Dictionary<string, string[]>
+    {
+        ["ParkInfoWindow"] = new[] { "ParkStateTab", "ParkGoalsTab", "AverageGuestStatsTab" },
+        ["ParkFinanceWindow"] = new[] { "FinancesOverviewTab", "FinanceGraphsTab", "LoanTab", "CampaignTab", "MarketResearchTab", "ResearchTab", "ParkStatsTab" },
+        ["SettingsWindow"] = new[] { "GameSettingsTab", "GraphicsSettingsTab", "ControlSettingsTab", "ModsSettingsTab" },
+    };
+
+    // a window of the UIAssetManager holds the tabs its code looks up among its children (GetComponentsInChildren<ObjectInfoTab<T>>):
+    // each concrete tab of that type but the panels the UIAssetManager holds (an attraction's or a shop's panels, which
+    // the tabs place), each a page of the window's tab group: a button in "Tabs", a page in "Content"
+    static void WindowTabs(UIAssetManager ui)
+    {
+        ui.trackedRideColorsSettingsPanelGO = (RectTransform)Prefab(typeof(Parkitect.UI.TrackedRideColorsPanel)).transform; // panels not named after their script
+        ui.flatRideColorSettingsPanelGO = (RectTransform)Prefab(typeof(Parkitect.UI.FlatRideColorsPanel)).transform;
+        var toggle = Prefab(typeof(UnityEngine.UI.Toggle)).gameObject; // a toggle prefab has its label, as Unity's UI toggle (the graph tabs' line toggles name their line)
+        if (toggle.GetComponentInChildren<UnityEngine.UI.Text>(true) == null) Child(toggle, "Label", true).AddComponent<UnityEngine.UI.Text>();
+        if (ui.thoughtEmotionIcons.Length == 0) // the thoughts and opinions tabs' icons: a blank one per emotion
+            ui.thoughtEmotionIcons = Array.ConvertAll(Enum.GetNames(typeof(Thought.Emotion)), n => (Sprite)Placeholder(typeof(Sprite), n));
+        var panels = new List<Type>();
+        foreach (var f in typeof(UIAssetManager).GetFields())
+            if (f.GetValue(ui) is RectTransform panel) foreach (var c in panel.GetComponents<MonoBehaviour>()) panels.Add(c.GetType());
+        foreach (var f in typeof(UIAssetManager).GetFields())
+        {
+            if (!(f.GetValue(ui) is UnityEngine.EventSystems.UIBehaviour window)) continue;
+            var tabs = new List<Type>();
+            if (menuWindowTabs.TryGetValue(window.GetType().Name, out var named)) tabs.AddRange(Array.ConvertAll(named, n => types[n]));
+            foreach (var looked in TabsLookedUp(window.GetType()))
+                foreach (var t in game.GetTypes()) if (!t.IsAbstract && looked.IsAssignableFrom(t) && !panels.Contains(t) && !tabs.Contains(t)) tabs.Add(t);
+            if (tabs.Count == 0 || window.transform.Find("Content") != null) continue;
+            var first = tabs.FindAll(t => Regex.IsMatch(t.Name, "(Info|State)Tab$")); // the object's info or state shown first
+            tabs.RemoveAll(first.Contains);
+            tabs.InsertRange(0, first);
+            if (window.GetComponent<Parkitect.UI.UITabGroup>() == null) Fill(window.gameObject.AddComponent<Parkitect.UI.UITabGroup>(), window.gameObject, 2);
+            var content = Child(window.gameObject, "Content", true);
+            foreach (var t in tabs)
+            {
+                Child(window.transform.Find("Tabs").gameObject, t.Name, true).AddComponent<UnityEngine.UI.Button>();
+                Object.Instantiate(Prefab(t).gameObject, content.transform).name = t.Name;
+            }
+            TabButtonFields(window, tabs);
+        }
+    }
+
+    // a window's field naming a tab's button (campaignButton: CampaignTab's, graphsTabButton: ShopSalesGraphsTab's), which
+    // its code hides for objects the tab is not written for: the button in "Tabs"
+    static void TabButtonFields(Component window, List<Type> tabs)
+    {
+        foreach (var f in window.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+        {
+            var m = Regex.Match(f.Name, "^(.+?)(Tab)?Button$");
+            if (!m.Success || !(f.GetValue(window) is Object old)) continue;
+            string stem = char.ToUpper(m.Groups[1].Value[0]) + m.Groups[1].Value.Substring(1);
+            var tab = tabs.Find(t => t.Name.StartsWith(stem)) ?? tabs.Find(t => t.Name.Contains(stem));
+            if (tab == null) continue;
+            var button = window.transform.Find("Tabs").GetChild(tabs.IndexOf(tab));
+            f.SetValue(window, f.FieldType == typeof(GameObject) ? button.gameObject : (object)button.GetComponent(f.FieldType));
+            Object.DestroyImmediate(old is GameObject go ? go : ((Component)old).gameObject);
+        }
+    }
+
+    // the ObjectInfoTab<T> types a window's code looks up with GetComponentsInChildren<T>()
+    static List<Type> TabsLookedUp(Type window)
+    {
+        var found = new List<Type>();
+        for (var t = window; t != null && t.Assembly == game; t = t.BaseType)
+            foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                var il = m.GetMethodBody()?.GetILAsByteArray();
+                for (int i = 0; il != null && i + 4 < il.Length; i++)
+                {
+                    if (il[i] != 0x28 && il[i] != 0x6F) continue;
+                    MethodBase called;
+                    try { called = t.Module.ResolveMethod(BitConverter.ToInt32(il, i + 1), t.IsGenericType ? t.GetGenericArguments() : null, null); } catch (Exception) { continue; }
+                    if (called is MethodInfo mi && mi.IsGenericMethod && mi.Name == "GetComponentsInChildren" && mi.GetGenericArguments()[0] is var c
+                        && c.IsGenericType && c.GetGenericTypeDefinition() == typeof(Parkitect.UI.ObjectInfoTab<>) && !found.Contains(c)) found.Add(c);
+                }
+            }
+        return found;
+    }
+
+    // a catalog tab's entries: the entry named after it (ShopBuilderTab: ShopBuilderEntry), the scenery entry (colours and
+    // size) in the themed tabs, the flat ride entry in the attractions' tab, the plain shop entry elsewhere
+    static void CatalogEntries()
+    {
+        foreach (var t in game.GetTypes())
+        {
+            if (!Usable(t, typeof(Parkitect.UI.BuilderTab))) continue;
+            var tab = (Parkitect.UI.BuilderTab)Prefab(t);
+            if (tab.builderItemEntryGO != null) continue;
+            var entry = types.TryGetValue(t.Name.Replace("Tab", "Entry"), out var e) && Usable(e, typeof(Parkitect.UI.UIItemEntry)) ? e
+                : typeof(Parkitect.UI.ThemedBuilderTab).IsAssignableFrom(t) ? typeof(Parkitect.UI.DecoBuilderEntry)
+                : t == typeof(Parkitect.UI.AttractionBuilderTab) ? typeof(Parkitect.UI.FlatRideBuilderEntry) : typeof(Parkitect.UI.ShopBuilderEntry);
+            tab.builderItemEntryGO = (Parkitect.UI.UIItemEntry)Prefab(entry);
+        }
+    }
+
+    // the terrain type tool's entry is its toggle (the tool finds the entry on the group's active toggle); a second type to paint
+    static void TerrainTypeEntryToggle(AssetManager am)
+    {
+        if (am.terrainTypes.Length == 1) am.terrainTypes = new[] { am.terrainTypes[0], (TerrainType)Value(typeof(TerrainType), "terrainType", null, 1) };
+        var entry = (TerrainTypeEntry)Prefab(typeof(TerrainTypeEntry));
+        if (entry.toggle != null && entry.toggle.gameObject != entry.gameObject) Object.DestroyImmediate(entry.toggle.gameObject);
+        entry.toggle = entry.GetComponent<UnityEngine.UI.Toggle>() ?? entry.gameObject.AddComponent<UnityEngine.UI.Toggle>();
     }
 
     // the input asset's default key bindings, by group: identifier, default key, fixed key (as the game's code names them)

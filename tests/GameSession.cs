@@ -150,6 +150,17 @@ public static class GameSession
         return employee;
     }
 
+    // a click on the button of a window's tab: the tab group opens the tab's page (its buttons in "Tabs", its pages in "Content")
+    public static T OpenTab<T>(Component window) where T : Component
+    {
+        var tab = window.GetComponentInChildren<T>(true);
+        var button = window.transform.Find("Tabs").GetChild(tab.transform.GetSiblingIndex()).GetComponent<Button>();
+        Assert.True(button.gameObject.activeInHierarchy); // the window shows the tab's button for its object
+        Press(button);
+        Frames(1);
+        return tab;
+    }
+
     // a click on a track builder button: the first one picks it, one on the picked button builds
     public static void Press(Toggle toggle)
     {

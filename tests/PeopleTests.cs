@@ -154,14 +154,15 @@ public class PeopleTests
         GameSession.Frames(5000, () => wages() < paid);
         Assert.True(wages() < paid);
 
-        var entry = Object.Instantiate(ScriptableSingleton<UIAssetManager>.Instance.employeeEntryGO);
-        entry.setObject(janitor);
-        // J04: the zone chosen in the zone dropdown of his staff list entry confines him
+        janitor.onOpenInfoWindow(); // a click on the janitor
+        GameSession.Frames(1);
+        var info = Object.FindObjectsOfType<EmployeeInfoWindow>().Last().GetComponentInChildren<EmployeeInfoTab>();
+        // J04: the zone chosen in the zone dropdown of his window confines him
         var zone = park.getZones().First();
-        var zones = entry.GetComponentInChildren<ZoneSelectionDropdown>().GetComponent<UnityEngine.UI.Dropdown>();
+        var zones = info.GetComponentInChildren<ZoneSelectionDropdown>().GetComponent<UnityEngine.UI.Dropdown>();
         zones.value = zones.options.FindIndex(o => o.text == zone.Name);
         Assert.Same(zone, janitor.assignedToZone);
-        entry.fire(entry.GetComponent<RectTransform>());
+        info.fire(info.GetComponent<RectTransform>());
         GameSession.Press(Object.FindObjectOfType<ConfirmationBubble>().transform.Find("confirm").GetComponent<UnityEngine.UI.Button>());
         GameSession.Frames(1);
         Assert.DoesNotContain(janitor, park.getEmployees());
