@@ -48,7 +48,7 @@ public class RideWindowAndSupportTests
     static TrackedRide coaster;
 
     // a mini coaster heading north (the builder turned once with R) from a two tile station at x=27 (z 23..24), its loop
-    // of straights and right curves east of it (x 27..28, z 21..26); no entrance: it runs in test mode
+    // of straights and right curves east of it (x 27..28, z 21..26); its entrance and exit west of the station (x 26)
     static TrackedRide Coaster
     {
         get
@@ -56,6 +56,9 @@ public class RideWindowAndSupportTests
             if (coaster != null) return coaster;
             var tb = GameSession.OpenTrackBuilder(Prefabs.MiniCoaster, 27, 23, true, out coaster);
             GameSession.BuildLoop(tb);
+            tb.startBuildingEntrance(); // its entrance and exit west of the station
+            GameSession.Click(26.5f, 23.5f);
+            GameSession.Click(26.5f, 24.5f);
             tb.GetComponentInParent<UIWindowFrame>().close();
             GameSession.Frames(2);
             return coaster;
@@ -163,7 +166,7 @@ public class RideWindowAndSupportTests
     public void TheGraphsPanelPlotsATestRunsGForcesAndColoursTheTrackByThem()
     {
         var ride = Coaster;
-        ride.setState(Attraction.State.TESTING);
+        GameSession.SetStatus(ride, "testing");
         GameSession.Frames(8000, () => ride.previousStatsDataPoints.Count > 0);
         Assert.NotEmpty(ride.previousStatsDataPoints);
         var window = OpenWindow(ride);
