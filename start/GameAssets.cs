@@ -30,7 +30,7 @@ public static class GameAssets
         new[] { "^AttractionEntrance$", "Entrance" }, new[] { "^AttractionExit$", "Exit" },
         new[] { "StationPlatform", "StationPlatform" },
         new[] { "Stall$", "ConsumablesShop" }, new[] { "Shop$|^VendingMachine$|^InfoKiosk$", "ProductShop" }, new[] { "^Toilets$", "Toilet" },
-        new[] { "^Fence", "Fence" }, new[] { "^Bench", "Seating", "Bench" }, new[] { "^TrashBin|^Bin", "TrashBin" },
+        new[] { "^Fence", "Fence" }, new[] { "Wall", "Wall" }, new[] { "^Bench", "Seating", "Bench" }, new[] { "^TrashBin|^Bin", "TrashBin" },
         new[] { "^Lamp", "Lamp", "PathAttachment" }, new[] { "^TV", "TV", "PathAttachment" }, new[] { "^PathTextSign|^SignScifi", "PathTextSign" },
         new[] { "Trash$", "Trash" }, new[] { "^Vomit", "Vomit" }, new[] { "^Balloon", "Balloon" }, new[] { "^Backpack", "Backpack" },
         new[] { "Broom$|Wrench$|^Cellphone$", "Item" }, new[] { "^HappyBot$", "Entertainer" },
@@ -79,7 +79,7 @@ public static class GameAssets
     static void Content(AssetManager am)
     {
         var terrain = (TerrainType)Value(typeof(TerrainType), "terrainType", null, 1);
-        am.terrainTypes = new[] { terrain };
+        am.terrainTypes = new[] { terrain, (TerrainType)Value(typeof(TerrainType), "terrainType", null, 1) }; // grass and a second ground to repaint with
         foreach (var styles in new[] { am.pathStyles, am.employeePathStyles, am.queueStyles })
         {
             var style = (PathStyle)Value(typeof(PathStyle), "pathStyle", null, 1);
@@ -125,6 +125,7 @@ public static class GameAssets
         var scriptables = ((ScriptableObjectContainer)typeof(AssetManager).GetField("scriptableObjectPrefabs", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(am)).scriptableObjects;
         Products(prefabs, scriptables);
         TrackedRides(prefabs, scriptables);
+        Details(am, prefabs, scriptables);
         TrackBuilderButtons(ScriptableSingleton<UIAssetManager>.Instance.trackBuilderWindowGO.GetComponent<TrackBuilder>());
         KeyBindings(ScriptableSingleton<InputManager>.Instance);
     }
@@ -160,8 +161,8 @@ public static class GameAssets
             if (so is Resource r)
             {
                 r.costs = 0.1f;
-                r.resourceTexture = null; // no sticker art for the crates
-                r.effects = new[] { new ConsumableEffect { affectedStat = ConsumableEffect.AffectedStat.HUNGER, amount = -0.5f } };
+                bool drink = Regex.IsMatch(r.name, "^(SoftDrink|Coffee|Tea)Resource$"); // drinks quench thirst
+                r.effects = new[] { new ConsumableEffect { affectedStat = drink ? ConsumableEffect.AffectedStat.THIRST : ConsumableEffect.AffectedStat.HUNGER, amount = -0.5f } };
                 resources.Add(r);
             }
         var products = new List<GameObject>();
@@ -212,13 +213,65 @@ public static class GameAssets
             if (own.Length == 0) own = Array.FindAll(scriptables, s => s is CoasterCarInstantiator && s.name.StartsWith(Regex.Replace(go.name, "(Coaster|Ride)$", "") + "Cars"));
             ride.carTypes = Array.ConvertAll(own, s => (CoasterCarInstantiator)s);
             ride.trainGO = Array.Find(prefabs, p => p.name == go.name + "Train")?.GetComponent<Train>() ?? Array.Find(prefabs, p => p.name == "Train").GetComponent<Train>();
-            if (ride.supportConfiguration != null && ride.supportConfiguration.supportSettings.Length == 0) // steel pillars at any height, no angled braces
+            if (ride.supportConfiguration != null && ride.supportConfiguration.supportSettings.Length == 0) // steel pillars at any height with angled braces
             {
                 var steel = (SupportSteel)Prefab(typeof(SupportSteel));
-                steel.supportAngledGO = null;
+                steel.supportAngledGO = Prefab(typeof(SupportAngledSteel)).gameObject;
                 ride.supportConfiguration.supportSettings = new[] { new SupportSettings { supportGO = steel } };
             }
         }
+    }
+
+    // what the asset files name, price and fill: display names from the prefab names, a price per catalog prefab, a bad (red)
+    // to good (green) overlay palette, named sound events and ambient switches, an icon per thought emotion, the carousel's
+    // horses, coaster excitement curves, walls blocking their back side, a bench's two seats
+    static void Details(AssetManager am, GameObject[] prefabs, ScriptableObject[] scriptables)
+    {
+        var named = new List<Object>(scriptables);
+        named.AddRange(Array.ConvertAll(prefabs, go => go.GetComponent<SerializedMonoBehaviour>()));
+        foreach (var o in named)
+            for (var t = o?.GetType(); t != null && t.Assembly == game; t = t.BaseType)
+                if (t.GetField("displayName", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo f && f.FieldType == typeof(string) && (string)f.GetValue(o) == "")
+                    f.SetValue(o, Regex.Replace(Regex.Replace(o.name, "Resource$", ""), "(?<=[a-z])(?=[A-Z0-9])", " "));
+        foreach (var go in prefabs)
+        {
+            var b = go.GetComponent<BuildableObject>();
+            if (b is Attraction || b is Shop || b is Deco || b is Structure || b is PathAttachment || b is UtilityBuilding && !(b is ParkEntrance))
+                b.price = b is FlatRide || b is TrackedRide ? 2000f : b is Shop || b is UtilityBuilding ? 500f : b is PathAttachment ? 50f : 20f;
+            if (b is Deco && !(b is Wall) || b is Structure || b is Shop || b is FlatRide) // the model's box is what it occupies (a wall or fence stands on a tile edge)
+            {
+                var volume = go.AddComponent<BoundingBox>();
+                volume.layers = BoundingVolume.Layers.Buildvolume;
+                volume.setBounds(box.bounds);
+            }
+            if (b is Wall wall && wall.GetType() == typeof(Wall)) wall.blockedSides = Wall.BlockedSide.Back; // as Wall.Reset sets it
+            if (go.GetComponent<Guest>() != null && go.GetComponent<RestingBehaviour>() == null) Fill(go.AddComponent<RestingBehaviour>(), go, 2); // a guest looks for a seat on each path it reaches
+            if (b is Seating) for (int i = 0; i < 2; i++) Child(go, "Seat" + i, false).transform.localPosition = new Vector3(i * 0.4f - 0.2f, 0.3f, 0f);
+            if (b is Carousel carousel) // four horses on the turning axis, every other one even
+            {
+                var horses = Array.ConvertAll(new[] { 0, 1, 2, 3 }, i => Child(carousel.mainAxis.gameObject, "Horse" + i, false).transform);
+                for (int i = 0; i < 4; i++) horses[i].localPosition = Quaternion.Euler(0, i * 90, 0) * new Vector3(1f, 0.5f, 0f);
+                carousel.evenHorses = new[] { horses[0], horses[2] };
+                carousel.oddHorses = new[] { horses[1], horses[3] };
+            }
+            if (b is TrackedRide ride) // excitement: a base and each stat's part rising to 0.1 at a middling value
+            {
+                ride.baseExcitement = 0.2f;
+                foreach (var (curve, middling) in new[] { ("rideLengthTime", 60f), ("directionChangesPerMinute", 10f), ("drops", 3f), ("inversions", 2f),
+                    ("airtime", 2f), ("velocity", 20f), ("maxPositiveVertG", 4f), ("acceleration", 2f), ("averageLatG", 1f) })
+                    typeof(TrackedRide).GetField(curve + "ContributionExcitement").SetValue(ride, new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(middling, 0.1f)));
+            }
+        }
+        am.negativeToPositiveColorPalette.gradient.SetKeys(new[] { new GradientColorKey(Color.red, 0f), new GradientColorKey(Color.yellow, 0.5f), new GradientColorKey(Color.green, 1f) },
+            new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) });
+        var sounds = ScriptableSingleton<SoundAssetManager>.Instance;
+        foreach (var f in typeof(SoundAssetManager).GetFields())
+            if (f.GetValue(sounds) is FabricEvent e) e.name = "SFX/" + char.ToUpper(f.Name[0]) + f.Name.Substring(1);
+        sounds.ambientRain = "Rain"; sounds.ambientSun = "Sun";
+        var sticker = ((ResourceDelivery)Prefab(typeof(ResourceDelivery))).sticker; // a crate's sticker: a model showing its resource's texture
+        sticker.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+        sticker.AddComponent<MeshRenderer>().sharedMaterial = (Material)Placeholder(typeof(Material), "sticker");
+        ScriptableSingleton<UIAssetManager>.Instance.thoughtEmotionIcons = Array.ConvertAll(Enum.GetNames(typeof(Thought.Emotion)), n => (Sprite)Placeholder(typeof(Sprite), n));
     }
 
     // the track builder window's curve and slope buttons: a toggle of the curve group per angle and of the slope group per height
@@ -377,6 +430,8 @@ public static class GameAssets
             return states;
         }
         if (ft == typeof(Color[]) && owner != null && owner.GetComponent<RectTransform>() != null) return new[] { Color.white, Color.grey }; // a UI script's colours (stripes, graph lines)
+        if (ft == typeof(UnityEngine.UI.Image[]) && owner != null) // a UI script's images it fades between (the weather display's two)
+            return Array.ConvertAll(new[] { 0, 1 }, i => Child(owner, field + i, true).AddComponent<UnityEngine.UI.Image>());
         if (ft.IsArray) return ft.GetArrayRank() == 1 ? Array.CreateInstance(ft.GetElementType(), 0) : null;
         if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
         bool prefabRef = owner == null || Regex.IsMatch(field, "(GO|Go|Prefab|prefab)$");

@@ -58,7 +58,7 @@ public class CoasterTests
     public void TrainsCarryGuestsRoundTheCircuitAndTheFirstLapRatesTheRide()
     {
         var ride = Coaster;
-        ride.setEntranceFee(0f);
+        ride.setEntranceFee(1f);
         if (ride.state != Attraction.State.OPENED) ride.setState(Attraction.State.OPENED);
         Assert.True(ride.Track.trains.Count > 0);
         Assert.All(ride.Track.trains.SelectMany(t => t.cars), c => Assert.Equal(ride.carColors, c.customColors.getColors()));
@@ -69,8 +69,11 @@ public class CoasterTests
         GameSession.Frames(60);
         Assert.NotEqual(position, train.currentTrackPosition);
         GameSession.Frames(6000, () => ride.stats.rideLengthTime > 0);
-        Assert.True(ride.stats.rideLengthTime > 0 && ride.stats.maxVelocity > 0 && ride.stats.ratingIntensity > 0);
+        Assert.True(ride.stats.rideLengthTime > 0 && ride.stats.maxVelocity > 0 && ride.stats.ratingIntensity > 0 && ride.stats.ratingExcitement > 0);
         Assert.NotEmpty(ride.statsDataPoints.Count > 0 ? ride.statsDataPoints : ride.previousStatsDataPoints);
+        float revenue = ride.getTotalRevenue(); // rated, it is still worth the fee
+        GameSession.Frames(20000, () => ride.getTotalRevenue() > revenue);
+        Assert.True(ride.getTotalRevenue() > revenue);
         ride.setState(Attraction.State.CLOSED); // its trains leave the track
         Assert.Empty(ride.Track.trains);
     }

@@ -41,7 +41,7 @@ public class EconomyTests
         var pretzel = shop.products.Single();
         var flour = pretzel.ingredients.Single().resource;
         Assert.Equal(100f, shop.stock.getAmount(flour));
-        Assert.True(park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.SUPPLIES) < 0);
+        Assert.True(park.parkInfo.getMonthlyTransactions().Sum(m => m.getSum(MonthlyTransactions.Transaction.SUPPLIES)) < 0); // a month may end meanwhile
         // the price field of the product in the products tab of the shop's window
         shop.onOpenInfoWindow();
         var window = Object.FindObjectsOfType<Parkitect.UI.ShopInfoWindow>().Last();
@@ -167,5 +167,21 @@ public class EconomyTests
         var texts = tab.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text);
         Assert.Contains(texts, t => t.Contains("Total guests:</b> " + TextUtility.formatNumber((long)info.totalGuests)));
         Object.Destroy(tab.gameObject);
+    }
+
+    // J22 drinks: thirsty guests buy a soft drink at the stall by the path along z=12, and drinking it quenches their thirst
+    [Fact]
+    public void ThirstyGuestsBuyASoftDrinkThatQuenchesTheirThirst()
+    {
+        var park = GameSession.Park;
+        Stall();
+        var drinks = (ProductShop)Build(Pick(Prefabs.SoftDrinkStall), (7, 11), (7, 11)).Single();
+        GameSession.Frames(3000, () => drinks.shopkeeper != null);
+        foreach (var g in park.getGuests()) { g.Thirst = 0.9f; g.Hunger = 0f; }
+        Guest buyer = null;
+        GameSession.Frames(20000, () => (buyer = park.getGuests().FirstOrDefault(g => g.getFromInventoryFirst<ConsumableProduct>()?.boughtFrom == drinks)) != null);
+        Assert.NotNull(buyer);
+        GameSession.Frames(6000, () => buyer.Thirst < 0.5f);
+        Assert.True(buyer.Thirst < 0.5f);
     }
 }

@@ -122,8 +122,6 @@ public class LandAndBuildingTests
         var park = Park;
         park.parkInfo.setMoney(50000f);
         var shop = AssetManager.Instance.getShopObjects().First(s => s.isAvailable());
-        float price = shop.price;
-        shop.price = 800f; // the catalog entry's price as its asset would set it (placeholder assets cost nothing)
         var builder = Pick(shop);
         MouseAt(Tile(2, 25)); GameSession.Frames(30);
         var ghost = GameObject.Find("Ghost");
@@ -132,10 +130,17 @@ public class LandAndBuildingTests
         var month = park.parkInfo.getMonthlyTransactions().Last();
         float built = month.getSum(MonthlyTransactions.Transaction.CONSTRUCTION);
         ClickAt(Tile(2, 25));
-        shop.price = price;
         GameSession.Frames(120, () => builder == null);
         Assert.Single(Near<Shop>(2, 25));
-        Assert.Equal(built - 800f, month.getSum(MonthlyTransactions.Transaction.CONSTRUCTION), 1);
+        Assert.True(shop.price > 0f);
+        Assert.Equal(built - shop.price, month.getSum(MonthlyTransactions.Transaction.CONSTRUCTION), 1);
+        // scenery can't be built inside the shop
+        builder = Pick(AssetManager.Instance.getDecoObjects().First(d => d.GetType() == typeof(Deco) && d.isAvailable()));
+        ClickAt(Tile(2, 25));
+        var bubble = Object.FindObjectOfType<Parkitect.UI.MessageBubble>();
+        Object.Destroy(builder.gameObject);
+        Assert.Empty(Near<Deco>(2, 25));
+        Assert.Equal("This location is already occupied.", bubble.GetComponentInChildren<UnityEngine.UI.Text>().text);
     }
 
     // J05 can't-build reasons
@@ -193,6 +198,10 @@ public class LandAndBuildingTests
         var built = Near<PathAttachment>(8, 13);
         Assert.NotEmpty(built);
         Assert.Contains(built[0], PathAt(8, 13).GetComponentsInChildren<PathAttachment>());
+        // tired guests sit down on a bench they pass (tiredness grows slowly: the test keeps it high, as others set hunger)
+        System.Func<Guest> sitting = () => Park.getGuests().FirstOrDefault(g => g.SittingOn != null && g.SittingOn.transform.IsChildOf(built[0].transform));
+        GameSession.Frames(30000, () => { foreach (var g in Park.getGuests()) g.Tiredness = Mathf.Max(g.Tiredness, 0.9f); return sitting() != null; });
+        Assert.NotNull(sitting());
     }
 
     // J08 scenery
@@ -214,5 +223,11 @@ public class LandAndBuildingTests
         Press(0, false);
         Object.Destroy(builder.gameObject);
         Assert.Equal(3, Object.FindObjectsOfType<Fence>().Count(f => !f.isPreview && f.transform.position.z == 23f && f.transform.position.x > 6f && f.transform.position.x < 9f));
+        builder = Pick(AssetManager.Instance.getDecoObjects().OfType<Wall>().First(w => w.GetType() == typeof(Wall) && w.isAvailable()));
+        ClickAt(Tile(4, 22));
+        GameSession.Frames(120, () => builder == null);
+        if (builder != null) Object.Destroy(builder.gameObject);
+        var wall = Near<Wall>(4, 22).Single();
+        Assert.Single(Enumerable.Range(0, 4), side => park.walls.getWallsForSide(4, 22, side).Contains(wall)); // one side of its tile
     }
 }

@@ -192,6 +192,9 @@ public class OptionsAndToolsTests
         GUI.PressNextButton("Toggle Rain");
         debugSettings.OnGUI();
         Assert.Equal(raining, park.weatherController.IsRaining);
+        var back = Fabric.EventManager.Instance.GetLastPosted(); // rain and sun switch the ambient sound apart
+        Assert.Equal((posted.eventName, Fabric.EventAction.SetSwitch), (back.eventName, back.action));
+        Assert.NotEqual(posted.parameter, back.parameter);
         prefs.drawDebugUI = false;
         Object.Destroy(tools);
 

@@ -123,6 +123,10 @@ public class PeopleTests
         window.onNameChanged("Zed", "Zippy", "Zulu");
         Assert.Equal("Zed Zulu", guest.getName());
         Assert.Equal("Zed \"Zippy\" Zulu", guest.getNameForUI());
+        int floats = Object.FindObjectsOfType<EmotiFloat>().Length;
+        guest.think(new Thought("Zed is here!", Thought.Emotion.HAPPY)); // a thought floats up over the guest as its emotion's icon
+        Assert.Equal(floats + 1, Object.FindObjectsOfType<EmotiFloat>().Length);
+        Assert.All(Object.FindObjectsOfType<EmotiFloat>(), f => Assert.NotNull(f.icon.sprite));
 
         PathAt(12, 16);
         DropAt(guest, 12, 16);

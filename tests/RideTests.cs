@@ -36,17 +36,17 @@ public class RideTests
         return ride;
     }
 
-    static FlatRide teacups;
+    static FlatRide carousel;
 
-    // the Teacups south of the park's cross path, built once and opened as the player opens it
-    static FlatRide Teacups
+    // the Carousel south of the park's cross path, built once and opened as the player opens it
+    static FlatRide CarouselRide
     {
         get
         {
-            if (teacups != null) return teacups;
-            teacups = BuildFlatRide(Prefabs.Teacups, 24, 17);
-            teacups.setState(Attraction.State.OPENED);
-            return teacups;
+            if (carousel != null) return carousel;
+            carousel = BuildFlatRide(Prefabs.Carousel, 24, 17);
+            carousel.setState(Attraction.State.OPENED);
+            return carousel;
         }
     }
 
@@ -54,17 +54,17 @@ public class RideTests
     [Fact]
     public void AFlatRideLoadsQueuedGuestsRunsItsRoundsAndLetsThemOut()
     {
-        var ride = Teacups;
+        var ride = CarouselRide;
         Assert.NotNull(ride.getEntrance());
         Assert.NotNull(ride.getExit());
         Assert.Equal(9, ride.GetComponentsInChildren<FlatRidePlatform>().Length);
         var station = ride.getStationControllers()[0];
-        var axis = ((Teacups)ride).mainAxis.localEulerAngles;
+        var axis = ((Carousel)ride).mainAxis.localEulerAngles;
         GameSession.Frames(20000, () => station.getState() == StationController.State.ACTIVE && ride.getGuestsOnRideCount() > 0);
         Assert.Equal(StationController.State.ACTIVE, station.getState());
         Assert.True(ride.getGuestsOnRideCount() > 0);
         GameSession.Frames(30);
-        Assert.NotEqual(axis, ((Teacups)ride).mainAxis.localEulerAngles);
+        Assert.NotEqual(axis, ((Carousel)ride).mainAxis.localEulerAngles);
         GameSession.Frames(20000, () => station.getState() == StationController.State.WAITING_FOR_ENTERING_GUESTS);
         Assert.Equal(StationController.State.WAITING_FOR_ENTERING_GUESTS, station.getState());
         Assert.Equal(0, ride.getGuestsOnRideCount());
@@ -74,7 +74,7 @@ public class RideTests
     [Fact]
     public void AnOpenRideEarnsEntranceFeesAndClosingSendsItsQueueAway()
     {
-        var ride = Teacups;
+        var ride = CarouselRide;
         ride.setEntranceFee(1f);
         GameSession.Frames(20000, () => ride.getTotalRevenue() > 0f && ride.getQueueingGuestsCount() > 0);
         Assert.True(ride.getTotalRevenue() > 0f);
@@ -89,7 +89,7 @@ public class RideTests
     [Fact]
     public void TheRideSettingsPickASongThatPlaysAtItsEntrance()
     {
-        var ride = Teacups;
+        var ride = CarouselRide;
         ride.onOpenInfoWindow();
         GameSession.Frames(1);
         var window = Object.FindObjectsOfType<AttractionInfoWindow>().Last();

@@ -90,6 +90,7 @@ public class RideWindowAndSupportTests
     {
         var ride = FlatRide;
         var window = OpenWindow(ride);
+        Assert.StartsWith("Teacups", window.GetComponentInParent<UIWindowFrame>().titleText.text);
         Tab<AttractionStateTab>(window, ride, true).onChangeEntranceFee(3f);
         Assert.Equal(3f, ride.entranceFee);
         Tab<AttractionSettingsTab>(window, ride);
@@ -131,6 +132,7 @@ public class RideWindowAndSupportTests
         Terraform(x, z, -300f);
         var supports = segment.GetComponentsInChildren<SupportSteel>();
         Assert.NotEmpty(supports);
+        Assert.Contains(supports, s => s is SupportAngledSteel);
         Assert.All(supports, s =>
         {
             Assert.Equal(Park.getTerrain(s.bottom).getPoint(s.bottom).y, s.bottom.y, 3);

@@ -70,12 +70,10 @@ public class SelectionTests
     {
         var park = Park;
         var deco = Scenery(d => true);
-        float price = deco.price;
-        deco.price = 100f;
         var built = new[] { Built(deco, 7, 26), Built(deco, 8, 27) };
-        deco.price = price;
         var spared = Built(deco, 8, 25);
         float refund = built.Sum(b => b.getRealPrice());
+        Assert.True(refund > 0f);
         var button = Object.Instantiate((UIMenuToolButton)GameAssets.Prefab(typeof(UIMenuToolButton)));
         button.toolGO = (MenuTool)GameAssets.Prefab(typeof(BulldozerTool));
         button.GetComponent<Toggle>().isOn = true;

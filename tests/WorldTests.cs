@@ -24,11 +24,13 @@ public class WorldTests
             window.changePeopleVisualization(1);
             var path = park.GetComponentsInChildren<Path>().First();
             var guest = park.getGuests()[0];
+            guest.Happiness = 0.1f; // an unhappy guest shows the bad end of the palette
             GameSession.Frames(600, () => Replacement(path, "TrashVis") != null && Replacement(guest, "PersonStatVisualizerHappiness") != null);
             Assert.True(effect.enabled);
             Assert.NotNull(Replacement(path, "TrashVis"));
             var happy = ScriptableSingleton<AssetManager>.Instance.negativeToPositiveColorPalette.gradient.Evaluate(guest.Happiness);
             Assert.Equal(happy, Replacement(guest, "PersonStatVisualizerHappiness").replacementMaterial.color);
+            Assert.True(happy.r > happy.g);
 
             window.toggleShowGrid(!grid);
             Assert.Equal(!grid, Settings.Instance.showGrid);
