@@ -79,6 +79,7 @@ public class RideWindowAndSupportTests
         var ride = FlatRide;
         var window = OpenWindow(ride);
         GameSession.Type(GameSession.OpenTab<AttractionStateTab>(window).transform.Find("entranceFeeInput").GetComponent<InputField>(), "3");
+        Assert.StartsWith("Teacups", window.GetComponentInParent<UIWindowFrame>().titleText.text);
         Assert.Equal(3f, ride.entranceFee);
         GameSession.OpenTab<AttractionSettingsTab>(window);
         var settings = window.GetComponentInChildren<AttractionSettingsPanel>();
@@ -124,6 +125,7 @@ public class RideWindowAndSupportTests
         Terraform(x, z, -300f);
         var supports = segment.GetComponentsInChildren<SupportSteel>();
         Assert.NotEmpty(supports);
+        Assert.Contains(supports, s => s is SupportAngledSteel);
         Assert.All(supports, s =>
         {
             Assert.Equal(Park.getTerrain(s.bottom).getPoint(s.bottom).y, s.bottom.y, 3);

@@ -76,15 +76,13 @@ public class SelectionTests
     {
         var park = Park;
         var deco = Scenery(d => true);
-        float price = deco.price;
-        deco.price = 100f;
         var built = new[] { Built(deco, 7, 26), Built(deco, 8, 27) };
-        deco.price = price;
         var spared = Built(deco, 8, 25);
         float refund = built.Sum(b => b.getRealPrice());
         var button = UIMenuController.Instance.GetComponentInChildren<UIMenuToolButton>(); // the menu bar's bulldozer
         GameSession.Press(button.GetComponent<Toggle>());
         GameSession.Frames(1);
+        Assert.True(refund > 0f);
         MouseAt(Tile(7, 26)); GameSession.Frames(1);
         Press(0, true);
         MouseAt(Tile(8, 27)); GameSession.Frames(1);
