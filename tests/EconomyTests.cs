@@ -151,6 +151,26 @@ public class EconomyTests
         Object.Destroy(tab.gameObject);
     }
 
+    // J37 market research: started in the research tab (its shortest run), it gives the park its results and the tab shows them;
+    // SavegameTests, later in the order, saves and loads the park holding them
+    [Fact]
+    public void MarketResearchStartedInTheResearchTabGivesItsResults()
+    {
+        var park = GameSession.Park;
+        park.parkInfo.setMoney(100000f);
+        var window = GameSession.OpenFromMenu<Parkitect.UI.ParkFinanceWindow>();
+        var tab = (Component)Object.Instantiate(GameAssets.Prefab(typeof(Park).Assembly.GetType("MarketResearchTab")));
+        GameSession.Frames(1);
+        GameSession.Press(tab.transform.Find("startButton").GetComponent<UnityEngine.UI.Button>());
+        var research = park.campaignRunner.runningCampaigns.OfType<MarketResearchCampaign>().Single();
+        Assert.Equal(100000f - research.getCost(), park.parkInfo.money, 1);
+        GameSession.Frames(600, () => research.results != null);
+        Assert.Same(research.results, park.lastMarketResearchResults);
+        Assert.True(tab.transform.Find("resultsPanel").gameObject.activeSelf);
+        Object.Destroy(tab.gameObject);
+        window.windowFrame.close();
+    }
+
     // J33 park rating and statistics
     [Fact]
     public void ParkRatingCombinesTheGuestsRatingsAndTheStatsTabListsThem()

@@ -61,12 +61,15 @@ public class LandAndBuildingTests
         CloseTool(editor);
         Assert.Equal(LandPatch.OwnershipState.FOR_SALE, park.getTerrain(0, 28).Ownership);
         park.parkInfo.setMoney(100000f);
+        // what guests pay meanwhile (a pretzel, an admission) is netted
+        float Paid() => park.parkInfo.getMonthlyTransactions().Sum(m => System.Enum.GetValues<MonthlyTransactions.Transaction>().Where(t => t != MonthlyTransactions.Transaction.LAND).Sum(m.getSum));
+        float paid = Paid();
         var tool = OpenTool<LandOwnershipTools>();
         GameSession.Frames(1);
         Drag(0, 0, 28, 1, 29);
         CloseTool(tool);
         Assert.Equal(LandPatch.OwnershipState.OWNED, park.getTerrain(1, 29).Ownership);
-        Assert.Equal(100000f - 4 * park.parkInfo.landTilePrice, park.parkInfo.money, 1);
+        Assert.Equal(100000f - 4 * park.parkInfo.landTilePrice + Paid() - paid, park.parkInfo.money, 1);
     }
 
     // J04 zones

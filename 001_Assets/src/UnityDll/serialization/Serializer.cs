@@ -263,7 +263,7 @@ public static class Serializer {
 			for (int i = 0; i < rawList.Count; i++) {
 				int index = i;
 				if (!type.IsArray) {
-					list.Add(null);
+					list.Add(elementType.IsValueType ? Activator.CreateInstance(elementType) : null);
 				}
 				object element = deserializeValue(context, rawList[i], elementType, null, false, v => { list[index] = v; isSet[index] = true; });
 				if (element != deferred) {
