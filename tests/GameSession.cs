@@ -80,6 +80,24 @@ public static class GameSession
     // the player picks a catalog entry: its builder
     public static Builder Pick(Prefabs item) { return ((BuildableObject)AssetManager.Instance.getPrefab(item)).instantiateBuilder(); }
 
+    // the player picks a flat ride in the catalog, clicks its centre tile (x, z), then places its entrance and exit on the
+    // south side (tiles (x-1, z-2) and (x+1, z-2))
+    public static FlatRide BuildFlatRide(Prefabs kind, int x, int z)
+    {
+        Park.parkInfo.setMoney(1000000f);
+        ScriptableSingleton<AssetManager>.Instance.getPrefab<FlatRide>(kind).instantiateBuilder();
+        int count = Park.getAttractions().Count;
+        Click(x + 0.5f, z + 0.5f);
+        var ride = (FlatRide)Park.getAttractions()[count];
+        Frames(120, () => ride.GetComponent<DropAnimator>() == null);
+        ride.getNewEntranceBuilderInstance();
+        Click(x - 0.3f, z - 1.4f);
+        ride.getNewExitBuilderInstance();
+        Click(x + 1.3f, z - 1.4f);
+        Frames(120, () => UnityEngine.Object.FindObjectOfType<DropAnimator>() == null);
+        return ride;
+    }
+
     // the player presses the mouse on the first tile and lets go on the last (`hover` points the mouse at a tile) with a
     // builder of the catalog or a tool, which is closed afterwards; what it built
     public static List<BuildableObject> Build(Builder builder, (int x, int z) from, (int x, int z) to, Action<int, int> hover)

@@ -91,7 +91,8 @@ public class PeopleTests
         bool cantReach = false;
         go.addOnCantReachLocationHandler(() => cantReach = true);
         GameSession.Frames(3000, () => cantReach);
-        Assert.NotSame(island, guest.currentBlock); // no path, no walk
+        Assert.True(cantReach);
+        Assert.Same(PathAt(12, 17), guest.currentBlock); // no path, no walk
     }
 
     // J25 person appearance
@@ -137,12 +138,9 @@ public class PeopleTests
     public void StaffTabHiresAJanitorWhoIsPaidAndCanBeFired()
     {
         var park = Park;
-        var tab = Object.Instantiate((JanitorManagementTab)GameAssets.Prefab(typeof(JanitorManagementTab)));
-        GameSession.Frames(1);
         int staff = park.getEmployees().Count;
-        tab.hire();
-        GameSession.Frames(1);
-        var janitor = Assert.IsType<Janitor>(park.getEmployees().Last());
+        PathAt(12, 16);
+        var janitor = GameSession.Hire<JanitorManagementTab, Janitor>(() => GameSession.Click(12.5f, 16.5f));
         Assert.Equal(staff + 1, park.getEmployees().Count);
         Assert.NotNull(janitor.costume);
         System.Func<float> wages = () => park.parkInfo.getMonthlyTransactions().Sum(m => m.getSum(MonthlyTransactions.Transaction.WAGES));
@@ -156,7 +154,6 @@ public class PeopleTests
         Object.FindObjectOfType<ConfirmationBubble>().confirm();
         GameSession.Frames(1);
         Assert.DoesNotContain(janitor, park.getEmployees());
-        Object.Destroy(tab.gameObject);
     }
 
     // J29 litter and trash

@@ -12,16 +12,7 @@ public class RepairTests
     public void ABrokenRideIsRepairedByAHiredMechanic()
     {
         var park = Park;
-        park.parkInfo.setMoney(Mathf.Max(park.parkInfo.money, 1000000f));
-        ScriptableSingleton<AssetManager>.Instance.getPrefab<FlatRide>(Prefabs.Teacups).instantiateBuilder();
-        int count = park.getAttractions().Count;
-        GameSession.Click(7.5f, 18.5f);
-        var ride = (FlatRide)park.getAttractions()[count];
-        GameSession.Frames(120, () => ride.GetComponent<DropAnimator>() == null);
-        ride.getNewEntranceBuilderInstance();
-        GameSession.Click(6.7f, 17.1f);
-        ride.getNewExitBuilderInstance();
-        GameSession.Click(8.8f, 17.1f);
+        var ride = GameSession.BuildFlatRide(Prefabs.Teacups, 7, 18);
         var paths = Object.Instantiate((PathBuilder)GameAssets.Prefab(typeof(PathBuilder)));
         GameSession.Frames(2);
         GameSession.Drag(8, 15, 9, 15);

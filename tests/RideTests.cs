@@ -15,17 +15,7 @@ public class RideTests
     // park's path at z=13, built as the player does: pick it in the build tab, click, then place entrance and exit
     static FlatRide BuildFlatRide(Prefabs kind, int x, int z)
     {
-        var park = Park;
-        park.parkInfo.setMoney(1000000f);
-        var builder = ScriptableSingleton<AssetManager>.Instance.getPrefab<FlatRide>(kind).instantiateBuilder();
-        int count = park.getAttractions().Count;
-        GameSession.Click(x + 0.5f, z + 0.5f);
-        var ride = (FlatRide)park.getAttractions()[count];
-        GameSession.Frames(120, () => ride.GetComponent<DropAnimator>() == null);
-        ride.getNewEntranceBuilderInstance();
-        GameSession.Click(x - 0.3f, z - 1.4f);
-        ride.getNewExitBuilderInstance();
-        GameSession.Click(x + 1.3f, z - 1.4f);
+        var ride = GameSession.BuildFlatRide(kind, x, z);
         var paths = UnityEngine.Object.Instantiate((PathBuilder)GameAssets.Prefab(typeof(PathBuilder)));
         GameSession.Frames(2);
         GameSession.Drag(20, 13, x + 1, 13); GameSession.Drag(x + 1, z - 3, x + 1, z - 3);

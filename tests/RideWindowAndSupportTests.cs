@@ -30,17 +30,7 @@ public class RideWindowAndSupportTests
         get
         {
             if (flatRide != null) return flatRide;
-            Park.parkInfo.setMoney(1000000f);
-            ScriptableSingleton<AssetManager>.Instance.getPrefab<FlatRide>(Prefabs.Teacups).instantiateBuilder();
-            int count = Park.getAttractions().Count;
-            GameSession.Click(28.5f, 27.5f);
-            flatRide = (FlatRide)Park.getAttractions()[count];
-            GameSession.Frames(120, () => flatRide.GetComponent<DropAnimator>() == null);
-            flatRide.getNewEntranceBuilderInstance();
-            GameSession.Click(27.7f, 25.6f);
-            flatRide.getNewExitBuilderInstance();
-            GameSession.Click(29.3f, 25.6f);
-            GameSession.Frames(120, () => Object.FindObjectOfType<DropAnimator>() == null);
+            flatRide = GameSession.BuildFlatRide(Prefabs.Teacups, 28, 27);
             return flatRide;
         }
     }

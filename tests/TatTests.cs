@@ -8,15 +8,20 @@ public class TatTests
 {
     static readonly TatInstance instance = TatExample.Run(_ => { });
 
+    // J46 play sounds
     [Fact]
-    public void PlaySoundPlaysTheClipThroughAPooledVoice()
+    public void PlaySoundPlaysTheSoundsClipAtThePositionThroughAPooledVoice()
     {
-        var source = instance.instanceChildren[0].source;
-        Assert.Equal("beep", source.clip.name);
+        var played = TatManager.PlaySound(instance.sound, new Vector3(3f, 0f, 4f));
+        var source = played.instanceChildren[0].source;
+        Assert.Same(((TatSound)instance.sound).Items[0].clip, source.clip);
         Assert.True(source.isPlaying);
-        Assert.Equal(1f, source.pitch, 3);
+        Assert.Equal(new Vector3(3f, 0f, 4f), source.transform.position);
+        TatManager.Stop(played, 0f);
+        EngineHost.Step(0.1f);
     }
 
+    // J47 RTPC, mix and voice pooling
     [Fact]
     public void RtpcValueSetsVolumeAndStopReturnsTheVoice()
     {
