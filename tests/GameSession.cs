@@ -36,6 +36,10 @@ public static class GameSession
             started = true;
             UnityEngine.Random.InitState(1); // the same game every run: guests' choices follow the engine's random numbers
             GameHost.SetPaths(null);
+            // the player's mod in the user's Mods folder before the game starts (the title screen loads the mods)
+            string mod = System.IO.Path.Combine(GameController.modsPath, "OptionsTestMod");
+            System.IO.Directory.CreateDirectory(mod);
+            System.IO.File.Copy(typeof(OptionsTestMod).Assembly.Location, System.IO.Path.Combine(mod, "OptionsTestMod.dll"), true);
             GameHost.LoadAssets();
             GameHost.RegisterScenes();
             bool clicked = false;
@@ -161,6 +165,52 @@ public static class GameSession
         PersonPickUpTool.Instance.pickUpPerson(employee);
         drop();
         return employee;
+    }
+
+    // the player presses Escape until the options menu opens (the cancel key closes open windows first)
+    public static Parkitect.UI.OptionsMenu Options()
+    {
+        for (int i = 0; i < 100 && Parkitect.UI.OptionsMenu.instance == null; i++)
+        {
+            Input.SetKey(KeyCode.Escape, true); Frames(1); Input.SetKey(KeyCode.Escape, false); Frames(1);
+        }
+        return Parkitect.UI.OptionsMenu.instance;
+    }
+
+    // the options menu's Quit, confirmed: the park is left for the title screen
+    public static AlphaSplash ToTitle()
+    {
+        Options().onQuit();
+        UnityEngine.Object.FindObjectOfType<Parkitect.UI.ConfirmationBubble>().confirm();
+        Frames(3000, () => GameHost.TitleShown && UnityEngine.Object.FindObjectOfType<AlphaSplash>() != null);
+        return UnityEngine.Object.FindObjectOfType<AlphaSplash>();
+    }
+
+    // from the park, the title's Start: the new game window starts the scenario with the sandbox switch as given
+    public static Park StartFromTitle(string scenario, bool sandbox)
+    {
+        ToTitle().clickStart();
+        var window = UnityEngine.Object.FindObjectOfType<Parkitect.UI.NewGameWindow>();
+        Frames(1);
+        window.savegamePicker.setSelectedSavegameEntry(scenario);
+        window.sandboxToggle.isOn = sandbox;
+        window.onStartClicked();
+        Frames(3000, () => GameHost.LoadedPark != null);
+        return GameHost.LoadedPark;
+    }
+
+    // opens the load picker from the options menu, picks the file and loads it; the loaded park replaces the old one
+    public static Park LoadFromOptions(string file)
+    {
+        var old = GameController.Instance.park;
+        Options().onLoad();
+        var window = UnityEngine.Object.FindObjectOfType<Parkitect.UI.LoadGameWindow>();
+        Frames(1);
+        window.savegamePicker.setSelectedSavegameEntry(file);
+        Assert.Equal(file, window.savegamePicker.getSelectedSavegameEntry().savegameFile.path);
+        window.onLoadClicked();
+        Frames(3000, () => GameHost.LoadedPark != null && GameHost.LoadedPark != old);
+        return GameHost.LoadedPark;
     }
 
     // a click on a track builder button: the first one picks it, one on the picked button builds

@@ -43,8 +43,6 @@ public class OptionsAndToolsTests
     {
         foreach (var w in Object.FindObjectsOfType<PerformanceIssuesWindow>()) w.windowFrame.close();
         GameSession.Frames(2);
-        // a window closed by other means (a load, the escape key's closeForemostWindow) leaves the watcher waiting for it
-        typeof(ExceptionWatcher).GetField("showingErrorWindow", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ExceptionWatcher.Instance, false);
     }
 
     // J41 options menu, settings tabs, key rebinding, settings saved and read back
@@ -76,11 +74,13 @@ public class OptionsAndToolsTests
         Assert.Equal(KeyCode.None, settings.getKeyMapping("HotkeyToggleScenery"));
 
         settings.save();
-        var read = (Settings)typeof(Settings).GetMethod("load", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-        Assert.Equal(1.2f, read.uiScale, 3);
-        Assert.Equal(0.4f, read.audioBackgroundMusicVolume, 3);
-        Assert.Equal(KeyCode.N, read.getKeyMapping("HotkeyToggleUnderground"));
-        Assert.Equal(KeyCode.None, read.getKeyMapping("HotkeyToggleScenery"));
+        // what the next start reads: the settings file
+        var read = (System.Collections.Generic.Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(FilePaths.getFolderPath("settings.json")));
+        Assert.Equal(1.2, System.Convert.ToDouble(read["uiScale"]), 3);
+        Assert.Equal(0.4, System.Convert.ToDouble(read["audioBackgroundMusicVolume"]), 3);
+        var keys = (System.Collections.Generic.Dictionary<string, object>)read["keyMappings"];
+        Assert.Equal((long)KeyCode.N, System.Convert.ToInt64(keys["HotkeyToggleUnderground"]));
+        Assert.Equal((long)KeyCode.None, System.Convert.ToInt64(keys["HotkeyToggleScenery"]));
 
         scenery.resetKey();
         underground.resetKey();
@@ -99,10 +99,7 @@ public class OptionsAndToolsTests
     public void AModInTheModsFolderIsListedEnabledAndDisabled()
     {
         GameSession.Frames(1, () => GameSession.Park != null);
-        string folder = IOPath.Combine(GameController.modsPath, "OptionsTestMod");
-        Directory.CreateDirectory(folder);
-        File.Copy(typeof(OptionsTestMod).Assembly.Location, IOPath.Combine(folder, "OptionsTestMod.dll"), true);
-        typeof(ModManager).GetMethod("loadMods", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ModManager.Instance, null); // as the title screen does
+        string folder = IOPath.Combine(GameController.modsPath, "OptionsTestMod"); // installed before the game started (GameSession)
         var entry = ModManager.Instance.getModEntries().Single(e => e.mod.Identifier == OptionsTestMod.Id);
         Assert.Equal(folder, IOPath.GetDirectoryName(entry.mod.GetType().Assembly.Location));
 

@@ -142,11 +142,12 @@ public class ResearchAndDeliveryTests
     [Fact]
     public void ResearchTeamHiredInTheResearchTabUnlocksTheLockedShop()
     {
-        var park = GameSession.Park;
+        string kept = GameController.savegamesPath + "research-kept.park";
+        GameController.Instance.saveGame(kept, false);
+        var park = GameSession.StartFromTitle(GameController.builtInScenariosPath + "/Sandbox small.scenario", false); // the scenario played as a new game, not in sandbox mode
         var research = park.scenario.research;
         var balloons = (Shop)AssetManager.Instance.getPrefab(Prefabs.BalloonShop);
         string item = balloons.getResearchReferenceName();
-        park.isSandbox = false; // the scenario played as a new game, not in sandbox mode
         LockInEditor(item, true);
         float speed = Time.timeScale;
         try
@@ -180,7 +181,7 @@ public class ResearchAndDeliveryTests
         {
             GameController.Instance.setGameSpeed(speed);
             LockInEditor(item, false);
-            park.isSandbox = true;
+            GameSession.LoadFromOptions(kept); // the park played before
         }
         Assert.Empty(research.getRules());
     }

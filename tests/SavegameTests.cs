@@ -25,21 +25,6 @@ public class SavegameTests
         return list;
     }
 
-    // opens the load picker as the options menu does, picks the file and loads it; the loaded park replaces the old one
-    static Park LoadFromPicker(string file)
-    {
-        var old = GameController.Instance.park;
-        var window = UIWindowsController.Instance.spawnWindowFromPrefab(ScriptableSingleton<UIAssetManager>.Instance.loadGameWindowGO);
-        window.savegamePicker.setSavegameManager(SavegameManager.Savegames);
-        window.OnLoad += e => Loader.Instance.loadSavegame(e.savegameFile.path, GameController.GameMode.SANDBOX, true);
-        GameSession.Frames(1);
-        window.savegamePicker.setSelectedSavegameEntry(file);
-        Assert.Equal(file, window.savegamePicker.getSelectedSavegameEntry().savegameFile.path);
-        window.onLoadClicked();
-        GameSession.Frames(3000, () => GameHost.LoadedPark != null && GameHost.LoadedPark != old);
-        return GameHost.LoadedPark;
-    }
-
     // J12 save and load savegames (.park gzipped from the save window, plain .txt)
     [Fact]
     public void ASavedParkLoadsBackEqualInBothForms()
@@ -60,7 +45,7 @@ public class SavegameTests
 
         foreach (var file in new[] { plain, packed })
         {
-            Assert.NotSame(park, park = LoadFromPicker(file));
+            Assert.NotSame(park, park = GameSession.LoadFromOptions(file));
             Assert.Equal(before, Snapshot());
             Assert.InRange(ParkInfo.ParkTime, date, date + 1);
         }
@@ -136,15 +121,7 @@ public class SavegameTests
         string kept = GameController.savegamesPath + "saves-kept.park";
         GameController.Instance.saveGame(kept, false);
         var before = Snapshot();
-        var window = UIWindowsController.Instance.spawnWindowFromPrefab(ScriptableSingleton<UIAssetManager>.Instance.newGameWindowGO);
-        window.savegamePicker.setSavegameManager(SavegameManager.Scenarios);
-        window.OnStart += (e, sandbox) => Loader.Instance.loadSavegame(e.savegameFile.path, sandbox ? GameController.GameMode.SANDBOX : GameController.GameMode.NORMAL, false);
-        GameSession.Frames(1);
-        window.savegamePicker.setSelectedSavegameEntry(GameController.builtInScenariosPath + "/Sandbox small.scenario");
-        window.sandboxToggle.isOn = false;
-        window.onStartClicked();
-        GameSession.Frames(3000, () => GameHost.LoadedPark != null && GameHost.LoadedPark != park);
-        var started = GameHost.LoadedPark;
+        var started = GameSession.StartFromTitle(GameController.builtInScenariosPath + "/Sandbox small.scenario", false);
         Assert.Equal("Sandbox small", started.parkName);
         Assert.False(started.isSandbox);
         Assert.Equal(0, started.getGuestCount());

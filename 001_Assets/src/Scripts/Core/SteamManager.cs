@@ -1,4 +1,3 @@
-using System;
 using Steamworks;
 using UnityEngine;
 
@@ -25,14 +24,7 @@ public class SteamManager : MonoBehaviour
 
 	private void Awake()
 	{
-		try
-		{
-			initialized = SteamAPI.IsSteamRunning() && SteamAPI.Init();
-		}
-		catch (DllNotFoundException e)
-		{
-			Debug.LogWarning("Steam API could not be loaded: " + e.Message);
-		}
+		initialized = SteamAPI.IsSteamRunning() && SteamAPI.Init();
 
 		if (!initialized)
 		{

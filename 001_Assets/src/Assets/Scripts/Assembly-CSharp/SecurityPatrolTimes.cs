@@ -28,11 +28,6 @@ public class SecurityPatrolTimes
         return isInside(x, z) ? ParkInfo.ParkTime - lastPatrolTimes[x, z] : int.MaxValue;
     }
 
-    public bool isPatrolled(Vector3 position)
-    {
-        return getTimeSinceLastPatrol(position) < Security.patrolTimeDuration;
-    }
-
     private bool isInside(int x, int z)
     {
         return x >= 0 && z >= 0 && x < lastPatrolTimes.GetLength(0) && z < lastPatrolTimes.GetLength(1);

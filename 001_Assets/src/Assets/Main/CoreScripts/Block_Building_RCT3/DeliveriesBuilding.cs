@@ -140,7 +140,6 @@ public class DeliveriesBuilding : UtilityBuilding
         transportSystemConnector.Kill();
         deliveriesPlatform.OnDeliveryReceived -= dispatchDelivery;
         deliveriesPlatform.Kill();
-        trashDumpPlatform.Kill();
 
         gameController.park.deliveriesBuildings.Remove(this);
     }
