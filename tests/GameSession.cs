@@ -199,6 +199,26 @@ public static class GameSession
         return GameHost.LoadedPark;
     }
 
+    // from the park, the title's "new scenario": the scenario editor on a blank park
+    public static Park OpenScenarioEditor()
+    {
+        ToTitle().clickNewScenario();
+        Frames(3000, () => GameHost.LoadedPark != null && GameController.Instance.isInScenarioEditor);
+        return GameHost.LoadedPark;
+    }
+
+    // from the park or the editor, the title's Continue: the load window loads the file
+    public static Park ContinueFromTitle(string file)
+    {
+        ToTitle().clickContinue();
+        var window = UnityEngine.Object.FindObjectOfType<Parkitect.UI.LoadGameWindow>();
+        Frames(1);
+        window.savegamePicker.setSelectedSavegameEntry(file);
+        window.onLoadClicked();
+        Frames(3000, () => GameHost.LoadedPark != null);
+        return GameHost.LoadedPark;
+    }
+
     // opens the load picker from the options menu, picks the file and loads it; the loaded park replaces the old one
     public static Park LoadFromOptions(string file)
     {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Parkitect.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -89,9 +88,11 @@ public class SavegameTests
         var panel = Object.Instantiate((BlueprintCreationPanel)GameAssets.Prefab(typeof(BlueprintCreationPanel)));
         panel.individualSelectionToggle.isOn = true;
         panel.onChangeIndividualSelection(true);
-        // the placeholder models have no mesh for the mouse to hit, so the objects are handed to what a click on them calls
-        var tool = typeof(BlueprintCreationPanel).GetField("objectSelectionTool", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
-        foreach (var o in originals) tool.GetType().GetMethod("addSelectedObject", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tool, new object[] { o });
+        foreach (var (x, z) in new[] { (22, 8), (23, 10) }) // a click on each object picks it (the camera over it, clear of the panel)
+        {
+            GameSession.MouseOver(x + 0.5f, z + 0.5f); GameSession.Frames(2);
+            Click(true, true);
+        }
         Assert.True(panel.createButton.interactable);
         panel.createBlueprint();
         var window = UIWindowsController.Instance.getWindows().Select(w => w.GetComponentInChildren<SaveBlueprintWindow>(true)).Last(w => w != null);

@@ -410,13 +410,19 @@ public class WorldTests
     {
         var park = GameSession.Park;
         GameSession.Frames(20000, () => park.getGuests().Count > 0);
+        // a park as big as the scenario editor's blank one (100x100) gets one to four bird flocks as it starts; this one is too small
+        string kept = GameController.savegamesPath + "world-kept.park";
+        GameController.Instance.saveGame(kept, false);
+        Assert.Empty(Object.FindObjectsOfType<Bird>());
+        GameSession.OpenScenarioEditor();
+        GameSession.Frames(2);
         var spawner = Object.FindObjectOfType<BirdFlockSpawner>();
-        var origin = new Vector3(10f, 15f, 20f);
-        var flock = (Flock)typeof(BirdFlockSpawner).GetMethod("spawnFlock", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-            .Invoke(spawner, new object[] { spawner.summerBirds, origin });
-        Assert.InRange(flock.birds.Length, spawner.minBirdsPerFlock, spawner.maxBirdsPerFlock);
+        var birds = Object.FindObjectsOfType<Bird>();
+        Assert.InRange(birds.Length, spawner.minBirdsPerFlock, 4 * spawner.maxBirdsPerFlock);
+        var origins = birds.Select(b => b.transform.position).ToList();
         GameSession.Frames(120);
-        Assert.All(flock.birds, b => Assert.NotEqual(origin, b.transform.position));
+        Assert.All(birds, b => Assert.NotEqual(origins[System.Array.IndexOf(birds, b)], b.transform.position));
+        park = GameSession.ContinueFromTitle(kept);
 
         var flies = Object.Instantiate(ScriptableSingleton<AssetManager>.Instance.flySwarmGO);
         Assert.InRange(flies.GetComponentsInChildren<Fly>().Length, 3, 6);
