@@ -6,7 +6,6 @@ namespace UnityEngine.EventSystems
         public BaseEventData(EventSystem eventSystem) { currentEventSystem = eventSystem; }
         public EventSystem currentEventSystem { get; }
         public bool used { get; private set; }
-        public void Use() { used = true; }
     }
 
     public class PointerEventData : BaseEventData

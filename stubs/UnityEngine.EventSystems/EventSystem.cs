@@ -15,7 +15,6 @@ namespace UnityEngine.EventSystems
         protected override void OnDisable() { if (current == this) current = null; }
 
         public bool IsPointerOverGameObject() { return pointerOverGameObject != null; }
-        public bool IsPointerOverGameObject(int pointerId) { return IsPointerOverGameObject(); }
 
         public void SetSelectedGameObject(GameObject selected)
         {

@@ -27,7 +27,6 @@ namespace UnityEngine
         public Material GetMaterial() { return material; }
         public void SetMesh(Mesh mesh) { this.mesh = mesh; }
         public void SetColor(Color color) { this.color = color; }
-        public Color GetColor() { return color; }
         public void SetAlpha(float alpha) { color.a = alpha; }
         public float GetAlpha() { return color.a; }
     }

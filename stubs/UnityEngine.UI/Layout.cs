@@ -67,7 +67,6 @@ namespace UnityEngine.UI
         }
 
         public virtual void SetLayoutHorizontal() { }
-        public virtual void SetLayoutVertical() { }
 
         protected float GetStartOffset(int axis, float requiredSpaceWithoutPadding)
         {
@@ -118,8 +117,6 @@ namespace UnityEngine.UI
             return total + (axis == 0 ? padding.horizontal : padding.vertical);
         }
     }
-
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
     {

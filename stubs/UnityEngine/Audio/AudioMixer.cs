@@ -14,23 +14,6 @@ namespace UnityEngine.Audio
 
         public bool SetFloat(string name, float value) { values[name] = value; return true; }
         public bool GetFloat(string name, out float value) { return values.TryGetValue(name, out value); }
-        public bool ClearFloat(string name) { return values.Remove(name); }
-
-        // Host hook: a mixer asset's groups ("Master", "Master/SFX", ...) and snapshots.
-        public AudioMixerGroup AddGroup(string name) { var g = new AudioMixerGroup { name = name, audioMixer = this }; groups.Add(g); return g; }
-        public AudioMixerSnapshot AddSnapshot(string name) { var s = new AudioMixerSnapshot { name = name, audioMixer = this }; snapshots.Add(s); return s; }
-
-        public AudioMixerGroup[] FindMatchingGroups(string subPath)
-        {
-            return groups.FindAll(g => string.IsNullOrEmpty(subPath) || g.name.Contains(subPath)).ToArray();
-        }
-        public AudioMixerSnapshot FindSnapshot(string name) { return snapshots.Find(s => s.name == name); }
-        public void TransitionToSnapshots(AudioMixerSnapshot[] snapshots, float[] weights, float timeToReach)
-        {
-            int best = -1;
-            for (int i = 0; i < snapshots.Length; i++) if (best < 0 || weights[i] > weights[best]) best = i;
-            if (best >= 0) currentSnapshot = snapshots[best];
-        }
     }
 
     public class AudioMixerGroup : Object
@@ -41,6 +24,5 @@ namespace UnityEngine.Audio
     public class AudioMixerSnapshot : Object
     {
         public AudioMixer audioMixer { get; internal set; }
-        public void TransitionTo(float timeToReach) { if (audioMixer != null) audioMixer.currentSnapshot = this; }
     }
 }

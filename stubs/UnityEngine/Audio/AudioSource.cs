@@ -22,21 +22,6 @@ namespace UnityEngine
             if (lengthSamples <= 0 || channels <= 0 || frequency <= 0) throw new ArgumentException("AudioClip.Create: length, channels and frequency must be positive");
             return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
         }
-        // Interleaved samples, starting at sample frame offsetSamples (wrapping round the clip as Unity does).
-        public bool GetData(float[] buffer, int offsetSamples)
-        {
-            if (data.Length == 0) return false;
-            for (int i = 0; i < buffer.Length; i++) buffer[i] = data[(offsetSamples * channels + i) % data.Length];
-            return true;
-        }
-        public bool SetData(float[] buffer, int offsetSamples)
-        {
-            if (data.Length == 0) return false;
-            for (int i = 0; i < buffer.Length; i++) data[(offsetSamples * channels + i) % data.Length] = buffer[i];
-            return true;
-        }
-        public bool LoadAudioData() { loadState = AudioDataLoadState.Loaded; return true; }
-        public bool UnloadAudioData() { loadState = AudioDataLoadState.Unloaded; return true; }
     }
 
     public sealed class AudioSource : Behaviour
@@ -93,8 +78,6 @@ namespace UnityEngine
         }
 
         public void Play() { Settle(); Start(playing ? 0f : time, 0f); }
-        public void PlayDelayed(float delay) { Start(0f, delay); }
-        public void PlayScheduled(double dspTime) { Start(0f, (float)Math.Max(dspTime - AudioSettings.dspTime, 0.0)); }
         void Start(float from, float delay)
         {
             startPos = from - delay * Rate; syncTime = Now; playing = true; paused = false;
@@ -102,7 +85,6 @@ namespace UnityEngine
         }
         public void Stop() { playing = paused = false; startPos = 0f; oneShotEnd = float.NegativeInfinity; }
         public void Pause() { if (playing && !paused) { startPos = Position; paused = true; } }
-        public void UnPause() { if (paused) { paused = false; syncTime = Now; } }
         public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
@@ -110,7 +92,6 @@ namespace UnityEngine
             lastPlayedClip = clip; playCount++;
             oneShotEnd = Math.Max(oneShotEnd, Now + (Rate > 0f ? clip.length / Rate : 0f));
         }
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { PlayClipAtPoint(clip, position, 1f); }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
         {
             var go = new GameObject("One shot audio");
@@ -128,20 +109,11 @@ namespace UnityEngine
         public static bool pause { get; set; }
     }
 
-    public static class AudioSettings
-    {
-        public static double dspTime { get { return Time.unscaledTime; } }
-        public static int outputSampleRate { get; set; } = 48000;
-    }
-
     // No microphone is attached here.
     public static class Microphone
     {
-        public static string[] devices { get { return new string[0]; } }
         public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency) { return null; }
         public static void End(string deviceName) { }
-        public static bool IsRecording(string deviceName) { return false; }
-        public static int GetPosition(string deviceName) { return 0; }
     }
 
     public sealed class AudioLowPassFilter : Behaviour

@@ -23,7 +23,6 @@ namespace UnityEngine
 
         public static bool QuitRequested { get; private set; }
         public static event Action BeforeUpdate, EndOfFrame, Quitting;
-        public static void RequestQuit() { QuitRequested = true; }
 
         public static void Step(float deltaTime)
         {

@@ -32,7 +32,6 @@ namespace UnityEngine
 
         public Transform transform { get { return (Transform)comps[0]; } }
         public GameObject gameObject { get { return this; } }
-        public Scene scene { get { return new Scene(transform.root.gameObject.sceneHandle); } }
         public bool activeSelf { get { return activeSelfValue; } }
         public bool activeInHierarchy
         {
@@ -46,7 +45,6 @@ namespace UnityEngine
                 return true;
             }
         }
-        public bool CompareTag(string t) { return tag == t; }
 
         public void SetActive(bool value)
         {
@@ -85,14 +83,11 @@ namespace UnityEngine
         public Component GetComponent(Type type) { foreach (var c in comps) if (type.IsInstanceOfType(c) && !c.destroyed) return c; return null; }
         public Component GetComponent(string type) { foreach (var c in comps) if (c.GetType().Name == type && !c.destroyed) return c; return null; }
         public T[] GetComponents<T>() { var l = new List<T>(); Collect(l, false, false); return l.ToArray(); }
-        public void GetComponents<T>(List<T> results) { results.Clear(); Collect(results, false, false); }
-        public Component[] GetComponents(Type type) { var l = new List<Component>(); foreach (var c in comps) if (type.IsInstanceOfType(c) && !c.destroyed) l.Add(c); return l.ToArray(); }
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { var l = new List<T>(); Collect(l, true, includeInactive, true); return l.Count > 0 ? l[0] : default(T); }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); Collect(l, true, includeInactive); return l.ToArray(); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); Collect(results, true, includeInactive); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
         {
             var l = new List<Component>(); Collect(l, true, includeInactive);

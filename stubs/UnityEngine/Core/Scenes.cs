@@ -14,8 +14,6 @@ namespace UnityEngine.SceneManagement
         public string name { get { return data?.name; } }
         public int buildIndex { get { return data?.buildIndex ?? -1; } }
         public bool isLoaded { get { return data != null && data.loaded; } }
-        public bool IsValid() { return data != null; }
-        public int rootCount { get { return GetRootGameObjects().Length; } }
         public GameObject[] GetRootGameObjects() { var l = new List<GameObject>(); GetRootGameObjects(l); return l.ToArray(); }
         public void GetRootGameObjects(List<GameObject> roots)
         {
@@ -63,9 +61,6 @@ namespace UnityEngine.SceneManagement
             all[d.handle] = d; loaded.Add(d);
             return d;
         }
-
-        public static int sceneCount { get { return loaded.Count; } }
-        public static int sceneCountInBuildSettings { get { return registered.Count; } }
         public static Scene GetActiveScene() { if (activeHandle == 0 && buildingHandle == 0) _ = TargetHandle; return new Scene(activeHandle); }
         public static bool SetActiveScene(Scene scene)
         {
@@ -75,17 +70,14 @@ namespace UnityEngine.SceneManagement
             if (old != scene) activeSceneChanged?.Invoke(old, scene);
             return true;
         }
-        public static Scene GetSceneAt(int index) { return new Scene(loaded[index].handle); }
         public static Scene GetSceneByName(string name) { var d = loaded.Find(s => s.name == name); return new Scene(d?.handle ?? 0); }
         public static Scene GetSceneByBuildIndex(int index) { var d = loaded.Find(s => s.buildIndex == index); return new Scene(d?.handle ?? 0); }
 
         public static void LoadScene(string sceneName) { LoadSceneAsync(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { LoadSceneAsync(sceneName, mode); }
         public static void LoadScene(int sceneBuildIndex) { LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single); }
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { LoadSceneAsync(sceneBuildIndex, mode); }
         public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return LoadSceneAsync(registered.FindIndex(r => r.Key == sceneName), mode, sceneName); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) { return LoadSceneAsync(sceneBuildIndex, mode, "#" + sceneBuildIndex); }
         static AsyncOperation LoadSceneAsync(int index, LoadSceneMode mode, string label)
         {
@@ -97,18 +89,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static bool UnloadScene(int sceneBuildIndex) { return Unload(GetSceneByBuildIndex(sceneBuildIndex)); }
-        public static bool UnloadScene(string sceneName) { return Unload(GetSceneByName(sceneName)); }
-        public static bool UnloadScene(Scene scene) { return Unload(scene); }
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) { return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex)); }
-        public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            if (!scene.isLoaded) return null;
-            var op = new AsyncOperation();
-            op.run = () => Unload(scene);
-            queue.Add(op);
-            return op;
-        }
 
         internal static void ProcessQueue()
         {

@@ -38,10 +38,8 @@ namespace UnityEngine
             get { var m = Matrix4x4.TRS(lp, lr, ls); return parentValue == null ? m : parentValue.localToWorldMatrix * m; }
         }
         public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
 
         public Vector3 TransformPoint(Vector3 p) { p = lr * Vector3.Scale(ls, p) + lp; return parentValue == null ? p : parentValue.TransformPoint(p); }
-        public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             if (parentValue != null) p = parentValue.InverseTransformPoint(p);
@@ -54,14 +52,12 @@ namespace UnityEngine
             return Div(Quaternion.Inverse(lr) * v, ls);
         }
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 TransformDirection(float x, float y, float z) { return rotation * new Vector3(x, y, z); }
         public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
         static Vector3 Div(Vector3 v, Vector3 s) { return new Vector3(s.x == 0f ? 0f : v.x / s.x, s.y == 0f ? 0f : v.y / s.y, s.z == 0f ? 0f : v.z / s.z); }
 
         public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
         public void Translate(Vector3 translation, Space relativeTo) { position += relativeTo == Space.World ? translation : TransformDirection(translation); }
         public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
-        public void Translate(float x, float y, float z, Space relativeTo) { Translate(new Vector3(x, y, z), relativeTo); }
         public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
         public void Rotate(Vector3 eulers, Space relativeTo)
         {
@@ -70,7 +66,6 @@ namespace UnityEngine
             else rotation = q * rotation;
         }
         public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
-        public void Rotate(float x, float y, float z, Space relativeTo) { Rotate(new Vector3(x, y, z), relativeTo); }
         public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
         public void Rotate(Vector3 axis, float angle, Space relativeTo)
         {
@@ -82,14 +77,6 @@ namespace UnityEngine
             var q = Quaternion.AngleAxis(angle, axis);
             position = point + q * (position - point);
             rotation = q * rotation;
-        }
-        public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-        public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
-        public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            var d = worldPosition - position;
-            if (d.sqrMagnitude > 1e-10f) rotation = Quaternion.LookRotation(d, worldUp);
         }
 
         public Transform parent { get { return parentValue; } set { SetParent(value, true); } }
@@ -118,9 +105,7 @@ namespace UnityEngine
             if (!was && now) EngineHost.ActivateTree(go);
             else if (was && !now) EngineHost.DeactivateTree(go);
         }
-        public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null, true); }
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentValue) if (t == p) return true; return false; }
-        public int GetSiblingIndex() { return parentValue == null ? 0 : parentValue.children.IndexOf(this); }
         public void SetSiblingIndex(int index)
         {
             if (parentValue == null) return;
@@ -189,11 +174,6 @@ namespace UnityEngine
             get { return (Vector2)localPosition - AnchorReference(); }
             set { var r = AnchorReference() + value; localPosition = new Vector3(r.x, r.y, localPosition.z); }
         }
-        public Vector3 anchoredPosition3D
-        {
-            get { var a = anchoredPosition; return new Vector3(a.x, a.y, localPosition.z); }
-            set { anchoredPosition = value; localPosition = new Vector3(localPosition.x, localPosition.y, value.z); }
-        }
         public Vector2 offsetMin
         {
             get { return anchoredPosition - Vector2.Scale(size, piv); }
@@ -203,12 +183,6 @@ namespace UnityEngine
         {
             get { return anchoredPosition + Vector2.Scale(size, Vector2.one - piv); }
             set { var d = value - offsetMax; sizeDelta = size + d; anchoredPosition += Vector2.Scale(d, piv); }
-        }
-        public void SetSizeWithCurrentAnchors(Axis axis, float s)
-        {
-            var v = size; var ps = ParentSize();
-            v[(int)axis] = s - ps[(int)axis] * (amax[(int)axis] - amin[(int)axis]);
-            sizeDelta = v;
         }
         public void GetLocalCorners(Vector3[] corners)
         {

@@ -8,7 +8,6 @@ namespace UnityEngine
     public struct Keyframe
     {
         public float time, value, inTangent, outTangent;
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
         public Keyframe(float time, float value, float inTangent, float outTangent)
         { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
     }
@@ -17,26 +16,12 @@ namespace UnityEngine
     public class AnimationCurve
     {
         List<Keyframe> m_Keys = new List<Keyframe>();
-
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
         public AnimationCurve() { }
 
         public Keyframe[] keys
         {
             get => m_Keys.ToArray();
             set { m_Keys = new List<Keyframe>(value ?? new Keyframe[0]); m_Keys.Sort((a, b) => a.time.CompareTo(b.time)); }
-        }
-        public int length => m_Keys.Count;
-        public Keyframe this[int i] => m_Keys[i];
-
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-        public int AddKey(Keyframe key)
-        {
-            int i = 0;
-            while (i < m_Keys.Count && m_Keys[i].time < key.time) i++;
-            if (i < m_Keys.Count && m_Keys[i].time == key.time) return -1;
-            m_Keys.Insert(i, key);
-            return i;
         }
 
         public float Evaluate(float t)
@@ -79,15 +64,6 @@ namespace UnityEngine
         GradientColorKey[] m_Color = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         GradientAlphaKey[] m_Alpha = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
         public GradientMode mode;
-
-        public GradientColorKey[] colorKeys { get => (GradientColorKey[])m_Color.Clone(); set => SetKeys(value, m_Alpha); }
-        public GradientAlphaKey[] alphaKeys { get => (GradientAlphaKey[])m_Alpha.Clone(); set => SetKeys(m_Color, value); }
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            m_Color = (GradientColorKey[])colorKeys.Clone(); Array.Sort(m_Color, (a, b) => a.time.CompareTo(b.time));
-            m_Alpha = (GradientAlphaKey[])alphaKeys.Clone(); Array.Sort(m_Alpha, (a, b) => a.time.CompareTo(b.time));
-        }
 
         public Color Evaluate(float t)
         {

@@ -20,7 +20,6 @@ namespace UnityEngine
         }
 
         public static void InitState(int seed) => s = Seeded(seed);
-        public static State state { get => s; set => s = value; }
 
         static uint Next()
         {

@@ -17,14 +17,7 @@ namespace UnityEngine
         internal bool looping;
         public int fullPathHash { get { return full; } }
         public int shortNameHash { get { return shortHash; } }
-        public int nameHash { get { return full; } }
         public int tagHash { get { return tag; } }
-        public float normalizedTime { get { return time; } }
-        public float length { get { return len; } }
-        public bool loop { get { return looping; } }
-        public float speed { get { return 1f; } }
-        public bool IsName(string name) { int h = Animator.StringToHash(name); return h == full || h == shortHash; }
-        public bool IsTag(string tag) { return Animator.StringToHash(tag) == this.tag; }
     }
 
     // The controller asset: its layers and states. AddLayer/AddState are host hooks standing in for the asset's content.
@@ -46,10 +39,7 @@ namespace UnityEngine
     public abstract class StateMachineBehaviour : ScriptableObject
     {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
 
     public class Animator : Behaviour
@@ -86,23 +76,14 @@ namespace UnityEngine
 
         public void SetBool(string name, bool value) { parameters.Set(StringToHash(name), value); }
         public void SetBool(int id, bool value) { parameters.Set(id, value); }
-        public bool GetBool(string name) { return parameters.Get<bool>(StringToHash(name)); }
         public bool GetBool(int id) { return parameters.Get<bool>(id); }
-        public void SetFloat(string name, float value) { parameters.Set(StringToHash(name), value); }
         public void SetFloat(int id, float value) { parameters.Set(id, value); }
-        public float GetFloat(string name) { return parameters.Get<float>(StringToHash(name)); }
-        public float GetFloat(int id) { return parameters.Get<float>(id); }
-        public void SetInteger(string name, int value) { parameters.Set(StringToHash(name), value); }
         public void SetInteger(int id, int value) { parameters.Set(id, value); }
-        public int GetInteger(string name) { return parameters.Get<int>(StringToHash(name)); }
-        public int GetInteger(int id) { return parameters.Get<int>(id); }
-        public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
         public void SetTrigger(int id)
         {
             if (controller != null && controller.triggers.TryGetValue(id, out string state)) Play(state);
             else parameters.Set(id, true);
         }
-        public void ResetTrigger(string name) { parameters.Set(StringToHash(name), false); }
         public void ResetTrigger(int id) { parameters.Set(id, false); }
 
         public int GetLayerIndex(string layerName) { return runtimeAnimatorController != null ? runtimeAnimatorController.layers.IndexOf(layerName) : layerName == "Base Layer" ? 0 : -1; }
@@ -126,19 +107,13 @@ namespace UnityEngine
         }
 
         public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
-        public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }
         public void Play(string stateName, int layer, float normalizedTime)
         {
             string full = stateName.Contains(".") ? stateName : GetLayerName(Math.Max(layer, 0)) + "." + stateName;
             Enter(StringToHash(full), StringToHash(stateName.Substring(stateName.LastIndexOf('.') + 1)), layer, normalizedTime);
         }
         public void Play(int stateNameHash) { Play(stateNameHash, -1, float.NegativeInfinity); }
-        public void Play(int stateNameHash, int layer) { Play(stateNameHash, layer, float.NegativeInfinity); }
         public void Play(int stateNameHash, int layer, float normalizedTime) { Enter(stateNameHash, stateNameHash, layer, normalizedTime); }
-        public void CrossFade(string stateName, float transitionDuration) { Play(stateName); }
-        public void CrossFade(string stateName, float transitionDuration, int layer) { Play(stateName, layer); }
-        public void CrossFade(int stateHashName, float transitionDuration) { Play(stateHashName); }
-        public void CrossFade(int stateHashName, float transitionDuration, int layer) { Play(stateHashName, layer); }
 
         void Enter(int full, int shortHash, int layer, float normalizedTime)
         {
@@ -173,12 +148,8 @@ namespace UnityEngine
             return s;
         }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return Current(layerIndex); }
-        public bool IsInTransition(int layerIndex) { return false; }
         public void Update(float deltaTime) { for (int i = 0; i < layerStates.Count; i++) if (layerStates[i] != null) Sync(i).elapsed += deltaTime * _speed; }
         public void Rebind() { layerStates.Clear(); }
-
-        // Host hook: the state machine behaviours a controller asset would attach; told of state changes on Play.
-        public void AddStateMachineBehaviour(StateMachineBehaviour behaviour) { behaviours.Add(behaviour); }
     }
 
     public static class AnimatorUtility

@@ -41,7 +41,6 @@ namespace UnityEngine
     {
         public readonly float height;
         public SpaceAttribute() { height = 8f; }
-        public SpaceAttribute(float height) { this.height = height; }
     }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
@@ -49,7 +48,6 @@ namespace UnityEngine
     {
         public readonly int lines;
         public MultilineAttribute() { lines = 3; }
-        public MultilineAttribute(int lines) { this.lines = lines; }
     }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
@@ -57,7 +55,6 @@ namespace UnityEngine
     {
         public readonly int minLines, maxLines;
         public TextAreaAttribute() { minLines = 3; maxLines = 3; }
-        public TextAreaAttribute(int minLines, int maxLines) { this.minLines = minLines; this.maxLines = maxLines; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
@@ -66,7 +63,6 @@ namespace UnityEngine
         public string componentMenu { get; }
         public int componentOrder { get; }
         public AddComponentMenu(string menuName) { componentMenu = menuName; }
-        public AddComponentMenu(string menuName, int order) { componentMenu = menuName; componentOrder = order; }
     }
 
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]

@@ -14,8 +14,6 @@ namespace UnityEngine
         public string tooltip { get; set; } = "";
         public GUIContent() { }
         public GUIContent(string text) { this.text = text ?? ""; }
-        public GUIContent(string text, Texture image) : this(text) { this.image = image; }
-        public GUIContent(Texture image) { this.image = image; }
     }
 
     public class GUIStyleState
@@ -45,7 +43,6 @@ namespace UnityEngine
             padding = new RectOffset(other.padding.left, other.padding.right, other.padding.top, other.padding.bottom);
             margin = new RectOffset(other.margin.left, other.margin.right, other.margin.top, other.margin.bottom);
         }
-        public static GUIStyle none { get { return new GUIStyle(); } }
 
         // Rough text metrics: half the font size per character, 1.2 times it per line.
         float Size { get { return fontSize > 0 ? fontSize : 13f; } }
@@ -55,13 +52,6 @@ namespace UnityEngine
             int longest = 0;
             foreach (string l in lines) longest = Math.Max(longest, l.Length);
             return new Vector2(longest * Size * 0.5f + padding.horizontal, lines.Length * Size * 1.2f + padding.vertical);
-        }
-        public float CalcHeight(GUIContent content, float width)
-        {
-            int perLine = Math.Max(1, (int)((width - padding.horizontal) / (Size * 0.5f)));
-            int lines = 0;
-            foreach (string l in (content != null ? content.text : "").Split('\n')) lines += wordWrap ? Math.Max(1, (l.Length + perLine - 1) / perLine) : 1;
-            return lines * Size * 1.2f + padding.vertical;
         }
     }
 
@@ -105,35 +95,21 @@ namespace UnityEngine
             changed = true;
             return true;
         }
-
-        public static void Label(Rect position, string text) { }
         public static void Label(Rect position, string text, GUIStyle style) { }
-        public static void Label(Rect position, GUIContent content, GUIStyle style) { }
         public static void Box(Rect position, string text) { }
-        public static void Box(Rect position, string text, GUIStyle style) { }
-        public static bool Button(Rect position, string text) { return Clicked(text); }
     }
 
     public static class GUILayout
     {
         public static GUILayoutOption Width(float width) { return new GUILayoutOption("width", width); }
         public static GUILayoutOption Height(float height) { return new GUILayoutOption("height", height); }
-        public static GUILayoutOption MinWidth(float minWidth) { return new GUILayoutOption("minWidth", minWidth); }
-        public static GUILayoutOption MaxWidth(float maxWidth) { return new GUILayoutOption("maxWidth", maxWidth); }
-        public static GUILayoutOption MinHeight(float minHeight) { return new GUILayoutOption("minHeight", minHeight); }
-        public static GUILayoutOption MaxHeight(float maxHeight) { return new GUILayoutOption("maxHeight", maxHeight); }
         public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption("expandWidth", expand); }
-        public static GUILayoutOption ExpandHeight(bool expand) { return new GUILayoutOption("expandHeight", expand); }
 
         public static void Label(string text, params GUILayoutOption[] options) { }
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
-        public static void Label(GUIContent content, params GUILayoutOption[] options) { }
-        public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { }
         public static void Box(string text, params GUILayoutOption[] options) { }
-        public static void Box(string text, GUIStyle style, params GUILayoutOption[] options) { }
         public static void Box(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { }
         public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Clicked(text); }
-        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Clicked(text); }
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return value; }
         public static bool Toggle(bool value, GUIContent content, params GUILayoutOption[] options) { return value; }
         public static string TextField(string text, params GUILayoutOption[] options) { return text; }
@@ -143,7 +119,6 @@ namespace UnityEngine
             return Mathf.Clamp(value, Math.Min(leftValue, rightValue), Math.Max(leftValue, rightValue));
         }
         public static void Space(float pixels) { }
-        public static void FlexibleSpace() { }
         public static void BeginHorizontal(params GUILayoutOption[] options) { }
         public static void EndHorizontal() { }
         public static void BeginVertical(params GUILayoutOption[] options) { }
@@ -158,7 +133,6 @@ namespace UnityEngine
     {
         static Rect last;
         public static Rect GetRect(GUIContent content, GUIStyle style) { Vector2 s = style.CalcSize(content); return last = new Rect(0f, 0f, s.x, s.y); }
-        public static Rect GetLastRect() { return last; }
     }
 
     public static class GUIUtility

@@ -15,8 +15,6 @@ namespace UnityEngine
             public ParticleSystemCurveMode mode;
             public float constantMin, constantMax;
             public MinMaxCurve(float constant) { mode = ParticleSystemCurveMode.Constant; constantMin = constantMax = constant; }
-            public MinMaxCurve(float min, float max) { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; }
-            public float constant { get { return constantMax; } set { constantMax = value; } }
             internal float Average { get { return mode == ParticleSystemCurveMode.TwoConstants ? (constantMin + constantMax) / 2f : constantMax; } }
             public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
         }
@@ -44,15 +42,7 @@ namespace UnityEngine
         public int maxParticles { get; set; } = 1000;
         public float playbackSpeed { get; set; } = 1f;
         public bool enableEmission { get { return emitEnabled; } set { Advance(); emitEnabled = value; } }
-        public float emissionRate { get { return rate.constantMax; } set { Advance(); rate = value; } }
         public EmissionModule emission { get { return new EmissionModule { system = this }; } }
-
-        public bool isPlaying { get { Advance(); return playing && !paused; } }
-        public bool isPaused { get { return paused; } }
-        public bool isStopped { get { Advance(); return !playing && !paused && remaining.Count == 0; } }
-        public bool isEmitting { get { Advance(); return playing && !paused && emitting; } }
-        public int particleCount { get { Advance(); return remaining.Count; } }
-        public float time { get { Advance(); return Math.Max(elapsed - startDelay, 0f); } }
 
         // Brings the simulation up to Time.time: ages particles and emits at the current rate inside the emission window.
         void Advance() { float now = Time.time; Step((now - synced) * playbackSpeed); synced = now; }
@@ -86,21 +76,12 @@ namespace UnityEngine
             if (withChildren) foreach (ParticleSystem c in Children()) c.Play(false);
         }
         public void Stop() { Stop(true, ParticleSystemStopBehavior.StopEmitting); }
-        public void Stop(bool withChildren) { Stop(withChildren, ParticleSystemStopBehavior.StopEmitting); }
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
         {
             Advance();
             playing = emitting = paused = false;
             if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) remaining.Clear();
             if (withChildren) foreach (ParticleSystem c in Children()) c.Stop(false, stopBehavior);
-        }
-        public void Pause() { Advance(); paused = true; }
-        public void Clear() { remaining.Clear(); }
-        public void Emit(int count) { Advance(); for (int i = 0; i < count && remaining.Count < maxParticles; i++) remaining.Add(startLifetime); }
-        public void Simulate(float t, bool withChildren = true, bool restart = true)
-        {
-            if (restart) { remaining.Clear(); elapsed = emitAcc = 0f; playing = emitting = true; }
-            paused = false; Step(t); paused = true; synced = Time.time;
         }
         public bool IsAlive() { return IsAlive(true); }
         public bool IsAlive(bool withChildren)

@@ -12,7 +12,6 @@ namespace UnityEngine
         public string url { get; }
         public byte[] bytes { get; } = new byte[0];
         public string error { get; }
-        public bool isDone { get { return true; } }
         public string text { get { return Encoding.UTF8.GetString(bytes); } }
         public override bool keepWaiting { get { return false; } }
 
@@ -35,7 +34,6 @@ namespace UnityEngine.Analytics
     {
         // What the game reported, in order (host-facing read-back).
         public static readonly List<KeyValuePair<string, IDictionary<string, object>>> recordedEvents = new List<KeyValuePair<string, IDictionary<string, object>>>();
-        public static AnalyticsResult CustomEvent(string customEventName) { return CustomEvent(customEventName, null); }
         public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
         {
             if (string.IsNullOrEmpty(customEventName)) return AnalyticsResult.InvalidData;
@@ -49,7 +47,5 @@ namespace UnityEngine.Profiling
 {
     public static class Profiler
     {
-        public static void BeginSample(string name) { }
-        public static void EndSample() { }
     }
 }

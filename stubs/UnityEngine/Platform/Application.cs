@@ -15,7 +15,6 @@ namespace UnityEngine
         public static string persistentDataPath { get { return _persistentDataPath ?? Path.Combine(root, "Persistent"); } set { _persistentDataPath = value; } }
         public static string temporaryCachePath { get { return _temporaryCachePath ?? Path.Combine(root, "Cache"); } set { _temporaryCachePath = value; } }
         public static bool isEditor { get { return false; } }
-        public static bool isPlaying { get { return true; } }
         public static bool runInBackground { get; set; }
         public static readonly List<string> openedURLs = new List<string>();
         public static void OpenURL(string url) { openedURLs.Add(url); }

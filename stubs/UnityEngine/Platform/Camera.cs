@@ -64,8 +64,6 @@ namespace UnityEngine
                 return new Rect(rect.x * w, rect.y * h, rect.width * w, rect.height * h);
             }
         }
-        public int pixelWidth { get { return (int)pixelRect.width; } }
-        public int pixelHeight { get { return (int)pixelRect.height; } }
         public float aspect { get { return _aspect ?? (pixelRect.height > 0f ? pixelRect.width / pixelRect.height : 1f); } set { _aspect = value; } }
 
         // Nothing is drawn; rendering only refreshes the culling groups that watch this camera.

@@ -28,9 +28,7 @@ namespace UnityEngine
         public static void SetMousePosition(Vector3 position) { mousePosition = position; }
         public static void SetKey(KeyCode key, bool pressed) { keys.Set(key, pressed); }
         public static void SetMouseButton(int button, bool pressed) { keys.Set(KeyCode.Mouse0 + button, pressed); }
-        public static void SetButton(string buttonName, bool pressed) { buttons.Set(buttonName, pressed); }
         public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
-        public static void SetTouches(params Touch[] current) { touches = current ?? new Touch[0]; }
 
         // Called by the frame loop at the end of each frame: Down/Up and the per-frame mouse axes ("Mouse ...") reset.
         public static void EndFrame()
@@ -45,9 +43,7 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) { return keys.Held(key); }
         public static bool GetKeyDown(KeyCode key) { return keys.Down(key); }
         public static bool GetKeyUp(KeyCode key) { return keys.Up(key); }
-        public static bool GetKey(string name) { return keys.Held(KeyByName(name)); }
         public static bool GetKeyDown(string name) { return keys.Down(KeyByName(name)); }
-        public static bool GetKeyUp(string name) { return keys.Up(KeyByName(name)); }
         public static bool GetMouseButton(int button) { return keys.Held(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return keys.Down(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return keys.Up(KeyCode.Mouse0 + button); }
@@ -79,11 +75,7 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId;
-        public Vector2 position;
         public Vector2 deltaPosition;
-        public float deltaTime;
-        public int tapCount;
         public TouchPhase phase;
     }
 

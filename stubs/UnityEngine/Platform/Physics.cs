@@ -15,7 +15,6 @@ namespace UnityEngine
         {
             if (ignore) { ignored.Add((a, b)); ignored.Add((b, a)); } else { ignored.Remove((a, b)); ignored.Remove((b, a)); }
         }
-        public static bool GetIgnoreCollision(Collider a, Collider b) { return ignored.Contains((a, b)); }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
@@ -70,9 +69,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
-        public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
-        public Bounds bounds { get { return WorldBounds(); } }
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
@@ -205,17 +201,12 @@ namespace UnityEngine
     public struct ContactPoint
     {
         public Vector3 point;
-        public Vector3 normal;
-        public Collider thisCollider;
-        public Collider otherCollider;
     }
 
     public class Collision
     {
         public ContactPoint[] contacts = new ContactPoint[0];
         public Vector3 relativeVelocity;
-        public Collider collider;
-        public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
     }
 
     public class Joint : Component
@@ -231,7 +222,6 @@ namespace UnityEngine
     {
         public float spring = 2f;
         public float damper = 0.2f;
-        public float minDistance;
         public float maxDistance;
     }
 

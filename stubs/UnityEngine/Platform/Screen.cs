@@ -24,7 +24,6 @@ namespace UnityEngine
     public class Display
     {
         public static Display[] displays = { new Display(1920, 1080) };
-        public static Display main { get { return displays[0]; } }
         public Display(int systemWidth, int systemHeight) { this.systemWidth = systemWidth; this.systemHeight = systemHeight; }
         public int systemWidth { get; }
         public int systemHeight { get; }

@@ -11,7 +11,6 @@ namespace UnityEngine
     {
         public static void Blit(Texture source, RenderTexture dest) { if (dest != null) dest.CopyScaled(source); }
         public static void Blit(Texture source, RenderTexture dest, Material mat) { Blit(source, dest); }
-        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { Blit(source, dest); }
         public static void SetRenderTarget(RenderBuffer colorBuffer, RenderBuffer depthBuffer) { RenderTexture.active = colorBuffer.owner; }
         public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { }
     }
@@ -48,6 +47,5 @@ namespace UnityEngine
     public class Font : Object
     {
         public Font() { }
-        public Font(string name) { this.name = name; }
     }
 }

@@ -19,21 +19,7 @@ namespace UnityEngine
         {
             lock (ids) { if (!ids.TryGetValue(name, out int id)) ids[name] = id = ids.Count + 1; return id; }
         }
-        public static void SetGlobalFloat(string name, float value) { globals[PropertyToID(name)] = value; }
-        public static void SetGlobalFloat(int id, float value) { globals[id] = value; }
-        public static void SetGlobalColor(string name, Color value) { globals[PropertyToID(name)] = value; }
-        public static void SetGlobalColor(int id, Color value) { globals[id] = value; }
         public static void SetGlobalVector(string name, Vector4 value) { globals[PropertyToID(name)] = value; }
-        public static void SetGlobalVector(int id, Vector4 value) { globals[id] = value; }
-        public static void SetGlobalTexture(string name, Texture value) { globals[PropertyToID(name)] = value; }
-        public static void SetGlobalTexture(int id, Texture value) { globals[id] = value; }
-        public static void SetGlobalMatrix(string name, Matrix4x4 value) { globals[PropertyToID(name)] = value; }
-        public static void SetGlobalMatrix(int id, Matrix4x4 value) { globals[id] = value; }
-        public static float GetGlobalFloat(string name) { return globals.TryGetValue(PropertyToID(name), out object v) && v is float f ? f : 0f; }
-        public static Vector4 GetGlobalVector(string name) { return globals.TryGetValue(PropertyToID(name), out object v) && v is Vector4 f ? f : default(Vector4); }
-        public static void EnableKeyword(string keyword) { globalKeywords.Add(keyword); }
-        public static void DisableKeyword(string keyword) { globalKeywords.Remove(keyword); }
-        public static bool IsKeywordEnabled(string keyword) { return globalKeywords.Contains(keyword); }
     }
 
     // Property values keyed by Shader.PropertyToID, for Material, MaterialPropertyBlock, Renderer and Animator. A list
@@ -68,31 +54,11 @@ namespace UnityEngine
         public Color color { get { return GetColor(colorId); } set { SetColor(colorId, value); } }
         public Texture mainTexture { get { return GetTexture(mainTexId); } set { SetTexture(mainTexId, value); } }
         public Vector2 mainTextureOffset { get { return GetTextureOffset(mainTexId); } set { SetTextureOffset(mainTexId, value); } }
-        public Vector2 mainTextureScale { get { return GetTextureScale(mainTexId); } set { SetTextureScale(mainTexId, value); } }
-        public string[] shaderKeywords { get { return keywords.ToArray(); } set { keywords = new List<string>(value); } }
-
-        public bool HasProperty(string name) { return sheet.Has(Shader.PropertyToID(name)); }
-        public bool HasProperty(int id) { return sheet.Has(id); }
         public void SetFloat(string name, float value) { sheet.Set(Shader.PropertyToID(name), value); }
-        public void SetFloat(int id, float value) { sheet.Set(id, value); }
-        public float GetFloat(string name) { return sheet.Get<float>(Shader.PropertyToID(name)); }
-        public float GetFloat(int id) { return sheet.Get<float>(id); }
-        public void SetInt(string name, int value) { SetFloat(name, value); }
-        public void SetInt(int id, int value) { SetFloat(id, value); }
-        public int GetInt(string name) { return (int)GetFloat(name); }
-        public int GetInt(int id) { return (int)GetFloat(id); }
         public void SetColor(string name, Color value) { sheet.Set(Shader.PropertyToID(name), value); }
         public void SetColor(int id, Color value) { sheet.Set(id, value); }
-        public Color GetColor(string name) { return sheet.Get<Color>(Shader.PropertyToID(name)); }
         public Color GetColor(int id) { return sheet.Get<Color>(id); }
         public void SetVector(string name, Vector4 value) { sheet.Set(Shader.PropertyToID(name), value); }
-        public void SetVector(int id, Vector4 value) { sheet.Set(id, value); }
-        public Vector4 GetVector(string name) { return sheet.Get<Vector4>(Shader.PropertyToID(name)); }
-        public Vector4 GetVector(int id) { return sheet.Get<Vector4>(id); }
-        public void SetMatrix(string name, Matrix4x4 value) { sheet.Set(Shader.PropertyToID(name), value); }
-        public void SetMatrix(int id, Matrix4x4 value) { sheet.Set(id, value); }
-        public Matrix4x4 GetMatrix(string name) { return sheet.Get<Matrix4x4>(Shader.PropertyToID(name)); }
-        public Matrix4x4 GetMatrix(int id) { return sheet.Get<Matrix4x4>(id); }
         public void SetTexture(string name, Texture value) { sheet.Set(Shader.PropertyToID(name), value); }
         public void SetTexture(int id, Texture value) { sheet.Set(id, value); }
         public Texture GetTexture(string name) { return sheet.Get<Texture>(Shader.PropertyToID(name)); }
@@ -101,15 +67,8 @@ namespace UnityEngine
         Vector4 ST(int id) { return sheet.Has(~id) ? sheet.Get<Vector4>(~id) : new Vector4(1f, 1f, 0f, 0f); }
         public void SetTextureOffset(string name, Vector2 value) { SetTextureOffset(Shader.PropertyToID(name), value); }
         public void SetTextureOffset(int id, Vector2 value) { Vector4 st = ST(id); sheet.Set(~id, new Vector4(st.x, st.y, value.x, value.y)); }
-        public Vector2 GetTextureOffset(string name) { return GetTextureOffset(Shader.PropertyToID(name)); }
         public Vector2 GetTextureOffset(int id) { Vector4 st = ST(id); return new Vector2(st.z, st.w); }
-        public void SetTextureScale(string name, Vector2 value) { SetTextureScale(Shader.PropertyToID(name), value); }
-        public void SetTextureScale(int id, Vector2 value) { Vector4 st = ST(id); sheet.Set(~id, new Vector4(value.x, value.y, st.z, st.w)); }
-        public Vector2 GetTextureScale(string name) { return GetTextureScale(Shader.PropertyToID(name)); }
-        public Vector2 GetTextureScale(int id) { Vector4 st = ST(id); return new Vector2(st.x, st.y); }
         public void EnableKeyword(string keyword) { if (!keywords.Contains(keyword)) keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
         public bool SetPass(int pass) { return true; }
         public void CopyPropertiesFromMaterial(Material source)
         {
@@ -121,28 +80,12 @@ namespace UnityEngine
     public sealed class MaterialPropertyBlock
     {
         internal readonly PropertySheet sheet = new PropertySheet();
-        public void Clear() { sheet.values.Clear(); }
         public void SetFloat(string name, float value) { sheet.Set(Shader.PropertyToID(name), value); }
         public void SetFloat(int id, float value) { sheet.Set(id, value); }
-        public float GetFloat(string name) { return sheet.Get<float>(Shader.PropertyToID(name)); }
-        public float GetFloat(int id) { return sheet.Get<float>(id); }
-        public void SetFloatArray(string name, float[] values) { sheet.Set(Shader.PropertyToID(name), (float[])values.Clone()); }
         public void SetFloatArray(int id, float[] values) { sheet.Set(id, (float[])values.Clone()); }
-        public void SetFloatArray(int id, List<float> values) { sheet.Set(id, values.ToArray()); }
-        public float[] GetFloatArray(int id) { return sheet.Get<float[]>(id); }
-        public void SetColor(string name, Color value) { sheet.Set(Shader.PropertyToID(name), value); }
         public void SetColor(int id, Color value) { sheet.Set(id, value); }
         public Color GetColor(string name) { return sheet.Get<Color>(Shader.PropertyToID(name)); }
-        public Color GetColor(int id) { return sheet.Get<Color>(id); }
-        public void SetVector(string name, Vector4 value) { sheet.Set(Shader.PropertyToID(name), value); }
         public void SetVector(int id, Vector4 value) { sheet.Set(id, value); }
-        public Vector4 GetVector(string name) { return sheet.Get<Vector4>(Shader.PropertyToID(name)); }
-        public Vector4 GetVector(int id) { return sheet.Get<Vector4>(id); }
         public void SetTexture(string name, Texture value) { sheet.Set(Shader.PropertyToID(name), value); }
-        public void SetTexture(int id, Texture value) { sheet.Set(id, value); }
-        public Texture GetTexture(string name) { return sheet.Get<Texture>(Shader.PropertyToID(name)); }
-        public Texture GetTexture(int id) { return sheet.Get<Texture>(id); }
-        public void SetMatrix(int id, Matrix4x4 value) { sheet.Set(id, value); }
-        public Matrix4x4 GetMatrix(int id) { return sheet.Get<Matrix4x4>(id); }
     }
 }

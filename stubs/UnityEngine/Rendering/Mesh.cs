@@ -9,7 +9,6 @@ namespace UnityEngine
 
     public struct BoneWeight
     {
-        public float weight0, weight1, weight2, weight3;
         public int boneIndex0, boneIndex1, boneIndex2, boneIndex3;
     }
 
@@ -37,17 +36,8 @@ namespace UnityEngine
         public int vertexCount { get { return verts.Length; } }
         public Vector3[] vertices { get { return (Vector3[])verts.Clone(); } set { verts = Copy(value); } }
         public Vector3[] normals { get { return (Vector3[])norms.Clone(); } set { norms = Copy(value); } }
-        public Vector4[] tangents { get { return (Vector4[])tans.Clone(); } set { tans = Copy(value); } }
         public Vector2[] uv { get { return (Vector2[])uv0.Clone(); } set { uv0 = Copy(value); } }
         public Vector2[] uv2 { get { return (Vector2[])uv1.Clone(); } set { uv1 = Copy(value); } }
-        public Vector2[] uv3 { get { return (Vector2[])uv2_.Clone(); } set { uv2_ = Copy(value); } }
-        public Vector2[] uv4 { get { return (Vector2[])uv3_.Clone(); } set { uv3_ = Copy(value); } }
-        public Color[] colors { get { return (Color[])cols.Clone(); } set { cols = Copy(value); } }
-        public Color32[] colors32
-        {
-            get { return Array.ConvertAll(cols, c => (Color32)c); }
-            set { cols = value == null ? new Color[0] : Array.ConvertAll(value, c => (Color)c); }
-        }
         public BoneWeight[] boneWeights { get { return (BoneWeight[])weights.Clone(); } set { weights = Copy(value); } }
         public Matrix4x4[] bindposes { get { return (Matrix4x4[])poses.Clone(); } set { poses = Copy(value); } }
         public int[] triangles
@@ -83,21 +73,12 @@ namespace UnityEngine
         }
         public void SetVertices(List<Vector3> inVertices) { verts = inVertices.ToArray(); }
         public void SetNormals(List<Vector3> inNormals) { norms = inNormals.ToArray(); }
-        public void SetTangents(List<Vector4> inTangents) { tans = inTangents.ToArray(); }
-        public void SetColors(List<Color> inColors) { cols = inColors.ToArray(); }
-        public void SetColors(List<Color32> inColors) { colors32 = inColors.ToArray(); }
         public void SetUVs(int channel, List<Vector2> uvs)
         {
             Vector2[] a = uvs.ToArray();
             if (channel == 0) uv0 = a; else if (channel == 1) uv1 = a; else if (channel == 2) uv2_ = a; else uv3_ = a;
         }
-        public void GetVertices(List<Vector3> result) { result.Clear(); result.AddRange(verts); }
-        public void GetNormals(List<Vector3> result) { result.Clear(); result.AddRange(norms); }
-        public void GetUVs(int channel, List<Vector2> result) { result.Clear(); result.AddRange(channel == 0 ? uv0 : channel == 1 ? uv1 : channel == 2 ? uv2_ : uv3_); }
-        public void SetTriangles(int[] indices, int submesh) { SetIndices(indices, MeshTopology.Triangles, submesh, true); }
-        public void SetTriangles(int[] indices, int submesh, bool calculateBounds) { SetIndices(indices, MeshTopology.Triangles, submesh, calculateBounds); }
         public void SetTriangles(List<int> indices, int submesh) { SetIndices(indices.ToArray(), MeshTopology.Triangles, submesh, true); }
-        public void SetTriangles(List<int> indices, int submesh, bool calculateBounds) { SetIndices(indices.ToArray(), MeshTopology.Triangles, submesh, calculateBounds); }
         public void SetIndices(int[] indices, MeshTopology topology, int submesh) { SetIndices(indices, topology, submesh, true); }
         public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds)
         {
@@ -106,9 +87,6 @@ namespace UnityEngine
             subs[submesh] = Copy(indices); topologies[submesh] = topology;
             if (calculateBounds) RecalculateBounds();
         }
-        public int[] GetTriangles(int submesh) { return (int[])subs[submesh].Clone(); }
-        public int[] GetIndices(int submesh) { return (int[])subs[submesh].Clone(); }
-        public MeshTopology GetTopology(int submesh) { return topologies[submesh]; }
 
         public void RecalculateBounds()
         {
@@ -135,11 +113,8 @@ namespace UnityEngine
             norms = n;
         }
         public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
-        public void Optimize() { }
 
         public void CombineMeshes(CombineInstance[] combine) { CombineMeshes(combine, true, true); }
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes) { CombineMeshes(combine, mergeSubMeshes, true); }
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
         {
             var v = new List<Vector3>(); var n = new List<Vector3>(); var tg = new List<Vector4>(); var c = new List<Color>();

@@ -19,7 +19,6 @@ namespace UnityEngine
 
         public Material sharedMaterial { get { return mats.Length > 0 ? mats[0] : null; } set { SetFirst(value); } }
         public Material[] sharedMaterials { get { return (Material[])mats.Clone(); } set { mats = value == null ? new Material[0] : (Material[])value.Clone(); } }
-        public Material[] materials { get { return mats; } set { sharedMaterials = value; } }
         public Material material
         {
             get
@@ -72,8 +71,6 @@ namespace UnityEngine
         public Transform[] bones { get; set; } = new Transform[0];
         public Transform rootBone { get; set; }
         public Bounds localBounds { get { return localSet || sharedMesh == null ? local : sharedMesh.bounds; } set { local = value; localSet = true; } }
-        // The mesh in its bind pose: skinning by bone weights is not simulated here.
-        public void BakeMesh(Mesh mesh) { if (sharedMesh != null) mesh.CopyFrom(sharedMesh); else mesh.Clear(); }
         internal override bool LocalBounds(out Bounds b, out Matrix4x4 m)
         {
             b = localBounds;

@@ -26,13 +26,6 @@ namespace UnityEngine
             pixels = new Color[w * h];
             for (int i = 0; i < pixels.Length; i++) pixels[i] = clear;
         }
-        internal Color Texel(int x, int y)
-        {
-            if (w == 0 || h == 0) return new Color(0, 0, 0, 0);
-            if (wrapMode == TextureWrapMode.Repeat) { x = ((x % w) + w) % w; y = ((y % h) + h) % h; }
-            else { x = Math.Min(Math.Max(x, 0), w - 1); y = Math.Min(Math.Max(y, 0), h - 1); }
-            return pixels[y * w + x];
-        }
         // Nearest-neighbour copy of the whole source onto this texture (Graphics.Blit without a shader).
         internal void CopyScaled(Texture src)
         {
@@ -44,7 +37,6 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        static Texture2D white, black;
         public TextureFormat format { get; private set; }
         public int mipmapCount { get; private set; }
 
@@ -55,22 +47,10 @@ namespace UnityEngine
             Allocate(width, height, new Color(0, 0, 0, HasAlpha ? 0 : 1));
         }
 
-        public static Texture2D whiteTexture { get { return white ?? (white = Solid(Color.white)); } }
-        public static Texture2D blackTexture { get { return black ?? (black = Solid(new Color(0, 0, 0, 0))); } }
-        static Texture2D Solid(Color c) { var t = new Texture2D(4, 4, TextureFormat.RGBA32, false); t.Allocate(4, 4, c); return t; }
-
         bool HasAlpha { get { return format != TextureFormat.RGB24 && format != TextureFormat.RGB565 && format != TextureFormat.DXT1 && format != TextureFormat.R16 && format != TextureFormat.RHalf && format != TextureFormat.RFloat; } }
         Color Store(Color c) { if (!HasAlpha) c.a = 1f; return c; }
-
-        public Color GetPixel(int x, int y) { return Texel(x, y); }
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < w && y < h) pixels[y * w + x] = Store(color); }
         public Color[] GetPixels() { return (Color[])pixels.Clone(); }
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            var r = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) r[j * blockWidth + i] = Texel(x + i, y + j);
-            return r;
-        }
         public void SetPixels(Color[] colors) { SetPixels(0, 0, w, h, colors); }
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
@@ -86,19 +66,8 @@ namespace UnityEngine
         {
             for (int i = 0; i < pixels.Length && i < colors.Length; i++) pixels[i] = Store(From32(colors[i]));
         }
-        public Color GetPixelBilinear(float u, float v)
-        {
-            float fx = u * w - 0.5f, fy = v * h - 0.5f;
-            int x0 = (int)Math.Floor(fx), y0 = (int)Math.Floor(fy);
-            float tx = fx - x0, ty = fy - y0;
-            Color a = Lerp(Texel(x0, y0), Texel(x0 + 1, y0), tx), b = Lerp(Texel(x0, y0 + 1), Texel(x0 + 1, y0 + 1), tx);
-            return Lerp(a, b, ty);
-        }
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
         public bool Resize(int width, int height) { Allocate(width, height, new Color(0, 0, 0, HasAlpha ? 0 : 1)); return true; }
-        public bool Resize(int width, int height, TextureFormat textureFormat, bool hasMipMap) { format = textureFormat; return Resize(width, height); }
 
         // Copies from RenderTexture.active (the screen, which is never drawn here, reads as transparent black).
         public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
@@ -116,9 +85,6 @@ namespace UnityEngine
         }
 
         public byte[] EncodeToPNG() { return Png.Encode(w, h, GetPixels32(), HasAlpha); }
-        // No JPEG codec here: the bytes written are a PNG image.
-        public byte[] EncodeToJPG() { return EncodeToPNG(); }
-        public byte[] EncodeToJPG(int quality) { return EncodeToPNG(); }
         public bool LoadImage(byte[] data) { return LoadImage(data, false); }
         public bool LoadImage(byte[] data, bool markNonReadable)
         {
@@ -132,7 +98,6 @@ namespace UnityEngine
         internal static Color32 To32(Color c) { return new Color32(B(c.r), B(c.g), B(c.b), B(c.a)); }
         internal static Color From32(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
         static byte B(float f) { return (byte)Math.Round(Math.Min(Math.Max(f, 0f), 1f) * 255f); }
-        static Color Lerp(Color a, Color b, float t) { return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t); }
     }
 
     public struct RenderBuffer { internal RenderTexture owner; internal bool depth; }
@@ -155,10 +120,6 @@ namespace UnityEngine
             this.depth = depth; this.format = format;
             Allocate(width, height, new Color(0, 0, 0, 0));
         }
-
-        public bool Create() { created = true; return true; }
-        public void Release() { created = false; }
-        public bool IsCreated() { return created; }
         // Host hook: what a camera "rendered" into this texture (a renderer is not rebuilt here).
         public void Fill(Color color) { for (int i = 0; i < pixels.Length; i++) pixels[i] = color; }
 
@@ -182,7 +143,6 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect { get { return rect; } }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
         public Bounds bounds

@@ -46,12 +46,6 @@ namespace Fabric
             parameters[(parentGameObject ?? noObject, eventName, parameterName)] = value;
         }
 
-        public float GetParameter(string eventName, string parameterName, GameObject parentGameObject)
-        {
-            float value;
-            return parameters.TryGetValue((parentGameObject ?? noObject, eventName, parameterName), out value) ? value : 0f;
-        }
-
         public void SetGlobalParameter(string parameterName, float value) { globalParameters[parameterName] = value; }
 
         public float GetGlobalParameter(string parameterName)

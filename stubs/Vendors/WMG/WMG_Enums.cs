@@ -1,3 +1,4 @@
+// Stand-in for Graph Maker (WMG), a UI graph widget: its enum of axis label types, as the first commit had it.
 public static class WMG_Enums {
 	public enum labelTypes {
 		None,
