@@ -5,7 +5,6 @@ namespace UnityEngine.EventSystems
     {
         public BaseEventData(EventSystem eventSystem) { currentEventSystem = eventSystem; }
         public EventSystem currentEventSystem { get; }
-        public bool used { get; private set; }
     }
 
     public class PointerEventData : BaseEventData

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine.Audio): a mixer that keeps the exposed parameters set on it, its groups
-// and snapshots. Nothing is mixed. GetFloat answers false for a parameter never set, as for one the mixer lacks.
+// Stand-in for the Unity engine (UnityEngine.Audio): a mixer that keeps the exposed parameters set on it; a group
+// is a plain asset. Nothing is mixed. GetFloat answers false for a parameter never set, as for one the mixer lacks.
 using System.Collections.Generic;
 
 namespace UnityEngine.Audio
@@ -7,10 +7,6 @@ namespace UnityEngine.Audio
     public class AudioMixer : Object
     {
         readonly Dictionary<string, float> values = new Dictionary<string, float>();
-        readonly List<AudioMixerGroup> groups = new List<AudioMixerGroup>();
-        readonly List<AudioMixerSnapshot> snapshots = new List<AudioMixerSnapshot>();
-        public AudioMixerGroup outputAudioMixerGroup { get; set; }
-        public AudioMixerSnapshot currentSnapshot { get; internal set; }
 
         public bool SetFloat(string name, float value) { values[name] = value; return true; }
         public bool GetFloat(string name, out float value) { return values.TryGetValue(name, out value); }
@@ -18,11 +14,5 @@ namespace UnityEngine.Audio
 
     public class AudioMixerGroup : Object
     {
-        public AudioMixer audioMixer { get; internal set; }
-    }
-
-    public class AudioMixerSnapshot : Object
-    {
-        public AudioMixer audioMixer { get; internal set; }
     }
 }

@@ -37,7 +37,6 @@ namespace UnityEngine
         public float volume { get { return _volume; } set { _volume = Mathf.Clamp01(value); } }
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public float spatialBlend { get; set; }
         public bool spatialize { get; set; }
         public float panStereo { get; set; }
@@ -50,7 +49,6 @@ namespace UnityEngine
         public float reverbZoneMix { get; set; } = 1f;
         public bool bypassEffects { get; set; }
         public bool bypassListenerEffects { get; set; }
-        public bool bypassReverbZones { get; set; }
         public bool ignoreListenerPause { get; set; }
         public bool ignoreListenerVolume { get; set; }
         public bool playOnAwake { get; set; } = true;
@@ -106,7 +104,6 @@ namespace UnityEngine
     public sealed class AudioListener : Behaviour
     {
         public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 
     // No microphone is attached here.

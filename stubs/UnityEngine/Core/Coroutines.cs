@@ -54,7 +54,6 @@ namespace UnityEngine
         bool allow = true;
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
-        public int priority { get; set; }
         public bool allowSceneActivation { get { return allow; } set { allow = value; } }
         public event Action<AsyncOperation> completed;
         internal void Complete() { isDone = true; progress = 1f; completed?.Invoke(this); }

@@ -54,9 +54,6 @@ namespace UnityEngine
         [SerializeField] RuntimeAnimatorController controller; // serialized: a copy keeps its controller
         public RuntimeAnimatorController runtimeAnimatorController { get { return controller; } set { controller = value; } }
         public bool fireEvents { get; set; } = true;
-        public bool applyRootMotion { get; set; }
-        public AnimatorCullingMode cullingMode { get; set; }
-        public AnimatorUpdateMode updateMode { get; set; }
         public Vector3 lookAtPosition { get; private set; }
         public float lookAtWeight { get; private set; }
         public float speed { get { return _speed; } set { for (int i = 0; i < layerStates.Count; i++) if (layerStates[i] != null) Sync(i); _speed = value; } }

@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         public static readonly GUIContent none = new GUIContent("");
         public string text { get; set; } = "";
-        public Texture image { get; set; }
         public string tooltip { get; set; } = "";
         public GUIContent() { }
         public GUIContent(string text) { this.text = text ?? ""; }
@@ -57,7 +56,6 @@ namespace UnityEngine
 
     public class GUISkin : ScriptableObject
     {
-        public Font font { get; set; }
         public GUIStyle label { get; set; } = new GUIStyle { name = "label", wordWrap = true };
         public GUIStyle button { get; set; } = new GUIStyle { name = "button", alignment = TextAnchor.MiddleCenter };
         public GUIStyle box { get; set; } = new GUIStyle { name = "box", alignment = TextAnchor.UpperCenter };
@@ -84,7 +82,6 @@ namespace UnityEngine
         public static Color contentColor { get; set; } = Color.white;
         public static bool enabled { get; set; } = true;
         public static bool changed { get; set; }
-        public static int depth { get; set; }
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 
         // Host hook: the next button drawn with this label reports a click.
@@ -138,7 +135,6 @@ namespace UnityEngine
     public static class GUIUtility
     {
         public static int hotControl { get; set; }
-        public static int keyboardControl { get; set; }
         public static string systemCopyBuffer { get; set; } = "";
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): WWW (reads file:// URLs; other URLs are not fetched and report an
-// error), Analytics (events are recorded here and sent nowhere) and the Profiler's sample markers.
+// error), Analytics (events are sent nowhere) and the Profiling namespace the game names.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,12 +32,9 @@ namespace UnityEngine.Analytics
 
     public static class Analytics
     {
-        // What the game reported, in order (host-facing read-back).
-        public static readonly List<KeyValuePair<string, IDictionary<string, object>>> recordedEvents = new List<KeyValuePair<string, IDictionary<string, object>>>();
         public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
         {
             if (string.IsNullOrEmpty(customEventName)) return AnalyticsResult.InvalidData;
-            recordedEvents.Add(new KeyValuePair<string, IDictionary<string, object>>(customEventName, eventData == null ? null : new Dictionary<string, object>(eventData)));
             return AnalyticsResult.Ok;
         }
     }

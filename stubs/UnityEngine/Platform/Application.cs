@@ -16,8 +16,7 @@ namespace UnityEngine
         public static string temporaryCachePath { get { return _temporaryCachePath ?? Path.Combine(root, "Cache"); } set { _temporaryCachePath = value; } }
         public static bool isEditor { get { return false; } }
         public static bool runInBackground { get; set; }
-        public static readonly List<string> openedURLs = new List<string>();
-        public static void OpenURL(string url) { openedURLs.Add(url); }
+        public static void OpenURL(string url) { }
 
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): renderer components. Nothing is drawn; they keep their materials and
-// settings, and `bounds` is the world box of what they show. `materials` hands back the renderer's own array (no
-// per-renderer copies as in Unity); `material` does copy the shared material once, as Unity does.
+// settings, and `bounds` is the world box of what they show. `material` does copy the shared material once, as Unity does.
 using System;
 using UnityEngine.Rendering;
 

@@ -17,7 +17,6 @@ namespace UnityEngine
         public int width { get { return w; } }
         public int height { get { return h; } }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
         public int anisoLevel { get; set; } = 1;
 
         internal void Allocate(int width, int height, Color clear)
@@ -110,7 +109,6 @@ namespace UnityEngine
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
-        public bool useMipMap { get; set; }
         public RenderBuffer colorBuffer { get { return new RenderBuffer { owner = this }; } }
         public RenderBuffer depthBuffer { get { return new RenderBuffer { owner = this, depth = true }; } }
 
