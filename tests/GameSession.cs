@@ -36,6 +36,10 @@ public static class GameSession
             started = true;
             UnityEngine.Random.InitState(1); // the same game every run: guests' choices follow the engine's random numbers
             GameHost.SetPaths(null);
+            // the player's mod in the user's Mods folder before the game starts (the title screen loads the mods)
+            string mod = System.IO.Path.Combine(GameController.modsPath, "OptionsTestMod");
+            System.IO.Directory.CreateDirectory(mod);
+            System.IO.File.Copy(typeof(OptionsTestMod).Assembly.Location, System.IO.Path.Combine(mod, "OptionsTestMod.dll"), true);
             GameHost.LoadAssets();
             GameHost.RegisterScenes();
             bool clicked = false;
@@ -79,6 +83,24 @@ public static class GameSession
 
     // the player picks a catalog entry: its builder
     public static Builder Pick(Prefabs item) { return ((BuildableObject)AssetManager.Instance.getPrefab(item)).instantiateBuilder(); }
+
+    // the player picks a flat ride in the catalog, clicks its centre tile (x, z), then places its entrance and exit on the
+    // south side (tiles (x-1, z-2) and (x+1, z-2))
+    public static FlatRide BuildFlatRide(Prefabs kind, int x, int z)
+    {
+        Park.parkInfo.setMoney(1000000f);
+        ScriptableSingleton<AssetManager>.Instance.getPrefab<FlatRide>(kind).instantiateBuilder();
+        int count = Park.getAttractions().Count;
+        Click(x + 0.5f, z + 0.5f);
+        var ride = (FlatRide)Park.getAttractions()[count];
+        Frames(120, () => ride.GetComponent<DropAnimator>() == null);
+        ride.getNewEntranceBuilderInstance();
+        Click(x - 0.3f, z - 1.4f);
+        ride.getNewExitBuilderInstance();
+        Click(x + 1.3f, z - 1.4f);
+        Frames(120, () => UnityEngine.Object.FindObjectOfType<DropAnimator>() == null);
+        return ride;
+    }
 
     // the player presses the mouse on the first tile and lets go on the last (`hover` points the mouse at a tile) with a
     // builder of the catalog or a tool, which is closed afterwards; what it built
@@ -159,6 +181,70 @@ public static class GameSession
         Press(button);
         Frames(1);
         return tab;
+    // the player presses Escape until the options menu opens (the cancel key closes open windows first)
+    public static Parkitect.UI.OptionsMenu Options()
+    {
+        for (int i = 0; i < 100 && Parkitect.UI.OptionsMenu.instance == null; i++)
+        {
+            Input.SetKey(KeyCode.Escape, true); Frames(1); Input.SetKey(KeyCode.Escape, false); Frames(1);
+        }
+        return Parkitect.UI.OptionsMenu.instance;
+    }
+
+    // the options menu's Quit, confirmed: the park is left for the title screen
+    public static AlphaSplash ToTitle()
+    {
+        Options().onQuit();
+        Press(UnityEngine.Object.FindObjectOfType<Parkitect.UI.ConfirmationBubble>().transform.Find("confirm").GetComponent<Button>());
+        Frames(3000, () => GameHost.TitleShown && UnityEngine.Object.FindObjectOfType<AlphaSplash>() != null);
+        return UnityEngine.Object.FindObjectOfType<AlphaSplash>();
+    }
+
+    // from the park, the title's Start: the new game window starts the scenario with the sandbox switch as given
+    public static Park StartFromTitle(string scenario, bool sandbox)
+    {
+        ToTitle().clickStart();
+        var window = UnityEngine.Object.FindObjectOfType<Parkitect.UI.NewGameWindow>();
+        Frames(1);
+        window.savegamePicker.setSelectedSavegameEntry(scenario);
+        window.sandboxToggle.isOn = sandbox;
+        Press(window.transform.Find("onStartClicked").GetComponent<Button>());
+        Frames(3000, () => GameHost.LoadedPark != null);
+        return GameHost.LoadedPark;
+    }
+
+    // from the park, the title's "new scenario": the scenario editor on a blank park
+    public static Park OpenScenarioEditor()
+    {
+        ToTitle().clickNewScenario();
+        Frames(3000, () => GameHost.LoadedPark != null && GameController.Instance.isInScenarioEditor);
+        return GameHost.LoadedPark;
+    }
+
+    // from the park or the editor, the title's Continue: the load window loads the file
+    public static Park ContinueFromTitle(string file)
+    {
+        ToTitle().clickContinue();
+        var window = UnityEngine.Object.FindObjectOfType<Parkitect.UI.LoadGameWindow>();
+        Frames(1);
+        window.savegamePicker.setSelectedSavegameEntry(file);
+        Press(window.transform.Find("onLoadClicked").GetComponent<Button>());
+        Frames(3000, () => GameHost.LoadedPark != null);
+        return GameHost.LoadedPark;
+    }
+
+    // opens the load picker from the options menu, picks the file and loads it; the loaded park replaces the old one
+    public static Park LoadFromOptions(string file)
+    {
+        var old = GameController.Instance.park;
+        Options().onLoad();
+        var window = UnityEngine.Object.FindObjectOfType<Parkitect.UI.LoadGameWindow>();
+        Frames(1);
+        window.savegamePicker.setSelectedSavegameEntry(file);
+        Assert.Equal(file, window.savegamePicker.getSelectedSavegameEntry().savegameFile.path);
+        Press(window.transform.Find("onLoadClicked").GetComponent<Button>());
+        Frames(3000, () => GameHost.LoadedPark != null && GameHost.LoadedPark != old);
+        return GameHost.LoadedPark;
     }
 
     // a click on a track builder button: the first one picks it, one on the picked button builds

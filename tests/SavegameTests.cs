@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Parkitect.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -23,21 +22,6 @@ public class SavegameTests
         float money = park.parkInfo.money - park.parkInfo.getMonthlyTransactions().Sum(m => m.getSum(MonthlyTransactions.Transaction.RIDE_ADMISSION));
         list.Insert(0, park.parkName + " " + money.ToString("F2"));
         return list;
-    }
-
-    // opens the load picker as the options menu does, picks the file and loads it; the loaded park replaces the old one
-    static Park LoadFromPicker(string file)
-    {
-        var old = GameController.Instance.park;
-        var window = UIWindowsController.Instance.spawnWindowFromPrefab(ScriptableSingleton<UIAssetManager>.Instance.loadGameWindowGO);
-        window.savegamePicker.setSavegameManager(SavegameManager.Savegames);
-        window.OnLoad += e => Loader.Instance.loadSavegame(e.savegameFile.path, GameController.GameMode.SANDBOX, true);
-        GameSession.Frames(1);
-        window.savegamePicker.setSelectedSavegameEntry(file);
-        Assert.Equal(file, window.savegamePicker.getSelectedSavegameEntry().savegameFile.path);
-        GameSession.Press(window.transform.Find("onLoadClicked").GetComponent<Button>());
-        GameSession.Frames(3000, () => GameHost.LoadedPark != null && GameHost.LoadedPark != old);
-        return GameHost.LoadedPark;
     }
 
     // J12 save and load savegames (.park gzipped from the save window, plain .txt)
@@ -62,7 +46,7 @@ public class SavegameTests
 
         foreach (var file in new[] { plain, packed })
         {
-            Assert.NotSame(park, park = LoadFromPicker(file));
+            Assert.NotSame(park, park = GameSession.LoadFromOptions(file));
             Assert.Equal(before, Snapshot());
             Assert.InRange(ParkInfo.ParkTime, date, date + 1);
             // a loaded guest leaves the park, walks off the map at the spawn and is removed
@@ -111,9 +95,11 @@ public class SavegameTests
 
         var panel = Object.Instantiate((BlueprintCreationPanel)GameAssets.Prefab(typeof(BlueprintCreationPanel)));
         GameSession.Press(panel.individualSelectionToggle);
-        // the placeholder models have no mesh for the mouse to hit, so the objects are handed to what a click on them calls
-        var tool = typeof(BlueprintCreationPanel).GetField("objectSelectionTool", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
-        foreach (var o in originals) tool.GetType().GetMethod("addSelectedObject", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tool, new object[] { o });
+        foreach (var (x, z) in new[] { (22, 8), (23, 10) }) // a click on each object picks it (the camera over it, clear of the panel)
+        {
+            GameSession.MouseOver(x + 0.5f, z + 0.5f); GameSession.Frames(2);
+            Click(true, true);
+        }
         Assert.True(panel.createButton.interactable);
         GameSession.Press(panel.createButton);
         var window = UIWindowsController.Instance.getWindows().Select(w => w.GetComponentInChildren<SaveBlueprintWindow>(true)).Last(w => w != null);
@@ -143,15 +129,7 @@ public class SavegameTests
         string kept = GameController.savegamesPath + "saves-kept.park";
         GameController.Instance.saveGame(kept, false);
         var before = Snapshot();
-        var window = UIWindowsController.Instance.spawnWindowFromPrefab(ScriptableSingleton<UIAssetManager>.Instance.newGameWindowGO);
-        window.savegamePicker.setSavegameManager(SavegameManager.Scenarios);
-        window.OnStart += (e, sandbox) => Loader.Instance.loadSavegame(e.savegameFile.path, sandbox ? GameController.GameMode.SANDBOX : GameController.GameMode.NORMAL, false);
-        GameSession.Frames(1);
-        window.savegamePicker.setSelectedSavegameEntry(GameController.builtInScenariosPath + "/Sandbox small.scenario");
-        window.sandboxToggle.isOn = false;
-        GameSession.Press(window.transform.Find("onStartClicked").GetComponent<Button>());
-        GameSession.Frames(3000, () => GameHost.LoadedPark != null && GameHost.LoadedPark != park);
-        var started = GameHost.LoadedPark;
+        var started = GameSession.StartFromTitle(GameController.builtInScenariosPath + "/Sandbox small.scenario", false);
         Assert.Equal("Sandbox small", started.parkName);
         Assert.False(started.isSandbox);
         Assert.Equal(0, started.getGuestCount());

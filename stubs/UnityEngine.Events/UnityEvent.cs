@@ -11,8 +11,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
     public enum PersistentListenerMode { EventDefined, Void }
 
@@ -31,7 +29,6 @@ namespace UnityEngine.Events
         [SerializeField] List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 
         protected void AddCall(Delegate call) { if (call != null) listeners.Add(call); }
-        protected void RemoveCall(Delegate call) { listeners.Remove(call); }
         // A copy, so listeners may add or remove listeners while being called.
         protected Delegate[] Calls() { return listeners.ToArray(); }
         public void RemoveAllListeners() { listeners.Clear(); }
@@ -64,7 +61,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { AddCall(call); }
-        public void RemoveListener(UnityAction call) { RemoveCall(call); }
         public void Invoke() { InvokePersistent(new object[0]); foreach (UnityAction a in Calls()) a(); }
     }
 
@@ -72,7 +68,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { AddCall(call); }
-        public void RemoveListener(UnityAction<T0> call) { RemoveCall(call); }
         public void Invoke(T0 arg0) { InvokePersistent(new object[] { arg0 }); foreach (UnityAction<T0> a in Calls()) a(arg0); }
     }
 
@@ -80,16 +75,7 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1> call) { AddCall(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { RemoveCall(call); }
         public void Invoke(T0 arg0, T1 arg1) { InvokePersistent(new object[] { arg0, arg1 }); foreach (UnityAction<T0, T1> a in Calls()) a(arg0, arg1); }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1, T2> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1, T2> call) { AddCall(call); }
-        public void RemoveListener(UnityAction<T0, T1, T2> call) { RemoveCall(call); }
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { InvokePersistent(new object[] { arg0, arg1, arg2 }); foreach (UnityAction<T0, T1, T2> a in Calls()) a(arg0, arg1, arg2); }
     }
 }
 

@@ -22,21 +22,6 @@ namespace UnityEngine
             if (lengthSamples <= 0 || channels <= 0 || frequency <= 0) throw new ArgumentException("AudioClip.Create: length, channels and frequency must be positive");
             return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
         }
-        // Interleaved samples, starting at sample frame offsetSamples (wrapping round the clip as Unity does).
-        public bool GetData(float[] buffer, int offsetSamples)
-        {
-            if (data.Length == 0) return false;
-            for (int i = 0; i < buffer.Length; i++) buffer[i] = data[(offsetSamples * channels + i) % data.Length];
-            return true;
-        }
-        public bool SetData(float[] buffer, int offsetSamples)
-        {
-            if (data.Length == 0) return false;
-            for (int i = 0; i < buffer.Length; i++) data[(offsetSamples * channels + i) % data.Length] = buffer[i];
-            return true;
-        }
-        public bool LoadAudioData() { loadState = AudioDataLoadState.Loaded; return true; }
-        public bool UnloadAudioData() { loadState = AudioDataLoadState.Unloaded; return true; }
     }
 
     public sealed class AudioSource : Behaviour
@@ -52,7 +37,6 @@ namespace UnityEngine
         public float volume { get { return _volume; } set { _volume = Mathf.Clamp01(value); } }
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public float spatialBlend { get; set; }
         public bool spatialize { get; set; }
         public float panStereo { get; set; }
@@ -65,7 +49,6 @@ namespace UnityEngine
         public float reverbZoneMix { get; set; } = 1f;
         public bool bypassEffects { get; set; }
         public bool bypassListenerEffects { get; set; }
-        public bool bypassReverbZones { get; set; }
         public bool ignoreListenerPause { get; set; }
         public bool ignoreListenerVolume { get; set; }
         public bool playOnAwake { get; set; } = true;
@@ -93,8 +76,6 @@ namespace UnityEngine
         }
 
         public void Play() { Settle(); Start(playing ? 0f : time, 0f); }
-        public void PlayDelayed(float delay) { Start(0f, delay); }
-        public void PlayScheduled(double dspTime) { Start(0f, (float)Math.Max(dspTime - AudioSettings.dspTime, 0.0)); }
         void Start(float from, float delay)
         {
             startPos = from - delay * Rate; syncTime = Now; playing = true; paused = false;
@@ -102,7 +83,6 @@ namespace UnityEngine
         }
         public void Stop() { playing = paused = false; startPos = 0f; oneShotEnd = float.NegativeInfinity; }
         public void Pause() { if (playing && !paused) { startPos = Position; paused = true; } }
-        public void UnPause() { if (paused) { paused = false; syncTime = Now; } }
         public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
@@ -110,7 +90,6 @@ namespace UnityEngine
             lastPlayedClip = clip; playCount++;
             oneShotEnd = Math.Max(oneShotEnd, Now + (Rate > 0f ? clip.length / Rate : 0f));
         }
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { PlayClipAtPoint(clip, position, 1f); }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
         {
             var go = new GameObject("One shot audio");
@@ -125,23 +104,13 @@ namespace UnityEngine
     public sealed class AudioListener : Behaviour
     {
         public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
-    }
-
-    public static class AudioSettings
-    {
-        public static double dspTime { get { return Time.unscaledTime; } }
-        public static int outputSampleRate { get; set; } = 48000;
     }
 
     // No microphone is attached here.
     public static class Microphone
     {
-        public static string[] devices { get { return new string[0]; } }
         public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency) { return null; }
         public static void End(string deviceName) { }
-        public static bool IsRecording(string deviceName) { return false; }
-        public static int GetPosition(string deviceName) { return 0; }
     }
 
     public sealed class AudioLowPassFilter : Behaviour
