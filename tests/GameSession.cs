@@ -176,11 +176,15 @@ public static class GameSession
     public static T OpenTab<T>(Component window) where T : Component
     {
         var tab = window.GetComponentInChildren<T>(true);
-        var button = window.transform.Find("Tabs").GetChild(tab.transform.GetSiblingIndex()).GetComponent<Button>();
+        int page = 0;
+        while (tab.transform.parent.GetChild(page) != tab.transform) page++;
+        var button = window.transform.Find("Tabs").GetChild(page).GetComponent<Button>();
         Assert.True(button.gameObject.activeInHierarchy); // the window shows the tab's button for its object
         Press(button);
         Frames(1);
         return tab;
+    }
+
     // the player presses Escape until the options menu opens (the cancel key closes open windows first)
     public static Parkitect.UI.OptionsMenu Options()
     {

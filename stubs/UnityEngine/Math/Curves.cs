@@ -10,6 +10,7 @@ namespace UnityEngine
         public float time, value, inTangent, outTangent;
         public Keyframe(float time, float value, float inTangent, float outTangent)
         { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
+        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
     }
 
     [Serializable]
@@ -17,6 +18,7 @@ namespace UnityEngine
     {
         List<Keyframe> m_Keys = new List<Keyframe>();
         public AnimationCurve() { }
+        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
         public Keyframe[] keys
         {
@@ -64,6 +66,12 @@ namespace UnityEngine
         GradientColorKey[] m_Color = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         GradientAlphaKey[] m_Alpha = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
         public GradientMode mode;
+
+        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
+        {
+            m_Color = (GradientColorKey[])colorKeys.Clone(); Array.Sort(m_Color, (a, b) => a.time.CompareTo(b.time));
+            m_Alpha = (GradientAlphaKey[])alphaKeys.Clone(); Array.Sort(m_Alpha, (a, b) => a.time.CompareTo(b.time));
+        }
 
         public Color Evaluate(float t)
         {
