@@ -109,7 +109,7 @@ public static class GameHost
             var canvas = Canvas("UICanvas");
             GameAssets.Fill(canvas.AddComponent<UIWindowsController>(), canvas, 1);
             foreach (var t in new[] { typeof(UIMenuController), typeof(NotificationBar), typeof(UITooltipController), typeof(UIScaledOverlayController),
-                typeof(UIWorldOverlayController), typeof(UIWorldSpaceController), typeof(SystemNotificationManager) })
+                typeof(UIWorldOverlayController), typeof(UIWorldSpaceController), typeof(SystemNotificationManager), typeof(WeatherCurrentVisualizer) })
             {
                 var go = new GameObject(t.Name, typeof(RectTransform));
                 go.transform.SetParent(canvas.transform, false);

@@ -194,7 +194,7 @@ public class EconomyTests
     {
         var park = GameSession.Park;
         Stall();
-        var drinks = (ProductShop)Build(Pick(Prefabs.SoftDrinkStall), (7, 11), (7, 11)).Single();
+        var drinks = (ProductShop)Build(Pick(Prefabs.SoftDrinkStall), (12, 11), (12, 11)).Single();
         GameSession.Frames(3000, () => drinks.shopkeeper != null);
         foreach (var g in park.getGuests()) { g.Thirst = 0.9f; g.Hunger = 0f; }
         Guest buyer = null;

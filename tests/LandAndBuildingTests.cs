@@ -213,11 +213,11 @@ public class LandAndBuildingTests
         var built = Near<PathAttachment>(8, 13);
         Assert.NotEmpty(built);
         Assert.Contains(built[0], PathAt(8, 13).GetComponentsInChildren<PathAttachment>());
-        // a text sign on the other side, its text typed into its window
+        // a text sign on the next tile, its text typed into its window
         builder = Pick(AssetManager.Instance.getPathAttachmentObjects().OfType<PathTextSign>().First());
-        ClickAt(Tile(8, 13) + new Vector3(0f, 0f, -0.3f));
+        ClickAt(Tile(9, 13) + new Vector3(0f, 0f, -0.3f));
         Object.Destroy(builder.gameObject);
-        var sign = Near<PathTextSign>(8, 13).Single();
+        var sign = Near<PathTextSign>(9, 13).Single();
         sign.onOpenInfoWindow();
         GameSession.Frames(1);
         var window = Object.FindObjectsOfType<Parkitect.UI.PathTextSignInfoWindow>().Last();

@@ -94,6 +94,7 @@ public class WorldTests
             GameSession.Frames(120, () => ParkInfo.ParkTime >= change && weather.IsStorming);
             Assert.True(weather.IsStorming && weather.IsRaining);
             Assert.Same(weather.stormySprite, weather.getCurrentWeatherSprite());
+            Assert.Contains(Object.FindObjectOfType<WeatherCurrentVisualizer>().weatherImages, i => i.sprite == weather.stormySprite); // the menu bar's weather display
             Assert.InRange(weather.Temperature, Mathf.Min(min, 30f) - 50f, 31f);
             var rain = Object.FindObjectOfType<RainController>();
             Assert.True(rain.lightning);
