@@ -149,12 +149,14 @@ public static class GameAssets
         pipette.GetComponent<UnityEngine.UI.Image>().enabled = false;
     }
 
-    // the tabs of the park's and the settings windows, which no code names (the first one shown first)
+    // the tabs of the park's, the settings, the staff and the utility buildings' windows, which no code names (the first one shown first)
     static readonly Dictionary<string, string[]> menuWindowTabs = new Dictionary<string, string[]>
     {
-        ["ParkInfoWindow"] = new[] { "ParkStateTab", "ParkGoalsTab", "AverageGuestStatsTab" },
+        ["ParkInfoWindow"] = new[] { "ParkStateTab", "ParkGoalsTab", "AverageGuestStatsTab", "GuestsOverviewTab", "AttractionsOverviewTab", "ShopsOverviewTab", "EmployeeOverviewTab" },
         ["ParkFinanceWindow"] = new[] { "FinancesOverviewTab", "FinanceGraphsTab", "LoanTab", "CampaignTab", "MarketResearchTab", "ResearchTab", "ParkStatsTab" },
         ["SettingsWindow"] = new[] { "GameSettingsTab", "GraphicsSettingsTab", "ControlSettingsTab", "ModsSettingsTab" },
+        ["StaffManagementWindow"] = new[] { "JanitorManagementTab", "HandymanManagementTab", "MechanicManagementTab", "SecurityManagementTab", "EntertainerManagementTab" },
+        ["UtilityBuildingBuilderWindow"] = new[] { "UtilityBuildingBuilderTab" },
     };
 
     // a window of the UIAssetManager holds the tabs its code looks up among its children (GetComponentsInChildren<ObjectInfoTab<T>>):
@@ -171,9 +173,12 @@ public static class GameAssets
         var panels = new List<Type>();
         foreach (var f in typeof(UIAssetManager).GetFields())
             if (f.GetValue(ui) is RectTransform panel) foreach (var c in panel.GetComponents<MonoBehaviour>()) panels.Add(c.GetType());
-        foreach (var f in typeof(UIAssetManager).GetFields())
+        var windows = new List<UnityEngine.EventSystems.UIBehaviour>();
+        foreach (var f in typeof(UIAssetManager).GetFields()) if (f.GetValue(ui) is UnityEngine.EventSystems.UIBehaviour w) windows.Add(w);
+        foreach (var name in menuWindowTabs.Keys) // the menu's windows, which the UIAssetManager does not hold
+            if (!windows.Exists(w => w.GetType().Name == name)) windows.Add((UnityEngine.EventSystems.UIBehaviour)Prefab(types[name]));
+        foreach (var window in windows)
         {
-            if (!(f.GetValue(ui) is UnityEngine.EventSystems.UIBehaviour window)) continue;
             var tabs = new List<Type>();
             if (menuWindowTabs.TryGetValue(window.GetType().Name, out var named)) tabs.AddRange(Array.ConvertAll(named, n => types[n]));
             foreach (var looked in TabsLookedUp(window.GetType()))
@@ -244,6 +249,21 @@ public static class GameAssets
                 : t == typeof(Parkitect.UI.AttractionBuilderTab) ? typeof(Parkitect.UI.FlatRideBuilderEntry) : typeof(Parkitect.UI.ShopBuilderEntry);
             tab.builderItemEntryGO = (Parkitect.UI.UIItemEntry)Prefab(entry);
         }
+    }
+
+    // a catalog window the menu opens: no class of the game's, a window holding its builder tabs as WindowTabs lays tabs out
+    public static Parkitect.UI.UIWindow CatalogWindow(string name, params Type[] tabs)
+    {
+        var go = EngineHost.CreatePrefab(name, typeof(RectTransform), typeof(CanvasGroup), typeof(UnityEngine.UI.Image));
+        var window = go.AddComponent<Parkitect.UI.UIWindow>();
+        Fill(go.AddComponent<Parkitect.UI.UITabGroup>(), go, 2);
+        var content = Child(go, "Content", true);
+        foreach (var t in tabs)
+        {
+            Child(go.transform.Find("Tabs").gameObject, t.Name, true).AddComponent<UnityEngine.UI.Button>();
+            Object.Instantiate(Prefab(t).gameObject, content.transform).name = t.Name;
+        }
+        return window;
     }
 
     // the terrain type tool's entry is its toggle (the tool finds the entry on the group's active toggle); a second type to paint

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using IOPath = System.IO.Path;
@@ -142,6 +143,14 @@ public static class GameHost
     // the money display; staff, overlays and utility buildings, which no game code opens), each toggle calling its onChanged
     static readonly Type[] menuWindows = { typeof(ParkFinanceWindow), typeof(StaffManagementWindow), typeof(ParkVisualizersWindow), typeof(UtilityBuildingBuilderWindow) };
 
+    // the build catalogs' windows (plain windows holding the builder tabs), by the menu button's name
+    static readonly Dictionary<string, Type[]> catalogWindows = new Dictionary<string, Type[]>
+    {
+        ["Attractions"] = new[] { typeof(AttractionBuilderTab) },
+        ["Shops"] = new[] { typeof(ShopBuilderTab) },
+        ["Scenery"] = new[] { typeof(DecoBuilderTab), typeof(StructureBuilderTab), typeof(PathAttachmentsBuilderTab) },
+    };
+
     static void MenuBar(GameObject menu)
     {
         T Button<T>(string name) where T : UIMenuButton
@@ -155,6 +164,7 @@ public static class GameHost
         }
         Button<UIMenuToolButton>("Bulldozer").toolGO = (MenuTool)GameAssets.Prefab(typeof(BulldozerTool));
         foreach (var t in menuWindows) Button<UIMenuWindowButton>(t.Name).windowContentGO = (UIWindow)GameAssets.Prefab(t);
+        foreach (var c in catalogWindows) Button<UIMenuWindowButton>(c.Key).windowContentGO = GameAssets.CatalogWindow(c.Key, c.Value);
     }
 
     static GameObject Canvas(string name)

@@ -135,15 +135,41 @@ public static class GameSession
         return Parkitect.UI.UIWindowsController.Instance.getWindows().Last().GetComponentInChildren<W>();
     }
 
+    // the player clicks the menu bar's button of a window the game has no class for (a build catalog): the window it opens
+    public static Parkitect.UI.UIWindow OpenFromMenu(string name)
+    {
+        var button = Parkitect.UI.UIMenuController.Instance.GetComponentsInChildren<Parkitect.UI.UIMenuWindowButton>().Single(b => b.name == name);
+        Press(button.GetComponent<Toggle>());
+        return Parkitect.UI.UIWindowsController.Instance.getWindows().Last().GetComponentInChildren<Parkitect.UI.UIWindow>();
+    }
+
+    // the player opens a build catalog from the menu and its tab, and pages the catalog to the item's entry
+    public static E CatalogEntry<Tab, E>(string window, BuildableObject item) where Tab : Parkitect.UI.BuilderTab where E : Parkitect.UI.UIItemEntry
+    {
+        var tab = OpenTab<Tab>(OpenFromMenu(window));
+        E entry;
+        for (int page = 0; (entry = tab.GetComponentsInChildren<E>().FirstOrDefault(e => e.item == item)) == null && page < 50; page++)
+        {
+            tab.GetComponentInChildren<Parkitect.UI.UIListPanel>().showNextPage(); // the catalog's next page button
+            Frames(1);
+        }
+        return entry;
+    }
+
+    // a click on a catalog entry: the builder it starts
+    public static Builder Pick(Parkitect.UI.UIItemEntry entry)
+    {
+        Press(entry.button);
+        return UnityEngine.Object.FindObjectsOfType<Builder>().Last(b => b.builtObjectGO == entry.item);
+    }
+
     // the player hires in a staff tab of the staff window and drops the new employee where `drop` clicks
     public static E Hire<Tab, E>(Action drop) where Tab : Parkitect.UI.EmployeeManagementTab<E> where E : Employee
     {
         var window = OpenFromMenu<Parkitect.UI.StaffManagementWindow>();
-        var tab = UnityEngine.Object.Instantiate((Tab)GameAssets.Prefab(typeof(Tab)));
-        Frames(1);
+        var tab = OpenTab<Tab>(window);
         Press(tab.transform.Find("hireButton").GetComponent<Button>());
         var employee = (E)Park.getEmployees().Last();
-        UnityEngine.Object.Destroy(tab.gameObject);
         window.windowFrame.close();
         PersonPickUpTool.Instance.pickUpPerson(employee);
         drop();
@@ -190,9 +216,7 @@ public static class GameSession
         ride.onOpenInfoWindow();
         Frames(1);
         var window = UnityEngine.Object.FindObjectsOfType<Parkitect.UI.AttractionInfoWindow>().Last();
-        var tab = UnityEngine.Object.Instantiate((Parkitect.UI.AttractionStateTab)GameAssets.Prefab(typeof(Parkitect.UI.AttractionStateTab)), window.transform);
-        tab.setObject(ride);
-        Frames(1);
+        var tab = OpenTab<Parkitect.UI.AttractionStateTab>(window);
         Press(tab.GetComponentInChildren<Parkitect.UI.AttractionStatusToggles>().transform.Find(toggle + "Toggle").GetComponent<Toggle>());
         window.GetComponentInParent<Parkitect.UI.UIWindowFrame>().close();
         Frames(1);

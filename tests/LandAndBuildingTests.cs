@@ -136,7 +136,7 @@ public class LandAndBuildingTests
         var shop = AssetManager.Instance.getShopObjects().First(s => s.isAvailable());
         float price = shop.price;
         shop.price = 800f; // the catalog entry's price as its asset would set it (placeholder assets cost nothing)
-        var builder = Pick(shop);
+        var builder = GameSession.Pick(GameSession.CatalogEntry<Parkitect.UI.ShopBuilderTab, Parkitect.UI.ShopBuilderEntry>("Shops", shop));
         MouseAt(Tile(2, 25)); GameSession.Frames(30);
         var ghost = GameObject.Find("Ghost");
         Assert.Equal(2, Mathf.FloorToInt(ghost.transform.position.x));
@@ -157,10 +157,12 @@ public class LandAndBuildingTests
         var park = Park;
         var tile = park.getTerrain(9, 29);
         tile.Ownership = LandPatch.OwnershipState.NONE;
-        var builder = Pick(AssetManager.Instance.getShopObjects().First(s => s.isAvailable()));
+        var entry = GameSession.CatalogEntry<Parkitect.UI.ShopBuilderTab, Parkitect.UI.ShopBuilderEntry>("Shops", AssetManager.Instance.getShopObjects().First(s => s.isAvailable()));
+        var builder = GameSession.Pick(entry);
         ClickAt(Tile(9, 29));
         var bubble = Object.FindObjectOfType<Parkitect.UI.MessageBubble>();
         Object.Destroy(builder.gameObject);
+        entry.GetComponentInParent<Parkitect.UI.UIWindowFrame>(true).close();
         tile.Ownership = LandPatch.OwnershipState.OWNED;
         Assert.Empty(Near<Shop>(9, 29));
         Assert.Equal("The park does not own building rights for this location.", bubble.GetComponentInChildren<UnityEngine.UI.Text>().text);

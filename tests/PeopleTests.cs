@@ -142,8 +142,8 @@ public class PeopleTests
     public void StaffTabHiresAJanitorWhoIsPaidAndCanBeFired()
     {
         var park = Park;
-        var tab = Object.Instantiate((JanitorManagementTab)GameAssets.Prefab(typeof(JanitorManagementTab)));
-        GameSession.Frames(1);
+        var window = GameSession.OpenFromMenu<StaffManagementWindow>();
+        var tab = GameSession.OpenTab<JanitorManagementTab>(window);
         int staff = park.getEmployees().Count;
         GameSession.Press(tab.transform.Find("hireButton").GetComponent<UnityEngine.UI.Button>());
         var janitor = Assert.IsType<Janitor>(park.getEmployees().Last());
@@ -166,7 +166,7 @@ public class PeopleTests
         GameSession.Press(Object.FindObjectOfType<ConfirmationBubble>().transform.Find("confirm").GetComponent<UnityEngine.UI.Button>());
         GameSession.Frames(1);
         Assert.DoesNotContain(janitor, park.getEmployees());
-        Object.Destroy(tab.gameObject);
+        window.windowFrame.close();
     }
 
     // J29 litter and trash

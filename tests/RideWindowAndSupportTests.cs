@@ -97,15 +97,17 @@ public class RideWindowAndSupportTests
         window.GetComponentInParent<UIWindowFrame>().close();
         GameSession.Frames(1);
 
-        var overview = Object.Instantiate((AttractionsOverviewTab)GameAssets.Prefab(typeof(AttractionsOverviewTab)));
-        GameSession.Frames(2);
+        Park.parkEntrances[0].onOpenInfoWindow(); // a click on the park entrance
+        GameSession.Frames(1);
+        var overview = GameSession.OpenTab<AttractionsOverviewTab>(Object.FindObjectsOfType<ParkInfoWindow>().Last());
+        GameSession.Frames(1);
         overview.transform.Find("sortDropdown").GetComponent<Dropdown>().value = (int)AttractionListEntry.Sort.NAUSEA;
         GameSession.Frames(2);
         var listed = overview.GetComponentsInChildren<AttractionListEntry>().Select(e => e.getObject()).ToList();
         var expected = Park.getAttractions().ToList();
         expected.Sort(overview.sortAttractions);
         Assert.Equal(expected.Select(a => a.getNauseaRating()), listed.Select(a => a.getNauseaRating()));
-        Object.Destroy(overview.gameObject);
+        overview.GetComponentInParent<UIWindowFrame>().close();
         GameSession.Frames(1);
     }
 

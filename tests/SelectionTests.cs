@@ -22,9 +22,9 @@ public class SelectionTests
 
     static void ClickAt(Vector3 world) { MouseAt(world); GameSession.Frames(3); Press(0, true); Press(0, false); }
 
-    static Deco Built(BuildableObject item, int x, int z)
+    static Deco Built(BuildableObject item, int x, int z, Builder builder = null)
     {
-        var builder = item.instantiateBuilder();
+        builder = builder ?? item.instantiateBuilder();
         GameSession.Frames(2);
         ClickAt(Tile(x, z));
         GameSession.Frames(120, () => builder == null);
@@ -43,28 +43,21 @@ public class SelectionTests
     public void ColourAndSizeChosenInTheCatalogEntryAreBuilt()
     {
         var tree = Scenery(d => d.GetComponent<CustomSize>() != null);
-        var tab = Object.Instantiate((DecoBuilderTab)GameAssets.Prefab(typeof(DecoBuilderTab))); // the scenery window's catalog
-        GameSession.Frames(1);
-        DecoBuilderEntry entry;
-        for (int page = 0; (entry = tab.GetComponentsInChildren<DecoBuilderEntry>().FirstOrDefault(e => e.item == tree)) == null && page < 50; page++)
-        {
-            tab.GetComponentInChildren<UIListPanel>().showNextPage(); // the catalog's next page button
-            GameSession.Frames(1);
-        }
+        var entry = GameSession.CatalogEntry<DecoBuilderTab, DecoBuilderEntry>("Scenery", tree);
         GameSession.Press(entry.GetComponentInChildren<UIColorPickerButton>().GetComponentInChildren<Button>());
         var picker = Object.FindObjectOfType<ColorPickerWindow>();
         picker.greenSlider.value = 0f;
         picker.blueSlider.value = 0f;
         GameSession.Press(entry.GetComponentInChildren<UISizeChangerButton>().GetComponent<Toggle>());
         Object.FindObjectOfType<SizeChangerWindow>().sizeSlider.value = 1.5f;
-        var built = Built(tree, 0, 26);
+        var built = Built(tree, 0, 26, GameSession.Pick(entry));
         var colors = built.GetComponent<CustomColors>().getColors();
         var block = new MaterialPropertyBlock();
         built.GetComponentInChildren<Renderer>().GetPropertyBlock(block);
         var scale = built.transform.localScale;
         tree.GetComponent<CustomColors>().setColor(Color.white, 0);
         tree.GetComponent<CustomSize>().setValue(1f);
-        Object.Destroy(tab.gameObject);
+        entry.GetComponentInParent<UIWindowFrame>().close();
         Assert.Equal(Color.red, colors[0]);
         Assert.Equal(Color.red, block.GetColor("_CustomColor1"));
         Assert.Equal(Vector3.one * 1.5f, scale);

@@ -190,11 +190,13 @@ public class WorldTests
         try
         {
             goals.initialize();
-            var tab = Object.Instantiate((ParkGoalsTab)GameAssets.Prefab(typeof(ParkGoalsTab)), UIWindowsController.Instance.transform);
+            park.parkEntrances[0].onOpenInfoWindow(); // a click on the park entrance
+            GameSession.Frames(1);
+            var tab = GameSession.OpenTab<ParkGoalsTab>(Object.FindObjectsOfType<ParkInfoWindow>().Last());
             var panels = tab.GetComponentsInChildren<ParkGoalPanel>();
             Assert.Equal(2, panels.Length);
             Assert.Equal(unmet.progress, panels.Single(p => p.getObject() == unmet).GetComponentsInChildren<Slider>(true)[0].value, 3);
-            Object.Destroy(tab.gameObject);
+            tab.GetComponentInParent<UIWindowFrame>().close();
 
             JumpBefore(NextWeek);
             float money = info.money;

@@ -114,9 +114,12 @@ namespace UnityEngine
             return l.ToArray();
         }
 
+        // a lookup counts a prefab asset's own active parts (Unity's GetComponentInChildren on a prefab finds them), though none runs
+        bool activeForLookup { get { for (var t = transform; t != null; t = t.parentValue) if (!t.gameObject.activeSelfValue || t.gameObject.destroyed) return false; return true; } }
+
         bool Collect<T>(List<T> list, bool children, bool includeInactive, bool firstOnly = false)
         {
-            if (children && !includeInactive && !activeInHierarchy) return false;
+            if (children && !includeInactive && !activeForLookup) return false;
             foreach (var c in comps)
                 if (c is T t && !c.destroyed) { list.Add(t); if (firstOnly) return true; }
             if (children)
