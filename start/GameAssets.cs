@@ -131,6 +131,8 @@ public static class GameAssets
         PipetteButton((ObjectPipetteButton)Prefab(typeof(ObjectPipetteButton)));
         ParkSizeWindow(ScriptableSingleton<UIAssetManager>.Instance.parkSizeSettingsWindowGO);
         WindowTabs(ScriptableSingleton<UIAssetManager>.Instance);
+        ScriptableSingleton<UIAssetManager>.Instance.scenarioEditorWindowGO = TabbedWindow("ScenarioEditorWindow", // the editor's settings: goals, research, money, guests
+            typeof(Parkitect.UI.GoalsEditorTab), typeof(Parkitect.UI.ResearchEditorTab), typeof(Parkitect.UI.FinanceTabPanel), typeof(Parkitect.UI.ParkSettingsPanel));
         CatalogEntries();
         TerrainTypeEntryToggle(am);
     }
@@ -251,8 +253,8 @@ public static class GameAssets
         }
     }
 
-    // a catalog window the menu opens: no class of the game's, a window holding its builder tabs as WindowTabs lays tabs out
-    public static Parkitect.UI.UIWindow CatalogWindow(string name, params Type[] tabs)
+    // a window of no class of the game's (a build catalog, the scenario editor's window) holding its tabs as WindowTabs lays tabs out
+    public static Parkitect.UI.UIWindow TabbedWindow(string name, params Type[] tabs)
     {
         var go = EngineHost.CreatePrefab(name, typeof(RectTransform), typeof(CanvasGroup), typeof(UnityEngine.UI.Image));
         var window = go.AddComponent<Parkitect.UI.UIWindow>();

@@ -136,6 +136,7 @@ public static class GameHost
             var menu = new GameObject("ScenarioEditorMenu", typeof(RectTransform));
             menu.transform.SetParent(canvas.transform, false);
             canvas.AddComponent<ScenarioEditorController>().menus = new[] { menu };
+            MenuButton<UIMenuWindowButton>(menu, "ScenarioEditorWindow").windowContentGO = ScriptableSingleton<UIAssetManager>.Instance.scenarioEditorWindowGO;
         });
     }
 
@@ -151,20 +152,22 @@ public static class GameHost
         ["Scenery"] = new[] { typeof(DecoBuilderTab), typeof(StructureBuilderTab), typeof(PathAttachmentsBuilderTab) },
     };
 
+    static T MenuButton<T>(GameObject menu, string name) where T : UIMenuButton
+    {
+        var go = new GameObject(name, typeof(RectTransform), typeof(Image));
+        go.transform.SetParent(menu.transform, false);
+        var toggle = go.AddComponent<Toggle>();
+        var button = go.AddComponent<T>();
+        toggle.onValueChanged.AddListener(on => button.onChanged());
+        return button;
+    }
+
     static void MenuBar(GameObject menu)
     {
-        T Button<T>(string name) where T : UIMenuButton
-        {
-            var go = new GameObject(name, typeof(RectTransform), typeof(Image));
-            go.transform.SetParent(menu.transform, false);
-            var toggle = go.AddComponent<Toggle>();
-            var button = go.AddComponent<T>();
-            toggle.onValueChanged.AddListener(on => button.onChanged());
-            return button;
-        }
+        T Button<T>(string name) where T : UIMenuButton { return MenuButton<T>(menu, name); }
         Button<UIMenuToolButton>("Bulldozer").toolGO = (MenuTool)GameAssets.Prefab(typeof(BulldozerTool));
         foreach (var t in menuWindows) Button<UIMenuWindowButton>(t.Name).windowContentGO = (UIWindow)GameAssets.Prefab(t);
-        foreach (var c in catalogWindows) Button<UIMenuWindowButton>(c.Key).windowContentGO = GameAssets.CatalogWindow(c.Key, c.Value);
+        foreach (var c in catalogWindows) Button<UIMenuWindowButton>(c.Key).windowContentGO = GameAssets.TabbedWindow(c.Key, c.Value);
     }
 
     static GameObject Canvas(string name)

@@ -135,10 +135,10 @@ public static class GameSession
         return Parkitect.UI.UIWindowsController.Instance.getWindows().Last().GetComponentInChildren<W>();
     }
 
-    // the player clicks the menu bar's button of a window the game has no class for (a build catalog): the window it opens
+    // the player clicks the menu's button of a window the game has no class for (a build catalog, the editor's window): the window it opens
     public static Parkitect.UI.UIWindow OpenFromMenu(string name)
     {
-        var button = Parkitect.UI.UIMenuController.Instance.GetComponentsInChildren<Parkitect.UI.UIMenuWindowButton>().Single(b => b.name == name);
+        var button = UnityEngine.Object.FindObjectsOfType<Parkitect.UI.UIMenuWindowButton>().Single(b => b.name == name); // the main or the editor's menu
         Press(button.GetComponent<Toggle>());
         return Parkitect.UI.UIWindowsController.Instance.getWindows().Last().GetComponentInChildren<Parkitect.UI.UIWindow>();
     }
@@ -210,12 +210,19 @@ public static class GameSession
         Frames(1);
     }
 
+    // the window a click on the object opened (the windows controller keeps one window an object; others may be open)
+    public static W InfoWindow<W>(object tagged) where W : Parkitect.UI.UIWindow
+    {
+        var frame = typeof(Parkitect.UI.UIWindowsController).GetMethod("getTaggedWindow", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(Parkitect.UI.UIWindowsController.Instance, new[] { tagged });
+        return ((Parkitect.UI.UIWindowFrame)frame).GetComponentInChildren<W>();
+    }
+
     // the player opens the ride's window and clicks its state tab's "opened", "testing" or "closed" toggle
     public static void SetStatus(Attraction ride, string toggle)
     {
         ride.onOpenInfoWindow();
         Frames(1);
-        var window = UnityEngine.Object.FindObjectsOfType<Parkitect.UI.AttractionInfoWindow>().Last();
+        var window = InfoWindow<Parkitect.UI.AttractionInfoWindow>(ride);
         var tab = OpenTab<Parkitect.UI.AttractionStateTab>(window);
         Press(tab.GetComponentInChildren<Parkitect.UI.AttractionStatusToggles>().transform.Find(toggle + "Toggle").GetComponent<Toggle>());
         window.GetComponentInParent<Parkitect.UI.UIWindowFrame>().close();

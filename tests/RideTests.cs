@@ -92,7 +92,7 @@ public class RideTests
         var ride = Teacups;
         ride.onOpenInfoWindow();
         GameSession.Frames(1);
-        var window = Object.FindObjectsOfType<AttractionInfoWindow>().Last();
+        var window = GameSession.InfoWindow<AttractionInfoWindow>(ride);
         GameSession.OpenTab<AttractionSettingsTab>(window);
         var settings = window.GetComponentInChildren<AttractionSettingsPanel>();
         var song = ScriptableSingleton<SoundAssetManager>.Instance.rideJukebox.getSong(0);

@@ -66,7 +66,7 @@ public class RideWindowAndSupportTests
     {
         ride.onOpenInfoWindow();
         GameSession.Frames(1);
-        return Object.FindObjectsOfType<AttractionInfoWindow>().Last();
+        return GameSession.InfoWindow<AttractionInfoWindow>(ride);
     }
 
     // J16 attraction windows and lists

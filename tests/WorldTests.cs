@@ -324,11 +324,11 @@ public class WorldTests
             Assert.True(GameController.Instance.isInScenarioEditor);
             Assert.Equal("Sandbox small", edited.parkName);
 
-            var goalsTab = Object.Instantiate((GoalsEditorTab)GameAssets.Prefab(typeof(GoalsEditorTab)), UIWindowsController.Instance.transform);
+            var goalsTab = GameSession.OpenTab<GoalsEditorTab>(GameSession.OpenFromMenu("ScenarioEditorWindow"));
             var goalTypes = Field<Dropdown>(goalsTab, "dropdown");
             goalTypes.value = goalTypes.options.FindIndex(o => o.text == "Money");
             goalsTab.addGoal();
-            Object.Destroy(goalsTab.gameObject);
+            goalsTab.GetComponentInParent<UIWindowFrame>().close();
             var menu = Menu();
             Assert.True(menu.saveButton.interactable);
             menu.onSave();
