@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using IOPath = System.IO.Path;
@@ -135,6 +136,7 @@ public static class GameHost
             var menu = new GameObject("ScenarioEditorMenu", typeof(RectTransform));
             menu.transform.SetParent(canvas.transform, false);
             canvas.AddComponent<ScenarioEditorController>().menus = new[] { menu };
+            MenuButton<UIMenuWindowButton>(menu, "ScenarioEditorWindow").windowContentGO = ScriptableSingleton<UIAssetManager>.Instance.scenarioEditorWindowGO;
         });
     }
 
@@ -142,19 +144,30 @@ public static class GameHost
     // the money display; staff, overlays and utility buildings, which no game code opens), each toggle calling its onChanged
     static readonly Type[] menuWindows = { typeof(ParkFinanceWindow), typeof(StaffManagementWindow), typeof(ParkVisualizersWindow), typeof(UtilityBuildingBuilderWindow) };
 
+    // the build catalogs' windows (plain windows holding the builder tabs), by the menu button's name
+    static readonly Dictionary<string, Type[]> catalogWindows = new Dictionary<string, Type[]>
+    {
+        ["Attractions"] = new[] { typeof(AttractionBuilderTab) },
+        ["Shops"] = new[] { typeof(ShopBuilderTab) },
+        ["Scenery"] = new[] { typeof(DecoBuilderTab), typeof(StructureBuilderTab), typeof(PathAttachmentsBuilderTab) },
+    };
+
+    static T MenuButton<T>(GameObject menu, string name) where T : UIMenuButton
+    {
+        var go = new GameObject(name, typeof(RectTransform), typeof(Image));
+        go.transform.SetParent(menu.transform, false);
+        var toggle = go.AddComponent<Toggle>();
+        var button = go.AddComponent<T>();
+        toggle.onValueChanged.AddListener(on => button.onChanged());
+        return button;
+    }
+
     static void MenuBar(GameObject menu)
     {
-        T Button<T>(string name) where T : UIMenuButton
-        {
-            var go = new GameObject(name, typeof(RectTransform), typeof(Image));
-            go.transform.SetParent(menu.transform, false);
-            var toggle = go.AddComponent<Toggle>();
-            var button = go.AddComponent<T>();
-            toggle.onValueChanged.AddListener(on => button.onChanged());
-            return button;
-        }
+        T Button<T>(string name) where T : UIMenuButton { return MenuButton<T>(menu, name); }
         Button<UIMenuToolButton>("Bulldozer").toolGO = (MenuTool)GameAssets.Prefab(typeof(BulldozerTool));
         foreach (var t in menuWindows) Button<UIMenuWindowButton>(t.Name).windowContentGO = (UIWindow)GameAssets.Prefab(t);
+        foreach (var c in catalogWindows) Button<UIMenuWindowButton>(c.Key).windowContentGO = GameAssets.TabbedWindow(c.Key, c.Value);
     }
 
     static GameObject Canvas(string name)

@@ -193,11 +193,13 @@ public class WorldTests
         try
         {
             goals.initialize();
-            var tab = Object.Instantiate((ParkGoalsTab)GameAssets.Prefab(typeof(ParkGoalsTab)), UIWindowsController.Instance.transform);
+            park.parkEntrances[0].onOpenInfoWindow(); // a click on the park entrance
+            GameSession.Frames(1);
+            var tab = GameSession.OpenTab<ParkGoalsTab>(Object.FindObjectsOfType<ParkInfoWindow>().Last());
             var panels = tab.GetComponentsInChildren<ParkGoalPanel>();
             Assert.Equal(2, panels.Length);
             Assert.Equal(unmet.progress, panels.Single(p => p.getObject() == unmet).GetComponentsInChildren<Slider>(true)[0].value, 3);
-            Object.Destroy(tab.gameObject);
+            tab.GetComponentInParent<UIWindowFrame>().close();
 
             JumpBefore(NextWeek);
             float money = info.money;
@@ -325,11 +327,11 @@ public class WorldTests
             Assert.True(GameController.Instance.isInScenarioEditor);
             Assert.Equal("Sandbox small", edited.parkName);
 
-            var goalsTab = Object.Instantiate((GoalsEditorTab)GameAssets.Prefab(typeof(GoalsEditorTab)), UIWindowsController.Instance.transform);
+            var goalsTab = GameSession.OpenTab<GoalsEditorTab>(GameSession.OpenFromMenu("ScenarioEditorWindow"));
             var goalTypes = Field<Dropdown>(goalsTab, "dropdown");
             goalTypes.value = goalTypes.options.FindIndex(o => o.text == "Money");
             goalsTab.addGoal();
-            Object.Destroy(goalsTab.gameObject);
+            goalsTab.GetComponentInParent<UIWindowFrame>().close();
             var menu = Menu();
             Assert.True(menu.saveButton.interactable);
             menu.onSave();
