@@ -137,7 +137,7 @@ public class LandAndBuildingTests
         var park = Park;
         park.parkInfo.setMoney(50000f);
         var shop = AssetManager.Instance.getShopObjects().First(s => s.isAvailable());
-        var builder = GameSession.Pick(GameSession.CatalogEntry<Parkitect.UI.ShopBuilderTab, Parkitect.UI.ShopBuilderEntry>("Shops", shop));
+        var builder = Pick(shop);
         MouseAt(Tile(2, 25)); GameSession.Frames(30);
         var ghost = GameObject.Find("Ghost");
         Assert.Equal(2, Mathf.FloorToInt(ghost.transform.position.x));

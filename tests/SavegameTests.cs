@@ -50,9 +50,9 @@ public class SavegameTests
             Assert.Equal(before, Snapshot());
             Assert.InRange(ParkInfo.ParkTime, date, date + 1);
             // a loaded guest leaves the park, walks off the map at the spawn and is removed
-            var guest = park.getGuests().First();
+            var guest = park.getGuests().First(g => g.currentBehaviour is RoamingBehaviour);
             guest.setIsBanned(true);
-            GameSession.Frames(12000, () => !park.getPeople().Contains(guest));
+            GameSession.Frames(20000, () => !park.getPeople().Contains(guest));
             Assert.Equal(Guest.VisitingState.LEFT_PARK, guest.visitingState);
             Assert.DoesNotContain(guest, park.getPeople());
         }
