@@ -286,16 +286,6 @@ public class WorldTests
         }
     }
 
-    // the options menu the cancel key opens (closing open windows first)
-    static OptionsMenu Menu()
-    {
-        for (int i = 0; i < 100 && OptionsMenu.instance == null; i++)
-        {
-            Input.SetKey(KeyCode.Escape, true); GameSession.Frames(1); Input.SetKey(KeyCode.Escape, false); GameSession.Frames(1);
-        }
-        return OptionsMenu.instance;
-    }
-
     // the park the loader switches to, once its loading screen is gone
     static Park NextPark(Park old)
     {
@@ -313,12 +303,9 @@ public class WorldTests
         GameController.Instance.saveGame(kept, false);
         try
         {
-            Menu().onQuit();
-            Object.FindObjectOfType<ConfirmationBubble>().confirm();
-            GameSession.Frames(600, () => GameHost.TitleShown);
-            Object.FindObjectOfType<AlphaSplash>().clickNewScenario();
+            GameSession.ToTitle().clickNewScenario();
             var blank = NextPark(null);
-            Menu().onLoad();
+            GameSession.Options().onLoad();
             var load = Object.FindObjectOfType<LoadGameWindow>();
             GameSession.Frames(1);
             load.savegamePicker.setSelectedSavegameEntry(GameController.builtInScenariosPath + "/Sandbox small.scenario");
@@ -332,7 +319,7 @@ public class WorldTests
             goalTypes.value = goalTypes.options.FindIndex(o => o.text == "Money");
             goalsTab.addGoal();
             goalsTab.GetComponentInParent<UIWindowFrame>().close();
-            var menu = Menu();
+            var menu = GameSession.Options();
             Assert.True(menu.saveButton.interactable);
             menu.onSave();
             var save = Object.FindObjectOfType<SaveGameWindow>();
@@ -341,10 +328,7 @@ public class WorldTests
             save.onSave();
             Assert.True(System.IO.File.Exists(path));
 
-            Menu().onQuit();
-            Object.FindObjectOfType<ConfirmationBubble>().confirm();
-            GameSession.Frames(600, () => GameHost.TitleShown);
-            Object.FindObjectOfType<AlphaSplash>().clickStart();
+            GameSession.ToTitle().clickStart();
             var start = Object.FindObjectOfType<NewGameWindow>();
             GameSession.Frames(1);
             start.savegamePicker.setSelectedSavegameEntry(path);
