@@ -462,6 +462,7 @@ public static class GameAssets
         ("ParkVisualizersWindow", null, "toggleShowTrash"), ("ParkVisualizersWindow", null, "toggleShowVandalism"), ("GoalsEditorTab", null, "addGoal"),
         ("OptionsMenu", null, "openSettings"), ("OptionsMenu", null, "onLoad"), ("OptionsMenu", null, "onOpenContentManager"),
         ("ConfirmationBubble", null, "confirm"), ("NotificationBarEntry", null, "onClick"), ("ObjectPipetteButton", null, "objectPipetteButtonClick"),
+        ("EmployeeInfoTab", null, "fire"), ("PersonInfoTab`1", null, "pickUp"), ("PersonEntry`1", null, "pickUp"),
     };
 
     // a wired slider's range where the code doesn't set it: the UI scale in tenths
@@ -501,7 +502,7 @@ public static class GameAssets
                 { slider.minValue = r.min; slider.maxValue = r.max; }
             foreach (var h in handlers)
                 if (h.control == null && names.Contains(h.script) && script.transform.Find(h.handler) == null) // a toggle for a handler taking a bool
-                    Listen(Child(script.gameObject, h.handler, true).AddComponent(script.GetType().GetMethod(h.handler).GetParameters().Length == 1 ? typeof(UnityEngine.UI.Toggle) : typeof(UnityEngine.UI.Button)), script, h.handler);
+                    Listen(Child(script.gameObject, h.handler, true).AddComponent(Array.Exists(script.GetType().GetMethod(h.handler).GetParameters(), p => p.ParameterType == typeof(bool)) ? typeof(UnityEngine.UI.Toggle) : typeof(UnityEngine.UI.Button)), script, h.handler);
             for (var t = script.GetType(); t != null && t.Assembly == game; t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
@@ -522,7 +523,8 @@ public static class GameAssets
     }
 
     // the control's event (a number field's: its validator's, 0 to 1000000) calls the script's handler of that name (or pattern,
-    // the longest name first) that takes the event's value or nothing, unless it does already or the game's code makes it a listener
+    // the longest name first) that takes the event's value, nothing or (a button's) a part of the button, unless it does already or the
+    // game's code makes it a listener
     static void Listen(Component control, MonoBehaviour script, string handler)
     {
         if (delegated == null)
@@ -564,10 +566,13 @@ public static class GameAssets
             Type arg = null;
             for (var t = ev?.GetType(); t != null; t = t.BaseType) if (t.IsGenericType) arg = t.GetGenericArguments()[0];
             var ps = m.GetParameters();
-            if (ev == null || ps.Length == 1 && ps[0].ParameterType != arg) continue;
+            var own = arg == null && ps.Length == 1 && typeof(Object).IsAssignableFrom(ps[0].ParameterType) ? control.GetComponent(ps[0].ParameterType) : null; // a button passing its own part (fire(RectTransform))
+            if (ev == null || ps.Length == 1 && ps[0].ParameterType != arg && own == null) continue;
             for (int i = 0; i < ev.GetPersistentEventCount(); i++) if (ev.GetPersistentTarget(i) == script && ev.GetPersistentMethodName(i) == m.Name) return;
             if (ps.Length == 0) UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(ev, (UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), script, m));
-            else Array.Find(typeof(UnityEditor.Events.UnityEventTools).GetMethods(), a => a.IsGenericMethod).MakeGenericMethod(arg)
+            else if (own != null) typeof(UnityEditor.Events.UnityEventTools).GetMethod("AddObjectPersistentListener").MakeGenericMethod(ps[0].ParameterType)
+                .Invoke(null, new object[] { ev, Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction<>).MakeGenericType(ps[0].ParameterType), script, m), own });
+            else Array.Find(typeof(UnityEditor.Events.UnityEventTools).GetMethods(), a => a.IsGenericMethod && a.Name == "AddPersistentListener").MakeGenericMethod(arg)
                 .Invoke(null, new object[] { ev, Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction<>).MakeGenericType(arg), script, m) });
             return;
         }

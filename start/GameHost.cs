@@ -141,7 +141,8 @@ public static class GameHost
     }
 
     // the menu bar's buttons: the bulldozer and one a window the player opens from the menu (finances, also opened from
-    // the money display; staff, overlays and utility buildings, which no game code opens), each toggle calling its onChanged
+    // the money display; staff, overlays and utility buildings, which no game code opens), each toggle calling its onChanged;
+    // the game speed's buttons
     static readonly Type[] menuWindows = { typeof(ParkFinanceWindow), typeof(StaffManagementWindow), typeof(ParkVisualizersWindow), typeof(UtilityBuildingBuilderWindow) };
 
     // the build catalogs' windows (plain windows holding the builder tabs), by the menu button's name
@@ -168,6 +169,18 @@ public static class GameHost
         Button<UIMenuToolButton>("Bulldozer").toolGO = (MenuTool)GameAssets.Prefab(typeof(BulldozerTool));
         foreach (var t in menuWindows) Button<UIMenuWindowButton>(t.Name).windowContentGO = (UIWindow)GameAssets.Prefab(t);
         foreach (var c in catalogWindows) Button<UIMenuWindowButton>(c.Key).windowContentGO = GameAssets.TabbedWindow(c.Key, c.Value);
+        var scenery = menu.transform.Find("Scenery").GetComponent<UIMenuWindowButton>().windowContentGO; // the scenery window's pipette
+        UnityEngine.Object.Instantiate(GameAssets.Prefab(typeof(ObjectPipetteButton)).gameObject, scenery.transform).name = nameof(ObjectPipetteButton);
+        foreach (var level in new[] { 0, 1, 2, 3 }) // the speed controls: pause and the three speeds
+        {
+            var go = new GameObject("Speed" + level, typeof(RectTransform), typeof(Image));
+            go.SetActive(false); // its fields set before it wakes
+            go.transform.SetParent(menu.transform, false);
+            var speed = go.AddComponent<TimeSpeedControlButton>();
+            speed.speedLevel = level;
+            speed.image = go.GetComponent<Image>();
+            go.SetActive(true);
+        }
     }
 
     static GameObject Canvas(string name)

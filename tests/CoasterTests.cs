@@ -59,7 +59,7 @@ public class CoasterTests
     {
         var ride = Coaster;
         ride.setEntranceFee(1f);
-        if (ride.state != Attraction.State.OPENED) ride.setState(Attraction.State.OPENED);
+        GameSession.SetStatus(ride, "opened");
         Assert.True(ride.Track.trains.Count > 0);
         Assert.All(ride.Track.trains.SelectMany(t => t.cars), c => Assert.Equal(ride.carColors, c.customColors.getColors()));
         foreach (var g in Park.getGuests()) g.Happiness = Mathf.Min(g.Happiness, 0.3f); // bored guests look for a ride
@@ -74,7 +74,7 @@ public class CoasterTests
         float revenue = ride.getTotalRevenue(); // rated, it is still worth the fee
         GameSession.Frames(20000, () => ride.getTotalRevenue() > revenue);
         Assert.True(ride.getTotalRevenue() > revenue);
-        ride.setState(Attraction.State.CLOSED); // its trains leave the track
+        GameSession.SetStatus(ride, "closed"); // its trains leave the track
         Assert.Empty(ride.Track.trains);
     }
 }

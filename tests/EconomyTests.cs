@@ -71,7 +71,7 @@ public class EconomyTests
         toilet.onOpenInfoWindow();
         var window = Object.FindObjectsOfType<Parkitect.UI.ShopInfoWindow>().Last();
         var tab = window.GetComponentInChildren<Parkitect.UI.ShopInfoTab>(); // the first tab, shown
-        tab.onEntranceFeeChanged(0.5f);
+        GameSession.Type(tab.transform.Find("entranceFeeInput").GetComponent<UnityEngine.UI.InputField>(), "0.5");
         window.windowFrame.close();
         var guest = park.getGuests().OrderBy(g => Vector3.Distance(g.transform.position, toilet.centerPosition)).First();
         float money = guest.Money, fees = Fees(park);
@@ -158,16 +158,14 @@ public class EconomyTests
     {
         var park = GameSession.Park;
         park.parkInfo.setMoney(100000f);
-        var window = GameSession.OpenFromMenu<Parkitect.UI.ParkFinanceWindow>();
-        var tab = (Component)Object.Instantiate(GameAssets.Prefab(typeof(Park).Assembly.GetType("MarketResearchTab")));
-        GameSession.Frames(1);
+        var window = FinanceWindow();
+        var tab = (Component)typeof(GameSession).GetMethod("OpenTab").MakeGenericMethod(typeof(Park).Assembly.GetType("MarketResearchTab")).Invoke(null, new object[] { window }); // the game's class of the tab is internal
         GameSession.Press(tab.transform.Find("startButton").GetComponent<UnityEngine.UI.Button>());
         var research = park.campaignRunner.runningCampaigns.OfType<MarketResearchCampaign>().Single();
         Assert.Equal(100000f - research.getCost(), park.parkInfo.money, 1);
         GameSession.Frames(600, () => research.results != null);
         Assert.Same(research.results, park.lastMarketResearchResults);
         Assert.True(tab.transform.Find("resultsPanel").gameObject.activeSelf);
-        Object.Destroy(tab.gameObject);
         window.windowFrame.close();
     }
 

@@ -171,10 +171,7 @@ public static class GameSession
         var tab = OpenTab<Tab>(OpenFromMenu(window));
         E entry;
         for (int page = 0; (entry = tab.GetComponentsInChildren<E>().FirstOrDefault(e => e.item == item)) == null && page < 50; page++)
-        {
-            tab.GetComponentInChildren<Parkitect.UI.UIListPanel>().showNextPage(); // the catalog's next page button
-            Frames(1);
-        }
+            Press(tab.GetComponentInChildren<Parkitect.UI.UIListPanel>().nextPageButton); // the catalog's next page button
         return entry;
     }
 
@@ -185,15 +182,16 @@ public static class GameSession
         return UnityEngine.Object.FindObjectsOfType<Builder>().Last(b => b.builtObjectGO == entry.item);
     }
 
-    // the player hires in a staff tab of the staff window and drops the new employee where `drop` clicks
+    // the player hires in a staff tab of the staff window, picks the new employee up with the pick-up button of his entry in
+    // the tab's list and drops him where `drop` clicks
     public static E Hire<Tab, E>(Action drop) where Tab : Parkitect.UI.EmployeeManagementTab<E> where E : Employee
     {
         var window = OpenFromMenu<Parkitect.UI.StaffManagementWindow>();
         var tab = OpenTab<Tab>(window);
         Press(tab.transform.Find("hireButton").GetComponent<Button>());
         var employee = (E)Park.getEmployees().Last();
+        Press(tab.GetComponentsInChildren<Parkitect.UI.EmployeeEntry>().Single(e => e.getObject() == employee).transform.Find("pickUp").GetComponent<Button>());
         window.windowFrame.close();
-        PersonPickUpTool.Instance.pickUpPerson(employee);
         drop();
         return employee;
     }

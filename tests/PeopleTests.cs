@@ -30,11 +30,14 @@ public class PeopleTests
         return path;
     }
 
-    // the player picks the person up (the person window's pick-up button) and clicks on a tile to drop them there
-    static void DropAt(Person person, int x, int z)
+    // the player picks the guest up with the pick-up button of the guest's window and clicks on a tile to drop them there
+    static void DropAt(Guest guest, int x, int z)
     {
-        var tool = PersonPickUpTool.Instance;
-        tool.pickUpPerson(person);
+        guest.onOpenInfoWindow();
+        GameSession.Frames(1);
+        var window = GameSession.InfoWindow<GuestInfoWindow>(guest);
+        GameSession.Press(window.GetComponentInChildren<GuestInfoTab>().transform.Find("pickUp").GetComponent<UnityEngine.UI.Button>());
+        window.windowFrame.close();
         GameSession.Look(new Vector3(x + 0.5f, 20f, z - 7f), Tile(x, z), Tile(x, z));
         GameSession.Frames(2);
         Input.SetMouseButton(0, true); GameSession.Frames(1); Input.SetMouseButton(0, false);
@@ -165,7 +168,7 @@ public class PeopleTests
         var zones = info.GetComponentInChildren<ZoneSelectionDropdown>().GetComponent<UnityEngine.UI.Dropdown>();
         zones.value = zones.options.FindIndex(o => o.text == zone.Name);
         Assert.Same(zone, janitor.assignedToZone);
-        info.fire(info.GetComponent<RectTransform>());
+        GameSession.Press(info.transform.Find("fire").GetComponent<UnityEngine.UI.Button>());
         GameSession.Press(Object.FindObjectOfType<ConfirmationBubble>().transform.Find("confirm").GetComponent<UnityEngine.UI.Button>());
         GameSession.Frames(1);
         Assert.DoesNotContain(janitor, park.getEmployees());

@@ -17,7 +17,7 @@ public class RepairTests
         GameSession.Frames(2);
         GameSession.Drag(8, 15, 9, 15);
         Object.Destroy(paths.gameObject);
-        ride.setState(Attraction.State.OPENED);
+        GameSession.SetStatus(ride, "opened");
 
         var mechanic = GameSession.Hire<Parkitect.UI.MechanicManagementTab, Mechanic>(() => GameSession.Click(9.5f, 15.5f));
 

@@ -171,7 +171,7 @@ public class RideWindowAndSupportTests
         var visualizer = Object.FindObjectsOfType<VisualizeVerticalGs>().Single();
         Assert.All(ride.Track.trackSegments, s => Assert.NotNull(s.GetComponent<MaterialReplacementManager>().getReplacementEntry("VisualizeVerticalGs")));
         window.GetComponentInParent<UIWindowFrame>().close();
-        ride.setState(Attraction.State.CLOSED);
+        GameSession.SetStatus(ride, "closed");
         GameSession.Frames(300, () => visualizer == null);
         Assert.True(visualizer == null);
         Assert.All(ride.Track.trackSegments, s => Assert.Null(s.GetComponent<MaterialReplacementManager>()?.getReplacementEntry("VisualizeVerticalGs")));

@@ -97,15 +97,15 @@ public class SelectionTests
     {
         var source = Built(Scenery(d => d.GetComponent<CustomColors>() != null), 1, 23);
         source.GetComponent<CustomColors>().setColor(Color.blue, 1);
-        var pipette = Object.Instantiate((ObjectPipetteButton)GameAssets.Prefab(typeof(ObjectPipetteButton)));
-        GameSession.Press(pipette.transform.Find("objectPipetteButtonClick").GetComponent<Button>());
+        var window = GameSession.OpenFromMenu("Scenery");
+        GameSession.Press(window.GetComponentInChildren<ObjectPipetteButton>(true).transform.Find("objectPipetteButtonClick").GetComponent<Button>()); // the scenery window's pipette
         GameSession.Frames(1);
         ClickAt(Tile(1, 23) + Vector3.up * 0.99f);
         var builder = Object.FindObjectOfType<Builder>();
         GameSession.Frames(2);
         ClickAt(Tile(1, 24));
         var copy = Object.FindObjectsOfType<Deco>().Single(o => !o.isPreview && Mathf.FloorToInt(o.transform.position.x) == 1 && Mathf.FloorToInt(o.transform.position.z) == 24);
-        Object.Destroy(pipette.gameObject);
+        window.GetComponentInParent<UIWindowFrame>().close();
         GameSession.Frames(1);
         Assert.Equal(source.getReferenceName(), copy.getReferenceName());
         Assert.Equal(Color.blue, copy.GetComponent<CustomColors>().getColors()[1]);

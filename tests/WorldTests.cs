@@ -140,7 +140,6 @@ public class WorldTests
         int changedTo = -1;
         EventManager.OnWeekChangedHandler onWeek = w => changedTo = w;
         EventManager.Instance.OnWeekChanged += onWeek;
-        var buttonPrefab = (TimeSpeedControlButton)GameAssets.Prefab(typeof(TimeSpeedControlButton));
         try
         {
             JumpBefore(NextWeek);
@@ -149,11 +148,8 @@ public class WorldTests
             Assert.NotEqual(weekBefore, changedTo);
             Assert.Equal(Calendar.getMonth(ParkInfo.ParkTime), ParkInfo.ParkTime % 3600 / 300 + 1);
 
-            var fast = Object.Instantiate(buttonPrefab, UIWindowsController.Instance.transform);
-            fast.speedLevel = 3;
-            var pause = Object.Instantiate(buttonPrefab, UIWindowsController.Instance.transform);
-            pause.speedLevel = 0;
-            GameSession.Frames(1);
+            var fast = Object.FindObjectsOfType<TimeSpeedControlButton>().Single(b => b.speedLevel == 3); // the menu bar's speed buttons
+            var pause = Object.FindObjectsOfType<TimeSpeedControlButton>().Single(b => b.speedLevel == 0);
             fast.OnPointerClick(null);
             Assert.Equal(3f, Time.timeScale);
             Assert.NotEqual(Color.white, fast.image.color);
@@ -167,8 +163,6 @@ public class WorldTests
             int parkTime = ParkInfo.ParkTime;
             GameSession.Frames(120);
             Assert.Equal(parkTime, ParkInfo.ParkTime);
-            Object.Destroy(fast.gameObject);
-            Object.Destroy(pause.gameObject);
         }
         finally
         {
