@@ -131,10 +131,10 @@ public static class GameAssets
         KeyBindings(ScriptableSingleton<InputManager>.Instance);
         PipetteButton((ObjectPipetteButton)Prefab(typeof(ObjectPipetteButton)));
         ParkSizeWindow(ScriptableSingleton<UIAssetManager>.Instance.parkSizeSettingsWindowGO);
+        CatalogEntries(); // before the windows take copies of the catalog tabs
         WindowTabs(ScriptableSingleton<UIAssetManager>.Instance);
         ScriptableSingleton<UIAssetManager>.Instance.scenarioEditorWindowGO = TabbedWindow("ScenarioEditorWindow", // the editor's settings: goals, research, money, guests
             typeof(Parkitect.UI.GoalsEditorTab), typeof(Parkitect.UI.ResearchEditorTab), typeof(Parkitect.UI.FinanceTabPanel), typeof(Parkitect.UI.ParkSettingsPanel));
-        CatalogEntries();
         TerrainTypeEntryToggle(am);
     }
 
@@ -152,14 +152,14 @@ public static class GameAssets
         pipette.GetComponent<UnityEngine.UI.Image>().enabled = false;
     }
 
-    // the tabs of the park's, the settings, the staff and the utility buildings' windows, which no code names (the first one shown first)
+    // the tabs of the park's, the settings, the staff and the utility buildings' windows (its transport builder too), which no code names (the first one shown first)
     static readonly Dictionary<string, string[]> menuWindowTabs = new Dictionary<string, string[]>
     {
         ["ParkInfoWindow"] = new[] { "ParkStateTab", "ParkGoalsTab", "AverageGuestStatsTab", "GuestsOverviewTab", "AttractionsOverviewTab", "ShopsOverviewTab", "EmployeeOverviewTab" },
         ["ParkFinanceWindow"] = new[] { "FinancesOverviewTab", "FinanceGraphsTab", "LoanTab", "CampaignTab", "MarketResearchTab", "ResearchTab", "ParkStatsTab" },
         ["SettingsWindow"] = new[] { "GameSettingsTab", "GraphicsSettingsTab", "ControlSettingsTab", "ModsSettingsTab" },
         ["StaffManagementWindow"] = new[] { "JanitorManagementTab", "HandymanManagementTab", "MechanicManagementTab", "SecurityManagementTab", "EntertainerManagementTab" },
-        ["UtilityBuildingBuilderWindow"] = new[] { "UtilityBuildingBuilderTab" },
+        ["UtilityBuildingBuilderWindow"] = new[] { "UtilityBuildingBuilderTab", "TransportSystemBuilder" },
     };
 
     // a window of the UIAssetManager holds the tabs its code looks up among its children (GetComponentsInChildren<ObjectInfoTab<T>>):

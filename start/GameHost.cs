@@ -144,12 +144,14 @@ public static class GameHost
     // the money display; staff, overlays and utility buildings, which no game code opens), each toggle calling its onChanged
     static readonly Type[] menuWindows = { typeof(ParkFinanceWindow), typeof(StaffManagementWindow), typeof(ParkVisualizersWindow), typeof(UtilityBuildingBuilderWindow) };
 
-    // the build catalogs' windows (plain windows holding the builder tabs), by the menu button's name
+    // the build catalogs' and the tools' windows (plain windows holding the builder tabs, the land tools, the path builder), by the menu button's name
     static readonly Dictionary<string, Type[]> catalogWindows = new Dictionary<string, Type[]>
     {
         ["Attractions"] = new[] { typeof(AttractionBuilderTab) },
         ["Shops"] = new[] { typeof(ShopBuilderTab) },
         ["Scenery"] = new[] { typeof(DecoBuilderTab), typeof(StructureBuilderTab), typeof(PathAttachmentsBuilderTab) },
+        ["Landscape"] = new[] { typeof(Terraformer), typeof(TerrainTypeTool), typeof(WaterTools), typeof(LandOwnershipTools), typeof(ZoningTools), typeof(ScenarioLandTools) },
+        ["Paths"] = new[] { typeof(PathBuilder) },
     };
 
     static T MenuButton<T>(GameObject menu, string name) where T : UIMenuButton
@@ -168,6 +170,9 @@ public static class GameHost
         Button<UIMenuToolButton>("Bulldozer").toolGO = (MenuTool)GameAssets.Prefab(typeof(BulldozerTool));
         foreach (var t in menuWindows) Button<UIMenuWindowButton>(t.Name).windowContentGO = (UIWindow)GameAssets.Prefab(t);
         foreach (var c in catalogWindows) Button<UIMenuWindowButton>(c.Key).windowContentGO = GameAssets.TabbedWindow(c.Key, c.Value);
+        var landscape = menu.transform.Find("Landscape").GetComponent<UIMenuWindowButton>().windowContentGO.transform; // its script hides buying land in the scenario editor, where alone the editor's land tools show
+        landscape.gameObject.AddComponent<TerrafomWindow>().buyLandTabButton = landscape.Find("Tabs/LandOwnershipTools").gameObject;
+        landscape.Find("Tabs/ScenarioLandTools").gameObject.AddComponent<ScenarioEditorRestricted>();
     }
 
     static GameObject Canvas(string name)

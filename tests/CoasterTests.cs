@@ -26,13 +26,11 @@ public class CoasterTests
             GameSession.Click(23.5f, 23.5f);
             GameSession.Click(22.5f, 23.5f);
             tb.GetComponentInParent<UIWindowFrame>().close();
-            var paths = UnityEngine.Object.Instantiate((PathBuilder)GameAssets.Prefab(typeof(PathBuilder)));
-            GameSession.Frames(2);
+            var paths = GameSession.OpenTool<PathBuilder>("Paths");
             GameSession.Drag(20, 13, 20, 22); GameSession.Drag(20, 22, 22, 22);
             GameSession.Press(paths.pathTypeToggles[2]); GameSession.Frames(1);
             GameSession.Drag(23, 22, 23, 22);
-            UnityEngine.Object.Destroy(paths.gameObject);
-            GameSession.Frames(2);
+            GameSession.CloseTool(paths);
             return coaster;
         }
     }

@@ -16,7 +16,7 @@ public class EconomyTests
 
     static Builder Pick(Prefabs item) { return GameSession.Pick(item); }
 
-    static Builder PathTool() { return Object.Instantiate((PathBuilder)GameAssets.Prefab(typeof(PathBuilder))); }
+    static Builder PathTool() { return GameSession.OpenTool<PathBuilder>("Paths"); }
 
     static ProductShop stall;
 

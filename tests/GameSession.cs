@@ -115,9 +115,19 @@ public static class GameSession
         hover(to.x, to.z);
         Input.SetMouseButton(0, false);
         Frames(2);
-        UnityEngine.Object.Destroy(builder.gameObject);
-        Frames(1);
+        CloseTool(builder);
         return built;
+    }
+
+    // the player opens a tool's window from the menu (the landscape, paths or utility buildings' window) and the tool's tab
+    public static T OpenTool<T>(string window) where T : Component { return OpenTab<T>(OpenFromMenu(window)); }
+
+    // the player closes the window the tool sits in (a catalog's builder, in none, is ended); until the tool is gone
+    public static void CloseTool(Component tool)
+    {
+        var frame = tool.GetComponentInParent<Parkitect.UI.UIWindowFrame>();
+        if (frame != null) frame.close(); else UnityEngine.Object.Destroy(tool.gameObject);
+        Frames(60, () => tool == null);
     }
 
     // the player picks a tracked ride in the catalog, turns its builder once with R if asked, and clicks the station's

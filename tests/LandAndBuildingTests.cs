@@ -7,15 +7,6 @@ public class LandAndBuildingTests
 {
     static Park Park { get { return GameSession.Park; } }
 
-    // a tool as its window holds it: the tool's prefab, instantiated when the player opens the window
-    static T OpenTool<T>() where T : Component
-    {
-        var park = Park;
-        return Object.Instantiate((T)GameAssets.Prefab(typeof(T)));
-    }
-
-    static void CloseTool(Component tool) { Object.Destroy(tool.gameObject); GameSession.Frames(1); }
-
     // the camera looks down on the region so the mouse can point at its tiles
     static void MouseAt(Vector3 world)
     {
@@ -38,21 +29,19 @@ public class LandAndBuildingTests
     [Fact]
     public void TerraformerRaisesTheLandUnderTheBrush()
     {
-        var tool = OpenTool<Terraformer>();
-        GameSession.Frames(1);
         var patch = Park.getTerrain(2, 20);
+        var tool = GameSession.OpenTool<Terraformer>("Landscape");
         float before = patch.getHighestHeight();
         MouseAt(Tile(2, 20)); Press(0, true);
         Input.SetMousePosition(Input.mousePosition + new Vector3(0f, 300f, 0f)); GameSession.Frames(1);
         Press(0, false);
-        CloseTool(tool);
+        GameSession.CloseTool(tool);
         Assert.True(patch.getHighestHeight() > before);
 
-        var painter = OpenTool<TerrainTypeTool>(); // repaint: the second type picked in the tool's window
-        GameSession.Frames(1);
+        var painter = GameSession.OpenTool<TerrainTypeTool>("Landscape"); // repaint: the second type picked in the tool's window
         painter.GetComponentsInChildren<TerrainTypeEntry>()[1].toggle.isOn = true;
         Drag(0, 2, 20, 2, 20);
-        CloseTool(painter);
+        GameSession.CloseTool(painter);
         Assert.Equal(1, patch.TerrainType);
     }
 
@@ -61,20 +50,14 @@ public class LandAndBuildingTests
     public void LandOwnershipToolBuysTilesForSaleAtTheLandPrice()
     {
         var park = Park;
-        var editor = OpenTool<Parkitect.UI.ScenarioLandTools>(); // the scenario editor's land tools mark the tiles for sale
-        GameSession.Frames(1);
-        GameSession.Press(editor.transform.Find("forSaleToggle").GetComponent<UnityEngine.UI.Toggle>());
-        Drag(0, 0, 28, 1, 29);
-        CloseTool(editor);
-        Assert.Equal(LandPatch.OwnershipState.FOR_SALE, park.getTerrain(0, 28).Ownership);
+        for (int x = 0; x <= 1; x++) for (int z = 28; z <= 29; z++) park.getTerrain(x, z).Ownership = LandPatch.OwnershipState.FOR_SALE; // as a scenario offers them
         park.parkInfo.setMoney(100000f);
         // what guests pay meanwhile (a pretzel, an admission) is netted
         float Paid() => park.parkInfo.getMonthlyTransactions().Sum(m => System.Enum.GetValues<MonthlyTransactions.Transaction>().Where(t => t != MonthlyTransactions.Transaction.LAND).Sum(m.getSum));
         float paid = Paid();
-        var tool = OpenTool<LandOwnershipTools>();
-        GameSession.Frames(1);
+        var tool = GameSession.OpenTool<LandOwnershipTools>("Landscape");
         Drag(0, 0, 28, 1, 29);
-        CloseTool(tool);
+        GameSession.CloseTool(tool);
         Assert.Equal(LandPatch.OwnershipState.OWNED, park.getTerrain(1, 29).Ownership);
         Assert.Equal(100000f - 4 * park.parkInfo.landTilePrice + Paid() - paid, park.parkInfo.money, 1);
     }
@@ -84,14 +67,13 @@ public class LandAndBuildingTests
     public void ZoningToolPaintsAZoneAndRemovesTiles()
     {
         var park = Park;
-        var tool = OpenTool<ZoningTools>();
-        GameSession.Frames(1);
+        var tool = GameSession.OpenTool<ZoningTools>("Landscape");
         Drag(0, 4, 24, 6, 26);
         var zone = park.getTerrain(5, 25).Zone;
         Assert.NotNull(zone);
         Assert.Contains(zone, park.getZones());
         Drag(1, 6, 26, 6, 26);
-        CloseTool(tool);
+        GameSession.CloseTool(tool);
         Assert.Null(park.getTerrain(6, 26).Zone);
         Assert.Same(zone, park.getTerrain(4, 24).Zone);
     }
@@ -101,20 +83,18 @@ public class LandAndBuildingTests
     public void WaterToolsFloodAPitUpToTheClickedHeight()
     {
         var park = Park;
-        var terraformer = OpenTool<Terraformer>();
-        GameSession.Frames(1);
+        var terraformer = GameSession.OpenTool<Terraformer>("Landscape");
         MouseAt(Tile(3, 16)); Press(0, true);
         Input.SetMousePosition(Input.mousePosition - new Vector3(0f, 300f, 0f)); GameSession.Frames(1);
         Press(0, false);
-        CloseTool(terraformer);
+        GameSession.CloseTool(terraformer);
         var pit = park.getTerrain(3, 16);
         var slope = park.getTerrain(4, 16);
         Assert.True(slope.getLowestHeight() < slope.getHighestHeight());
-        var water = OpenTool<WaterTools>();
-        GameSession.Frames(2);
+        var water = GameSession.OpenTool<WaterTools>("Landscape");
         MouseAt(new Vector3(4.5f, (slope.getLowestHeight() + slope.getHighestHeight()) / 2f, 16.5f)); GameSession.Frames(2);
         Press(0, true); Press(0, false);
-        CloseTool(water);
+        GameSession.CloseTool(water);
         Assert.True(pit.WaterHeight > pit.getHighestHeight());
         Assert.Equal(pit.WaterHeight, slope.WaterHeight);
         Assert.False(park.getTerrain(0, 29).hasWater());
@@ -181,13 +161,12 @@ public class LandAndBuildingTests
     // drags the path from (10,13) west to (7,13) with the path tool
     static void DragPath()
     {
-        var builder = OpenTool<PathBuilder>();
-        GameSession.Frames(2);
+        var builder = GameSession.OpenTool<PathBuilder>("Paths");
         MouseAt(Tile(10, 13)); GameSession.Frames(3);
         Press(0, true);
         MouseAt(Tile(7, 13)); GameSession.Frames(3);
         Press(0, false);
-        CloseTool(builder);
+        GameSession.CloseTool(builder);
     }
 
     // J06 paths

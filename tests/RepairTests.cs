@@ -13,10 +13,9 @@ public class RepairTests
     {
         var park = Park;
         var ride = GameSession.BuildFlatRide(Prefabs.Teacups, 7, 18);
-        var paths = Object.Instantiate((PathBuilder)GameAssets.Prefab(typeof(PathBuilder)));
-        GameSession.Frames(2);
+        var paths = GameSession.OpenTool<PathBuilder>("Paths");
         GameSession.Drag(8, 15, 9, 15);
-        Object.Destroy(paths.gameObject);
+        GameSession.CloseTool(paths);
         ride.setState(Attraction.State.OPENED);
 
         var mechanic = GameSession.Hire<Parkitect.UI.MechanicManagementTab, Mechanic>(() => GameSession.Click(9.5f, 15.5f));

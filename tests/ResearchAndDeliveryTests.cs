@@ -42,7 +42,7 @@ public class ResearchAndDeliveryTests
     {
         var park = Park;
         park.parkInfo.setMoney(100000f);
-        Build(Object.Instantiate((PathBuilder)GameAssets.Prefab(typeof(PathBuilder))), (5, 12), (1, 12));
+        Build(GameSession.OpenTool<PathBuilder>("Paths"), (5, 12), (1, 12));
         // the scenario author's deliveries pad beside the path
         var pad = ScriptableSingleton<AssetManager>.Instance.instantiatePrefab<DeliveriesPad>(Prefabs.DeliveriesPadStandalone, Tile(1, 11), Quaternion.identity);
         pad.Initialize();
@@ -73,13 +73,13 @@ public class ResearchAndDeliveryTests
         camX = 25f;
         var db = ScriptableSingleton<AssetManager>.Instance.instantiatePrefab<DeliveriesBuilding>(Prefabs.DeliveriesBuilding, new Vector3(23.5f, park.landHeight, 5.5f), Quaternion.LookRotation(Vector3.back));
         db.Initialize();
-        var built = Build(Object.Instantiate((PathBuilder)GameAssets.Prefab(typeof(PathBuilder))), (27, 12), (22, 12));
+        var built = Build(GameSession.OpenTool<PathBuilder>("Paths"), (27, 12), (22, 12));
         try
         {
             var depot = (Depot)Build(Pick(Prefabs.Depot), (27, 9), (27, 9)).Single();
             built.Add(depot);
             Assert.Equal(new Vector3(27.5f, park.landHeight, 11.5f), depot.entrance.centerPosition);
-            var transport = Build(Object.Instantiate((TransportSystemBuilder)GameAssets.Prefab(typeof(TransportSystemBuilder))), (25, 8), (25, 6));
+            var transport = Build(GameSession.OpenTool<TransportSystemBuilder>("UtilityBuildingBuilderWindow"), (25, 8), (25, 6));
             built.AddRange(transport);
             Assert.Equal(3, transport.Count);
             var handyman = GameSession.Hire<HandymanManagementTab, Handyman>(() => Drop(24, 12));

@@ -16,13 +16,11 @@ public class RideTests
     static FlatRide BuildFlatRide(Prefabs kind, int x, int z)
     {
         var ride = GameSession.BuildFlatRide(kind, x, z);
-        var paths = UnityEngine.Object.Instantiate((PathBuilder)GameAssets.Prefab(typeof(PathBuilder)));
-        GameSession.Frames(2);
+        var paths = GameSession.OpenTool<PathBuilder>("Paths");
         GameSession.Drag(20, 13, x + 1, 13); GameSession.Drag(x + 1, z - 3, x + 1, z - 3);
         GameSession.Press(paths.pathTypeToggles[2]); GameSession.Frames(1);
         GameSession.Drag(x - 1, z - 3, x - 1, z - 3);
-        UnityEngine.Object.Destroy(paths.gameObject);
-        GameSession.Frames(2);
+        GameSession.CloseTool(paths);
         return ride;
     }
 

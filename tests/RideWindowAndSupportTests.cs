@@ -12,14 +12,12 @@ public class RideWindowAndSupportTests
     // the terraformer's mouse dragged up (dy > 0) or down from a tile raises or lowers it
     static void Terraform(int x, int z, float dy)
     {
-        var tool = Object.Instantiate((Terraformer)GameAssets.Prefab(typeof(Terraformer)));
-        GameSession.Frames(1);
+        var tool = GameSession.OpenTool<Terraformer>("Landscape");
         GameSession.MouseOver(x + 0.5f, z + 0.5f); GameSession.Frames(1);
         Input.SetMouseButton(0, true); GameSession.Frames(1);
         Input.SetMousePosition(Input.mousePosition + new Vector3(0f, dy, 0f)); GameSession.Frames(1);
         Input.SetMouseButton(0, false); GameSession.Frames(1);
-        Object.Destroy(tool.gameObject);
-        GameSession.Frames(2);
+        GameSession.CloseTool(tool);
     }
 
     static FlatRide flatRide;
@@ -135,11 +133,9 @@ public class RideWindowAndSupportTests
     {
         var land = Park.getTerrain(7, 9);
         float height = land.getHighestHeight();
-        var builder = Object.Instantiate((PathBuilder)GameAssets.Prefab(typeof(PathBuilder)));
-        GameSession.Frames(2);
+        var builder = GameSession.OpenTool<PathBuilder>("Paths");
         GameSession.Click(7.5f, 9.5f);
-        Object.Destroy(builder.gameObject);
-        GameSession.Frames(1);
+        GameSession.CloseTool(builder);
         var path = (Path)Park.blockData.getBlock(new Vector3(7.5f, height, 9.5f));
         Assert.Empty(path.GetComponentsInChildren<Support>());
         Terraform(7, 9, -300f);

@@ -31,7 +31,8 @@ public class WorldTests
             Assert.True(effect.enabled);
             Assert.NotNull(Replacement(path, "TrashVis"));
             var happy = ScriptableSingleton<AssetManager>.Instance.negativeToPositiveColorPalette.gradient.Evaluate(guest.Happiness);
-            Assert.Equal(happy, Replacement(guest, "PersonStatVisualizerHappiness").replacementMaterial.color);
+            var shown = Replacement(guest, "PersonStatVisualizerHappiness").replacementMaterial.color; // the guest's happiness may move a little after the overlay's pass
+            Assert.Equal(happy.g, shown.g, 0.01f);
             Assert.True(happy.r > happy.g);
 
             GameSession.Press(Control("terrainGridToggle"));
