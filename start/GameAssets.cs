@@ -462,6 +462,8 @@ public static class GameAssets
         ("ParkVisualizersWindow", null, "toggleShowTrash"), ("ParkVisualizersWindow", null, "toggleShowVandalism"), ("GoalsEditorTab", null, "addGoal"),
         ("OptionsMenu", null, "openSettings"), ("OptionsMenu", null, "onLoad"), ("OptionsMenu", null, "onOpenContentManager"),
         ("ConfirmationBubble", null, "confirm"), ("NotificationBarEntry", null, "onClick"), ("ObjectPipetteButton", null, "objectPipetteButtonClick"),
+        ("AlphaSplash", null, "clickStart"), ("AlphaSplash", null, "clickNewScenario"), ("AlphaSplash", "continueButton", "clickContinue"),
+        ("ResearchRuleEntry", "lockedToggle", "setLocked"), ("ResearchRuleEntry", "unlockableToggle", "setUnlockable"),
     };
 
     // a wired slider's range where the code doesn't set it: the UI scale in tenths
@@ -476,7 +478,7 @@ public static class GameAssets
 
     static HashSet<MethodBase> delegated; // the methods the game's code makes delegates of (its own listeners)
 
-    static void Listeners(GameObject prefab)
+    public static void Listeners(GameObject prefab)
     {
         foreach (var script in prefab.GetComponentsInChildren<MonoBehaviour>(true))
         {

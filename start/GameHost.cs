@@ -69,6 +69,7 @@ public static class GameHost
             panel.transform.SetParent(canvas.transform, false);
             splash.newestAvailableVersionPanel = (RectTransform)panel.transform;
             GameAssets.Fill(splash, canvas, 1);
+            GameAssets.Listeners(canvas); // its buttons: start, new scenario, continue
         });
         SceneManager.RegisterScene("loadingScreen", s =>
         {
@@ -144,12 +145,14 @@ public static class GameHost
     // the money display; staff, overlays and utility buildings, which no game code opens), each toggle calling its onChanged
     static readonly Type[] menuWindows = { typeof(ParkFinanceWindow), typeof(StaffManagementWindow), typeof(ParkVisualizersWindow), typeof(UtilityBuildingBuilderWindow) };
 
-    // the build catalogs' windows (plain windows holding the builder tabs), by the menu button's name
+    // the build catalogs' windows (plain windows holding the builder tabs), by the menu button's name; the blueprints' window
+    // builds a blueprint picked from its list and makes one of objects selected
     static readonly Dictionary<string, Type[]> catalogWindows = new Dictionary<string, Type[]>
     {
         ["Attractions"] = new[] { typeof(AttractionBuilderTab) },
         ["Shops"] = new[] { typeof(ShopBuilderTab) },
         ["Scenery"] = new[] { typeof(DecoBuilderTab), typeof(StructureBuilderTab), typeof(PathAttachmentsBuilderTab) },
+        ["Blueprints"] = new[] { typeof(BlueprintBuildingPanel), typeof(BlueprintCreationPanel) },
     };
 
     static T MenuButton<T>(GameObject menu, string name) where T : UIMenuButton

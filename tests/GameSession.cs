@@ -224,7 +224,7 @@ public static class GameSession
     // the options menu's Quit, confirmed: the park is left for the title screen
     public static AlphaSplash ToTitle()
     {
-        Options().onQuit();
+        Press(Options().quitButton);
         Press(UnityEngine.Object.FindObjectOfType<Parkitect.UI.ConfirmationBubble>().transform.Find("confirm").GetComponent<Button>());
         Frames(3000, () => GameHost.TitleShown && UnityEngine.Object.FindObjectOfType<AlphaSplash>() != null);
         return UnityEngine.Object.FindObjectOfType<AlphaSplash>();
@@ -233,28 +233,28 @@ public static class GameSession
     // from the park, the title's Start: the new game window starts the scenario with the sandbox switch as given
     public static Park StartFromTitle(string scenario, bool sandbox)
     {
-        ToTitle().clickStart();
+        Press(ToTitle().transform.Find("clickStart").GetComponent<Button>());
         var window = UnityEngine.Object.FindObjectOfType<Parkitect.UI.NewGameWindow>();
         Frames(1);
         window.savegamePicker.setSelectedSavegameEntry(scenario);
-        window.sandboxToggle.isOn = sandbox;
+        if (window.sandboxToggle.isOn != sandbox) Press(window.sandboxToggle);
         Press(window.transform.Find("onStartClicked").GetComponent<Button>());
         Frames(3000, () => GameHost.LoadedPark != null);
         return GameHost.LoadedPark;
     }
 
-    // from the park, the title's "new scenario": the scenario editor on a blank park
+    // from the park, the title's "new scenario": the scenario editor on a blank park, its scene loaded once the loading screen is gone
     public static Park OpenScenarioEditor()
     {
-        ToTitle().clickNewScenario();
-        Frames(3000, () => GameHost.LoadedPark != null && GameController.Instance.isInScenarioEditor);
+        Press(ToTitle().transform.Find("clickNewScenario").GetComponent<Button>());
+        Frames(3000, () => GameHost.LoadedPark != null && GameController.Instance.isInScenarioEditor && GameObject.FindGameObjectWithTag("LoadingScreen") == null);
         return GameHost.LoadedPark;
     }
 
     // from the park or the editor, the title's Continue: the load window loads the file
     public static Park ContinueFromTitle(string file)
     {
-        ToTitle().clickContinue();
+        Press(ToTitle().continueButton);
         var window = UnityEngine.Object.FindObjectOfType<Parkitect.UI.LoadGameWindow>();
         Frames(1);
         window.savegamePicker.setSelectedSavegameEntry(file);
@@ -263,18 +263,29 @@ public static class GameSession
         return GameHost.LoadedPark;
     }
 
-    // opens the load picker from the options menu, picks the file and loads it; the loaded park replaces the old one
+    // opens the load picker from the options menu, picks the file and loads it; the loaded park replaces the old one (in
+    // the editor, once the loading screen is gone: the editor's scene loads after the park)
     public static Park LoadFromOptions(string file)
     {
         var old = GameController.Instance.park;
-        Options().onLoad();
+        Press(Options().transform.Find("onLoad").GetComponent<Button>());
         var window = UnityEngine.Object.FindObjectOfType<Parkitect.UI.LoadGameWindow>();
         Frames(1);
         window.savegamePicker.setSelectedSavegameEntry(file);
         Assert.Equal(file, window.savegamePicker.getSelectedSavegameEntry().savegameFile.path);
         Press(window.transform.Find("onLoadClicked").GetComponent<Button>());
-        Frames(3000, () => GameHost.LoadedPark != null && GameHost.LoadedPark != old);
+        Frames(3000, () => GameHost.LoadedPark != null && GameHost.LoadedPark != old && (!GameController.Instance.isInScenarioEditor || GameObject.FindGameObjectWithTag("LoadingScreen") == null));
         return GameHost.LoadedPark;
+    }
+
+    // the options menu's Save: the save window saves the park (in the editor, the scenario) under the name typed
+    public static void SaveFromOptions(string name)
+    {
+        Press(Options().saveButton);
+        var window = UnityEngine.Object.FindObjectOfType<Parkitect.UI.SaveGameWindow>();
+        Frames(1);
+        Type(window.transform.Find("filenameInput").GetComponent<InputField>(), name);
+        Press(window.transform.Find("saveButton").GetComponent<Button>());
     }
 
     // a click on a track builder button: the first one picks it, one on the picked button builds

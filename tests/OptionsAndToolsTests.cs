@@ -91,27 +91,38 @@ public class OptionsAndToolsTests
         var entry = ModManager.Instance.getModEntries().Single(e => e.mod.Identifier == OptionsTestMod.Id);
         Assert.Equal(folder, IOPath.GetDirectoryName(entry.mod.GetType().Assembly.Location));
 
-        var window = Object.Instantiate(ScriptableSingleton<UIAssetManager>.Instance.settingsWindowGO);
+        GameSession.Press(GameSession.Options().transform.Find("openSettings").GetComponent<UnityEngine.UI.Button>());
+        var window = Object.FindObjectOfType<SettingsWindow>();
         var tab = Tab<ModsSettingsTab>(window);
+        var disableAll = Field<UnityEngine.UI.Toggle>(tab, "disableAllMods");
         GUI.PressNextButton(I18N.GetString("Settings")); // the mod's settings button, drawn in the frame's GUI pass
         GameSession.Frames(2);
         Assert.True(Field<bool>(entry.mod, "settingsOpen") && Field<int>(entry.mod, "drawn") > 0); // the mod's own copy of the class
         Assert.Null(InputManager.Instance.getKeyMapping(OptionsTestMod.Id));
-        entry.setActive(true); // the mod's toggle
+        ModToggle(); // on
         Assert.True(entry.isEnabled);
         Assert.NotNull(InputManager.Instance.getKeyMapping(OptionsTestMod.Id));
-        tab.onDisableAllModsChanged(true);
+        GameSession.Press(disableAll);
         Assert.Null(InputManager.Instance.getKeyMapping(OptionsTestMod.Id));
-        entry.setActive(true); // no mod runs while all are disabled
+        ModToggle(); ModToggle(); // off and on again: no mod runs while all are disabled
         Assert.False(entry.isEnabled);
-        tab.onDisableAllModsChanged(false);
+        GameSession.Press(disableAll);
         Assert.Equal(OptionsTestMod.Id, InputManager.Instance.getKeyMapping(OptionsTestMod.Id).keyGroupIdentifier);
-        entry.setActive(false);
+        ModToggle(); // off
         Assert.False(entry.isEnabled);
         Assert.Null(InputManager.Instance.getKeyMapping(OptionsTestMod.Id));
         window.close();
         GameSession.Frames(30, () => window == null);
+        Press(KeyCode.Escape);
+        GameSession.Frames(30, () => OptionsMenu.instance == null);
         Assert.False(Field<bool>(entry.mod, "settingsOpen"));
+    }
+
+    // a click on the mod's toggle (the one unlabelled), drawn in the frame's GUI pass
+    static void ModToggle()
+    {
+        GUI.PressNextButton("");
+        GameSession.Frames(1);
     }
 
     // J45 background music mixed by zoom and by a pause

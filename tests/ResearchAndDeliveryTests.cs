@@ -128,12 +128,18 @@ public class ResearchAndDeliveryTests
         finally { camX = 3f; }
     }
 
-    // the scenario author's lock on an item in the scenario editor's research tab
-    static void LockInEditor(string referenceName, bool locked)
+    // the scenario author opens the shipped scenario in the editor, locks an item in the editor window's research tab and
+    // saves the scenario under a name of its own: its path
+    static string LockInEditor(string referenceName)
     {
-        var editor = Object.Instantiate((ResearchEditorTab)GameAssets.Prefab(typeof(ResearchEditorTab)));
-        editor.GetComponentsInChildren<ResearchRuleEntry>().First(e => e.getObject().referenceName == referenceName).setLocked(locked);
-        Object.Destroy(editor.gameObject);
+        GameSession.OpenScenarioEditor();
+        GameSession.LoadFromOptions(GameController.builtInScenariosPath + "/Sandbox small.scenario");
+        var window = GameSession.OpenFromMenu("ScenarioEditorWindow");
+        var entry = GameSession.OpenTab<ResearchEditorTab>(window).GetComponentsInChildren<ResearchRuleEntry>().First(e => e.getObject().referenceName == referenceName);
+        GameSession.Press(entry.transform.Find("lockedToggle").GetComponent<Toggle>());
+        window.GetComponentInParent<UIWindowFrame>().close();
+        GameSession.SaveFromOptions("Research locked");
+        return GameController.scenariosPath + "Research locked.scenario";
     }
 
     static float Research(Park park) { return park.parkInfo.getMonthlyTransactions().Sum(m => m.getSum(MonthlyTransactions.Transaction.RESEARCH)); }
@@ -144,11 +150,10 @@ public class ResearchAndDeliveryTests
     {
         string kept = GameController.savegamesPath + "research-kept.park";
         GameController.Instance.saveGame(kept, false);
-        var park = GameSession.StartFromTitle(GameController.builtInScenariosPath + "/Sandbox small.scenario", false); // the scenario played as a new game, not in sandbox mode
-        var research = park.scenario.research;
         var balloons = (Shop)AssetManager.Instance.getPrefab(Prefabs.BalloonShop);
-        string item = balloons.getResearchReferenceName();
-        LockInEditor(item, true);
+        string item = balloons.getResearchReferenceName(), path = LockInEditor(item);
+        var park = GameSession.StartFromTitle(path, false); // the scenario played as a new game, not in sandbox mode
+        var research = park.scenario.research;
         float speed = Time.timeScale;
         try
         {
@@ -182,9 +187,9 @@ public class ResearchAndDeliveryTests
         finally
         {
             GameController.Instance.setGameSpeed(speed);
-            LockInEditor(item, false);
             GameSession.LoadFromOptions(kept); // the park played before
+            SavegameManager.Scenarios.unregisterFile(path);
+            System.IO.File.Delete(path);
         }
-        Assert.Empty(research.getRules());
     }
 }

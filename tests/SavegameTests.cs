@@ -31,14 +31,11 @@ public class SavegameTests
         var park = GameSession.Park;
         GameSession.Frames(6000, () => park.getGuestCount() > 0);
         park.parkInfo.moneyTransaction(31234f - park.parkInfo.money, MonthlyTransactions.Transaction.REWARD);
-        var window = UIWindowsController.Instance.spawnWindowFromPrefab(ScriptableSingleton<UIAssetManager>.Instance.saveGameWindowGO);
-        GameSession.Frames(1);
-        GameSession.Type(window.GetComponentInChildren<InputField>(true), "saves-test");
+        GameSession.SaveFromOptions("saves-test"); // the game pauses while the options menu is open
         var before = Snapshot();
         int date = ParkInfo.ParkTime;
         string packed = GameController.savegamesPath + "saves-test.park", plain = GameController.savegamesPath + "saves-test.txt";
         GameController.Instance.saveGame(plain, false);
-        GameSession.Press(window.transform.Find("saveButton").GetComponent<Button>());
         Assert.Equal(new byte[] { 0x1f, 0x8b }, File.ReadAllBytes(packed).Take(2));
         Assert.StartsWith("{\"@type\":\"SavegameHeader\"", File.ReadAllText(plain));
         // as a savegame of an older build, the plain one holds ids of objects that were not saved (the guests' park tickets)
@@ -50,6 +47,7 @@ public class SavegameTests
             Assert.Equal(before, Snapshot());
             Assert.InRange(ParkInfo.ParkTime, date, date + 1);
             // a loaded guest leaves the park, walks off the map at the spawn and is removed
+            GameSession.Frames(600, () => park.getGuests().Any(g => g.currentBehaviour is RoamingBehaviour));
             var guest = park.getGuests().First(g => g.currentBehaviour is RoamingBehaviour);
             guest.setIsBanned(true);
             GameSession.Frames(20000, () => !park.getPeople().Contains(guest));
@@ -93,7 +91,8 @@ public class SavegameTests
         var originals = Object.FindObjectsOfType<Deco>().Where(d => !d.isPreview && d.transform.position.x > 21f && d.transform.position.x < 25f && d.transform.position.z > 7f && d.transform.position.z < 12f).Cast<BuildableObject>().ToList();
         Assert.Equal(2, originals.Count);
 
-        var panel = Object.Instantiate((BlueprintCreationPanel)GameAssets.Prefab(typeof(BlueprintCreationPanel)));
+        var blueprints = GameSession.OpenFromMenu("Blueprints");
+        var panel = GameSession.OpenTab<BlueprintCreationPanel>(blueprints);
         GameSession.Press(panel.individualSelectionToggle);
         foreach (var (x, z) in new[] { (22, 8), (23, 10) }) // a click on each object picks it (the camera over it, clear of the panel)
         {
@@ -106,17 +105,18 @@ public class SavegameTests
         GameSession.Frames(1);
         GameSession.Type(window.transform.Find("filenameInput").GetComponent<InputField>(), "saves-blueprint");
         GameSession.Press(window.transform.Find("saveButton").GetComponent<Button>());
-        Object.Destroy(panel.gameObject);
         string file = GameController.blueprintsPath + "saves-blueprint.png";
         Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(file).Take(4));
         var listed = BlueprintManager.Instance.getAllBlueprints().Single(b => b.path == file);
         Assert.Equal("saves-blueprint", listed.blueprintHeader.name);
 
-        var blueprintBuilder = Object.Instantiate(ScriptableSingleton<AssetManager>.Instance.blueprintBuilderGO);
-        blueprintBuilder.filePath = file;
+        var entry = GameSession.OpenTab<BlueprintBuildingPanel>(blueprints).GetComponentsInChildren<BlueprintBuilderEntry>().Single(e => e.getObject().path == file);
+        GameSession.Press(entry.button);
+        var blueprintBuilder = Object.FindObjectOfType<BlueprintBuilder>();
         MouseAt(27, 11);
         Click(true, true);
         GameSession.Frames(120, () => blueprintBuilder == null);
+        blueprints.GetComponentInParent<UIWindowFrame>().close();
         var copies = Object.FindObjectsOfType<Deco>().Where(d => !d.isPreview && d.transform.position.x > 25f && d.transform.position.z > 7f && d.transform.position.z < 14f).Cast<BuildableObject>().ToList();
         Assert.Equal(Shape(originals), Shape(copies));
     }
@@ -135,8 +135,7 @@ public class SavegameTests
         Assert.Equal(0, started.getGuestCount());
         Assert.Null(GameController.Instance.loadedSavegamePath);
 
-        Loader.Instance.loadSavegame(kept, GameController.GameMode.NO_OVERRIDE, false);
-        GameSession.Frames(3000, () => GameHost.LoadedPark != null && GameHost.LoadedPark != started);
+        GameSession.ContinueFromTitle(kept);
         Assert.Equal(before, Snapshot());
     }
 

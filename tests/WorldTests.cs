@@ -31,7 +31,9 @@ public class WorldTests
             Assert.True(effect.enabled);
             Assert.NotNull(Replacement(path, "TrashVis"));
             var happy = ScriptableSingleton<AssetManager>.Instance.negativeToPositiveColorPalette.gradient.Evaluate(guest.Happiness);
-            Assert.Equal(happy, Replacement(guest, "PersonStatVisualizerHappiness").replacementMaterial.color);
+            var shown = Replacement(guest, "PersonStatVisualizerHappiness").replacementMaterial.color; // as at the visualizer's last update (each 1.5 s)
+            Assert.Equal(happy.r, shown.r, 0.01f); // the guest's happiness drifts a little meanwhile
+            Assert.Equal(happy.g, shown.g, 0.01f);
             Assert.True(happy.r > happy.g);
 
             GameSession.Press(Control("terrainGridToggle"));
@@ -216,24 +218,36 @@ public class WorldTests
         }
     }
 
-    // J40 edit a scenario, save it as a scenario and read it back
+    // J40 from the title, a new scenario's park size window refuses a size out of range; the editor opens the shipped
+    // scenario, whose window gives it a goal with a reward, start money, land price and guest settings, and saves it as a
+    // scenario; J39 played, that goal is open
     [Fact]
-    public void TheScenarioEditorsGoalsMoneyAndGuestSettingsAreSavedInTheScenario()
+    public void TheScenarioEditorsGoalsMoneyAndGuestSettingsAreSavedAndPlayed()
     {
-        var park = GameSession.Park;
-        var info = park.parkInfo;
-        var goals = park.scenario.goals;
-        float money = info.money, landPrice = info.landTilePrice, spawnRate = park.settings.maxGuestMultiplicator;
-        var goalsTab = Object.Instantiate((GoalsEditorTab)GameAssets.Prefab(typeof(GoalsEditorTab)), UIWindowsController.Instance.transform);
-        string path = System.IO.Path.Combine(GameController.scenariosPath, "World test.scenario");
-        IScenarioGoal goal = null;
+        GameSession.Frames(1, () => GameSession.Park != null);
+        GameSession.Frames(3000, () => GameObject.FindGameObjectWithTag("LoadingScreen") == null); // the start's loading screen is gone
+        string kept = GameController.savegamesPath + "world-kept.park", path = GameController.scenariosPath + "World edited.scenario";
+        GameController.Instance.saveGame(kept, false);
         try
         {
+            var blank = GameSession.OpenScenarioEditor();
+            var sizeWindow = Object.FindObjectOfType<ParkSizeSettingsWindow>();
+            GameSession.Frames(1);
+            Assert.Equal(blank.xSize.ToString(), sizeWindow.widthText.text);
+            int xSize = blank.xSize;
+            GameSession.Type(sizeWindow.widthText, "10");
+            Assert.Equal(xSize, blank.xSize);
+
+            var edited = GameSession.LoadFromOptions(GameController.builtInScenariosPath + "/Sandbox small.scenario");
+            Assert.True(GameController.Instance.isInScenarioEditor);
+            Assert.Equal("Sandbox small", edited.parkName);
+            float spawnRate = edited.settings.maxGuestMultiplicator;
+            var window = GameSession.OpenFromMenu("ScenarioEditorWindow");
+            var goalsTab = GameSession.OpenTab<GoalsEditorTab>(window);
             var goalTypes = Field<Dropdown>(goalsTab, "dropdown");
             goalTypes.value = goalTypes.options.FindIndex(o => o.text == "Money");
             GameSession.Press(goalsTab.transform.Find("addGoal").GetComponent<Button>());
-            goal = goals.getGoals().Last();
-            Assert.IsType<MoneyGoal>(goal);
+            var goal = Assert.IsType<MoneyGoal>(edited.scenario.goals.getGoals().Last());
             GameSession.Frames(1);
             var goalPanel = goalsTab.GetComponentsInChildren<GoalEditorPanel>().Single(p => p.getObject() == goal);
             var rewardTypes = Field<Dropdown>(goalPanel, "rewardTypesDropdown");
@@ -242,108 +256,33 @@ public class WorldTests
             GameSession.Press(Field<Toggle>(goalPanel, "optionalToggle"));
             Assert.IsType<MoneyGoalReward>(Assert.Single(goal.rewards));
 
-            var finance = Object.Instantiate((FinanceTabPanel)GameAssets.Prefab(typeof(FinanceTabPanel)), UIWindowsController.Instance.transform);
+            var finance = GameSession.OpenTab<FinanceTabPanel>(window);
             GameSession.Type(Field<InputField>(finance, "moneyText"), "12345");
             GameSession.Type(Field<InputField>(finance, "landTilePriceText"), "40");
-            Assert.Equal(12345f, info.money);
-            Assert.Equal(40f, info.landTilePrice);
-            var guestSettings = Object.Instantiate((ParkSettingsPanel)GameAssets.Prefab(typeof(ParkSettingsPanel)), UIWindowsController.Instance.transform);
+            Assert.Equal(12345f, edited.parkInfo.money);
+            Assert.Equal(40f, edited.parkInfo.landTilePrice);
+            var guestSettings = GameSession.OpenTab<ParkSettingsPanel>(window);
             Assert.Equal(spawnRate, guestSettings.maxGuestModifierSlider.value);
             guestSettings.maxGuestModifierSlider.value = 0.5f;
-            Object.Destroy(finance.gameObject);
-            Object.Destroy(guestSettings.gameObject);
-
-            // the park size window shows the size and refuses a size out of range
-            var sizeWindow = Object.Instantiate(UIAssetManager.Instance.parkSizeSettingsWindowGO);
-            GameSession.Frames(1);
-            Assert.Equal(park.xSize.ToString(), sizeWindow.widthText.text);
-            int xSize = park.xSize;
-            GameSession.Type(sizeWindow.widthText, "10");
-            Assert.Equal(xSize, park.xSize);
-            Object.Destroy(sizeWindow.gameObject);
-
-            GameController.Instance.isInScenarioEditor = true;
-            try { GameController.Instance.saveGame(path, false); }
-            finally { GameController.Instance.isInScenarioEditor = false; }
-            var file = SavegameManager.Scenarios.registerFile(path, AbstractGameContent.ContentSource.USER_CREATED);
-            var header = file.savegameHeader;
+            window.GetComponentInParent<UIWindowFrame>().close();
+            Assert.True(GameSession.Options().saveButton.interactable);
+            GameSession.SaveFromOptions("World edited");
+            var header = SavegameManager.Scenarios.registerFile(path, AbstractGameContent.ContentSource.USER_CREATED).savegameHeader;
             Assert.True(header.isScenario);
             Assert.Equal(12345f, header.money);
             Assert.Equal(0.5f, header.parkSettings.maxGuestMultiplicator);
             var savedGoal = Assert.IsType<MoneyGoal>(header.scenario.goals.getGoals().Last());
             Assert.True(savedGoal.isOptional);
             Assert.Equal(500f, Assert.IsType<MoneyGoalReward>(Assert.Single(savedGoal.rewards)).value);
-        }
-        finally
-        {
-            if (goal != null) goals.removeGoal(goal);
-            Object.Destroy(goalsTab.gameObject);
-            info.setMoney(money);
-            info.landTilePrice = landPrice;
-            park.settings.maxGuestMultiplicator = spawnRate;
-            SavegameManager.Scenarios.unregisterFile(path);
-            if (System.IO.File.Exists(path)) System.IO.File.Delete(path);
-        }
-    }
 
-    // the park the loader switches to, once its loading screen is gone
-    static Park NextPark(Park old)
-    {
-        GameSession.Frames(3000, () => GameHost.LoadedPark != null && GameHost.LoadedPark != old && GameObject.FindGameObjectWithTag("LoadingScreen") == null);
-        return GameHost.LoadedPark;
-    }
-
-    // J40 from the title, the editor opens the shipped scenario, which saves with a goal added; J39 played, that goal is open
-    [Fact]
-    public void TheShippedScenarioOpenedInTheEditorSavesAndIsPlayedWithItsGoalsOpen()
-    {
-        GameSession.Frames(1, () => GameSession.Park != null);
-        NextPark(null); // the start's loading screen is gone
-        string kept = GameController.savegamesPath + "world-kept.park", path = GameController.scenariosPath + "World edited.scenario";
-        GameController.Instance.saveGame(kept, false);
-        try
-        {
-            GameSession.ToTitle().clickNewScenario();
-            var blank = NextPark(null);
-            GameSession.Options().onLoad();
-            var load = Object.FindObjectOfType<LoadGameWindow>();
-            GameSession.Frames(1);
-            load.savegamePicker.setSelectedSavegameEntry(GameController.builtInScenariosPath + "/Sandbox small.scenario");
-            load.onLoadClicked();
-            var edited = NextPark(blank);
-            Assert.True(GameController.Instance.isInScenarioEditor);
-            Assert.Equal("Sandbox small", edited.parkName);
-
-            var goalsTab = GameSession.OpenTab<GoalsEditorTab>(GameSession.OpenFromMenu("ScenarioEditorWindow"));
-            var goalTypes = Field<Dropdown>(goalsTab, "dropdown");
-            goalTypes.value = goalTypes.options.FindIndex(o => o.text == "Money");
-            goalsTab.addGoal();
-            goalsTab.GetComponentInParent<UIWindowFrame>().close();
-            var menu = GameSession.Options();
-            Assert.True(menu.saveButton.interactable);
-            menu.onSave();
-            var save = Object.FindObjectOfType<SaveGameWindow>();
-            GameSession.Frames(1);
-            Field<InputField>(save, "filenameInput").text = "World edited";
-            save.onSave();
-            Assert.True(System.IO.File.Exists(path));
-
-            GameSession.ToTitle().clickStart();
-            var start = Object.FindObjectOfType<NewGameWindow>();
-            GameSession.Frames(1);
-            start.savegamePicker.setSelectedSavegameEntry(path);
-            start.sandboxToggle.isOn = false;
-            start.onStartClicked();
-            var played = NextPark(null);
+            var played = GameSession.StartFromTitle(path, false);
             Assert.False(GameController.Instance.isInScenarioEditor);
             Assert.IsType<MoneyGoal>(Assert.Single(played.scenario.goals.getGoals()));
             Assert.False(played.scenario.goals.hasCompletedAllParkGoals);
         }
         finally
         {
-            var last = GameHost.LoadedPark;
-            Loader.Instance.loadSavegame(kept, GameController.GameMode.NO_OVERRIDE, false);
-            NextPark(last);
+            GameSession.ContinueFromTitle(kept);
             SavegameManager.Scenarios.unregisterFile(path);
             if (System.IO.File.Exists(path)) System.IO.File.Delete(path);
         }

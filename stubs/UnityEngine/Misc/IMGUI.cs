@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): immediate-mode GUI used by debug windows. Nothing is drawn; controls hand
 // back what they were given (a toggle its value, a field its text, a slider its value clamped to the range) and a button
-// is pressed only when the host says so through GUI.PressNextButton(label).
+// is pressed (a toggle flipped) only when the host says so through GUI.PressNextButton(label).
 using System;
 using System.Collections.Generic;
 
@@ -84,7 +84,7 @@ namespace UnityEngine
         public static bool changed { get; set; }
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 
-        // Host hook: the next button drawn with this label reports a click.
+        // Host hook: the next button (or toggle) drawn with this label reports a click.
         public static void PressNextButton(string label) { pressed.Add(label); }
         internal static bool Clicked(string label)
         {
@@ -108,7 +108,7 @@ namespace UnityEngine
         public static void Box(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { }
         public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Clicked(text); }
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return value; }
-        public static bool Toggle(bool value, GUIContent content, params GUILayoutOption[] options) { return value; }
+        public static bool Toggle(bool value, GUIContent content, params GUILayoutOption[] options) { return GUI.Clicked(content.text) ? !value : value; }
         public static string TextField(string text, params GUILayoutOption[] options) { return text; }
         public static string TextArea(string text, params GUILayoutOption[] options) { return text; }
         public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options)
