@@ -463,6 +463,8 @@ public static class GameAssets
         ("OptionsMenu", null, "openSettings"), ("OptionsMenu", null, "onLoad"), ("OptionsMenu", null, "onOpenContentManager"),
         ("ConfirmationBubble", null, "confirm"), ("NotificationBarEntry", null, "onClick"), ("ObjectPipetteButton", null, "objectPipetteButtonClick"),
         ("EmployeeInfoTab", null, "fire"), ("PersonInfoTab`1", null, "pickUp"), ("PersonEntry`1", null, "pickUp"),
+        ("AlphaSplash", null, "clickStart"), ("AlphaSplash", null, "clickNewScenario"), ("AlphaSplash", "continueButton", "clickContinue"),
+        ("ResearchRuleEntry", "lockedToggle", "setLocked"), ("ResearchRuleEntry", "unlockableToggle", "setUnlockable"),
     };
 
     // a wired slider's range where the code doesn't set it: the UI scale in tenths
@@ -477,7 +479,7 @@ public static class GameAssets
 
     static HashSet<MethodBase> delegated; // the methods the game's code makes delegates of (its own listeners)
 
-    static void Listeners(GameObject prefab)
+    public static void Listeners(GameObject prefab)
     {
         foreach (var script in prefab.GetComponentsInChildren<MonoBehaviour>(true))
         {

@@ -69,6 +69,7 @@ public static class GameHost
             panel.transform.SetParent(canvas.transform, false);
             splash.newestAvailableVersionPanel = (RectTransform)panel.transform;
             GameAssets.Fill(splash, canvas, 1);
+            GameAssets.Listeners(canvas); // its buttons: start, new scenario, continue
         });
         SceneManager.RegisterScene("loadingScreen", s =>
         {
@@ -145,7 +146,8 @@ public static class GameHost
     // the game speed's buttons
     static readonly Type[] menuWindows = { typeof(ParkFinanceWindow), typeof(StaffManagementWindow), typeof(ParkVisualizersWindow), typeof(UtilityBuildingBuilderWindow) };
 
-    // the build catalogs' and the tools' windows (plain windows holding the builder tabs, the land tools, the path builder), by the menu button's name
+    // the build catalogs' and the tools' windows (plain windows holding the builder tabs, the land tools, the path builder), by the menu button's name;
+    // the blueprints' window builds a blueprint picked from its list and makes one of objects selected
     static readonly Dictionary<string, Type[]> catalogWindows = new Dictionary<string, Type[]>
     {
         ["Attractions"] = new[] { typeof(AttractionBuilderTab) },
@@ -153,6 +155,7 @@ public static class GameHost
         ["Scenery"] = new[] { typeof(DecoBuilderTab), typeof(StructureBuilderTab), typeof(PathAttachmentsBuilderTab) },
         ["Landscape"] = new[] { typeof(Terraformer), typeof(TerrainTypeTool), typeof(WaterTools), typeof(LandOwnershipTools), typeof(ZoningTools), typeof(ScenarioLandTools) },
         ["Paths"] = new[] { typeof(PathBuilder) },
+        ["Blueprints"] = new[] { typeof(BlueprintBuildingPanel), typeof(BlueprintCreationPanel) },
     };
 
     static T MenuButton<T>(GameObject menu, string name) where T : UIMenuButton
