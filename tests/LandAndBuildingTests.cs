@@ -117,7 +117,7 @@ public class LandAndBuildingTests
         var park = Park;
         park.parkInfo.setMoney(50000f);
         var shop = AssetManager.Instance.getShopObjects().First(s => s.isAvailable());
-        var builder = Pick(shop);
+        var builder = GameSession.Pick(GameSession.CatalogEntry<Parkitect.UI.ShopBuilderTab, Parkitect.UI.ShopBuilderEntry>("Shops", shop));
         MouseAt(Tile(2, 25)); GameSession.Frames(30);
         var ghost = GameObject.Find("Ghost");
         Assert.Equal(2, Mathf.FloorToInt(ghost.transform.position.x));
@@ -125,7 +125,8 @@ public class LandAndBuildingTests
         var month = park.parkInfo.getMonthlyTransactions().Last();
         float built = month.getSum(MonthlyTransactions.Transaction.CONSTRUCTION);
         ClickAt(Tile(2, 25));
-        GameSession.Frames(120, () => builder == null);
+        GameSession.Frames(2); // the shop starts its drop, and blocks others once it has landed
+        GameSession.Frames(120, () => Object.FindObjectOfType<DropAnimator>() == null);
         Assert.Single(Near<Shop>(2, 25));
         Assert.True(shop.price > 0f);
         Assert.Equal(built - shop.price, month.getSum(MonthlyTransactions.Transaction.CONSTRUCTION), 1);
