@@ -162,9 +162,9 @@ public static class GameHost
     {
         var go = new GameObject(name, typeof(RectTransform), typeof(Image));
         go.transform.SetParent(menu.transform, false);
-        var toggle = go.AddComponent<Toggle>();
+        go.AddComponent<Toggle>();
         var button = go.AddComponent<T>();
-        toggle.onValueChanged.AddListener(on => button.onChanged());
+        GameAssets.Listeners(go); // its toggle calls onChanged
         return button;
     }
 
