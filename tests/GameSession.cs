@@ -84,21 +84,21 @@ public static class GameSession
     // the player picks a catalog entry: its builder
     public static Builder Pick(Prefabs item) { return ((BuildableObject)AssetManager.Instance.getPrefab(item)).instantiateBuilder(); }
 
-    // the player picks a flat ride in the catalog, clicks its centre tile (x, z), then places its entrance and exit on the
-    // south side (tiles (x-1, z-2) and (x+1, z-2))
+    // the player picks a flat ride in the attractions' catalog and clicks its centre tile (x, z); the ride's window opens and
+    // its state tab has him place the entrance, then the exit, on the south side (tiles (x-1, z-2) and (x+1, z-2))
     public static FlatRide BuildFlatRide(Prefabs kind, int x, int z)
     {
         Park.parkInfo.setMoney(1000000f);
-        ScriptableSingleton<AssetManager>.Instance.getPrefab<FlatRide>(kind).instantiateBuilder();
+        Pick(CatalogEntry<Parkitect.UI.AttractionBuilderTab, Parkitect.UI.FlatRideBuilderEntry>("Attractions", AssetManager.Instance.getPrefab<FlatRide>(kind)));
         int count = Park.getAttractions().Count;
         Click(x + 0.5f, z + 0.5f);
         var ride = (FlatRide)Park.getAttractions()[count];
         Frames(120, () => ride.GetComponent<DropAnimator>() == null);
-        ride.getNewEntranceBuilderInstance();
         Click(x - 0.3f, z - 1.4f);
-        ride.getNewExitBuilderInstance();
         Click(x + 1.3f, z - 1.4f);
         Frames(120, () => UnityEngine.Object.FindObjectOfType<DropAnimator>() == null);
+        InfoWindow<Parkitect.UI.AttractionInfoWindow>(ride).GetComponentInParent<Parkitect.UI.UIWindowFrame>().close();
+        Frames(1);
         return ride;
     }
 
