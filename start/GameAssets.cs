@@ -133,8 +133,8 @@ public static class GameAssets
         ParkSizeWindow(ScriptableSingleton<UIAssetManager>.Instance.parkSizeSettingsWindowGO);
         CatalogEntries(); // before the windows take copies of the catalog tabs
         WindowTabs(ScriptableSingleton<UIAssetManager>.Instance);
-        ScriptableSingleton<UIAssetManager>.Instance.scenarioEditorWindowGO = TabbedWindow("ScenarioEditorWindow", // the editor's settings: goals, research, money, guests
-            typeof(Parkitect.UI.GoalsEditorTab), typeof(Parkitect.UI.ResearchEditorTab), typeof(Parkitect.UI.FinanceTabPanel), typeof(Parkitect.UI.ParkSettingsPanel));
+        ScriptableSingleton<UIAssetManager>.Instance.scenarioEditorWindowGO = TabbedWindow("ScenarioEditorWindow", // the editor's settings: goals, research, money, guests, climate
+            typeof(Parkitect.UI.GoalsEditorTab), typeof(Parkitect.UI.ResearchEditorTab), typeof(Parkitect.UI.FinanceTabPanel), typeof(Parkitect.UI.ParkSettingsPanel), typeof(Parkitect.UI.ClimateTabPanel));
         TerrainTypeEntryToggle(am);
     }
 
@@ -467,8 +467,8 @@ public static class GameAssets
         ("ResearchRuleEntry", "lockedToggle", "setLocked"), ("ResearchRuleEntry", "unlockableToggle", "setUnlockable"),
     };
 
-    // a wired slider's range where the code doesn't set it: the UI scale in tenths
-    static readonly (string script, string slider, float min, float max)[] sliderRanges = { ("GameSettingsTab", "uiScaleSlider", 5f, 20f) };
+    // a wired slider's range where the code doesn't set it: the UI scale in tenths, the climate's temperatures (°C, the presets' span)
+    static readonly (string script, string slider, float min, float max)[] sliderRanges = { ("GameSettingsTab", "uiScaleSlider", 5f, 20f), ("ClimateTabPanel", "temperatureSlider", -20f, 50f) };
 
     // toggles of which one is on, as a toggle group of the prefab holds them
     static readonly (string script, string toggles)[] toggleGroups =
@@ -500,8 +500,11 @@ public static class GameAssets
                     foreach (var name in g.toggles.Split(' ')) ((UnityEngine.UI.Toggle)script.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(script)).group = group;
                 }
             foreach (var r in sliderRanges)
-                if (names.Contains(r.script) && script.GetType().GetField(r.slider, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(script) is UnityEngine.UI.Slider slider)
-                { slider.minValue = r.min; slider.maxValue = r.max; }
+            {
+                var control = names.Contains(r.script) ? script.GetType().GetField(r.slider, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(script) : null;
+                if (control is UnityEngine.UI.Slider slider) { slider.minValue = r.min; slider.maxValue = r.max; }
+                else if (control is RangeSlider range) range.setRange(r.min, r.max);
+            }
             foreach (var h in handlers)
                 if (h.control == null && names.Contains(h.script) && script.transform.Find(h.handler) == null) // a toggle for a handler taking a bool
                     Listen(Child(script.gameObject, h.handler, true).AddComponent(Array.Exists(script.GetType().GetMethod(h.handler).GetParameters(), p => p.ParameterType == typeof(bool)) ? typeof(UnityEngine.UI.Toggle) : typeof(UnityEngine.UI.Button)), script, h.handler);

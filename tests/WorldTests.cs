@@ -62,34 +62,43 @@ public class WorldTests
         return manager == null ? null : manager.getReplacementEntry(tag);
     }
 
-    // J35 weather: climate editor, weather change, rain, lightning
+    // J35 weather: the scenario editor's climate tab gives a month storms and heat; the scenario played, that month brings a
+    // storm with rain and lightning
     [Fact]
     public void TheClimateEditorsStormyMonthBringsAStormWithRainAndLightning()
     {
-        var park = GameSession.Park;
-        var weather = park.weatherController;
-        var panel = Object.Instantiate((ClimateTabPanel)GameAssets.Prefab(typeof(ClimateTabPanel)), UIWindowsController.Instance.transform);
-        int change = Math.Max(NextWeek, 300); // the first month of a park is always sunny
-        int month = Calendar.getMonth(change) - 1;
-        var edited = weather.Climate[month];
-        var rates = edited.Weathers.Select(w => w.Rate).ToArray();
-        float min = edited.MinTemperature, max = edited.MaxTemperature;
-        var month_ = Field<Dropdown>(panel, "monthsDropdown");
+        GameSession.Frames(1, () => GameSession.Park != null);
+        string kept = GameController.savegamesPath + "world-kept.park", path = GameController.scenariosPath + "World stormy.scenario";
+        GameController.Instance.saveGame(kept, false);
         try
         {
-            Assert.Equal(12, month_.options.Count);
-            month_.value = month;
-            Field<Slider>(panel, "sunnySlider").value = 0f;
-            Field<Slider>(panel, "cloudySlider").value = 0f;
-            Field<Slider>(panel, "rainySlider").value = 0f;
-            Field<Slider>(panel, "stormySlider").value = 1f;
-            Field<RangeSlider>(panel, "temperatureSlider").set(30f, 31f);
-            Field<RangeSlider>(panel, "temperatureSlider").onValueChanged.Invoke(30f, 31f);
-            Assert.Equal(1f, edited.Weathers.OfType<WeatherController.Stormy>().Single().Rate);
-            Assert.Equal(30f, edited.MinTemperature);
+            GameSession.OpenScenarioEditor();
+            var edited = GameSession.LoadFromOptions(GameController.builtInScenariosPath + "/Sandbox small.scenario");
+            int change = Math.Max(NextWeek, 300); // the editor's clock stands at the scenario's start; the first month of a park is always sunny
+            int month = Calendar.getMonth(change) - 1;
+            float min = edited.weatherController.Climate[month].MinTemperature;
+            var window = GameSession.OpenFromMenu("ScenarioEditorWindow");
+            var climate = GameSession.OpenTab<ClimateTabPanel>(window);
+            var presets = Field<Dropdown>(climate, "presetsDrowdown");
+            presets.value = presets.options.Count - 1; // "Custom": the month's sliders
+            var months = Field<Dropdown>(climate, "monthsDropdown");
+            Assert.Equal(12, months.options.Count);
+            months.value = month;
+            Field<Slider>(climate, "sunnySlider").value = 0f;
+            Field<Slider>(climate, "cloudySlider").value = 0f;
+            Field<Slider>(climate, "rainySlider").value = 0f;
+            Field<Slider>(climate, "stormySlider").value = 1f;
+            var temperature = Field<RangeSlider>(climate, "temperatureSlider");
+            temperature.maxValue = 31f;
+            temperature.minValue = 30f;
+            window.GetComponentInParent<UIWindowFrame>().close();
+            GameSession.SaveFromOptions("World stormy");
 
+            var park = GameSession.StartFromTitle(path, false);
+            var weather = park.weatherController;
+            Assert.Equal(1f, weather.Climate[month].Weathers.OfType<WeatherController.Stormy>().Single().Rate);
+            Assert.Equal(30f, weather.Climate[month].MinTemperature);
             var lightLight = Object.FindObjectOfType<LightMoodController>().keyLight; // the scene's sun
-
             JumpBefore(change);
             GameSession.Frames(120, () => ParkInfo.ParkTime >= change && weather.IsStorming);
             Assert.True(weather.IsStorming && weather.IsRaining);
@@ -108,10 +117,9 @@ public class WorldTests
         finally
         {
             GameController.Instance.setGameSpeed(1f);
-            Field<Slider>(panel, "rainySlider").value = rates[0];
-            for (int i = 0; i < edited.Weathers.Count; i++) edited.Weathers[i].Rate = rates[i];
-            Field<RangeSlider>(panel, "temperatureSlider").onValueChanged.Invoke(min, max);
-            Object.Destroy(panel.gameObject);
+            GameSession.ContinueFromTitle(kept);
+            SavegameManager.Scenarios.unregisterFile(path);
+            if (System.IO.File.Exists(path)) System.IO.File.Delete(path);
         }
     }
 
@@ -211,8 +219,8 @@ public class WorldTests
     }
 
     // J40 from the title, a new scenario's park size window refuses a size out of range; the editor opens the shipped
-    // scenario, whose window gives it a goal with a reward, start money, land price and guest settings, and saves it as a
-    // scenario; J39 played, that goal is open
+    // scenario, J03 puts land up for sale with its land tools, its window gives it a goal with a reward, start money, land
+    // price and guest settings, and saves it as a scenario; J39 played, that goal is open and that land for sale
     [Fact]
     public void TheScenarioEditorsGoalsMoneyAndGuestSettingsAreSavedAndPlayed()
     {
@@ -233,6 +241,12 @@ public class WorldTests
             var edited = GameSession.LoadFromOptions(GameController.builtInScenariosPath + "/Sandbox small.scenario");
             Assert.True(GameController.Instance.isInScenarioEditor);
             Assert.Equal("Sandbox small", edited.parkName);
+            var land = GameSession.OpenTool<ScenarioLandTools>("Landscape"); // J03 the editor's land tools offer land outside the park for sale
+            GameSession.Press(Field<Toggle>(land, "forSaleToggle"));
+            GameSession.Drag(2, 2, 3, 3);
+            GameSession.CloseTool(land);
+            Assert.Equal(LandPatch.OwnershipState.FOR_SALE, edited.getTerrain(2, 2).Ownership);
+            Assert.Equal(LandPatch.OwnershipState.FOR_SALE, edited.getTerrain(3, 3).Ownership);
             float spawnRate = edited.settings.maxGuestMultiplicator;
             var window = GameSession.OpenFromMenu("ScenarioEditorWindow");
             var goalsTab = GameSession.OpenTab<GoalsEditorTab>(window);
@@ -271,6 +285,7 @@ public class WorldTests
             Assert.False(GameController.Instance.isInScenarioEditor);
             Assert.IsType<MoneyGoal>(Assert.Single(played.scenario.goals.getGoals()));
             Assert.False(played.scenario.goals.hasCompletedAllParkGoals);
+            Assert.Equal(LandPatch.OwnershipState.FOR_SALE, played.getTerrain(3, 3).Ownership);
         }
         finally
         {
