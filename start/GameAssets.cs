@@ -699,7 +699,11 @@ public static class GameAssets
     // classes, placeholder art; object references as the prefab would hold them (prefabs for *GO fields and assets, children otherwise)
     public static void Fill(object target, GameObject owner, int depth)
     {
-        if (target is MonoBehaviour script) AddLookedUp(script.gameObject, script.GetType());
+        if (target is MonoBehaviour script)
+        {
+            AddLookedUp(script.gameObject, script.GetType());
+            script.GetType().GetMethod("Reset", BindingFlags.Instance | BindingFlags.NonPublic, null, Type.EmptyTypes, null)?.Invoke(script, null); // its defaults, as the editor sets them when the script is added
+        }
         var taken = new List<object>(); // each field of a script names its own part
         for (var t = target.GetType(); t != null && t.Assembly != typeof(Object).Assembly && t != typeof(object); t = t.BaseType)
             foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
