@@ -369,8 +369,9 @@ public static class GameAssets
 
     // what the asset files name, price and fill: display names from the prefab names, a price per catalog prefab, a bad (red)
     // to good (green) overlay palette, named sound events and ambient switches, an icon per thought emotion, the carousel's
-    // horses, coaster excitement curves, the model's box as build volume, walls blocking their back side, a bench's two seats
-    // and the guest's behaviour that sits down on one, a crate's sticker model
+    // horses and the other flat rides' parts their code finds, the support towers' supports, coaster excitement curves, the
+    // model's box as build volume, walls blocking their back side, a bench's two seats and the guest's behaviour that sits
+    // down on one, a crate's sticker model
     static void Details(AssetManager am, GameObject[] prefabs, ScriptableObject[] scriptables)
     {
         var named = new List<Object>(scriptables);
@@ -399,6 +400,27 @@ public static class GameAssets
                 for (int i = 0; i < 4; i++) horses[i].localPosition = Quaternion.Euler(0, i * 90, 0) * new Vector3(1f, 0.5f, 0f);
                 carousel.evenHorses = new[] { horses[0], horses[2] };
                 carousel.oddHorses = new[] { horses[1], horses[3] };
+            }
+            if (b is BumperCars) // one car, the floor it drives on, a car's run-loop sound
+            {
+                Set(b, "bumperCarGOs", new[] { (BumperCar)Prefab(typeof(BumperCar)) });
+                Set(b, "floorCollider", Child(go, "Floor", false).AddComponent<BoxCollider>());
+                Set(b, "runLoopSounds", new[] { new FabricEvent { name = "WorldSfx/FlatRides/BumperCars/Runloop" } });
+            }
+            if (b is Cinema4D cinema) cinema.movies = new[] { new Cinema4D.Movie { name = "Movie" } }; // a movie of a minute
+            if (b is MotionSimulator simulator) simulator.movies = new[] { new MotionSimulator.Movie { name = "Movie" } }; // a minute, the cabin level
+            if (b is Enterprise enterprise) foreach (var part in new[] { "door1", "door2", "Car_Chassis" }) Child(enterprise.wheelAxis.gameObject, part, false); // the gondola's doors, a gondola
+            if (b is DoubleFerrisWheel ferris) // two wheels on the main axis, a gondola on each (of two seats: the model's four)
+            {
+                ferris.wheels = Array.ConvertAll(new[] { 0, 1 }, i => Child(ferris.mainAxis.gameObject, "Wheel" + i, false).transform);
+                ferris.gondolas = Array.ConvertAll(ferris.wheels, w => Child(w.gameObject, "Gondola", false).transform);
+            }
+            if (b is SupportSteelTowerDeco || b is WoodenSupportsDeco) // the support of its kind, a blank segment for each of its pieces (full, half, quarter)
+            {
+                var support = Prefab(b is WoodenSupportsDeco ? typeof(SupportWooden) : typeof(SupportSteelTower));
+                var segment = EngineHost.CreatePrefab("SupportSegment");
+                foreach (var f in support.GetType().GetFields()) if (f.FieldType == typeof(GameObject[])) f.SetValue(support, new[] { segment, segment, segment });
+                Set(b, "supportGO", support.gameObject);
             }
             if (b is TrackedRide ride) // excitement: a base and each stat's part rising to 0.1 at a middling value
             {
