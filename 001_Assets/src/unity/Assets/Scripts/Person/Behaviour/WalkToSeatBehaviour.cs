@@ -87,6 +87,14 @@ public class WalkToSeatBehaviour : TreeBehaviour
         base.onFailed();
     }
 
+    public override void onChangeAwayFromThisBehaviour()
+    {
+        base.onChangeAwayFromThisBehaviour();
+
+        if (Seat != null && Seat.occupiedByPerson == null) // he left before sitting down: the seat he reserved is free again
+            Seat.beFreed();
+    }
+
     public override string getDescription()
     {
         return I18N.GetString("Getting on {0}", StationController.getAttraction().getCustomizedName());
