@@ -370,7 +370,7 @@ public static class GameAssets
     // what the asset files name, price and fill: display names from the prefab names, a price per catalog prefab, a bad (red)
     // to good (green) overlay palette, named sound events and ambient switches, an icon per thought emotion, the carousel's
     // horses and the other flat rides' parts their code finds, the support towers' supports, coaster excitement curves, the
-    // model's box as build volume, walls blocking their back side, a bench's two seats and the guest's behaviour that sits
+    // model's box as build volume, a bench's two seats and the guest's behaviour that sits
     // down on one, a crate's sticker model
     static void Details(AssetManager am, GameObject[] prefabs, ScriptableObject[] scriptables)
     {
@@ -391,7 +391,6 @@ public static class GameAssets
                 volume.layers = BoundingVolume.Layers.Buildvolume;
                 volume.setBounds(box.bounds);
             }
-            if (b is Wall wall && wall.GetType() == typeof(Wall)) wall.blockedSides = Wall.BlockedSide.Back; // as Wall.Reset sets it
             if (go.GetComponent<Guest>() != null && go.GetComponent<RestingBehaviour>() == null) Fill(go.AddComponent<RestingBehaviour>(), go, 2); // a guest looks for a seat on each path it reaches
             if (b is Seating) for (int i = 0; i < 2; i++) Child(go, "Seat" + i, false).transform.localPosition = new Vector3(i * 0.4f - 0.2f, 0.3f, 0f);
             if (b is Carousel carousel) // four horses on the turning axis, every other one even
