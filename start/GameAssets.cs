@@ -483,7 +483,7 @@ public static class GameAssets
         ("ParkVisualizersWindow", null, "toggleShowTrash"), ("ParkVisualizersWindow", null, "toggleShowVandalism"), ("GoalsEditorTab", null, "addGoal"),
         ("OptionsMenu", null, "openSettings"), ("OptionsMenu", null, "onLoad"), ("OptionsMenu", null, "onOpenContentManager"),
         ("ConfirmationBubble", null, "confirm"), ("NotificationBarEntry", null, "onClick"), ("ObjectPipetteButton", null, "objectPipetteButtonClick"),
-        ("EmployeeInfoTab", null, "fire"), ("PersonInfoTab`1", null, "pickUp"), ("PersonEntry`1", null, "pickUp"),
+        ("TrackBuilder", null, "startBuildingEntrance"), ("EmployeeInfoTab", null, "fire"), ("PersonInfoTab`1", null, "pickUp"), ("PersonEntry`1", null, "pickUp"),
         ("AlphaSplash", null, "clickStart"), ("AlphaSplash", null, "clickNewScenario"), ("AlphaSplash", "continueButton", "clickContinue"),
         ("ResearchRuleEntry", "lockedToggle", "setLocked"), ("ResearchRuleEntry", "unlockableToggle", "setUnlockable"),
     };

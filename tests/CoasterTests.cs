@@ -22,7 +22,7 @@ public class CoasterTests
             if (coaster != null) return coaster; // a loaded savegame holds it already
             var tb = GameSession.OpenTrackBuilder(Prefabs.MiniCoaster, 23, 24, false, out coaster);
             GameSession.BuildLoop(tb);
-            tb.startBuildingEntrance();
+            GameSession.Press(tb.transform.Find("startBuildingEntrance").GetComponent<UnityEngine.UI.Button>());
             GameSession.Click(23.5f, 23.5f);
             GameSession.Click(22.5f, 23.5f);
             tb.GetComponentInParent<UIWindowFrame>().close();

@@ -139,7 +139,7 @@ public static class GameSession
         if (turned)
         {
             Frames(2);
-            Input.SetKey(KeyCode.R, true); Frames(1); Input.SetKey(KeyCode.R, false); Frames(1);
+            Press(KeyCode.R);
         }
         int count = Park.getAttractions().Count;
         Click(x + 0.5f, z + 0.5f);
@@ -222,10 +222,7 @@ public static class GameSession
     // the player presses Escape until the options menu opens (the cancel key closes open windows first)
     public static Parkitect.UI.OptionsMenu Options()
     {
-        for (int i = 0; i < 100 && Parkitect.UI.OptionsMenu.instance == null; i++)
-        {
-            Input.SetKey(KeyCode.Escape, true); Frames(1); Input.SetKey(KeyCode.Escape, false); Frames(1);
-        }
+        for (int i = 0; i < 100 && Parkitect.UI.OptionsMenu.instance == null; i++) Press(KeyCode.Escape);
         return Parkitect.UI.OptionsMenu.instance;
     }
 
@@ -294,6 +291,15 @@ public static class GameSession
         Frames(1);
         Type(window.transform.Find("filenameInput").GetComponent<InputField>(), name);
         Press(window.transform.Find("saveButton").GetComponent<Button>());
+    }
+
+    // the player presses a key and lets go
+    public static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Frames(1);
+        Input.SetKey(key, false);
+        Frames(1);
     }
 
     // a click on a track builder button: the first one picks it, one on the picked button builds

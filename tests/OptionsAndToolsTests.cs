@@ -10,14 +10,6 @@ using Object = UnityEngine.Object;
 // J41 options and settings, J42 mods, J45 game music and sounds, J49 debug tools
 public class OptionsAndToolsTests
 {
-    static void Press(KeyCode key)
-    {
-        Input.SetKey(key, true);
-        GameSession.Frames(1);
-        Input.SetKey(key, false);
-        GameSession.Frames(1);
-    }
-
     static T Field<T>(object target, string name)
     {
         return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
@@ -41,8 +33,7 @@ public class OptionsAndToolsTests
         CloseErrorWindows();
         var settings = Settings.Instance;
         float uiScale = settings.uiScale, music = settings.audioBackgroundMusicVolume, speed = Time.timeScale;
-        for (int i = 0; i < 100 && OptionsMenu.instance == null; i++) Press(KeyCode.Escape); // the cancel key closes open windows first
-        var menu = OptionsMenu.instance;
+        var menu = GameSession.Options();
         Assert.NotNull(menu);
         Assert.Equal(0f, Time.timeScale);
 
@@ -55,10 +46,10 @@ public class OptionsAndToolsTests
         var scenery = entries.First(e => Field<UnityEngine.UI.Text>(e, "keyName").text == "HotkeyToggleScenery");
         var underground = entries.First(e => Field<UnityEngine.UI.Text>(e, "keyName").text == "HotkeyToggleUnderground");
         GameSession.Press(Field<UnityEngine.UI.Button>(scenery, "rebindButton"));
-        Press(KeyCode.N);
+        GameSession.Press(KeyCode.N);
         Assert.Equal(KeyCode.N, settings.getKeyMapping("HotkeyToggleScenery"));
         GameSession.Press(Field<UnityEngine.UI.Button>(underground, "rebindButton"));
-        Press(KeyCode.N); // a key bound twice leaves the first binding
+        GameSession.Press(KeyCode.N); // a key bound twice leaves the first binding
         Assert.Equal(KeyCode.None, settings.getKeyMapping("HotkeyToggleScenery"));
 
         settings.save();
@@ -75,7 +66,7 @@ public class OptionsAndToolsTests
         Field<UnityEngine.UI.Slider>(game, "uiScaleSlider").value = uiScale * 10f;
         Field<UnityEngine.UI.Slider>(game, "backgroundMusicSlider").value = music;
         window.close();
-        Press(KeyCode.Escape);
+        GameSession.Press(KeyCode.Escape);
         GameSession.Frames(30, () => OptionsMenu.instance == null);
         Assert.Null(OptionsMenu.instance);
         Assert.Equal(speed, Time.timeScale);
@@ -113,7 +104,7 @@ public class OptionsAndToolsTests
         Assert.Null(InputManager.Instance.getKeyMapping(OptionsTestMod.Id));
         window.close();
         GameSession.Frames(30, () => window == null);
-        Press(KeyCode.Escape);
+        GameSession.Press(KeyCode.Escape);
         GameSession.Frames(30, () => OptionsMenu.instance == null);
         Assert.False(Field<bool>(entry.mod, "settingsOpen"));
     }
@@ -143,10 +134,10 @@ public class OptionsAndToolsTests
         Assert.NotEqual(zoom, camera.getZoomPercentage(), 2);
         Assert.Equal(camera.getZoomPercentage(), fabric.GetGlobalParameter("ZoomLevel"), 3);
 
-        Press(KeyCode.Space); // pause: the music plays in full
+        GameSession.Press(KeyCode.Space); // pause: the music plays in full
         GameSession.Frames(400, () => fabric.GetGlobalParameter("ZoomLevel") >= 1f);
         Assert.Equal(1f, fabric.GetGlobalParameter("ZoomLevel"), 3);
-        Press(KeyCode.Space);
+        GameSession.Press(KeyCode.Space);
         Assert.True(Time.timeScale > 0f);
         GameSession.Frames(400, () => Mathf.Abs(fabric.GetGlobalParameter("ZoomLevel") - camera.getZoomPercentage()) < 1e-5f);
         Assert.Equal(camera.getZoomPercentage(), fabric.GetGlobalParameter("ZoomLevel"), 3);

@@ -154,7 +154,6 @@ public class ResearchAndDeliveryTests
         string item = balloons.getResearchReferenceName(), path = LockInEditor(item);
         var park = GameSession.StartFromTitle(path, false); // the scenario played as a new game, not in sandbox mode
         var research = park.scenario.research;
-        float speed = Time.timeScale;
         try
         {
             Assert.False(research.isUnlocked(item));
@@ -172,7 +171,7 @@ public class ResearchAndDeliveryTests
             Assert.Equal(ResearchCategoryType.SHOPS, team.categoryType);
             Assert.False(research.canAddNewTeam);
             window.windowFrame.close();
-            GameController.Instance.setGameSpeed(3f); // the fastest speed button
+            GameSession.Press(KeyCode.Alpha3); // the fastest speed
             GameSession.Frames(3000, () => team.getState() == ResearchTeam.State.IN_RESEARCH);
             Assert.Equal(item, team.researchItem.referenceName);
             GameSession.Frames(600);
@@ -182,11 +181,14 @@ public class ResearchAndDeliveryTests
             Assert.True(balloons.isAvailable());
             Assert.True(team.budgetUsed > 0);
             Assert.Equal(spent - team.budgetUsed, Research(park), 0.01);
-            research.removeTeam(team);
+            var entry = GameSession.OpenTab<ResearchTab>(GameSession.OpenFromMenu<ParkFinanceWindow>()).GetComponentInChildren<ResearchTeamEntry>(); // the team's entry in the tab
+            GameSession.Press(entry.transform.Find("fireButton").GetComponent<Button>());
+            GameSession.Press(Object.FindObjectOfType<ConfirmationBubble>().transform.Find("confirm").GetComponent<Button>());
+            Assert.Empty(research.getTeams());
         }
         finally
         {
-            GameController.Instance.setGameSpeed(speed);
+            GameSession.Press(KeyCode.Alpha1);
             GameSession.LoadFromOptions(kept); // the park played before
             SavegameManager.Scenarios.unregisterFile(path);
             System.IO.File.Delete(path);

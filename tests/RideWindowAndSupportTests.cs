@@ -44,7 +44,7 @@ public class RideWindowAndSupportTests
             if (coaster != null) return coaster;
             var tb = GameSession.OpenTrackBuilder(Prefabs.MiniCoaster, 27, 23, true, out coaster);
             GameSession.BuildLoop(tb);
-            tb.startBuildingEntrance(); // its entrance and exit west of the station
+            GameSession.Press(tb.transform.Find("startBuildingEntrance").GetComponent<UnityEngine.UI.Button>()); // its entrance and exit west of the station
             GameSession.Click(26.5f, 23.5f);
             GameSession.Click(26.5f, 24.5f);
             tb.GetComponentInParent<UIWindowFrame>().close();

@@ -109,14 +109,14 @@ public class WorldTests
             Assert.True(rain.lightning);
             var before = Object.FindObjectsOfType<ParticleSystem>();
             Func<ParticleSystem, bool> strike = p => !before.Contains(p) && !p.transform.IsChildOf(rain.transform) && p.transform.position.y <= park.ySize && new Rect(0, 0, park.xSize, park.zSize).Contains(new Vector2(p.transform.position.x, p.transform.position.z));
-            GameController.Instance.setGameSpeed(3f);
+            GameSession.Press(KeyCode.Alpha3); // the fastest speed
             GameSession.Frames(700, () => Object.FindObjectsOfType<ParticleSystem>().Any(strike));
             Assert.Contains(Object.FindObjectsOfType<ParticleSystem>(), p => strike(p)); // a lightning strike in the park
             Assert.True(lightLight.intensity < 0.9f); // the light dims in the rain
         }
         finally
         {
-            GameController.Instance.setGameSpeed(1f);
+            GameSession.Press(KeyCode.Alpha1);
             GameSession.ContinueFromTitle(kept);
             SavegameManager.Scenarios.unregisterFile(path);
             if (System.IO.File.Exists(path)) System.IO.File.Delete(path);
@@ -175,7 +175,7 @@ public class WorldTests
         finally
         {
             EventManager.Instance.OnWeekChanged -= onWeek;
-            GameController.Instance.setGameSpeed(1f);
+            GameSession.Press(KeyCode.Alpha1);
         }
     }
 
