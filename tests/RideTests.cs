@@ -64,12 +64,17 @@ public class RideTests
     {
         var ride = CarouselRide;
         ride.setEntranceFee(1f);
-        GameSession.Frames(20000, () => ride.getTotalRevenue() > 0f && ride.getQueueingGuestsCount() > 0);
+        System.Func<bool> boarding = () => GameSession.Park.getGuests().Any(g => g.currentBehaviour is WalkToSeatBehaviour w && w.StationController.getAttraction() == ride);
+        GameSession.Frames(20000, () => ride.getTotalRevenue() > 0f && ride.getQueueingGuestsCount() > 0 && boarding());
         Assert.True(ride.getTotalRevenue() > 0f);
         var queued = ride.getStationControllers()[0].queueingPeople.ToList();
         Assert.NotEmpty(queued);
+        Assert.True(boarding());
         GameSession.SetStatus(ride, "closed");
         Assert.All(queued, p => Assert.IsNotType<QueueingBehaviour>(p.currentBehaviour));
+        // a guest sent off on his way to a seat leaves it free, not reserved for no one
+        var seats = (Seats)typeof(FlatRide).GetField("seats", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(ride);
+        Assert.All(seats, seat => Assert.False(seat.isOccupied));
         GameSession.SetStatus(ride, "opened");
     }
 
