@@ -66,7 +66,7 @@ public class StaffJobTests
         Assert.True(apart.requiresCleaning());
     }
 
-    // J29 litter and trash disposal
+    // J29 litter and trash disposal (J48 the flies of a full bin)
     [Fact]
     public void AJanitorSweepsTrashEmptiesTheBinAndHaulsTheBagToTheDump()
     {
@@ -91,11 +91,15 @@ public class StaffJobTests
         var dump = Place<TrashDump>(Prefabs.TrashDumpStandalone, Tile(11, 28), Quaternion.identity);
         while (!bin.requiresEmptying()) bin.addTrash((Trash)AssetManager.Instance.getPrefab(Prefabs.PopCanTrash));
         Assert.True(bin.getFillPercentage() >= 0.8f);
+        var flies = Object.FindObjectsOfType<FlySwarm>().Single(f => Vector3.Distance(f.transform.position, bin.transform.position) < 1f); // J48: flies swarm over the full bin
+        Assert.InRange(flies.GetComponentsInChildren<Fly>().Length, 3, 6);
         var bags = Object.FindObjectsOfType<TrashBag>();
         TrashBag bag = null;
         GameSession.Frames(3000, () => (bag = Object.FindObjectsOfType<TrashBag>().Except(bags).FirstOrDefault()) != null);
         Assert.NotNull(bag);
         Assert.Equal(0f, bin.Contents);
+        GameSession.Frames(1500, () => flies == null); // and leave the emptied one
+        Assert.True(flies == null);
         Assert.True(janitor.trashBinsEmptied > 0);
         GameSession.Frames(3000, () => !bag.transportJob.isValid());
         Assert.False(bag.transportJob.isValid());

@@ -414,9 +414,9 @@ public class WorldTests
         }
     }
 
-    // J48 ambient wildlife: birds, flies, things guests look at
+    // J48 ambient wildlife: birds, things guests look at (flies: StaffJobTests, at a full trash bin)
     [Fact]
-    public void BirdsFlyInFlocksFliesSwarmAndGuestsLookAtInterestingThings()
+    public void BirdsFlyInFlocksAndGuestsLookAtInterestingThings()
     {
         var park = GameSession.Park;
         GameSession.Frames(20000, () => park.getGuests().Count > 0);
@@ -433,12 +433,6 @@ public class WorldTests
         GameSession.Frames(120);
         Assert.All(birds, b => Assert.NotEqual(origins[System.Array.IndexOf(birds, b)], b.transform.position));
         park = GameSession.ContinueFromTitle(kept);
-
-        var flies = Object.Instantiate(ScriptableSingleton<AssetManager>.Instance.flySwarmGO);
-        Assert.InRange(flies.GetComponentsInChildren<Fly>().Length, 3, 6);
-        flies.Kill();
-        GameSession.Frames(1500, () => flies == null);
-        Assert.True(flies == null);
 
         var guest = park.getGuests()[0];
         guest.startHeadLook();
