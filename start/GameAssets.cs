@@ -370,8 +370,7 @@ public static class GameAssets
     // what the asset files name, price and fill: display names from the prefab names, a price per catalog prefab, a bad (red)
     // to good (green) overlay palette, named sound events and ambient switches, an icon per thought emotion, the carousel's
     // horses and the other flat rides' parts their code finds, the support towers' supports, coaster excitement curves, the
-    // model's box as build volume, a bench's two seats and the guest's behaviour that sits
-    // down on one, a crate's sticker model
+    // model's box as build volume, a bench's two seats and the guest's behaviour that sits down on one, a crate's sticker model
     static void Details(AssetManager am, GameObject[] prefabs, ScriptableObject[] scriptables)
     {
         var named = new List<Object>(scriptables);

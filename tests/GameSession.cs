@@ -230,7 +230,7 @@ public static class GameSession
     public static AlphaSplash ToTitle()
     {
         Press(Options().quitButton);
-        Press(UnityEngine.Object.FindObjectOfType<Parkitect.UI.ConfirmationBubble>().transform.Find("confirm").GetComponent<Button>());
+        Confirm();
         Frames(3000, () => GameHost.TitleShown && UnityEngine.Object.FindObjectOfType<AlphaSplash>() != null);
         return UnityEngine.Object.FindObjectOfType<AlphaSplash>();
     }
@@ -291,6 +291,12 @@ public static class GameSession
         Frames(1);
         Type(window.transform.Find("filenameInput").GetComponent<InputField>(), name);
         Press(window.transform.Find("saveButton").GetComponent<Button>());
+    }
+
+    // the player confirms in the bubble a button opened (quit, fire)
+    public static void Confirm()
+    {
+        Press(UnityEngine.Object.FindObjectOfType<Parkitect.UI.ConfirmationBubble>().transform.Find("confirm").GetComponent<Button>());
     }
 
     // the player presses a key and lets go

@@ -169,7 +169,7 @@ public class PeopleTests
         zones.value = zones.options.FindIndex(o => o.text == zone.Name);
         Assert.Same(zone, janitor.assignedToZone);
         GameSession.Press(info.transform.Find("fire").GetComponent<UnityEngine.UI.Button>());
-        GameSession.Press(Object.FindObjectOfType<ConfirmationBubble>().transform.Find("confirm").GetComponent<UnityEngine.UI.Button>());
+        GameSession.Confirm();
         GameSession.Frames(1);
         Assert.DoesNotContain(janitor, park.getEmployees());
     }

@@ -183,7 +183,7 @@ public class ResearchAndDeliveryTests
             Assert.Equal(spent - team.budgetUsed, Research(park), 0.01);
             var entry = GameSession.OpenTab<ResearchTab>(GameSession.OpenFromMenu<ParkFinanceWindow>()).GetComponentInChildren<ResearchTeamEntry>(); // the team's entry in the tab
             GameSession.Press(entry.transform.Find("fireButton").GetComponent<Button>());
-            GameSession.Press(Object.FindObjectOfType<ConfirmationBubble>().transform.Find("confirm").GetComponent<Button>());
+            GameSession.Confirm();
             Assert.Empty(research.getTeams());
         }
         finally
