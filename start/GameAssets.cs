@@ -37,6 +37,7 @@ public static class GameAssets
         new[] { "Hat$|cap|Sombrero|Tricorn|Sunvisor|AsherDocker|Glasses|CyberHeadset", "Wearable", "Product" },
         new[] { "^(BubbleTea|Candy|ChineseFood|ChipBag|Coffee|CottonCandy|Fries|Hamburger|HotDog|IceCream|MiniDonuts|Pizza|PopCan|Popcorn|Pretzel|Snowcone|SoftDrink|Tea)$", "ConsumableProduct", "Product" },
         new[] { "Cars$", "CoasterCarInstantiator" }, new[] { "Costume", "EmployeeCostume" }, new[] { "Resource$", "Resource" },
+        new[] { "^RoofBorder|^Doorframe$", "Structure" }, // the generic building set's parts on a tile's edge that Deco's savegame fix does not name as scenery
         new[] { ".", "FlatRide", "Deco" },
     };
 

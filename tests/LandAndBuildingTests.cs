@@ -238,5 +238,15 @@ public class LandAndBuildingTests
         if (builder != null) Object.Destroy(builder.gameObject);
         var wall = Near<Wall>(4, 22).Single();
         Assert.Single(Enumerable.Range(0, 4), side => park.walls.getWallsForSide(4, 22, side).Contains(wall)); // one side of its tile
+        // a building part picked in the scenery window's structures tab stands on the edge of its tile nearest the mouse (the south one)
+        var part = AssetManager.Instance.getStructureObjects().First();
+        var entry = GameSession.CatalogEntry<Parkitect.UI.StructureBuilderTab, Parkitect.UI.UIItemEntry>("Scenery", part);
+        GameSession.Pick(entry);
+        ClickAt(Tile(3, 19) + new Vector3(0f, 0f, -0.3f));
+        entry.GetComponentInParent<Parkitect.UI.UIWindowFrame>().close();
+        GameSession.Frames(1);
+        var structure = Near<Structure>(3, 19).Single();
+        Assert.Equal(part.getReferenceName(), structure.getReferenceName());
+        Assert.Equal(new Vector3(3.5f, 19f), new Vector3(structure.transform.position.x, structure.transform.position.z));
     }
 }

@@ -109,6 +109,7 @@ public class AssetManager : ScriptableSingleton<AssetManager>, IExtractString
 	public BlockBuilder blockBuilderGO;
 	public FenceBuilder fenceBuilderGO;
 	public DecoBuilder decoBuilderGO;
+	public StructureBuilder structureBuilderGO;
 	public PathAttachmentBuilder pathAttachmentBuilderGO;
 	public FlatRideBuilder flatRideBuilderGO;
 	public UtilityBuildingBuilder utilityBuildingBuilderGO;
