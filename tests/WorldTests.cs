@@ -432,6 +432,12 @@ public class WorldTests
         var origins = birds.Select(b => b.transform.position).ToList();
         GameSession.Frames(120);
         Assert.All(birds, b => Assert.NotEqual(origins[System.Array.IndexOf(birds, b)], b.transform.position));
+        // J45 out of the rain a bird chirps now and then: a sound of a name, as the game names its events
+        Fabric.EventManager.Posted Heard(Bird b) => Fabric.EventManager.Instance.GetLastPosted(b.gameObject);
+        GameSession.Frames(4000, () => birds.Any(b => Heard(b)?.eventName == b.chirpSound.name));
+        Assert.False(GameController.Instance.park.weatherController.IsRaining);
+        Assert.Contains(birds, b => Heard(b)?.eventName == b.chirpSound.name);
+        Assert.All(birds.Where(b => Heard(b) != null), b => Assert.NotEqual("_UnSet_", Heard(b).eventName));
         park = GameSession.ContinueFromTitle(kept);
 
         var guest = park.getGuests()[0];
