@@ -237,6 +237,9 @@ public class WorldTests
             int xSize = blank.xSize;
             GameSession.Type(sizeWindow.widthText, "10");
             Assert.Equal(xSize, blank.xSize);
+            GameSession.Type(sizeWindow.widthText, "40");
+            GameSession.Type(sizeWindow.lengthText, "35");
+            Assert.Equal((40, 35), (blank.xSize, blank.zSize)); // the width along x, the length along z, as the window shows them
 
             var edited = GameSession.LoadFromOptions(GameController.builtInScenariosPath + "/Sandbox small.scenario");
             Assert.True(GameController.Instance.isInScenarioEditor);

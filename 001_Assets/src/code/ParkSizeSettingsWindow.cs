@@ -42,7 +42,7 @@ namespace Parkitect.UI
 
 			if (this.validate(length, width, height, landHeight))
 			{
-				GameController.Instance.park.resize(length, height, width, landHeight);
+				GameController.Instance.park.resize(width, height, length, landHeight);
 			}
 		}
 
@@ -110,7 +110,7 @@ namespace Parkitect.UI
 
 					if (this.validate(length, width, height, landHeight))
 					{
-						GameController.Instance.park.resize(length, height, width, landHeight);
+						GameController.Instance.park.resize(width, height, length, landHeight);
 						
 						this.scenarioEditorController.EnableMenus();
 						
