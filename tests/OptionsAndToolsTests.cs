@@ -42,6 +42,8 @@ public class OptionsAndToolsTests
         var game = Tab<GameSettingsTab>(window);
         Field<UnityEngine.UI.Slider>(game, "uiScaleSlider").value = 12f;
         Field<UnityEngine.UI.Slider>(game, "backgroundMusicSlider").value = 0.4f;
+        Tab<ControlSettingsTab>(window);
+        Tab<GameSettingsTab>(window); // the controls tab reopened lists its keys anew
         var entries = Tab<ControlSettingsTab>(window).GetComponentsInChildren<KeyRebindEntry>();
         var scenery = entries.First(e => Field<UnityEngine.UI.Text>(e, "keyName").text == "HotkeyToggleScenery");
         var underground = entries.First(e => Field<UnityEngine.UI.Text>(e, "keyName").text == "HotkeyToggleUnderground");

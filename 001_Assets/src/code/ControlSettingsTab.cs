@@ -59,6 +59,7 @@ namespace Parkitect.UI
 			{
 				Destroy(child.gameObject);
 			}
+			this.keyRebindEntries.Clear();
 
 			bool first = false;
 
