@@ -132,6 +132,7 @@ public static class GameAssets
         PipetteButton((ObjectPipetteButton)Prefab(typeof(ObjectPipetteButton)));
         ParkSizeWindow(ScriptableSingleton<UIAssetManager>.Instance.parkSizeSettingsWindowGO);
         CatalogEntries(); // before the windows take copies of the catalog tabs
+        Widgets(ScriptableSingleton<UIAssetManager>.Instance); // also before the windows take copies (the settings' game tab, the tools)
         WindowTabs(ScriptableSingleton<UIAssetManager>.Instance);
         ScriptableSingleton<UIAssetManager>.Instance.scenarioEditorWindowGO = TabbedWindow("ScenarioEditorWindow", // the editor's settings: goals, research, money, guests, climate
             typeof(Parkitect.UI.GoalsEditorTab), typeof(Parkitect.UI.ResearchEditorTab), typeof(Parkitect.UI.FinanceTabPanel), typeof(Parkitect.UI.ParkSettingsPanel), typeof(Parkitect.UI.ClimateTabPanel));
@@ -249,6 +250,55 @@ public static class GameAssets
                 : typeof(Parkitect.UI.ThemedBuilderTab).IsAssignableFrom(t) ? typeof(Parkitect.UI.DecoBuilderEntry)
                 : t == typeof(Parkitect.UI.AttractionBuilderTab) ? typeof(Parkitect.UI.FlatRideBuilderEntry) : typeof(Parkitect.UI.ShopBuilderEntry);
             tab.builderItemEntryGO = (Parkitect.UI.UIItemEntry)Prefab(entry);
+        }
+    }
+
+    // the hints a tool window shows while it is open (its code's controls: the right mouse button removes)
+    static readonly (Type tool, string hint)[] toolHints = { (typeof(WaterTools), "Right click on water to remove it."), (typeof(ZoningTools), "Drag with the right mouse button to remove tiles from their zone.") };
+
+    // the widgets no code names: a filter box over a catalog tab's entries, the text sign window's symbols beside its text
+    // field (a button each), the save windows' name fields that drop what no file name may hold, the language dropdown of
+    // the settings' game tab, the colour palette button's slots that pass on a right click, the tool windows' hints
+    static void Widgets(UIAssetManager ui)
+    {
+        foreach (var t in game.GetTypes())
+        {
+            if (!Usable(t, typeof(Parkitect.UI.BuilderTab))) continue;
+            var box = Child(Prefab(t).gameObject, "UIFilterBox", true).AddComponent<Parkitect.UI.UIFilterBox>();
+            Set(box, "root", Prefab(t).transform);
+            Set(box, "filterTextInput", Child(box.gameObject, "filterTextInput", true).AddComponent<UnityEngine.UI.InputField>());
+            Listen(box.GetComponentInChildren<UnityEngine.UI.InputField>(), box, "onFilterStringChanged");
+        }
+        var symbols = ((GameObject)typeof(Parkitect.UI.PathTextSignInfoWindow).GetField("symbolPanel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ui.pathTextSignInfoWindowGO)).AddComponent<Parkitect.UI.TextSymbolsPanel>();
+        Set(symbols, "textInput", ui.pathTextSignInfoWindowGO.transform.Find("textInput").GetComponent<UnityEngine.UI.InputField>());
+        foreach (var symbol in new[] { "←", "↑", "→", "↓", "✕" })
+        {
+            var button = Child(symbols.gameObject, symbol, true);
+            button.AddComponent<UnityEngine.UI.Button>();
+            Child(button, "Text", true).AddComponent<UnityEngine.UI.Text>().text = symbol;
+        }
+        foreach (var window in new Component[] { ui.saveGameWindowGO, ui.saveBlueprintWindowGO })
+            window.transform.Find("filenameInput").gameObject.AddComponent<Parkitect.UI.UIFileNameInputField>();
+        var language = Child(Prefab(typeof(Parkitect.UI.GameSettingsTab)).gameObject, "LanguageSelection", true);
+        Listen(language.AddComponent<UnityEngine.UI.Dropdown>(), language.AddComponent<Parkitect.UI.LanguageSelection>(), "onChangeLanguage");
+        ui.uiColorPaletteButton.colorEntryGO = EngineHost.CreatePrefab("colorSlotGO", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button), typeof(Parkitect.UI.UIColorPaletteButtonSlot));
+        foreach (var (tool, hint) in toolHints) Prefab(tool).gameObject.AddComponent<ShowTutorialMessage>().messageIdentifier = hint;
+    }
+
+    // a unit field's spinner: up and down arrows that raise or lower its value while the mouse holds them (an event trigger
+    // calling the spinner on the pointer's press and release)
+    static void Spinner(Parkitect.UI.UIUnitInputField field)
+    {
+        var spinner = Child(field.gameObject, "Spinner", true).AddComponent<Parkitect.UI.UIUnitInputFieldSpinner>();
+        foreach (var arrow in new[] { "Up", "Down" })
+        {
+            var trigger = Child(spinner.gameObject, arrow, true).AddComponent<UnityEngine.EventSystems.EventTrigger>();
+            foreach (var when in new[] { UnityEngine.EventSystems.EventTriggerType.PointerDown, UnityEngine.EventSystems.EventTriggerType.PointerUp })
+            {
+                var entry = new UnityEngine.EventSystems.EventTrigger.Entry { eventID = when };
+                UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(entry.callback, (UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), spinner, "on" + arrow + "Button" + when));
+                trigger.triggers.Add(entry);
+            }
         }
     }
 
@@ -736,6 +786,7 @@ public static class GameAssets
                 if (v is Component part && fetchedByField.TryGetValue(f, out var more))
                     foreach (var c in more) if (part.GetComponent(c) == null) Fill(part.gameObject.AddComponent(c), part.gameObject, depth + 1);
             }
+        if (target is Parkitect.UI.UIUnitInputField unit && unit.GetComponentInChildren<Parkitect.UI.UIUnitInputFieldSpinner>(true) == null) Spinner(unit);
     }
 
     static object Value(Type ft, string field, GameObject owner, int depth, List<object> taken = null)

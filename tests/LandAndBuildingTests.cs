@@ -117,7 +117,15 @@ public class LandAndBuildingTests
         var park = Park;
         park.parkInfo.setMoney(50000f);
         var shop = AssetManager.Instance.getShopObjects().First(s => s.isAvailable());
-        var builder = GameSession.Pick(GameSession.CatalogEntry<Parkitect.UI.ShopBuilderTab, Parkitect.UI.ShopBuilderEntry>("Shops", shop));
+        var tab = GameSession.CatalogEntry<Parkitect.UI.ShopBuilderTab, Parkitect.UI.ShopBuilderEntry>("Shops", shop).GetComponentInParent<Parkitect.UI.ShopBuilderTab>();
+        int listed = tab.GetComponentsInChildren<Parkitect.UI.ShopBuilderEntry>().Length;
+        string word = shop.getName().Split(' ')[0]; // typed into the filter box over the entries: the others are hidden
+        GameSession.Type(tab.GetComponentInChildren<Parkitect.UI.UIFilterBox>().GetComponentInChildren<UnityEngine.UI.InputField>(), word);
+        GameSession.Frames(1);
+        var shown = tab.GetComponentsInChildren<Parkitect.UI.ShopBuilderEntry>();
+        Assert.All(shown, e => Assert.Contains(word, e.item.getName()));
+        Assert.InRange(shown.Length, 1, listed - 1);
+        var builder = GameSession.Pick(shown.Single(e => e.item == shop));
         MouseAt(Tile(2, 25)); GameSession.Frames(30);
         var ghost = GameObject.Find("Ghost");
         Assert.Equal(2, Mathf.FloorToInt(ghost.transform.position.x));
@@ -205,6 +213,8 @@ public class LandAndBuildingTests
         var window = Object.FindObjectsOfType<Parkitect.UI.PathTextSignInfoWindow>().Last();
         GameSession.Type(window.transform.Find("textInput").GetComponent<UnityEngine.UI.InputField>(), "Exit");
         Assert.Equal("Exit", sign.text);
+        GameSession.Press(window.GetComponentInChildren<Parkitect.UI.TextSymbolsPanel>().transform.Find("→").GetComponent<UnityEngine.UI.Button>()); // a symbol beside the field
+        Assert.Equal("Exit→", sign.text);
         window.GetComponentInParent<Parkitect.UI.UIWindowFrame>().close();
         GameSession.Frames(1);
         // tired guests sit down on a bench they pass (tiredness grows slowly: the test keeps it high, as others set hunger)

@@ -40,6 +40,7 @@ public class OptionsAndToolsTests
         GameSession.Press(menu.transform.Find("openSettings").GetComponent<UnityEngine.UI.Button>());
         var window = Object.FindObjectOfType<SettingsWindow>();
         var game = Tab<GameSettingsTab>(window);
+        Assert.Equal(new[] { "English" }, game.GetComponentInChildren<LanguageSelection>().GetComponent<UnityEngine.UI.Dropdown>().options.Select(o => o.text)); // the languages the game has
         Field<UnityEngine.UI.Slider>(game, "uiScaleSlider").value = 12f;
         Field<UnityEngine.UI.Slider>(game, "backgroundMusicSlider").value = 0.4f;
         var entries = Tab<ControlSettingsTab>(window).GetComponentsInChildren<KeyRebindEntry>();

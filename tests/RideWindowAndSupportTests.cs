@@ -66,9 +66,16 @@ public class RideWindowAndSupportTests
     {
         var ride = FlatRide;
         var window = OpenWindow(ride);
-        GameSession.Type(GameSession.OpenTab<AttractionStateTab>(window).transform.Find("entranceFeeInput").GetComponent<InputField>(), "3");
+        var fee = GameSession.OpenTab<AttractionStateTab>(window).transform.Find("entranceFeeInput");
+        GameSession.Type(fee.GetComponent<InputField>(), "3");
         Assert.StartsWith("Teacups", window.GetComponentInParent<UIWindowFrame>().titleText.text);
         Assert.Equal(3f, ride.entranceFee);
+        var up = fee.Find("Spinner/Up").GetComponent<UnityEngine.EventSystems.EventTrigger>(); // the field's up arrow, pressed and let go
+        up.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        GameSession.Frames(1);
+        up.OnPointerUp(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        GameSession.Frames(30);
+        Assert.Equal(4f, ride.entranceFee);
         GameSession.OpenTab<AttractionSettingsTab>(window);
         var settings = window.GetComponentInChildren<AttractionSettingsPanel>();
         GameSession.Type(settings.transform.Find("maintenanceIntervalInput").GetComponent<InputField>(), "20");

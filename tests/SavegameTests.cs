@@ -31,7 +31,7 @@ public class SavegameTests
         var park = GameSession.Park;
         GameSession.Frames(6000, () => park.getGuestCount() > 0);
         park.parkInfo.moneyTransaction(31234f - park.parkInfo.money, MonthlyTransactions.Transaction.REWARD);
-        GameSession.SaveFromOptions("saves-test"); // the game pauses while the options menu is open
+        GameSession.SaveFromOptions("saves-/test"); // the game pauses while the options menu is open; the name field drops the '/'
         var before = Snapshot();
         int date = ParkInfo.ParkTime;
         string packed = GameController.savegamesPath + "saves-test.park", plain = GameController.savegamesPath + "saves-test.txt";

@@ -465,5 +465,9 @@ public class WorldTests
         Object.Destroy(builder.gameObject);
         GameSession.Frames(1);
         Assert.Equal(before, hints());
+        var water = GameSession.OpenTool<WaterTools>("Landscape"); // a tool window's own hint
+        Assert.Contains("Right click on water to remove it.", hints());
+        GameSession.CloseTool(water);
+        Assert.Equal(before, hints());
     }
 }

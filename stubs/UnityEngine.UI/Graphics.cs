@@ -47,7 +47,7 @@ namespace UnityEngine.UI
 
     public class Text : MaskableGraphic
     {
-        string t = "";
+        [SerializeField] string t = ""; // a copy keeps its text, as Unity serializes it
         public virtual string text { get { return t; } set { t = value ?? ""; } }
     }
 }
