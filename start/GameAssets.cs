@@ -132,7 +132,7 @@ public static class GameAssets
         PipetteButton((ObjectPipetteButton)Prefab(typeof(ObjectPipetteButton)));
         ParkSizeWindow(ScriptableSingleton<UIAssetManager>.Instance.parkSizeSettingsWindowGO);
         CatalogEntries(); // before the windows take copies of the catalog tabs
-        Widgets(ScriptableSingleton<UIAssetManager>.Instance); // also before the windows take copies (the settings' game tab, the tools)
+        Widgets(ScriptableSingleton<UIAssetManager>.Instance, prefabs); // also before the windows take copies (the settings' game tab, the tools)
         WindowTabs(ScriptableSingleton<UIAssetManager>.Instance);
         ScriptableSingleton<UIAssetManager>.Instance.scenarioEditorWindowGO = TabbedWindow("ScenarioEditorWindow", // the editor's settings: goals, research, money, guests, climate
             typeof(Parkitect.UI.GoalsEditorTab), typeof(Parkitect.UI.ResearchEditorTab), typeof(Parkitect.UI.FinanceTabPanel), typeof(Parkitect.UI.ParkSettingsPanel), typeof(Parkitect.UI.ClimateTabPanel));
@@ -258,8 +258,9 @@ public static class GameAssets
 
     // the widgets no code names: a filter box over a catalog tab's entries, the text sign window's symbols beside its text
     // field (a button each), the save windows' name fields that drop what no file name may hold, the language dropdown of
-    // the settings' game tab, the colour palette button's slots that pass on a right click, the tool windows' hints
-    static void Widgets(UIAssetManager ui)
+    // the settings' game tab, the colour palette button's slots that pass on a right click, the tool windows' hints; and
+    // the floating scenery's model, which rides on the water of its tile
+    static void Widgets(UIAssetManager ui, GameObject[] prefabs)
     {
         foreach (var t in game.GetTypes())
         {
@@ -283,6 +284,7 @@ public static class GameAssets
         Listen(language.AddComponent<UnityEngine.UI.Dropdown>(), language.AddComponent<Parkitect.UI.LanguageSelection>(), "onChangeLanguage");
         ui.uiColorPaletteButton.colorEntryGO = EngineHost.CreatePrefab("colorSlotGO", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button), typeof(Parkitect.UI.UIColorPaletteButtonSlot));
         foreach (var (tool, hint) in toolHints) Prefab(tool).gameObject.AddComponent<ShowTutorialMessage>().messageIdentifier = hint;
+        foreach (var go in prefabs) if (Regex.IsMatch(go.name, "^(WaterLily|Raft01)$")) go.transform.Find("Model").gameObject.AddComponent<WaterFloater>();
     }
 
     // a unit field's spinner: up and down arrows that raise or lower its value while the mouse holds them (an event trigger

@@ -91,6 +91,13 @@ public class LandAndBuildingTests
         var pit = park.getTerrain(3, 16);
         var slope = park.getTerrain(4, 16);
         Assert.True(slope.getLowestHeight() < slope.getHighestHeight());
+        // a water lily picked in the scenery catalog and built in the pit, which floats once it is flooded
+        var entry = GameSession.CatalogEntry<Parkitect.UI.DecoBuilderTab, Parkitect.UI.DecoBuilderEntry>("Scenery", AssetManager.Instance.getDecoObjects().Single(d => d.name == "WaterLily"));
+        GameSession.Pick(entry);
+        ClickAt(Tile(3, 16));
+        GameSession.Frames(120, () => Object.FindObjectOfType<DropAnimator>() == null);
+        entry.GetComponentInParent<Parkitect.UI.UIWindowFrame>(true).close();
+        var lily = Near<Deco>(3, 16).Single();
         var water = GameSession.OpenTool<WaterTools>("Landscape");
         MouseAt(new Vector3(4.5f, (slope.getLowestHeight() + slope.getHighestHeight()) / 2f, 16.5f)); GameSession.Frames(2);
         Press(0, true); Press(0, false);
@@ -98,6 +105,9 @@ public class LandAndBuildingTests
         Assert.True(pit.WaterHeight > pit.getHighestHeight());
         Assert.Equal(pit.WaterHeight, slope.WaterHeight);
         Assert.False(park.getTerrain(0, 29).hasWater());
+        GameSession.Frames(30); // landed on the pit's floor, under the water, its model rides the waves
+        Assert.True(lily.transform.position.y < pit.WaterHeight);
+        Assert.InRange(lily.transform.Find("Model").position.y, pit.WaterHeight - 0.05f, pit.WaterHeight + 0.05f);
     }
 
     // the builder the player's click on a catalog entry starts (BuilderTab.getBuilderInstanceFor)

@@ -10,7 +10,7 @@ namespace UnityEngine
     public static class EngineHost
     {
         internal sealed class Invocation { public MonoBehaviour owner; public string method; public float time, rate; }
-        sealed class Messages { public MethodInfo Awake, OnEnable, Start, Update, FixedUpdate, LateUpdate, OnGUI, OnDisable, OnDestroy, OnApplicationQuit; }
+        sealed class Messages { public MethodInfo Awake, OnEnable, Start, Update, FixedUpdate, LateUpdate, OnGUI, OnDisable, OnDestroy, OnApplicationQuit, OnBecameVisible, OnBecameInvisible; }
 
         static readonly Dictionary<Type, Messages> messages = new Dictionary<Type, Messages>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -49,7 +49,24 @@ namespace UnityEngine
             Broadcast(m => m.OnGUI); // once a frame, after the scene is drawn
             Resume(c => c.wait is WaitForEndOfFrame);
             ProcessDestroys();
+            Draw();
             EndOfFrame?.Invoke();
+        }
+
+        // the renderers the cameras draw (none is culled: each enabled one of an active object): a started script beside one
+        // hears when it starts or stops being drawn, a disabled one too (OnBecameVisible, OnBecameInvisible)
+        static void Draw()
+        {
+            foreach (var mb in behaviours.ToArray())
+            {
+                var m = Get(mb);
+                if (m.OnBecameVisible == null && m.OnBecameInvisible == null || !mb.started || mb.destroyed) continue;
+                var r = mb.GetComponent<Renderer>();
+                bool now = r != null && r.isVisible;
+                if (now == mb.drawn) continue;
+                mb.drawn = now;
+                Call(mb, now ? m.OnBecameVisible : m.OnBecameInvisible);
+            }
         }
 
         public static void Quit()
