@@ -91,6 +91,13 @@ public class LandAndBuildingTests
         var pit = park.getTerrain(3, 16);
         var slope = park.getTerrain(4, 16);
         Assert.True(slope.getLowestHeight() < slope.getHighestHeight());
+        // a water lily picked in the scenery catalog and built in the pit, which floats once it is flooded
+        var entry = GameSession.CatalogEntry<Parkitect.UI.DecoBuilderTab, Parkitect.UI.DecoBuilderEntry>("Scenery", AssetManager.Instance.getDecoObjects().Single(d => d.name == "WaterLily"));
+        GameSession.Pick(entry);
+        ClickAt(Tile(3, 16));
+        GameSession.Frames(120, () => Object.FindObjectOfType<DropAnimator>() == null);
+        entry.GetComponentInParent<Parkitect.UI.UIWindowFrame>(true).close();
+        var lily = Near<Deco>(3, 16).Single();
         var water = GameSession.OpenTool<WaterTools>("Landscape");
         MouseAt(new Vector3(4.5f, (slope.getLowestHeight() + slope.getHighestHeight()) / 2f, 16.5f)); GameSession.Frames(2);
         Press(0, true); Press(0, false);
@@ -98,6 +105,9 @@ public class LandAndBuildingTests
         Assert.True(pit.WaterHeight > pit.getHighestHeight());
         Assert.Equal(pit.WaterHeight, slope.WaterHeight);
         Assert.False(park.getTerrain(0, 29).hasWater());
+        GameSession.Frames(30); // landed on the pit's floor, under the water, its model rides the waves
+        Assert.True(lily.transform.position.y < pit.WaterHeight);
+        Assert.InRange(lily.transform.Find("Model").position.y, pit.WaterHeight - 0.05f, pit.WaterHeight + 0.05f);
     }
 
     // the builder the player's click on a catalog entry starts (BuilderTab.getBuilderInstanceFor)
@@ -117,7 +127,15 @@ public class LandAndBuildingTests
         var park = Park;
         park.parkInfo.setMoney(50000f);
         var shop = AssetManager.Instance.getShopObjects().First(s => s.isAvailable());
-        var builder = GameSession.Pick(GameSession.CatalogEntry<Parkitect.UI.ShopBuilderTab, Parkitect.UI.ShopBuilderEntry>("Shops", shop));
+        var tab = GameSession.CatalogEntry<Parkitect.UI.ShopBuilderTab, Parkitect.UI.ShopBuilderEntry>("Shops", shop).GetComponentInParent<Parkitect.UI.ShopBuilderTab>();
+        int listed = tab.GetComponentsInChildren<Parkitect.UI.ShopBuilderEntry>().Length;
+        string word = shop.getName().Split(' ')[0]; // typed into the filter box over the entries: the others are hidden
+        GameSession.Type(tab.GetComponentInChildren<Parkitect.UI.UIFilterBox>().GetComponentInChildren<UnityEngine.UI.InputField>(), word);
+        GameSession.Frames(1);
+        var shown = tab.GetComponentsInChildren<Parkitect.UI.ShopBuilderEntry>();
+        Assert.All(shown, e => Assert.Contains(word, e.item.getName()));
+        Assert.InRange(shown.Length, 1, listed - 1);
+        var builder = GameSession.Pick(shown.Single(e => e.item == shop));
         MouseAt(Tile(2, 25)); GameSession.Frames(30);
         var ghost = GameObject.Find("Ghost");
         Assert.Equal(2, Mathf.FloorToInt(ghost.transform.position.x));
@@ -205,6 +223,8 @@ public class LandAndBuildingTests
         var window = Object.FindObjectsOfType<Parkitect.UI.PathTextSignInfoWindow>().Last();
         GameSession.Type(window.transform.Find("textInput").GetComponent<UnityEngine.UI.InputField>(), "Exit");
         Assert.Equal("Exit", sign.text);
+        GameSession.Press(window.GetComponentInChildren<Parkitect.UI.TextSymbolsPanel>().transform.Find("→").GetComponent<UnityEngine.UI.Button>()); // a symbol beside the field
+        Assert.Equal("Exit→", sign.text);
         window.GetComponentInParent<Parkitect.UI.UIWindowFrame>().close();
         GameSession.Frames(1);
         // tired guests sit down on a bench they pass (tiredness grows slowly: the test keeps it high, as others set hunger)
