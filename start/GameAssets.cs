@@ -132,6 +132,8 @@ public static class GameAssets
         PipetteButton((ObjectPipetteButton)Prefab(typeof(ObjectPipetteButton)));
         ParkSizeWindow(ScriptableSingleton<UIAssetManager>.Instance.parkSizeSettingsWindowGO);
         CatalogEntries(); // before the windows take copies of the catalog tabs
+        ((UnityEngine.UI.Dropdown)typeof(Parkitect.UI.GameSettingsTab).GetField("unitSystemDropdown", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Prefab(typeof(Parkitect.UI.GameSettingsTab))))
+            .AddOptions(new List<string>(Enum.GetNames(typeof(Settings.UnitSystem)))); // the units dropdown: the unit systems in their order, as the settings tab reads its index
         WindowTabs(ScriptableSingleton<UIAssetManager>.Instance);
         ScriptableSingleton<UIAssetManager>.Instance.scenarioEditorWindowGO = TabbedWindow("ScenarioEditorWindow", // the editor's settings: goals, research, money, guests, climate
             typeof(Parkitect.UI.GoalsEditorTab), typeof(Parkitect.UI.ResearchEditorTab), typeof(Parkitect.UI.FinanceTabPanel), typeof(Parkitect.UI.ParkSettingsPanel), typeof(Parkitect.UI.ClimateTabPanel));
@@ -458,7 +460,8 @@ public static class GameAssets
 
     // the controls' persistent listeners, as a prefab stores them: a control a script holds calls the script's handler its
     // name gives (stationToggle: changeUseStation, sortDropdown: onSortChanged, startButton: onStart, priceInput: onPriceChanged),
-    // else the one the table names (one a control of an array; no control: a button of its own named after the handler)
+    // else the one the table names (one a control of an array; no control: a control of its own named after the handler, a
+    // button passing the int "(n)" gives)
     static readonly (string script, string control, string handler)[] handlers =
     {
         ("TrackBuilder", "curveButtons", "onSelectedCurveChanged"), ("TrackBuilder", "slopeButtons", "onSelectedSlopeChanged"),
@@ -485,6 +488,11 @@ public static class GameAssets
         ("TrackBuilder", null, "startBuildingEntrance"), ("EmployeeInfoTab", null, "fire"), ("PersonInfoTab`1", null, "pickUp"), ("PersonEntry`1", null, "pickUp"),
         ("AlphaSplash", null, "clickStart"), ("AlphaSplash", null, "clickNewScenario"), ("AlphaSplash", "continueButton", "clickContinue"),
         ("ResearchRuleEntry", "lockedToggle", "setLocked"), ("ResearchRuleEntry", "unlockableToggle", "setUnlockable"),
+        ("Terraformer", null, "onChangeToolSize"), ("Terraformer", null, "setToolType(0)"), ("Terraformer", null, "setToolType(1)"), ("Terraformer", null, "changeSmoothen"),
+        ("ResearchTeamEntry", "researchAimDropdown", "changeAim"), ("TrackedRideGraphsPanel", "graphDropdown", "onSelectGraph"),
+        ("GoalTerrainEditorPanel", "toggle", "setEditing"), ("GoalOptionsEditorPanel", "dropdown", "onValueChanged"), ("ParkSettingsPanel", "moneyRangeSlider", "setMoneyRange"),
+        ("AlphaSplash", null, "clickSettings"), ("EmployeeEntry", null, "fire"), ("PersonEntry`1", null, "onClicked"), ("PersonEntry`1", null, "onFocusCameraClicked"),
+        ("PersonInfoTab`1", null, "follow"),
     };
 
     // a wired slider's range where the code doesn't set it: the UI scale in tenths, the climate's temperatures (°C, the presets' span)
@@ -511,6 +519,17 @@ public static class GameAssets
                 foreach (var t in paths.pathTypeToggles) t.group = group;
                 paths.pathTypeToggles[0].isOn = true;
             }
+            if (script is Terraformer && script.transform.Find("changeSmoothen") == null) // its brush size slider (0: a corner, to 10x10) at the tool's 1x1; smoothen on, as the tool starts, its sprite following
+            {
+                var size = Child(script.gameObject, "onChangeToolSize", true).AddComponent<UnityEngine.UI.Slider>();
+                size.maxValue = 10f; size.wholeNumbers = true; size.value = 1f;
+                var smoothen = Child(script.gameObject, "changeSmoothen", true).AddComponent<UnityEngine.UI.Toggle>();
+                smoothen.isOn = true;
+                smoothen.targetGraphic = smoothen.gameObject.AddComponent<UnityEngine.UI.Image>();
+                var sprite = smoothen.gameObject.AddComponent<Parkitect.UI.SmoothenToggle>();
+                Fill(sprite, smoothen.gameObject, 2);
+                Listen(smoothen, sprite, "updateToggleSprite");
+            }
             var names = new List<string>();
             for (var t = script.GetType(); t != null && t.Assembly == game; t = t.BaseType) names.Add(t.Name);
             foreach (var g in toggleGroups)
@@ -526,8 +545,13 @@ public static class GameAssets
                 else if (control is RangeSlider range) range.setRange(r.min, r.max);
             }
             foreach (var h in handlers)
-                if (h.control == null && names.Contains(h.script) && script.transform.Find(h.handler) == null) // a toggle for a handler taking a bool
-                    Listen(Child(script.gameObject, h.handler, true).AddComponent(Array.Exists(script.GetType().GetMethod(h.handler).GetParameters(), p => p.ParameterType == typeof(bool)) ? typeof(UnityEngine.UI.Toggle) : typeof(UnityEngine.UI.Button)), script, h.handler);
+                if (h.control == null && names.Contains(h.script)) // the prefab's control, else a toggle for a handler taking a bool, a button for others
+                {
+                    var call = Regex.Match(h.handler, @"^(\w+)(\((-?\d+)\))?$");
+                    var ps = script.GetType().GetMethod(call.Groups[1].Value).GetParameters();
+                    Listen(script.transform.Find(h.handler)?.GetComponent<UnityEngine.UI.Selectable>() ?? Child(script.gameObject, h.handler, true).AddComponent(Array.Exists(ps, p => p.ParameterType == typeof(bool))
+                        ? typeof(UnityEngine.UI.Toggle) : typeof(UnityEngine.UI.Button)), script, call.Groups[1].Value, call.Groups[3].Success ? int.Parse(call.Groups[3].Value) : (int?)null);
+                }
             for (var t = script.GetType(); t != null && t.Assembly == game; t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
@@ -548,9 +572,9 @@ public static class GameAssets
     }
 
     // the control's event (a number field's: its validator's, 0 to 1000000) calls the script's handler of that name (or pattern,
-    // the longest name first) that takes the event's value, nothing or (a button's) a part of the button, unless it does already or the
-    // game's code makes it a listener
-    static void Listen(Component control, MonoBehaviour script, string handler)
+    // the longest name first) that takes the event's value(s), nothing, (a button's) a part of the button or the int given, unless it does
+    // already or the game's code makes it a listener
+    static void Listen(Component control, MonoBehaviour script, string handler, int? value = null)
     {
         if (delegated == null)
         {
@@ -585,20 +609,23 @@ public static class GameAssets
         Array.Sort(methods, (a, b) => b.Name.Length.CompareTo(a.Name.Length));
         foreach (var m in methods)
         {
-            if (m.ReturnType != typeof(void) || m.GetParameters().Length > 1 || !(m.Name == handler || Regex.IsMatch(m.Name, handler, RegexOptions.IgnoreCase) && handler.StartsWith("^"))) continue;
+            if (m.ReturnType != typeof(void) || m.GetParameters().Length > 2 || !(m.Name == handler || Regex.IsMatch(m.Name, handler, RegexOptions.IgnoreCase) && handler.StartsWith("^"))) continue;
             if (delegated.Contains(m) || m.DeclaringType != m.ReflectedType && delegated.Contains(m.DeclaringType.GetMethod(m.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly, null, Array.ConvertAll(m.GetParameters(), p => p.ParameterType), null))) return;
             var ev = (UnityEngine.Events.UnityEventBase)Event(m);
-            Type arg = null;
-            for (var t = ev?.GetType(); t != null; t = t.BaseType) if (t.IsGenericType) arg = t.GetGenericArguments()[0];
+            Type[] args = null;
+            for (var t = ev?.GetType(); t != null; t = t.BaseType) if (t.IsGenericType) args = t.GetGenericArguments();
+            var arg = args?[0];
             var ps = m.GetParameters();
             var own = arg == null && ps.Length == 1 && typeof(Object).IsAssignableFrom(ps[0].ParameterType) ? control.GetComponent(ps[0].ParameterType) : null; // a button passing its own part (fire(RectTransform))
-            if (ev == null || ps.Length == 1 && ps[0].ParameterType != arg && own == null) continue;
+            bool number = value != null && ps.Length == 1 && ps[0].ParameterType == typeof(int); // a button passing its int (setToolType(1))
+            if (ev == null || ps.Length == 1 && ps[0].ParameterType != arg && own == null && !number || ps.Length == 2 && (args?.Length != 2 || ps[0].ParameterType != args[0] || ps[1].ParameterType != args[1])) continue;
             for (int i = 0; i < ev.GetPersistentEventCount(); i++) if (ev.GetPersistentTarget(i) == script && ev.GetPersistentMethodName(i) == m.Name) return;
             if (ps.Length == 0) UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(ev, (UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), script, m));
+            else if (number) UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ev, (UnityEngine.Events.UnityAction<int>)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction<int>), script, m), value.Value);
             else if (own != null) typeof(UnityEditor.Events.UnityEventTools).GetMethod("AddObjectPersistentListener").MakeGenericMethod(ps[0].ParameterType)
                 .Invoke(null, new object[] { ev, Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction<>).MakeGenericType(ps[0].ParameterType), script, m), own });
-            else Array.Find(typeof(UnityEditor.Events.UnityEventTools).GetMethods(), a => a.IsGenericMethod && a.Name == "AddPersistentListener").MakeGenericMethod(arg)
-                .Invoke(null, new object[] { ev, Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction<>).MakeGenericType(arg), script, m) });
+            else Array.Find(typeof(UnityEditor.Events.UnityEventTools).GetMethods(), a => a.IsGenericMethod && a.Name == "AddPersistentListener" && a.GetGenericArguments().Length == ps.Length).MakeGenericMethod(ps.Length == 2 ? args : new[] { arg })
+                .Invoke(null, new object[] { ev, Delegate.CreateDelegate((ps.Length == 2 ? typeof(UnityEngine.Events.UnityAction<,>) : typeof(UnityEngine.Events.UnityAction<>)).MakeGenericType(ps.Length == 2 ? args : new[] { arg }), script, m) });
             return;
         }
     }

@@ -226,11 +226,10 @@ public static class GameSession
         return Parkitect.UI.OptionsMenu.instance;
     }
 
-    // the options menu's Quit, confirmed: the park is left for the title screen
+    // the options menu's Quit, confirmed: the park is left for the title screen (unless it shows already)
     public static AlphaSplash ToTitle()
     {
-        Press(Options().quitButton);
-        Confirm();
+        if (!GameHost.TitleShown) { Press(Options().quitButton); Confirm(); }
         Frames(3000, () => GameHost.TitleShown && UnityEngine.Object.FindObjectOfType<AlphaSplash>() != null);
         return UnityEngine.Object.FindObjectOfType<AlphaSplash>();
     }

@@ -25,18 +25,30 @@ public class LandAndBuildingTests
         Press(button, false);
     }
 
-    // J01 terraform
+    // J01 terraform: a 2x2 brush raises the land (its edge smoothed); flattened without smoothing a step stays beside, with it all is level again
     [Fact]
     public void TerraformerRaisesTheLandUnderTheBrush()
     {
         var patch = Park.getTerrain(2, 20);
         var tool = GameSession.OpenTool<Terraformer>("Landscape");
         float before = patch.getHighestHeight();
+        tool.transform.Find("onChangeToolSize").GetComponent<UnityEngine.UI.Slider>().value = 2f;
         MouseAt(Tile(2, 20)); Press(0, true);
         Input.SetMousePosition(Input.mousePosition + new Vector3(0f, 300f, 0f)); GameSession.Frames(1);
         Press(0, false);
-        GameSession.CloseTool(tool);
         Assert.True(patch.getHighestHeight() > before);
+        Assert.True(Park.getTerrain(3, 21).getHighestHeight() > before && Park.getTerrain(1, 20).getHighestHeight() > before);
+        var smoothen = tool.transform.Find("changeSmoothen").GetComponent<UnityEngine.UI.Toggle>();
+        GameSession.Press(smoothen); // off
+        Assert.Same(smoothen.GetComponent<Parkitect.UI.SmoothenToggle>().disabledSprite, smoothen.image.sprite);
+        GameSession.Press(tool.transform.Find("setToolType(1)").GetComponent<UnityEngine.UI.Button>()); // flatten
+        Drag(0, 4, 22, 2, 20); // to the height of the first tile's corner
+        Assert.Equal(before, patch.getHighestHeight());
+        Assert.True(Park.getTerrain(1, 20).getHighestHeight() > before);
+        GameSession.Press(smoothen);
+        Drag(0, 5, 23, 1, 19);
+        Assert.Equal(before, Park.getTerrain(1, 20).getHighestHeight());
+        GameSession.CloseTool(tool);
 
         var painter = GameSession.OpenTool<TerrainTypeTool>("Landscape"); // repaint: the second type picked in the tool's window
         painter.GetComponentsInChildren<TerrainTypeEntry>()[1].toggle.isOn = true;

@@ -71,6 +71,19 @@ public class OptionsAndToolsTests
         Assert.Null(OptionsMenu.instance);
         Assert.Equal(speed, Time.timeScale);
         settings.save();
+
+        // the title's settings button opens them too: imperial units chosen in the game tab show temperatures in °F
+        string kept = GameController.savegamesPath + "options-kept.park";
+        GameController.Instance.saveGame(kept, false);
+        GameSession.Press(GameSession.ToTitle().transform.Find("clickSettings").GetComponent<UnityEngine.UI.Button>());
+        window = Object.FindObjectOfType<SettingsWindow>();
+        var units = Field<UnityEngine.UI.Dropdown>(Tab<GameSettingsTab>(window), "unitSystemDropdown");
+        units.value = units.options.FindIndex(o => o.text == "IMPERIAL");
+        Assert.Equal(Settings.UnitSystem.IMPERIAL, settings.unitSystem);
+        Assert.Equal("68°F", TextUtility.formatTemperature(20f));
+        units.value = (int)Settings.UnitSystem.METRIC;
+        window.close();
+        GameSession.ContinueFromTitle(kept);
     }
 
     // J42 mods: a mod in the user's Mods folder is listed, shows its settings, is turned on and off one by one and all together

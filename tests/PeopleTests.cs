@@ -168,8 +168,19 @@ public class PeopleTests
         var zones = info.GetComponentInChildren<ZoneSelectionDropdown>().GetComponent<UnityEngine.UI.Dropdown>();
         zones.value = zones.options.FindIndex(o => o.text == zone.Name);
         Assert.Same(zone, janitor.assignedToZone);
-        GameSession.Press(info.transform.Find("fire").GetComponent<UnityEngine.UI.Button>());
+        var camera = GameController.Instance.cameraController;
+        GameSession.Press(info.transform.Find("follow").GetComponent<UnityEngine.UI.Button>()); // J43 the camera follows him
+        Assert.Same(janitor.gameObject, camera.lockedOnto);
+        info.GetComponentInParent<UIWindowFrame>().close();
+        var list = GameSession.OpenFromMenu<StaffManagementWindow>(); // his entry in the staff window: a click opens his window, its camera button, its fire button
+        var entry = GameSession.OpenTab<JanitorManagementTab>(list).GetComponentsInChildren<EmployeeEntry>().Single(e => e.getObject() == janitor);
+        GameSession.Press(entry.transform.Find("onClicked").GetComponent<UnityEngine.UI.Button>());
+        Assert.NotNull(GameSession.InfoWindow<EmployeeInfoWindow>(janitor));
+        GameSession.Press(entry.transform.Find("onFocusCameraClicked").GetComponent<UnityEngine.UI.Button>());
+        Assert.Same(janitor.gameObject, camera.lockedOnto);
+        GameSession.Press(entry.transform.Find("fire").GetComponent<UnityEngine.UI.Button>());
         GameSession.Confirm();
+        list.windowFrame.close();
         GameSession.Frames(1);
         Assert.DoesNotContain(janitor, park.getEmployees());
     }

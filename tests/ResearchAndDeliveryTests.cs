@@ -182,6 +182,10 @@ public class ResearchAndDeliveryTests
             Assert.True(team.budgetUsed > 0);
             Assert.Equal(spent - team.budgetUsed, Research(park), 0.01);
             var entry = GameSession.OpenTab<ResearchTab>(GameSession.OpenFromMenu<ParkFinanceWindow>()).GetComponentInChildren<ResearchTeamEntry>(); // the team's entry in the tab
+            var aim = entry.transform.Find("researchAimDropdown").GetComponent<Dropdown>(); // its aim changed to the next category
+            aim.value = (aim.value + 1) % aim.options.Count;
+            Assert.Equal(research.getCategories()[aim.value].categoryType, team.categoryType);
+            Assert.NotEqual(ResearchCategoryType.SHOPS, team.categoryType);
             GameSession.Press(entry.transform.Find("fireButton").GetComponent<Button>());
             GameSession.Confirm();
             Assert.Empty(research.getTeams());

@@ -166,6 +166,11 @@ public class RideWindowAndSupportTests
         GameSession.Frames(3);
         var visualizer = Object.FindObjectsOfType<VisualizeVerticalGs>().Single();
         Assert.All(ride.Track.trackSegments, s => Assert.NotNull(s.GetComponent<MaterialReplacementManager>().getReplacementEntry("VisualizeVerticalGs")));
+        var choice = graphs.transform.Find("graphDropdown").GetComponent<Dropdown>(); // the velocity graph chosen: the track coloured by speed
+        choice.value = choice.options.FindIndex(o => o.text == "Velocity");
+        GameSession.Frames(3);
+        Assert.Single(Object.FindObjectsOfType<VisualizeVelocity>());
+        Assert.True(visualizer == null);
         window.GetComponentInParent<UIWindowFrame>().close();
         GameSession.SetStatus(ride, "closed");
         GameSession.Frames(300, () => visualizer == null);

@@ -261,6 +261,22 @@ public class WorldTests
             GameSession.Press(Field<Button>(goalPanel, "addRewardButton"));
             GameSession.Press(Field<Toggle>(goalPanel, "optionalToggle"));
             Assert.IsType<MoneyGoalReward>(Assert.Single(goal.rewards));
+            rewardTypes.value = rewardTypes.options.FindIndex(o => o.text == "Unlock research"); // J39: a research reward, its item picked in its dropdown
+            GameSession.Press(Field<Button>(goalPanel, "addRewardButton"));
+            GameSession.Frames(1);
+            var unlock = Assert.IsType<UnlockResearchReward>(goal.rewards.Last());
+            var items = Field<Dropdown>(goalPanel.GetComponentsInChildren<GoalOptionsEditorPanel>().Single(p => p.getObject() == unlock), "dropdown");
+            items.value = items.options.Count - 1;
+            Assert.Equal(items.options.Count - 1, unlock.optionIndex);
+            rewardTypes.value = rewardTypes.options.FindIndex(o => o.text == "Unlock terrain"); // and a terrain reward, its land dragged while its toggle is on
+            GameSession.Press(Field<Button>(goalPanel, "addRewardButton"));
+            GameSession.Frames(1);
+            var terrain = Assert.IsType<TerrainGoalReward>(goal.rewards.Last());
+            var editing = goalPanel.GetComponentsInChildren<GoalTerrainEditorPanel>().Single(p => p.getObject() == terrain).toggle;
+            GameSession.Press(editing);
+            GameSession.Drag(4, 2, 5, 3);
+            GameSession.Press(editing);
+            Assert.Equal(4, terrain.terrain.tileCount);
 
             var finance = GameSession.OpenTab<FinanceTabPanel>(window);
             GameSession.Type(Field<InputField>(finance, "moneyText"), "12345");
@@ -270,6 +286,8 @@ public class WorldTests
             var guestSettings = GameSession.OpenTab<ParkSettingsPanel>(window);
             Assert.Equal(spawnRate, guestSettings.maxGuestModifierSlider.value);
             guestSettings.maxGuestModifierSlider.value = 0.5f;
+            guestSettings.moneyRangeSlider.maxValue = 0.8f; // the guests' money range, its two handles
+            guestSettings.moneyRangeSlider.minValue = 0.2f;
             window.GetComponentInParent<UIWindowFrame>().close();
             Assert.True(GameSession.Options().saveButton.interactable);
             GameSession.SaveFromOptions("World edited");
@@ -277,9 +295,12 @@ public class WorldTests
             Assert.True(header.isScenario);
             Assert.Equal(12345f, header.money);
             Assert.Equal(0.5f, header.parkSettings.maxGuestMultiplicator);
+            Assert.Equal((0.2f, 0.8f), (header.parkSettings.moneyRangeMin, header.parkSettings.moneyRangeMax));
             var savedGoal = Assert.IsType<MoneyGoal>(header.scenario.goals.getGoals().Last());
             Assert.True(savedGoal.isOptional);
-            Assert.Equal(500f, Assert.IsType<MoneyGoalReward>(Assert.Single(savedGoal.rewards)).value);
+            Assert.Equal(500f, savedGoal.rewards.OfType<MoneyGoalReward>().Single().value);
+            Assert.Equal(unlock.optionIndex, savedGoal.rewards.OfType<UnlockResearchReward>().Single().optionIndex);
+            Assert.Equal(4, savedGoal.rewards.OfType<TerrainGoalReward>().Single().terrain.tileCount);
 
             var played = GameSession.StartFromTitle(path, false);
             Assert.False(GameController.Instance.isInScenarioEditor);

@@ -97,7 +97,7 @@ namespace UnityEngine.UI
 
         public DropdownEvent onValueChanged = new DropdownEvent();
         public Text captionText;
-        readonly List<OptionData> list = new List<OptionData>();
+        [SerializeField] List<OptionData> list = new List<OptionData>(); // a prefab's options are copied with it
         int current;
 
         public List<OptionData> options { get { return list; } }

@@ -31,7 +31,7 @@ namespace UnityEngine.UI
     {
         bool isInteractable = true;
         ColorBlock colorBlock = ColorBlock.defaultColorBlock;
-        Graphic target;
+        [SerializeField] Graphic target; // copied with the prefab, as Unity serializes it
 
         public bool interactable { get { return isInteractable; } set { isInteractable = value; UpdateTint(); } }
         public ColorBlock colors { get { return colorBlock; } set { colorBlock = value; UpdateTint(); } }
