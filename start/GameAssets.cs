@@ -492,7 +492,19 @@ public static class GameAssets
         ("ResearchTeamEntry", "researchAimDropdown", "changeAim"), ("TrackedRideGraphsPanel", "graphDropdown", "onSelectGraph"),
         ("GoalTerrainEditorPanel", "toggle", "setEditing"), ("GoalOptionsEditorPanel", "dropdown", "onValueChanged"), ("ParkSettingsPanel", "moneyRangeSlider", "setMoneyRange"),
         ("AlphaSplash", null, "clickSettings"), ("EmployeeEntry", null, "fire"), ("PersonEntry`1", null, "onClicked"), ("PersonEntry`1", null, "onFocusCameraClicked"),
-        ("PersonInfoTab`1", null, "follow"),
+        ("PersonInfoTab`1", null, "follow"), ("AttractionListEntry", null, "onClicked"), ("AttractionListEntry", null, "onFocusCameraClicked"),
+        ("ShopListEntry", null, "onClicked"), ("ShopListEntry", null, "onFocusCameraClicked"), ("AttractionStateTab", null, "follow"), ("ShopInfoTab", null, "focusCamera"),
+        ("StaffRoomInfoTab", null, "focusCamera"), ("ZoneInfoTab", null, "focusCamera"), ("GoalEditorPanel", null, "delete"), ("RewardEditorPanel", null, "delete"),
+        ("GoalPercentageEditorPanel", "slider", "onValueChanged"), ("ProductIngredientEntry", "amountSlider", "onPercentageChanged"), ("JobEntry", "jobEntryButton", "onClickJobState"),
+        ("TrackedRideTrainSettingsPanel", "carTypesDropdown", "onCarTypeChanged"), ("TrackedRideVisualizerSelectionDropdown", "dropdown", "onSelectedVisualizerChanged"),
+        ("ResolutionEntry", "toggle", "onSelectionChanged"), ("ShopInfoTab", "syncedPriceToggle", "onSyncPrice"), ("ConnectedShopEntry", null, "onDelete"), ("ConnectedShopEntry", null, "onFocus"),
+        ("ConnectedShopsPanel", null, "onStartSelectingShop"), ("AttractionSettingsPanel", null, "onAddSynchronizedStation"), ("SynchronizedStationEntry", null, "onDelete"),
+        ("SynchronizedStationEntry", "otherStationSelectButton", "onStartSelectingOtherStation"), ("ErrorWindow", null, "close"), ("LoadBlueprintWindow", null, "onLoadClicked"),
+        ("ParkGoalRewardTerrain", null, "goToTerrain"), ("PathTextSignInfoWindow", null, "onToggleSymbolPanel"), ("UIItemEntrySettingsWindowSingleton`1", null, "close"),
+        ("StaffManagementWindow", null, "hireJanitor"), ("StaffManagementWindow", null, "hireHandyman"), ("StaffManagementWindow", null, "hireMechanic"),
+        ("StaffManagementWindow", null, "hireSecurity"), ("StaffManagementWindow", null, "hireEntertainer"), ("ConnectedBlockBuilder", null, "buildUp"),
+        ("ConnectedBlockBuilder", null, "buildFlat"), ("ConnectedBlockBuilder", null, "buildDown"), ("ConnectedBlockBuilder", null, "remove"),
+        ("TrackBuilder", null, "changeSegmentSize(-1)"), ("TrackBuilder", null, "changeSegmentSize(1)"),
     };
 
     // a wired slider's range where the code doesn't set it: the UI scale in tenths, the climate's temperatures (°C, the presets' span)
