@@ -297,8 +297,15 @@ public static class GameAssets
         im.OnEnable();
     }
 
+    // the recipes of the products whose name holds no resource's
+    static readonly Dictionary<string, string> recipes = new Dictionary<string, string>
+    {
+        ["ChineseFood"] = "Noodles Vegetables Meat", ["ChipBag"] = "Potato Salt", ["Fries"] = "Potato Salt Condiments", ["Hamburger"] = "Bun Meat Cheese Vegetables",
+        ["HotDog"] = "Bun Meat Condiments", ["Pizza"] = "Cheese Vegetables", ["PopCan"] = "SoftDrink", ["Snowcone"] = "Ice Sugar Cup",
+    };
+
     // recipes: a resource costs 0.1 a portion and sates hunger; a product (price 2) takes a portion of each resource its name
-    // holds; a shop sells the products its name starts with
+    // holds (or its recipe names); a shop sells the products its name starts with
     static void Products(GameObject[] prefabs, ScriptableObject[] scriptables)
     {
         var resources = new List<Resource>();
@@ -317,7 +324,8 @@ public static class GameAssets
             if (p == null) continue;
             products.Add(go);
             p.defaultPrice = 2f;
-            p.ingredients = resources.FindAll(r => go.name.IndexOf(r.name.Replace("Resource", ""), StringComparison.OrdinalIgnoreCase) >= 0)
+            p.ingredients = resources.FindAll(r => recipes.TryGetValue(go.name, out var recipe) ? Array.IndexOf(recipe.Split(' '), r.name.Replace("Resource", "")) >= 0
+                : go.name.IndexOf(r.name.Replace("Resource", ""), StringComparison.OrdinalIgnoreCase) >= 0)
                 .ConvertAll(r => new Ingredient { resource = r, defaultAmount = 1f }).ToArray();
         }
         foreach (var go in prefabs)
