@@ -186,19 +186,28 @@ public class EconomyTests
         window.windowFrame.close();
     }
 
-    // J22 drinks: thirsty guests buy a soft drink at the stall by the path along z=12, and drinking it quenches their thirst
+    // J22 food and drink: thirsty guests buy a soft drink and hungry ones a hot dog at the stalls by the path along z=12;
+    // drinking quenches their thirst, eating sates their hunger, and the guests then use the toilets beside the entrance path
     [Fact]
-    public void ThirstyGuestsBuyASoftDrinkThatQuenchesTheirThirst()
+    public void ThirstyAndHungryGuestsAreSatedByASoftDrinkAndAHotDogAndUseTheToilets()
     {
         var park = GameSession.Park;
         Stall();
         var drinks = (ProductShop)Build(Pick(Prefabs.SoftDrinkStall), (12, 11), (12, 11)).Single();
-        GameSession.Frames(3000, () => drinks.shopkeeper != null);
-        foreach (var g in park.getGuests()) { g.Thirst = 0.9f; g.Hunger = 0f; }
-        Guest buyer = null;
-        GameSession.Frames(20000, () => (buyer = park.getGuests().FirstOrDefault(g => g.getFromInventoryFirst<ConsumableProduct>()?.boughtFrom == drinks)) != null);
-        Assert.NotNull(buyer);
-        GameSession.Frames(6000, () => buyer.Thirst < 0.5f);
-        Assert.True(buyer.Thirst < 0.5f);
+        var food = (ProductShop)Build(Pick(Prefabs.HotDogStall), (7, 11), (7, 11)).Single();
+        GameSession.Frames(3000, () => drinks.shopkeeper != null && food.shopkeeper != null);
+        var toilets = park.getShops().OfType<Toilet>().Single();
+        int used = toilets.customersCount;
+        foreach (var g in park.getGuests()) { g.Thirst = 0.9f; g.Hunger = 0.9f; }
+        System.Func<Shop, Guest> buyer = shop => park.getGuests().FirstOrDefault(g => g.getFromInventory<ConsumableProduct>().Any(p => p.boughtFrom == shop));
+        Guest drinker = null, eater = null;
+        GameSession.Frames(20000, () => (drinker ??= buyer(drinks)) != null & (eater ??= buyer(food)) != null);
+        Assert.NotNull(drinker);
+        Assert.NotNull(eater);
+        GameSession.Frames(6000, () => drinker.Thirst < 0.5f && eater.Hunger < 0.5f);
+        Assert.True(drinker.Thirst < 0.5f);
+        Assert.True(eater.Hunger < 0.5f);
+        GameSession.Frames(6000, () => toilets.customersCount > used);
+        Assert.True(toilets.customersCount > used);
     }
 }

@@ -85,6 +85,7 @@ public class Toilet : AdmissionShop
 
 	public void soil(float toiletUsageAmount)
 	{
+		increaseCustomersCount();
 		dirtiness += toiletUsageAmount / 100f;
 		dirtiness = Mathf.Clamp01(dirtiness);
 		checkEnableDirtyFog();
