@@ -75,7 +75,8 @@ public static class GameAssets
         Content(ScriptableSingleton<AssetManager>.Instance);
     }
 
-    // what the asset files hold beyond art: a terrain type, a path style per path kind, a few names, a bird for the flocks, a ride song
+    // what the asset files hold beyond art: a terrain type, a path style per path kind, a few names, a bird for the flocks, a ride song,
+    // the editor's deliveries pad
     static void Content(AssetManager am)
     {
         var terrain = (TerrainType)Value(typeof(TerrainType), "terrainType", null, 1);
@@ -97,6 +98,7 @@ public static class GameAssets
         Set(ScriptableSingleton<SoundAssetManager>.Instance.rideJukebox, "songs", new[] { song });
         ScriptableSingleton<SoundAssetManager>.Instance.rideJukebox.OnEnable();
         var prefabs = ((GameObjectContainer)typeof(AssetManager).GetField("serializablePrefabs", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(am)).gameObjects;
+        am.deliveriesPadGo = Array.Find(prefabs, go => go.name == "DeliveriesPadStandalone").GetComponent<DeliveriesPad>(); // the editor's pad: the stand-alone one
         foreach (var go in prefabs)
             if (go.GetComponent<Person>() != null) // a person model: an animated skeleton
             {

@@ -36,19 +36,28 @@ public class ResearchAndDeliveryTests
 
     static Builder Pick(Prefabs item) { return GameSession.Pick(item); }
 
-    // J31 utility buildings and deliveries (the deliveries pad route; an order goes onto the pad, a handyman carries it)
+    // J31 utility buildings and deliveries (the deliveries pad route): the scenario author places the stand-alone deliveries
+    // pad with the editor's utility tab and saves the scenario while it still drops into place; in the game played from
+    // it an order goes onto the pad and a handyman carries it to the shop
     [Fact]
     public void HandymanCarriesTheOrderedCrateFromTheDeliveriesPadToTheShop()
     {
-        var park = Park;
-        park.parkInfo.setMoney(100000f);
-        Build(GameSession.OpenTool<PathBuilder>("Paths"), (5, 12), (1, 12));
-        // the scenario author's deliveries pad beside the path
-        var pad = ScriptableSingleton<AssetManager>.Instance.instantiatePrefab<DeliveriesPad>(Prefabs.DeliveriesPadStandalone, Tile(1, 11), Quaternion.identity);
-        pad.Initialize();
-        var handyman = GameSession.Hire<HandymanManagementTab, Handyman>(() => Drop(3, 12));
+        string kept = GameController.savegamesPath + "deliveries-kept.park", path = GameController.scenariosPath + "Deliveries pad.scenario";
+        GameController.Instance.saveGame(kept, false);
+        GameSession.OpenScenarioEditor();
+        GameSession.LoadFromOptions(GameController.builtInScenariosPath + "/Sandbox small.scenario");
+        var tab = GameSession.OpenTool<UtilityBuildingBuilderTab>("UtilityBuildingBuilderWindow");
+        Build(GameSession.Pick(tab.GetComponentsInChildren<UIItemEntry>().Single(e => e.item is DeliveriesPad)), (1, 11), (1, 11));
+        GameSession.SaveFromOptions("Deliveries pad");
+        var park = GameSession.StartFromTitle(path, true);
         try
         {
+            var pad = park.deliveriesPads.Single();
+            Assert.StartsWith(nameof(Prefabs.DeliveriesPadStandalone), pad.name);
+            Assert.Equal(park.landHeight, pad.transform.position.y); // where it landed
+            park.parkInfo.setMoney(100000f);
+            Build(GameSession.OpenTool<PathBuilder>("Paths"), (5, 12), (1, 12));
+            var handyman = GameSession.Hire<HandymanManagementTab, Handyman>(() => Drop(3, 12));
             var shop = (ProductShop)Build(Pick(Prefabs.PretzelStall), (4, 11), (4, 11)).Single();
             var flour = shop.products.Single().ingredients.Single().resource;
             var crate = pad.getDeliveries().Single();
@@ -60,7 +69,12 @@ public class ResearchAndDeliveryTests
             Assert.Empty(pad.getDeliveries());
             Assert.Equal(1, handyman.cratesDelivered);
         }
-        finally { pad.Kill(); }
+        finally
+        {
+            GameSession.LoadFromOptions(kept); // the park played before
+            SavegameManager.Scenarios.unregisterFile(path);
+            System.IO.File.Delete(path);
+        }
     }
 
     // J31 utility buildings and deliveries (the depot route): the player builds a depot, joins it by a transport path to the

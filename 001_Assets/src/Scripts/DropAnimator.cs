@@ -11,11 +11,11 @@ public class DropAnimator : MonoBehaviour {
     public float dropHeight = 2f;
     public float gravity = 20f;
 
-    private Vector3 targetPosition;
+    public Vector3 targetPosition { get; private set; } // where it lands, as a savegame stores it
     private float height;
     private float fallSpeed;
 
-    void Start() {
+    void Awake() {
         targetPosition = transform.position;
         height = dropHeight;
         transform.position = targetPosition + Vector3.up * height;
