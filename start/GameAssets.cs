@@ -26,7 +26,7 @@ public static class GameAssets
         new[] { "^DeliveriesPad", "DeliveriesPad" }, new[] { "^TrashDump", "TrashDump" },
         new[] { "Car$|Car0\\d$|Leadcar$|Rearcar$|^DragonTrain|^GoKart$|^CarTest|^matterhorn", "Car" },
         new[] { "Train$", "Train" },
-        new[] { "Coaster$|Railway$|^Monorail$|^CarRide$|Ride$|^SuspendedTrain$|^WildMouse$|^GoKarts$|^LogFlume$", "TrackedRide" },
+        new[] { "Coaster$", "Coaster", "TrackedRide" }, new[] { "Railway$|^Monorail$|^CarRide$|Ride$|^SuspendedTrain$|^WildMouse$|^GoKarts$|^LogFlume$", "TrackedRide" },
         new[] { "^AttractionEntrance$", "Entrance" }, new[] { "^AttractionExit$", "Exit" },
         new[] { "StationPlatform", "StationPlatform" },
         new[] { "Stall$", "ConsumablesShop" }, new[] { "Shop$|^VendingMachine$|^InfoKiosk$", "ProductShop" }, new[] { "^Toilets$", "Toilet" },
@@ -109,6 +109,9 @@ public static class GameAssets
                 animator.runtimeAnimatorController.AddState("One-Off Animations Layer.MaintainingAttraction", "MaintainingAttraction", 15f, false);
                 animator.runtimeAnimatorController.AddTransition("TriggerMaintainAttraction", "One-Off Animations Layer.MaintainingAttraction");
                 new GameObject("HeadJ").transform.SetParent(go.transform, false);
+                var body = Child(go, "MouseCollider", false); // the box a click picks, moving with the person (taller than a path's box)
+                body.transform.localScale = new Vector3(0.5f, 1.5f, 0.5f);
+                body.AddComponent<MouseCollider>().setMesh(box);
             }
             else if (go.GetComponent<FlatRide>() is FlatRide ride && ride.xSize == 0) FlatRideModel(ride);
             else if (go.GetComponent<ConnectedBlock>() != null) // a path's (queue's...) build volume: its tile's box, as ConnectedBlock.setSlope sets it back
@@ -145,11 +148,13 @@ public static class GameAssets
         window.scenarioEditorController = null;
     }
 
-    // the pipette's button: off (its image hidden) until a click turns it on
+    // the pipette's button: off (its image hidden) until a click turns it on; no builders of its own (its code never reads the fields)
     static void PipetteButton(ObjectPipetteButton pipette)
     {
         pipette.enabled = false;
         pipette.GetComponent<UnityEngine.UI.Image>().enabled = false;
+        foreach (var builder in new Builder[] { pipette.decoBuilder, pipette.pathAttachmentBuilder }) if (builder != null) Object.DestroyImmediate(builder.gameObject);
+        pipette.decoBuilder = null; pipette.pathAttachmentBuilder = null;
     }
 
     // the tabs of the park's, the settings, the staff and the utility buildings' windows (its transport builder too), which no code names (the first one shown first)
@@ -252,6 +257,10 @@ public static class GameAssets
         }
     }
 
+    // the attractions' catalog's tabs, each listing the category its code filters by: flat rides, and tracked rides with the
+    // entry written for them (blueprint count, a preview with a train)
+    static readonly (string tag, Type entry)[] attractionTabs = { ("Attractions/Flat Ride", typeof(Parkitect.UI.FlatRideBuilderEntry)), ("Attractions/Tracked Rides", typeof(Parkitect.UI.TrackedRideBuilderEntry)) };
+
     // a window of no class of the game's (a build catalog, the scenario editor's window) holding its tabs as WindowTabs lays tabs out
     public static Parkitect.UI.UIWindow TabbedWindow(string name, params Type[] tabs)
     {
@@ -260,10 +269,16 @@ public static class GameAssets
         Fill(go.AddComponent<Parkitect.UI.UITabGroup>(), go, 2);
         var content = Child(go, "Content", true);
         foreach (var t in tabs)
-        {
-            Child(go.transform.Find("Tabs").gameObject, t.Name, true).AddComponent<UnityEngine.UI.Button>();
-            Object.Instantiate(Prefab(t).gameObject, content.transform).name = t.Name;
-        }
+            foreach (var kind in t == typeof(Parkitect.UI.AttractionBuilderTab) ? attractionTabs : new (string tag, Type entry)[] { (null, null) })
+            {
+                Child(go.transform.Find("Tabs").gameObject, t.Name, true).AddComponent<UnityEngine.UI.Button>();
+                var page = Object.Instantiate(Prefab(t).gameObject, content.transform);
+                page.name = t.Name;
+                if (kind.entry == null) continue;
+                var tab = page.GetComponent<Parkitect.UI.BuilderTab>();
+                tab.categoryTag = kind.tag;
+                tab.builderItemEntryGO = (Parkitect.UI.UIItemEntry)Prefab(kind.entry);
+            }
         return window;
     }
 
@@ -637,6 +652,7 @@ public static class GameAssets
         bool colored = script is Deco || script is FlatRide || script is Car;
         model.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find(colored ? "CustomColorsDiffuse" : "Standard"));
         if (colored && go.GetComponent<CustomColors>() == null) Set(go.AddComponent<CustomColors>(), "customColors", new[] { Color.white, Color.white, Color.white });
+        if (script is ParkEntrance) model.transform.localScale = new Vector3(3f, 2f, 1f); // a gate over its three paths, above their boxes
         if (go.name.StartsWith("Tree")) { var size = go.AddComponent<CustomSize>(); size.minSize = 0.5f; size.maxSize = 2f; }
     }
 

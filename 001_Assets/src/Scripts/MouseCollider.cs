@@ -2,8 +2,8 @@ using UnityEngine;
 
 public class MouseCollider : MonoBehaviour
 {
-    private Vector3[] vertices;
-    private int[] triangles;
+    [SerializeField] private Vector3[] vertices;
+    [SerializeField] private int[] triangles;
     public Bounds bounds;
 
     public bool isStatic { get; private set; }
