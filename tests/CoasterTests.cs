@@ -25,7 +25,8 @@ public class CoasterTests
             GameSession.Press(tb.transform.Find("startBuildingEntrance").GetComponent<UnityEngine.UI.Button>());
             GameSession.Click(23.5f, 23.5f);
             GameSession.Click(22.5f, 23.5f);
-            tb.GetComponentInParent<UIWindowFrame>().close();
+            GameSession.CloseTool(tb);
+            GameSession.Press(KeyCode.Escape); // the entrance builder it leaves open (its window gone) is ended, or it takes the next click
             var paths = GameSession.OpenTool<PathBuilder>("Paths");
             GameSession.Drag(20, 13, 20, 22); GameSession.Drag(20, 22, 22, 22);
             GameSession.Press(paths.pathTypeToggles[2]); GameSession.Frames(1);
@@ -56,8 +57,7 @@ public class CoasterTests
     public void TrainsCarryGuestsRoundTheCircuitAndTheFirstLapRatesTheRide()
     {
         var ride = Coaster;
-        ride.setEntranceFee(1f);
-        GameSession.SetStatus(ride, "opened");
+        GameSession.SetStatus(ride, "opened", "1");
         Assert.True(ride.Track.trains.Count > 0);
         Assert.All(ride.Track.trains.SelectMany(t => t.cars), c => Assert.Equal(ride.carColors, c.customColors.getColors()));
         foreach (var g in Park.getGuests()) g.Happiness = Mathf.Min(g.Happiness, 0.3f); // bored guests look for a ride

@@ -43,8 +43,8 @@ public class EconomyTests
         Assert.Equal(100f, shop.stock.getAmount(flour));
         Assert.True(park.parkInfo.getMonthlyTransactions().Sum(m => m.getSum(MonthlyTransactions.Transaction.SUPPLIES)) < 0); // a month may end meanwhile
         // the price field of the product in the products tab of the shop's window
-        shop.onOpenInfoWindow();
-        var window = Object.FindObjectsOfType<Parkitect.UI.ShopInfoWindow>().Last();
+        GameSession.ClickOn(shop);
+        var window = GameSession.InfoWindow<Parkitect.UI.ShopInfoWindow>(shop);
         var tab = GameSession.OpenTab<Parkitect.UI.ShopProductsInfo>(window);
         GameSession.Type(tab.GetComponentInChildren<Parkitect.UI.ShopProductInfoEntry>().transform.Find("priceInput").GetComponent<UnityEngine.UI.InputField>(), "3.5");
         window.windowFrame.close();
@@ -68,8 +68,8 @@ public class EconomyTests
         park.parkInfo.setMoney(100000f);
         var toilet = (Toilet)Build(Pick(Prefabs.Toilets), (16, 8), (16, 8)).Single();
         // the entrance fee field of the info tab of the toilets' window
-        toilet.onOpenInfoWindow();
-        var window = Object.FindObjectsOfType<Parkitect.UI.ShopInfoWindow>().Last();
+        GameSession.ClickOn(toilet);
+        var window = GameSession.InfoWindow<Parkitect.UI.ShopInfoWindow>(toilet);
         var tab = window.GetComponentInChildren<Parkitect.UI.ShopInfoTab>(); // the first tab, shown
         GameSession.Type(tab.transform.Find("entranceFeeInput").GetComponent<UnityEngine.UI.InputField>(), "0.5");
         window.windowFrame.close();
@@ -157,9 +157,9 @@ public class EconomyTests
     public void MarketResearchStartedInTheResearchTabGivesItsResults()
     {
         var park = GameSession.Park;
-        park.parkInfo.setMoney(100000f);
         var window = FinanceWindow();
-        var tab = (Component)typeof(GameSession).GetMethod("OpenTab").MakeGenericMethod(typeof(Park).Assembly.GetType("MarketResearchTab")).Invoke(null, new object[] { window }); // the game's class of the tab is internal
+        var tab = (Component)typeof(GameSession).GetMethod("OpenTab").MakeGenericMethod(typeof(Park).Assembly.GetType("MarketResearchTab")).Invoke(null, new object[] { window, null }); // the game's class of the tab is internal
+        park.parkInfo.setMoney(100000f); // set as the player starts it (guests buy meanwhile)
         GameSession.Press(tab.transform.Find("startButton").GetComponent<UnityEngine.UI.Button>());
         var research = park.campaignRunner.runningCampaigns.OfType<MarketResearchCampaign>().Single();
         Assert.Equal(100000f - research.getCost(), park.parkInfo.money, 1);

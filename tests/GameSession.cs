@@ -81,8 +81,17 @@ public static class GameSession
         Input.SetMousePosition(cam.WorldToScreenPoint(world));
     }
 
-    // the player picks a catalog entry: its builder
-    public static Builder Pick(Prefabs item) { return ((BuildableObject)AssetManager.Instance.getPrefab(item)).instantiateBuilder(); }
+    // the player picks the item in the catalog listing it (the utility buildings', shops' or scenery's): its builder
+    public static Builder Pick(Prefabs item) { return Pick((BuildableObject)AssetManager.Instance.getPrefab(item)); }
+
+    public static Builder Pick(BuildableObject item)
+    {
+        if (item is UtilityBuilding) return Pick(CatalogEntry<Parkitect.UI.UtilityBuildingBuilderTab, Parkitect.UI.UIItemEntry>(nameof(Parkitect.UI.UtilityBuildingBuilderWindow), item));
+        if (item is Shop) return Pick(CatalogEntry<Parkitect.UI.ShopBuilderTab, Parkitect.UI.UIItemEntry>("Shops", item));
+        if (item is PathAttachment) return Pick(CatalogEntry<Parkitect.UI.PathAttachmentsBuilderTab, Parkitect.UI.UIItemEntry>("Scenery", item));
+        if (item is Structure) return Pick(CatalogEntry<Parkitect.UI.StructureBuilderTab, Parkitect.UI.UIItemEntry>("Scenery", item));
+        return Pick(CatalogEntry<Parkitect.UI.DecoBuilderTab, Parkitect.UI.UIItemEntry>("Scenery", item));
+    }
 
     // the player picks a flat ride in the attractions' catalog and clicks its centre tile (x, z); the ride's window opens and
     // its state tab has him place the entrance, then the exit, on the south side (tiles (x-1, z-2) and (x+1, z-2))
@@ -122,11 +131,13 @@ public static class GameSession
     // the player opens a tool's window from the menu (the landscape, paths or utility buildings' window) and the tool's tab
     public static T OpenTool<T>(string window) where T : Component { return OpenTab<T>(OpenFromMenu(window)); }
 
-    // the player closes the window the tool sits in (a catalog's builder, in none, is ended); until the tool is gone
+    // the player closes the window the tool sits in (a catalog's builder: the catalog it was picked from; one in none is
+    // ended); until the tool is gone
     public static void CloseTool(Component tool)
     {
-        var frame = tool.GetComponentInParent<Parkitect.UI.UIWindowFrame>();
-        if (frame != null) frame.close(); else UnityEngine.Object.Destroy(tool.gameObject);
+        var frame = tool != null ? tool.GetComponentInParent<Parkitect.UI.UIWindowFrame>() : null;
+        if (frame == null && tool is Builder builder) pickedFrom.Remove(builder, out frame);
+        if (frame != null) frame.close(); else if (tool != null) UnityEngine.Object.Destroy(tool.gameObject);
         Frames(60, () => tool == null);
     }
 
@@ -135,7 +146,7 @@ public static class GameSession
     public static TrackBuilder OpenTrackBuilder(Prefabs kind, int x, int z, bool turned, out TrackedRide ride)
     {
         Park.parkInfo.setMoney(1000000f);
-        ScriptableSingleton<AssetManager>.Instance.getPrefab<TrackedRide>(kind).instantiateBuilder();
+        Pick(CatalogEntry<Parkitect.UI.AttractionBuilderTab, Parkitect.UI.TrackedRideBuilderEntry>("Attractions", AssetManager.Instance.getPrefab<TrackedRide>(kind)));
         if (turned)
         {
             Frames(2);
@@ -175,10 +186,11 @@ public static class GameSession
         return Parkitect.UI.UIWindowsController.Instance.getWindows().Last().GetComponentInChildren<Parkitect.UI.UIWindow>();
     }
 
-    // the player opens a build catalog from the menu and its tab, and pages the catalog to the item's entry
-    public static E CatalogEntry<Tab, E>(string window, BuildableObject item) where Tab : Parkitect.UI.BuilderTab where E : Parkitect.UI.UIItemEntry
+    // the player opens a build catalog from the menu and its tab listing such entries, and pages the catalog to the item's entry
+    public static E CatalogEntry<Tab, E>(string name, BuildableObject item) where Tab : Parkitect.UI.BuilderTab where E : Parkitect.UI.UIItemEntry
     {
-        var tab = OpenTab<Tab>(OpenFromMenu(window));
+        var window = OpenFromMenu(name);
+        var tab = OpenTab(window, window.GetComponentsInChildren<Tab>(true).First(t => t.builderItemEntryGO is E));
         E entry;
         for (int page = 0; (entry = tab.GetComponentsInChildren<E>().FirstOrDefault(e => e.item == item)) == null && page < 50; page++)
             Press(tab.GetComponentInChildren<Parkitect.UI.UIListPanel>().nextPageButton); // the catalog's next page button
@@ -188,9 +200,14 @@ public static class GameSession
     // a click on a catalog entry: the builder it starts
     public static Builder Pick(Parkitect.UI.UIItemEntry entry)
     {
+        var frame = entry.GetComponentInParent<Parkitect.UI.UIWindowFrame>();
         Press(entry.button);
-        return UnityEngine.Object.FindObjectsOfType<Builder>().Last(b => b.builtObjectGO == entry.item);
+        var builder = UnityEngine.Object.FindObjectsOfType<Builder>().Last(b => b.builtObjectGO == entry.item);
+        pickedFrom[builder] = frame;
+        return builder;
     }
+
+    static readonly Dictionary<Builder, Parkitect.UI.UIWindowFrame> pickedFrom = new Dictionary<Builder, Parkitect.UI.UIWindowFrame>(); // the catalog a builder was picked from
 
     // the player hires in a staff tab of the staff window, picks the new employee up with the pick-up button of his entry in
     // the tab's list and drops him where `drop` clicks
@@ -206,10 +223,11 @@ public static class GameSession
         return employee;
     }
 
-    // a click on the button of a window's tab: the tab group opens the tab's page (its buttons in "Tabs", its pages in "Content")
-    public static T OpenTab<T>(Component window) where T : Component
+    // a click on the button of a window's tab (the one given, else the first of its type): the tab group opens the tab's page
+    // (its buttons in "Tabs", its pages in "Content")
+    public static T OpenTab<T>(Component window, T tab = null) where T : Component
     {
-        var tab = window.GetComponentInChildren<T>(true);
+        tab = tab ?? window.GetComponentInChildren<T>(true);
         int page = 0;
         while (tab.transform.parent.GetChild(page) != tab.transform) page++;
         var button = window.transform.Find("Tabs").GetChild(page).GetComponent<Button>();
@@ -338,14 +356,30 @@ public static class GameSession
         return ((Parkitect.UI.UIWindowFrame)frame).GetComponentInChildren<W>();
     }
 
-    // the player opens the ride's window and clicks its state tab's "opened", "testing" or "closed" toggle
-    public static void SetStatus(Attraction ride, string toggle)
+    // the player turns the camera to an object, clicks on it as it shows (the top of the box a click picks, seen from above)
+    // and turns back: its window opens
+    public static void ClickOn(Component obj)
     {
-        ride.onOpenInfoWindow();
-        Frames(1);
+        var cam = Camera.main.transform;
+        var (position, rotation, mouse) = (cam.position, cam.rotation, Input.mousePosition);
+        var box = obj.GetComponentInChildren<MouseCollider>().getBounds();
+        var top = box.center + new Vector3(0, box.extents.y, 0);
+        Look(top + new Vector3(0, 12, -8), top, top);
+        Input.SetMouseButton(0, true); Frames(1);
+        Input.SetMouseButton(0, false);
+        cam.position = position; cam.rotation = rotation;
+        Input.SetMousePosition(mouse);
+    }
+
+    // the player opens the ride's window and clicks its state tab's "opened", "testing" or "closed" toggle (if given; an
+    // entrance fee typed into its fee field first)
+    public static void SetStatus(Attraction ride, string toggle, string fee = null)
+    {
+        ClickOn(ride);
         var window = InfoWindow<Parkitect.UI.AttractionInfoWindow>(ride);
         var tab = OpenTab<Parkitect.UI.AttractionStateTab>(window);
-        Press(tab.GetComponentInChildren<Parkitect.UI.AttractionStatusToggles>().transform.Find(toggle + "Toggle").GetComponent<Toggle>());
+        if (fee != null) Type(tab.transform.Find("entranceFeeInput").GetComponent<InputField>(), fee);
+        if (toggle != null) Press(tab.GetComponentInChildren<Parkitect.UI.AttractionStatusToggles>().transform.Find(toggle + "Toggle").GetComponent<Toggle>());
         window.GetComponentInParent<Parkitect.UI.UIWindowFrame>().close();
         Frames(1);
     }

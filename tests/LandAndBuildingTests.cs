@@ -101,7 +101,7 @@ public class LandAndBuildingTests
     }
 
     // the builder the player's click on a catalog entry starts (BuilderTab.getBuilderInstanceFor)
-    static Builder Pick(BuildableObject item) { var b = item.instantiateBuilder(); GameSession.Frames(2); return b; }
+    static Builder Pick(BuildableObject item) { var b = GameSession.Pick(item); GameSession.Frames(2); return b; }
 
     static void ClickAt(Vector3 world) { MouseAt(world); GameSession.Frames(3); Press(0, true); Press(0, false); }
 
@@ -134,7 +134,7 @@ public class LandAndBuildingTests
         builder = Pick(AssetManager.Instance.getDecoObjects().First(d => d.GetType() == typeof(Deco) && d.isAvailable()));
         ClickAt(Tile(2, 25));
         var bubble = Object.FindObjectOfType<Parkitect.UI.MessageBubble>();
-        Object.Destroy(builder.gameObject);
+        GameSession.CloseTool(builder);
         Assert.Empty(Near<Deco>(2, 25));
         Assert.Equal("This location is already occupied.", bubble.GetComponentInChildren<UnityEngine.UI.Text>().text);
     }
@@ -191,18 +191,17 @@ public class LandAndBuildingTests
         var bench = AssetManager.Instance.getPathAttachmentObjects().OfType<Seating>().First();
         var builder = Pick(bench);
         ClickAt(Tile(8, 13) + new Vector3(0f, 0f, 0.3f));
-        Object.Destroy(builder.gameObject);
+        GameSession.CloseTool(builder);
         var built = Near<PathAttachment>(8, 13);
         Assert.NotEmpty(built);
         Assert.Contains(built[0], PathAt(8, 13).GetComponentsInChildren<PathAttachment>());
         // a text sign on the next tile, its text typed into its window
         builder = Pick(AssetManager.Instance.getPathAttachmentObjects().OfType<PathTextSign>().First());
         ClickAt(Tile(9, 13) + new Vector3(0f, 0f, -0.3f));
-        Object.Destroy(builder.gameObject);
+        GameSession.CloseTool(builder);
         var sign = Near<PathTextSign>(9, 13).Single();
-        sign.onOpenInfoWindow();
-        GameSession.Frames(1);
-        var window = Object.FindObjectsOfType<Parkitect.UI.PathTextSignInfoWindow>().Last();
+        GameSession.ClickOn(sign);
+        var window = GameSession.InfoWindow<Parkitect.UI.PathTextSignInfoWindow>(sign);
         GameSession.Type(window.transform.Find("textInput").GetComponent<UnityEngine.UI.InputField>(), "Exit");
         Assert.Equal("Exit", sign.text);
         window.GetComponentInParent<Parkitect.UI.UIWindowFrame>().close();
@@ -222,7 +221,7 @@ public class LandAndBuildingTests
         var builder = Pick(deco);
         ClickAt(Tile(6, 20));
         GameSession.Frames(120, () => builder == null);
-        if (builder != null) Object.Destroy(builder.gameObject); // a scenery builder stays open for the next one
+        GameSession.CloseTool(builder); // a scenery builder stays open for the next one: the player closes the catalog
         Assert.NotEmpty(Near<Deco>(6, 20));
         var fence = AssetManager.Instance.getDecoObjects().OfType<Fence>().First();
         builder = Pick(fence);
@@ -230,12 +229,12 @@ public class LandAndBuildingTests
         Press(0, true);
         MouseAt(Tile(8, 22) + new Vector3(0f, 0f, 0.3f)); GameSession.Frames(3);
         Press(0, false);
-        Object.Destroy(builder.gameObject);
+        GameSession.CloseTool(builder);
         Assert.Equal(3, Object.FindObjectsOfType<Fence>().Count(f => !f.isPreview && f.transform.position.z == 23f && f.transform.position.x > 6f && f.transform.position.x < 9f));
         builder = Pick(AssetManager.Instance.getDecoObjects().OfType<Wall>().First(w => w.GetType() == typeof(Wall) && w.isAvailable()));
         ClickAt(Tile(4, 22));
         GameSession.Frames(120, () => builder == null);
-        if (builder != null) Object.Destroy(builder.gameObject);
+        GameSession.CloseTool(builder);
         var wall = Near<Wall>(4, 22).Single();
         Assert.Single(Enumerable.Range(0, 4), side => park.walls.getWallsForSide(4, 22, side).Contains(wall)); // one side of its tile
     }

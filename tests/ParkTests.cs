@@ -17,8 +17,7 @@ public class ParkTests
     public void GuestsArriveThroughTheEntranceWithATicketAndMoney()
     {
         var park = GameSession.Park;
-        park.parkEntrances[0].onOpenInfoWindow();
-        GameSession.Frames(1);
+        GameSession.ClickOn(park.parkEntrances[0]);
         var tab = GameSession.OpenTab<Parkitect.UI.ParkStateTab>(UnityEngine.Object.FindObjectsOfType<Parkitect.UI.ParkInfoWindow>()[^1]);
         GameSession.Press(tab.transform.Find("closedToggle").GetComponent<UnityEngine.UI.Toggle>());
         Assert.Equal(Park.State.CLOSED, park.state);

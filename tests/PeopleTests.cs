@@ -33,8 +33,7 @@ public class PeopleTests
     // the player picks the guest up with the pick-up button of the guest's window and clicks on a tile to drop them there
     static void DropAt(Guest guest, int x, int z)
     {
-        guest.onOpenInfoWindow();
-        GameSession.Frames(1);
+        GameSession.ClickOn(guest);
         var window = GameSession.InfoWindow<GuestInfoWindow>(guest);
         GameSession.Press(window.GetComponentInChildren<GuestInfoTab>().transform.Find("pickUp").GetComponent<UnityEngine.UI.Button>());
         window.windowFrame.close();
@@ -122,9 +121,8 @@ public class PeopleTests
     public void GuestWindowRenamesAndThePickUpToolMovesTheGuest()
     {
         var guest = GuestInPark();
-        guest.onOpenInfoWindow();
-        GameSession.Frames(1);
-        var window = Object.FindObjectsOfType<GuestInfoWindow>().Last();
+        GameSession.ClickOn(guest);
+        var window = GameSession.InfoWindow<GuestInfoWindow>(guest);
         GameSession.Press(window.GetComponentInParent<UIWindowFrame>().GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name.EndsWith("(Clone)"))); // the title bar's rename button
         var rename = Object.FindObjectsOfType<PersonRenameWindow>().Last();
         foreach (var (field, name) in new[] { ("firstNameInput", "Zed"), ("nicknameInput", "Zippy"), ("lastNameInput", "Zulu") })
@@ -160,9 +158,8 @@ public class PeopleTests
         GameSession.Frames(5000, () => wages() < paid);
         Assert.True(wages() < paid);
 
-        janitor.onOpenInfoWindow(); // a click on the janitor
-        GameSession.Frames(1);
-        var info = Object.FindObjectsOfType<EmployeeInfoWindow>().Last().GetComponentInChildren<EmployeeInfoTab>();
+        GameSession.ClickOn(janitor);
+        var info = GameSession.InfoWindow<EmployeeInfoWindow>(janitor).GetComponentInChildren<EmployeeInfoTab>();
         // J04: the zone chosen in the zone dropdown of his window confines him
         var zone = park.getZones().First();
         var zones = info.GetComponentInChildren<ZoneSelectionDropdown>().GetComponent<UnityEngine.UI.Dropdown>();

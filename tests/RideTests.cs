@@ -63,7 +63,7 @@ public class RideTests
     public void AnOpenRideEarnsEntranceFeesAndClosingSendsItsQueueAway()
     {
         var ride = CarouselRide;
-        ride.setEntranceFee(1f);
+        GameSession.SetStatus(ride, null, "1");
         System.Func<bool> boarding = () => GameSession.Park.getGuests().Any(g => g.currentBehaviour is WalkToSeatBehaviour w && w.StationController.getAttraction() == ride);
         GameSession.Frames(20000, () => ride.getTotalRevenue() > 0f && ride.getQueueingGuestsCount() > 0 && boarding());
         Assert.True(ride.getTotalRevenue() > 0f);
@@ -83,8 +83,7 @@ public class RideTests
     public void TheRideSettingsPickASongThatPlaysAtItsEntrance()
     {
         var ride = CarouselRide;
-        ride.onOpenInfoWindow();
-        GameSession.Frames(1);
+        GameSession.ClickOn(ride);
         var window = GameSession.InfoWindow<AttractionInfoWindow>(ride);
         GameSession.OpenTab<AttractionSettingsTab>(window);
         var settings = window.GetComponentInChildren<AttractionSettingsPanel>();

@@ -55,8 +55,7 @@ public class RideWindowAndSupportTests
 
     static AttractionInfoWindow OpenWindow(Attraction ride)
     {
-        ride.onOpenInfoWindow();
-        GameSession.Frames(1);
+        GameSession.ClickOn(ride);
         return GameSession.InfoWindow<AttractionInfoWindow>(ride);
     }
 
@@ -89,8 +88,7 @@ public class RideWindowAndSupportTests
         window.GetComponentInParent<UIWindowFrame>().close();
         GameSession.Frames(1);
 
-        Park.parkEntrances[0].onOpenInfoWindow(); // a click on the park entrance
-        GameSession.Frames(1);
+        GameSession.ClickOn(Park.parkEntrances[0]);
         var overview = GameSession.OpenTab<AttractionsOverviewTab>(Object.FindObjectsOfType<ParkInfoWindow>().Last());
         GameSession.Frames(1);
         overview.transform.Find("sortDropdown").GetComponent<Dropdown>().value = (int)AttractionListEntry.Sort.NAUSEA;

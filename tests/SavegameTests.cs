@@ -83,10 +83,11 @@ public class SavegameTests
         var deco = AssetManager.Instance.getDecoObjects().First(d => d.GetType() == typeof(Deco) && d.isAvailable());
         foreach (var (x, z) in new[] { (22, 8), (23, 10) })
         {
-            var builder = deco.instantiateBuilder();
+            var builder = GameSession.Pick(deco);
             MouseAt(x, z);
             Click(true, true);
             GameSession.Frames(120, () => builder == null);
+            GameSession.CloseTool(builder);
         }
         var originals = Object.FindObjectsOfType<Deco>().Where(d => !d.isPreview && d.transform.position.x > 21f && d.transform.position.x < 25f && d.transform.position.z > 7f && d.transform.position.z < 12f).Cast<BuildableObject>().ToList();
         Assert.Equal(2, originals.Count);

@@ -24,11 +24,11 @@ public class SelectionTests
 
     static Deco Built(BuildableObject item, int x, int z, Builder builder = null)
     {
-        builder = builder ?? item.instantiateBuilder();
+        builder = builder ?? GameSession.Pick(item);
         GameSession.Frames(2);
         ClickAt(Tile(x, z));
         GameSession.Frames(120, () => builder == null);
-        if (builder != null) Object.Destroy(builder.gameObject); // a scenery builder stays open for the next one
+        GameSession.CloseTool(builder); // a scenery builder stays open for the next one: the player closes the catalog
         return Object.FindObjectsOfType<Deco>().Single(o => !o.isPreview && Mathf.FloorToInt(o.transform.position.x) == x && Mathf.FloorToInt(o.transform.position.z) == z);
     }
 
@@ -57,7 +57,6 @@ public class SelectionTests
         var scale = built.transform.localScale;
         tree.GetComponent<CustomColors>().setColor(Color.white, 0);
         tree.GetComponent<CustomSize>().setValue(1f);
-        entry.GetComponentInParent<UIWindowFrame>().close();
         Assert.Equal(Color.red, colors[0]);
         Assert.Equal(Color.red, block.GetColor("_CustomColor1"));
         Assert.Equal(Vector3.one * 1.5f, scale);

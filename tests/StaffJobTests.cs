@@ -82,12 +82,12 @@ public class StaffJobTests
         Assert.False(path.isDirty());
 
         Park.parkInfo.setMoney(Mathf.Max(Park.parkInfo.money, 10000f));
-        var builder = ((BuildableObject)AssetManager.Instance.getPrefab(Prefabs.TrashBinGeneric1)).instantiateBuilder();
+        var builder = GameSession.Pick(Prefabs.TrashBinGeneric1);
         TrashBin bin = null;
         builder.OnBuilt += b => bin = (TrashBin)b;
         GameSession.Frames(2);
         Click(Tile(11, 24));
-        Object.Destroy(builder.gameObject);
+        GameSession.CloseTool(builder);
         var dump = Place<TrashDump>(Prefabs.TrashDumpStandalone, Tile(11, 28), Quaternion.identity);
         while (!bin.requiresEmptying()) bin.addTrash((Trash)AssetManager.Instance.getPrefab(Prefabs.PopCanTrash));
         Assert.True(bin.getFillPercentage() >= 0.8f);

@@ -195,8 +195,7 @@ public class WorldTests
         try
         {
             goals.initialize();
-            park.parkEntrances[0].onOpenInfoWindow(); // a click on the park entrance
-            GameSession.Frames(1);
+            GameSession.ClickOn(park.parkEntrances[0]);
             var tab = GameSession.OpenTab<ParkGoalsTab>(Object.FindObjectsOfType<ParkInfoWindow>().Last());
             var panels = tab.GetComponentsInChildren<ParkGoalPanel>();
             Assert.Equal(2, panels.Length);
@@ -459,10 +458,10 @@ public class WorldTests
         Assert.NotNull(GameSession.Park);
         Func<string[]> hints = () => UIWindowsController.Instance.GetComponentsInChildren<TutorialEntry>().Select(e => e.GetComponentInChildren<Text>().text).ToArray();
         var before = hints();
-        var builder = AssetManager.Instance.getDecoObjects().First().instantiateBuilder();
+        var builder = GameSession.Pick(AssetManager.Instance.getDecoObjects().First(d => d.isAvailable()));
         GameSession.Frames(2);
         Assert.Equal(new[] { "Press R to rotate the object.", "Hold LeftShift and move the mouse up or down to change the height.", "Hold LeftControl to snap the object to the grid." }, hints());
-        Object.Destroy(builder.gameObject);
+        GameSession.CloseTool(builder);
         GameSession.Frames(1);
         Assert.Equal(before, hints());
     }
