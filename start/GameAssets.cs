@@ -116,6 +116,7 @@ public static class GameAssets
                 var volume = go.AddComponent<BoundingBox>();
                 volume.layers = BoundingVolume.Layers.Buildvolume;
                 volume.setBounds(new Bounds(new Vector3(0, 0.5f, 0), Vector3.one));
+                if (go.GetComponent<BoxCollider>() is BoxCollider surface) surface.size = new Vector3(1f, 0.1f, 1f); // its collider the flat tile the mouse points at (a spawn is placed where it hits)
             }
             else if (go.GetComponent<UtilityBuilding>() is UtilityBuilding ub && !(ub is ParkEntrance) && ub.xSize == 0)
             { // a 3x5 footprint, the entrance in the middle of the front row, a transport connector behind the back row's first tile
@@ -158,7 +159,7 @@ public static class GameAssets
         ["ParkInfoWindow"] = new[] { "ParkStateTab", "ParkGoalsTab", "AverageGuestStatsTab", "GuestsOverviewTab", "AttractionsOverviewTab", "ShopsOverviewTab", "EmployeeOverviewTab" },
         ["ParkFinanceWindow"] = new[] { "FinancesOverviewTab", "FinanceGraphsTab", "LoanTab", "CampaignTab", "MarketResearchTab", "ResearchTab", "ParkStatsTab" },
         ["SettingsWindow"] = new[] { "GameSettingsTab", "GraphicsSettingsTab", "ControlSettingsTab", "ModsSettingsTab" },
-        ["StaffManagementWindow"] = new[] { "JanitorManagementTab", "HandymanManagementTab", "MechanicManagementTab", "SecurityManagementTab", "EntertainerManagementTab" },
+        ["StaffManagementWindow"] = new[] { "JanitorManagementTab", "HandymanManagementTab", "MechanicManagementTab", "SecurityManagementTab", "EntertainerManagementTab", "StaffManagementTab", "JobsTab" },
         ["UtilityBuildingBuilderWindow"] = new[] { "UtilityBuildingBuilderTab", "TransportSystemBuilder" },
     };
 
@@ -482,6 +483,7 @@ public static class GameAssets
         ("ParkVisualizersWindow", null, "toggleShowTrash"), ("ParkVisualizersWindow", null, "toggleShowVandalism"), ("GoalsEditorTab", null, "addGoal"),
         ("OptionsMenu", null, "openSettings"), ("OptionsMenu", null, "onLoad"), ("OptionsMenu", null, "onOpenContentManager"),
         ("ConfirmationBubble", null, "confirm"), ("NotificationBarEntry", null, "onClick"), ("ObjectPipetteButton", null, "objectPipetteButtonClick"),
+        ("SideMenuHiderButton", null, "onClick"), ("JobEntry", "jobEntryButton", "onClickJobState"),
         ("TrackBuilder", null, "startBuildingEntrance"), ("EmployeeInfoTab", null, "fire"), ("PersonInfoTab`1", null, "pickUp"), ("PersonEntry`1", null, "pickUp"),
         ("AlphaSplash", null, "clickStart"), ("AlphaSplash", null, "clickNewScenario"), ("AlphaSplash", "continueButton", "clickContinue"),
         ("ResearchRuleEntry", "lockedToggle", "setLocked"), ("ResearchRuleEntry", "unlockableToggle", "setUnlockable"),

@@ -129,6 +129,7 @@ public static class GameHost
                 GameAssets.Fill(ui, go, 1);
             }
             MenuBar(canvas.GetComponentInChildren<UIMenuController>().gameObject); // after the canvas's fills, which take the first part they find
+            Displays(canvas, canvas.GetComponentInChildren<UIMenuController>().transform);
             NewEventSystem();
         });
         SceneManager.RegisterScene("scenarioEditor", s =>
@@ -153,7 +154,7 @@ public static class GameHost
         ["Attractions"] = new[] { typeof(AttractionBuilderTab) },
         ["Shops"] = new[] { typeof(ShopBuilderTab) },
         ["Scenery"] = new[] { typeof(DecoBuilderTab), typeof(StructureBuilderTab), typeof(PathAttachmentsBuilderTab) },
-        ["Landscape"] = new[] { typeof(Terraformer), typeof(TerrainTypeTool), typeof(WaterTools), typeof(LandOwnershipTools), typeof(ZoningTools), typeof(ScenarioLandTools) },
+        ["Landscape"] = new[] { typeof(Terraformer), typeof(TerrainTypeTool), typeof(WaterTools), typeof(LandOwnershipTools), typeof(ZoningTools), typeof(ScenarioLandTools), typeof(SpawnBuilderTab) },
         ["Paths"] = new[] { typeof(PathBuilder) },
         ["Blueprints"] = new[] { typeof(BlueprintBuildingPanel), typeof(BlueprintCreationPanel) },
     };
@@ -189,6 +190,34 @@ public static class GameHost
         var landscape = menu.transform.Find("Landscape").GetComponent<UIMenuWindowButton>().windowContentGO.transform; // its script hides buying land in the scenario editor, where alone the editor's land tools show
         landscape.gameObject.AddComponent<TerrafomWindow>().buyLandTabButton = landscape.Find("Tabs/LandOwnershipTools").gameObject;
         landscape.Find("Tabs/ScenarioLandTools").gameObject.AddComponent<ScenarioEditorRestricted>();
+        landscape.Find("Tabs/SpawnBuilderTab").gameObject.AddComponent<ScenarioEditorRestricted>(); // the editor's guest spawns, on paths of land no one can buy
+    }
+
+    // the main UI's displays: the money (a click opens the finances), the date, the guest count, the temperature, the month's
+    // forecast gauge, the park rating (its parts in its tooltip, hidden until the mouse is over it); the button beside the menu
+    // bar that hides it. Each made apart before it wakes, so its fields take parts of its own, then placed on the canvas
+    static void Displays(GameObject canvas, Transform menu)
+    {
+        foreach (var t in new[] { typeof(MoneyVisualizer), typeof(DateVisualizer), typeof(GuestCountVisualizer), typeof(TemperatureVisualizer),
+            typeof(WeatherForecastVisualizer), typeof(ParkRatingVisualizer), typeof(SideMenuHiderButton) })
+        {
+            var go = new GameObject(t.Name, typeof(RectTransform));
+            go.SetActive(false);
+            var ui = go.AddComponent(t);
+            if (ui is SideMenuHiderButton hider) hider.sideMenu = menu;
+            GameAssets.Fill(ui, go, 1);
+            if (ui is ParkRatingVisualizer rating) // coloured from bad (red) to good (green)
+            {
+                rating.parkRatingTooltip.gameObject.SetActive(false);
+                rating.ratingLevelGradient = ScriptableSingleton<AssetManager>.Instance.negativeToPositiveColorPalette.gradient;
+            }
+            if (ui is MoneyVisualizer) // light figures, red below zero
+                foreach (var f in new[] { "positiveMoneyColor", "negativeMoneyColor", "positiveIncomeColor", "negativeIncomeColor" })
+                    t.GetField(f, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ui, f.StartsWith("negative") ? Color.red : Color.white);
+            GameAssets.Listeners(go); // the hider's button calls its onClick
+            go.transform.SetParent(canvas.transform, false);
+            go.SetActive(true);
+        }
     }
 
     static GameObject Canvas(string name)

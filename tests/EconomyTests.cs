@@ -130,14 +130,18 @@ public class EconomyTests
         window.windowFrame.close();
     }
 
-    // J37 advertising
+    // J37 advertising, in the finances window a click on the money display opens; J32 the display shows the money left
     [Fact]
     public void ParkCampaignStartedInTheCampaignTabIsPaidAndRuns()
     {
         var park = GameSession.Park;
         park.parkInfo.setMoney(100000f);
         var runner = park.campaignRunner;
-        var window = FinanceWindow();
+        var money = Object.FindObjectOfType<Parkitect.UI.MoneyVisualizer>();
+        money.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        GameSession.Frames(1);
+        var window = Parkitect.UI.UIWindowsController.Instance.getWindows().Last().GetComponentInChildren<Parkitect.UI.ParkFinanceWindow>();
+        money.OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current)); // in a sandbox the money shows while the mouse is over it
         var tab = GameSession.OpenTab<Parkitect.UI.CampaignTab>(window);
         int park_ = runner.advertisingCampaigns.FindIndex(c => c.getAdvertisableType() == AdvertisingCampaign.Advertisable.PARK);
         tab.campaignDropdown.value = park_;
@@ -148,6 +152,8 @@ public class EconomyTests
         Assert.True(campaign.getCost() > 0);
         Assert.Equal(ads - campaign.getCost(), park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.ADVERTISING), 1);
         Assert.Equal(100000f - campaign.getCost(), park.parkInfo.money, 1);
+        Assert.Equal(TextUtility.formatMoney(park.parkInfo.money), money.transform.Find("moneyText").GetComponent<UnityEngine.UI.Text>().text);
+        money.OnPointerExit(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
         window.windowFrame.close();
     }
 
@@ -169,7 +175,7 @@ public class EconomyTests
         window.windowFrame.close();
     }
 
-    // J33 park rating and statistics
+    // J33 park rating and statistics: the rating gauge fills to the rating, its tooltip shows the parts and the recent ratings
     [Fact]
     public void ParkRatingCombinesTheGuestsRatingsAndTheStatsTabListsThem()
     {
@@ -179,6 +185,31 @@ public class EconomyTests
         float overall = info.getOverallRating();
         Assert.InRange(overall, 0.01f, 1f);
         Assert.Equal(ParkInfo.calculateOverallRating(info.RatingPriceSatisfaction, info.RatingExperiences, info.RatingCleanliness, info.RatingHappiness), overall);
+        var gauge = Object.FindObjectOfType<Parkitect.UI.ParkRatingVisualizer>();
+        var fill = gauge.GetComponent<UnityEngine.UI.Image>();
+        float rated = -1f; // the rating as a leaving guest's rating changes it, which the gauge moves to
+        EventManager.OnParkRatingChangedHandler onRated = () => { info.triggerRecalculateCurrentRatings(); rated = info.getOverallRating(); };
+        EventManager.Instance.OnParkRatingChanged += onRated;
+        GameSession.Frames(20000, () => park.getGuests().Count > 0);
+        var spawn = park.spawns[0].transform.position;
+        var leaving = park.getGuests().OrderBy(g => Vector3.Distance(g.transform.position, spawn)).First(); // a guest goes home (guests tire of a park after 10 minutes)
+        leaving.startLongTermPlan(new LeaveParkPlan(leaving, spawn));
+        GameSession.Frames(6000, () => rated >= 0f && Mathf.Abs(fill.fillAmount - rated) < 0.0001f);
+        EventManager.Instance.OnParkRatingChanged -= onRated;
+        Assert.Equal(Guest.VisitingState.LEFT_PARK, leaving.visitingState);
+        Assert.Equal(rated, fill.fillAmount, 3);
+        Assert.Equal(gauge.ratingLevelGradient.Evaluate(fill.fillAmount), fill.color);
+        var tooltip = gauge.parkRatingTooltip;
+        Assert.False(tooltip.gameObject.activeSelf);
+        gauge.OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current)); // the mouse over the gauge
+        Assert.True(tooltip.gameObject.activeSelf);
+        Assert.Equal(info.getOverallRating(), tooltip.overallRatingBar.value);
+        Assert.Equal(info.RatingCleanliness, tooltip.cleanlinessBar.value);
+        Assert.Equal(info.RatingHappiness, tooltip.happinessBar.value);
+        GameSession.Frames(1);
+        Assert.Equal(info.getRecentParkRatings().Count, tooltip.recentRatingsContainer.GetComponentsInChildren<ParkRatingEntry>().Length);
+        gauge.OnPointerExit(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        Assert.False(tooltip.gameObject.activeSelf);
         var window = FinanceWindow();
         var tab = GameSession.OpenTab<Parkitect.UI.ParkStatsTab>(window);
         var texts = tab.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text);

@@ -33,5 +33,6 @@ public class ParkTests
         Assert.False(string.IsNullOrEmpty(guest.getName()));
         Assert.Equal(0.5f, guest.getFromInventoryFirst<ParkTicket>().pricePaid);
         Assert.True(guest.Money > 0);
+        Assert.Equal(park.getGuests().Count.ToString("N0"), UnityEngine.Object.FindObjectOfType<Parkitect.UI.GuestCountVisualizer>().GetComponent<UnityEngine.UI.Text>().text); // the guest count display
     }
 }

@@ -160,6 +160,10 @@ public class PeopleTests
         GameSession.Frames(5000, () => wages() < paid);
         Assert.True(wages() < paid);
 
+        var staffWindow = GameSession.OpenFromMenu<StaffManagementWindow>(); // its employee list, open while he is fired
+        var list = GameSession.OpenTab<StaffManagementTab>(staffWindow);
+        System.Func<Employee[]> listed = () => list.GetComponentsInChildren<EmployeeEntry>().Select(e => e.getObject()).ToArray();
+        Assert.Equal(park.getEmployees(), listed());
         janitor.onOpenInfoWindow(); // a click on the janitor
         GameSession.Frames(1);
         var info = Object.FindObjectsOfType<EmployeeInfoWindow>().Last().GetComponentInChildren<EmployeeInfoTab>();
@@ -172,6 +176,8 @@ public class PeopleTests
         GameSession.Confirm();
         GameSession.Frames(1);
         Assert.DoesNotContain(janitor, park.getEmployees());
+        Assert.Equal(park.getEmployees(), listed());
+        staffWindow.windowFrame.close();
     }
 
     // J29 litter and trash

@@ -76,6 +76,7 @@ public class ResearchAndDeliveryTests
         var built = Build(GameSession.OpenTool<PathBuilder>("Paths"), (27, 12), (22, 12));
         try
         {
+            Hover(27, 9); // the mouse where the depot goes as it is picked (its ghost turns to face a path it starts beside)
             var depot = (Depot)Build(Pick(Prefabs.Depot), (27, 9), (27, 9)).Single();
             built.Add(depot);
             Assert.Equal(new Vector3(27.5f, park.landHeight, 11.5f), depot.entrance.centerPosition);
@@ -113,7 +114,10 @@ public class ResearchAndDeliveryTests
         camX = 12f;
         try
         {
-            var room = (StaffRoom)Build(Pick(Prefabs.StaffRoom), (12, 10), (12, 10)).Single();
+            Hover(12, 10); // the mouse where the room goes as it is picked, as for the depot
+            var builder = Pick(Prefabs.StaffRoom);
+            GameSession.Frames(1); // beside two paths its ghost faces one and the other by turns: the click lands as it faces z=12
+            var room = (StaffRoom)Build(builder, (12, 10), (12, 10)).Single();
             var janitor = GameSession.Hire<JanitorManagementTab, Janitor>(() => Drop(14, 13));
             janitor.Tiredness = 1f; // as after a long day's walking
             Assert.False(janitor.canWorkOnJob());

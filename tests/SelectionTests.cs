@@ -10,6 +10,29 @@ public class SelectionTests
 {
     static Park Park { get { return GameSession.Park; } }
 
+    // the button beside the menu bar hides the bar's buttons (tools and windows) and shows them again
+    [Fact]
+    public void TheButtonBesideTheMenuBarHidesAndShowsItsButtons()
+    {
+        Assert.NotNull(Park);
+        var buttons = UIMenuController.Instance.GetComponentsInChildren<UIMenuButton>();
+        var hider = Object.FindObjectOfType<SideMenuHiderButton>().transform.Find("onClick").GetComponent<Button>();
+        try
+        {
+            GameSession.Press(hider);
+            Assert.True(Settings.Instance.sideMenuIsHidden);
+            GameSession.Frames(300, () => buttons.All(b => !b.gameObject.activeSelf));
+            Assert.All(buttons, b => Assert.False(b.gameObject.activeSelf));
+        }
+        finally
+        {
+            GameSession.Press(hider);
+            GameSession.Frames(60);
+        }
+        Assert.False(Settings.Instance.sideMenuIsHidden);
+        Assert.All(buttons, b => Assert.True(b.gameObject.activeSelf));
+    }
+
     // the camera looks down on the region so the mouse can point at its tiles
     static void MouseAt(Vector3 world)
     {

@@ -58,6 +58,14 @@ public class StaffJobTests
         GameSession.Frames(600, () => job.state == Job.State.ACTIVE && unreachable.isOnCooldown());
         Assert.True(unreachable.isOnCooldown());
         Assert.Same(janitor, job.assignedTo);
+        var window = GameSession.OpenFromMenu<Parkitect.UI.StaffManagementWindow>(); // the staff window's jobs tab lists the job; a click on it follows the janitor
+        var jobs = GameSession.OpenTab<Parkitect.UI.JobsTab>(window);
+        var entry = jobs.GetComponentsInChildren<Parkitect.UI.JobEntry>().Single(e => typeof(Parkitect.UI.JobEntry).GetField("job", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(e) == job);
+        Assert.Equal(job.getDescription(), entry.transform.Find("jobDescriptionText").GetComponent<UnityEngine.UI.Text>().text);
+        GameSession.Press(entry.transform.Find("jobEntryButton").GetComponent<UnityEngine.UI.Button>());
+        Assert.Same(janitor.gameObject, GameController.Instance.cameraController.lockedOnto);
+        GameController.Instance.cameraController.lockOnto(null);
+        window.windowFrame.close();
         GameSession.Frames(3000, () => toilet.isCleaned());
         Assert.True(toilet.isCleaned());
         Assert.True(janitor.toiletsScrubbed > 0);

@@ -105,6 +105,7 @@ public class WorldTests
             Assert.Same(weather.stormySprite, weather.getCurrentWeatherSprite());
             Assert.Contains(Object.FindObjectOfType<WeatherCurrentVisualizer>().weatherImages, i => i.sprite == weather.stormySprite); // the menu bar's weather display
             Assert.InRange(weather.Temperature, Mathf.Min(min, 30f) - 50f, 31f);
+            Assert.Equal(TextUtility.formatTemperature(weather.Temperature), Object.FindObjectOfType<TemperatureVisualizer>().GetComponent<Text>().text); // its temperature display
             var rain = Object.FindObjectOfType<RainController>();
             Assert.True(rain.lightning);
             var before = Object.FindObjectsOfType<ParticleSystem>();
@@ -139,7 +140,7 @@ public class WorldTests
 
     static int NextWeek { get { int now = ParkInfo.ParkTime; return now - now % 75 + 75; } }
 
-    // J36 time: calendar, speed buttons, pause
+    // J36 time: calendar, speed buttons, pause; the menu bar's date and (J35) the month's forecast gauge follow the month
     [Fact]
     public void TheCalendarAdvancesByWeeksAndTheSpeedButtonsSetGameSpeedAndPause()
     {
@@ -148,13 +149,21 @@ public class WorldTests
         int changedTo = -1;
         EventManager.OnWeekChangedHandler onWeek = w => changedTo = w;
         EventManager.Instance.OnWeekChanged += onWeek;
+        var date = Object.FindObjectOfType<DateVisualizer>().GetComponent<Text>();
+        var forecast = Object.FindObjectOfType<WeatherForecastVisualizer>().GetComponent<Image>();
+        string shown = date.text;
+        int month = Calendar.getMonth();
         try
         {
-            JumpBefore(NextWeek);
-            GameSession.Frames(120, () => changedTo >= 0);
+            JumpBefore(ParkInfo.ParkTime - ParkInfo.ParkTime % 300 + 300); // the week that starts the next month
+            GameSession.Frames(120, () => changedTo >= 0 && Calendar.getMonth() != month);
             Assert.Equal(Calendar.getWeek(), changedTo);
             Assert.NotEqual(weekBefore, changedTo);
             Assert.Equal(Calendar.getMonth(ParkInfo.ParkTime), ParkInfo.ParkTime % 3600 / 300 + 1);
+            Assert.Equal(I18N.GetString("Year {0}, {1}", Calendar.getYear(), Calendar.getMonthName(Calendar.getMonth())), date.text);
+            Assert.NotEqual(shown, date.text);
+            GameSession.Frames(600, () => Mathf.Abs(forecast.fillAmount - (1f - Calendar.getMonthProgress())) < 0.01f);
+            Assert.Equal(1f - Calendar.getMonthProgress(), forecast.fillAmount, 1); // full again as the month starts
 
             var fast = Object.FindObjectsOfType<TimeSpeedControlButton>().Single(b => b.speedLevel == 3); // the menu bar's speed buttons
             var pause = Object.FindObjectsOfType<TimeSpeedControlButton>().Single(b => b.speedLevel == 0);
@@ -219,8 +228,9 @@ public class WorldTests
     }
 
     // J40 from the title, a new scenario's park size window refuses a size out of range; the editor opens the shipped
-    // scenario, J03 puts land up for sale with its land tools, its window gives it a goal with a reward, start money, land
-    // price and guest settings, and saves it as a scenario; J39 played, that goal is open and that land for sale
+    // scenario, J03 puts land up for sale with its land tools, places a guest spawn with its spawn tool, its window gives
+    // it a goal with a reward, start money, land price and guest settings, and saves it as a scenario; J39 played, that
+    // goal is open, that land for sale and the spawn there
     [Fact]
     public void TheScenarioEditorsGoalsMoneyAndGuestSettingsAreSavedAndPlayed()
     {
@@ -247,6 +257,10 @@ public class WorldTests
             GameSession.CloseTool(land);
             Assert.Equal(LandPatch.OwnershipState.FOR_SALE, edited.getTerrain(2, 2).Ownership);
             Assert.Equal(LandPatch.OwnershipState.FOR_SALE, edited.getTerrain(3, 3).Ownership);
+            var spawns = GameSession.OpenTool<SpawnBuilderTab>("Landscape"); // and its guest spawns: one more on the road outside the park
+            GameSession.Click(15.5f, 2.5f);
+            GameSession.CloseTool(spawns);
+            Assert.Contains(edited.spawns, p => p.intPosition.x == 15 && p.intPosition.z == 2);
             float spawnRate = edited.settings.maxGuestMultiplicator;
             var window = GameSession.OpenFromMenu("ScenarioEditorWindow");
             var goalsTab = GameSession.OpenTab<GoalsEditorTab>(window);
@@ -286,6 +300,7 @@ public class WorldTests
             Assert.IsType<MoneyGoal>(Assert.Single(played.scenario.goals.getGoals()));
             Assert.False(played.scenario.goals.hasCompletedAllParkGoals);
             Assert.Equal(LandPatch.OwnershipState.FOR_SALE, played.getTerrain(3, 3).Ownership);
+            Assert.Contains(played.spawns, p => p.intPosition.x == 15 && p.intPosition.z == 2);
         }
         finally
         {
