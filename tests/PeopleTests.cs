@@ -170,6 +170,9 @@ public class PeopleTests
         Assert.Same(janitor.gameObject, camera.lockedOnto);
         info.GetComponentInParent<UIWindowFrame>().close();
         var list = GameSession.OpenFromMenu<StaffManagementWindow>(); // his entry in the staff window: a click opens his window, its camera button, its fire button
+        var employees = GameSession.OpenTab<StaffManagementTab>(list); // the employee list
+        System.Func<Employee[]> listed = () => employees.GetComponentsInChildren<EmployeeEntry>().Select(e => e.getObject()).ToArray();
+        Assert.Equal(park.getEmployees(), listed());
         var entry = GameSession.OpenTab<JanitorManagementTab>(list).GetComponentsInChildren<EmployeeEntry>().Single(e => e.getObject() == janitor);
         GameSession.Press(entry.transform.Find("onClicked").GetComponent<UnityEngine.UI.Button>());
         Assert.NotNull(GameSession.InfoWindow<EmployeeInfoWindow>(janitor));
@@ -177,6 +180,8 @@ public class PeopleTests
         Assert.Same(janitor.gameObject, camera.lockedOnto);
         GameSession.Press(entry.transform.Find("fire").GetComponent<UnityEngine.UI.Button>());
         GameSession.Confirm();
+        GameSession.OpenTab<StaffManagementTab>(list);
+        Assert.Equal(park.getEmployees(), listed());
         list.windowFrame.close();
         GameSession.Frames(1);
         Assert.DoesNotContain(janitor, park.getEmployees());
