@@ -13,7 +13,8 @@ public class PeopleTests
     {
         Guest guest = null;
         GameSession.Frames(30000, () => (guest = Park.getGuests().FirstOrDefault(g => g.visitingState == Guest.VisitingState.IN_PARK
-            && g.longTermPlan == null && g.currentBehaviour is RoamingBehaviour && !g.isBanned)) != null);
+            && g.longTermPlan == null && g.currentBehaviour is RoamingBehaviour && !g.isBanned // no one beside him takes a click on him
+            && Object.FindObjectsOfType<Person>().All(p => p == g || Vector3.Distance(p.transform.position, g.transform.position) > 1f))) != null);
         Assert.NotNull(guest);
         return guest;
     }
