@@ -130,8 +130,19 @@ public class ResearchAndDeliveryTests
         {
             Hover(12, 10); // the mouse where the room goes as it is picked, as for the depot
             var builder = Pick(Prefabs.StaffRoom);
-            GameSession.Frames(1); // beside two paths its ghost faces one and the other by turns: the click lands as it faces z=12
-            var room = (StaffRoom)Build(builder, (12, 10), (12, 10)).Single();
+            var built = new List<BuildableObject>();
+            builder.OnBuilt += b => built.Add(b);
+            // dragged toward the path at z=12, the room faces it; beside two paths its ghost faces one and the other by turns,
+            // and a drag that turns it builds nothing, so the player drags again
+            for (int i = 0; i < 4 && built.Count == 0; i++)
+            {
+                Hover(12, 10); GameSession.Frames(1 + i % 2);
+                Input.SetMouseButton(0, true); GameSession.Frames(1);
+                Hover(12, 12); GameSession.Frames(1);
+                Input.SetMouseButton(0, false); GameSession.Frames(2);
+            }
+            GameSession.CloseTool(builder);
+            var room = (StaffRoom)built.Single();
             var janitor = GameSession.Hire<JanitorManagementTab, Janitor>(() => Drop(14, 13));
             janitor.Tiredness = 1f; // as after a long day's walking
             Assert.False(janitor.canWorkOnJob());
