@@ -188,8 +188,9 @@ public class EconomyTests
 
     // J22 food and drink: thirsty guests buy a soft drink and hungry ones a hot dog at the stalls by the path along z=12;
     // drinking quenches their thirst, eating sates their hunger, and the guests then use the toilets beside the entrance path
+    // and, having carried their trash too long, drop it on the path (J29)
     [Fact]
-    public void ThirstyAndHungryGuestsAreSatedByASoftDrinkAndAHotDogAndUseTheToilets()
+    public void ThirstyAndHungryGuestsAreSatedByASoftDrinkAndAHotDogUseTheToiletsAndLitter()
     {
         var park = GameSession.Park;
         Stall();
@@ -209,5 +210,12 @@ public class EconomyTests
         Assert.True(eater.Hunger < 0.5f);
         GameSession.Frames(6000, () => toilets.customersCount > used);
         Assert.True(toilets.customersCount > used);
+        Trash wrapper = null; // J29: a guest who has carried the trash too long drops it on the path, which has no bins
+        GameSession.Press(KeyCode.Alpha3); // the fastest speed
+        GameSession.Frames(9000, () => (wrapper ??= eater.getFromInventoryFirst<Trash>()) != null && !eater.isInInventory(wrapper));
+        GameSession.Frames(60);
+        GameSession.Press(KeyCode.Alpha1);
+        Assert.True(wrapper != null && !eater.isInInventory(wrapper));
+        Assert.True((park.blockData.getBlock(wrapper.transform.position) as Path).isDirty());
     }
 }

@@ -883,7 +883,7 @@ public abstract class Person : SerializedMonoBehaviour, IPathfindingAgent, IAttr
         else if (item is CarriedItem && !getHandForSide(item.handSide).IsCarryingItemInHand)
             getHandForSide(item.handSide).ItemInHand = item;
         else if (!(wearable != null))
-            item.hide();
+            item.gameObject.SetActive(false); // held out of sight: an item's Start (trash falling to the path) waits until it is dropped and shown
         if (OnAddToInventory != null)
             OnAddToInventory(this, item);
     }
@@ -947,14 +947,10 @@ public abstract class Person : SerializedMonoBehaviour, IPathfindingAgent, IAttr
         return null;
     }
 
+    // any trash: it goes into a bin the person passes (ThrowAwayTrashBehaviour), or on the path once carried too long
     public virtual bool doesCarryTrash()
     {
-        foreach (Trash trash in getFromInventory<Trash>())
-        {
-            if (trash.hasBeenCarriedForTooLong(this))
-                return true;
-        }
-        return false;
+        return isInInventory<Trash>();
     }
 
     protected void equipItem(WearableProduct item)

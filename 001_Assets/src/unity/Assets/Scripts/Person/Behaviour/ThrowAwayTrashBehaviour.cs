@@ -2,7 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// A guest carrying trash walks to a trash bin on the path it just reached and throws the trash in.
+/// A guest carrying trash walks to a trash bin on the path it just reached and throws the trash in; having carried it too
+/// long, the guest drops it on a path without a bin to use.
 /// </summary>
 public class ThrowAwayTrashBehaviour : TreeBehaviour, OnReachNewBlockListener
 {
@@ -46,15 +47,26 @@ public class ThrowAwayTrashBehaviour : TreeBehaviour, OnReachNewBlockListener
     public bool enforceTriggerOnReachNewBlock(Person person)
     {
         Path path = person.currentBlock as Path;
-        return path != null && path.hasTrashBins() && person.currentBehaviour is RoamingBehaviour && person.doesCarryTrash();
+        return path != null && (path.hasTrashBins() || hasCarriedTrashTooLong(person)) && person.currentBehaviour is RoamingBehaviour && person.doesCarryTrash();
     }
 
     public void onReachNewBlock(Person person)
     {
-        if (!enforceTriggerOnReachNewBlock(person) || ((Path) person.currentBlock).getEmptyTrashBin() == null)
+        if (!enforceTriggerOnReachNewBlock(person))
             return;
+        Path path = (Path) person.currentBlock;
+        if (path.hasTrashBins() && path.getEmptyTrashBin() != null)
+            person.instantlyChangeBehaviour<ThrowAwayTrashBehaviour>();
+        else if (hasCarriedTrashTooLong(person)) // no bin to use here: the guest drops it on the path (litter)
+        {
+            foreach (Trash trash in person.getFromInventory<Trash>())
+                person.removeFromInventory(trash, true);
+        }
+    }
 
-        person.instantlyChangeBehaviour<ThrowAwayTrashBehaviour>();
+    private static bool hasCarriedTrashTooLong(Person person)
+    {
+        return person.getFromInventory<Trash>().Exists(trash => trash.hasBeenCarriedForTooLong(person));
     }
 
     public override string getDescription()
