@@ -11,11 +11,18 @@ public class SavegameTests
     // the park as the player sees it: its name, money, every saved object by kind and place (a running ride's trains and cars by
     // kind only: they move on in the frame the load ends, and a load sets each car behind its train), the guests and their money;
     // not trash just dropped off the paths, which is gone in its first frame
+    // trash off the paths, or still falling to its path (dropped by a guest carrying it too long as he reaches his tile on loading)
+    static bool Loose(Vector3 at)
+    {
+        var block = GameController.Instance.park.blockData.getBlock(at);
+        return block == null || at.y > block.getTopSideY(at) + 0.06f;
+    }
+
     static List<string> Snapshot()
     {
         var park = GameController.Instance.park;
         var list = GameController.Instance.getSerializedObjects().Where(o => o != null && o.canBeSerialized() && !(o is Person)
-                && !(o is Trash && park.blockData.getBlock(o.transform.position) == null))
+                && !(o is Trash && Loose(o.transform.position)))
             .Select(o => o.getReferenceName() + (o is Car || o is Train ? "" : " " + o.transform.position.ToString("F2")))
             .Concat(park.getGuests().Select(g => "guest " + g.getName())).OrderBy(s => s).ToList();
         // the money less ride admissions: a guest who boards in the frame the load ends pays as in play

@@ -374,8 +374,13 @@ public class WorldTests
             controller.focusOn(point);
             Assert.True(Distance(controller, point) < 0.01f);
 
-            var guest = park.getGuests()[0];
-            controller.lockOnto(guest.gameObject);
+            Guest guest = null; // a guest walking the paths, no one beside him: a click on him, his window's follow button
+            GameSession.Frames(3000, () => (guest = park.getGuests().FirstOrDefault(g => g.visitingState == Guest.VisitingState.IN_PARK && g.currentBehaviour is RoamingBehaviour
+                && Object.FindObjectsOfType<Person>().All(p => p == g || Vector3.Distance(p.transform.position, g.transform.position) > 1f))) != null);
+            GameSession.ClickOn(guest);
+            var window = GameSession.InfoWindow<Parkitect.UI.GuestInfoWindow>(guest);
+            GameSession.Press(window.GetComponentInChildren<Parkitect.UI.GuestInfoTab>().transform.Find("follow").GetComponent<UnityEngine.UI.Button>());
+            window.GetComponentInParent<Parkitect.UI.UIWindowFrame>().close();
             GameSession.Frames(120);
             Assert.Same(guest.gameObject, controller.lockedOnto);
             Assert.True(Distance(controller, guest.transform.position) < 0.5f);
