@@ -277,10 +277,12 @@ public static class GameAssets
         foreach (var t in game.GetTypes())
         {
             if (!Usable(t, typeof(Parkitect.UI.BuilderTab))) continue;
-            var box = Child(Prefab(t).gameObject, "UIFilterBox", true).AddComponent<Parkitect.UI.UIFilterBox>();
-            Set(box, "root", Prefab(t).transform);
-            Set(box, "filterTextInput", Child(box.gameObject, "filterTextInput", true).AddComponent<UnityEngine.UI.InputField>());
-            Listen(box.GetComponentInChildren<UnityEngine.UI.InputField>(), box, "onFilterStringChanged");
+            var tab = Prefab(t);
+            var box = Child(tab.gameObject, "UIFilterBox", true).AddComponent<Parkitect.UI.UIFilterBox>();
+            var input = Child(box.gameObject, "filterTextInput", true).AddComponent<UnityEngine.UI.InputField>();
+            Set(box, "root", tab.transform);
+            Set(box, "filterTextInput", input);
+            Listen(input, box, "onFilterStringChanged");
         }
         var symbols = ((GameObject)typeof(Parkitect.UI.PathTextSignInfoWindow).GetField("symbolPanel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ui.pathTextSignInfoWindowGO)).AddComponent<Parkitect.UI.TextSymbolsPanel>();
         Set(symbols, "textInput", ui.pathTextSignInfoWindowGO.transform.Find("textInput").GetComponent<UnityEngine.UI.InputField>());
@@ -398,7 +400,8 @@ public static class GameAssets
             if (p == null) continue;
             products.Add(go);
             p.defaultPrice = 2f;
-            p.ingredients = resources.FindAll(r => recipes.TryGetValue(go.name, out var recipe) ? Array.IndexOf(recipe.Split(' '), r.name.Replace("Resource", "")) >= 0
+            var recipe = recipes.TryGetValue(go.name, out var named) ? named.Split(' ') : null;
+            p.ingredients = resources.FindAll(r => recipe != null ? Array.IndexOf(recipe, r.name.Replace("Resource", "")) >= 0
                 : go.name.IndexOf(r.name.Replace("Resource", ""), StringComparison.OrdinalIgnoreCase) >= 0)
                 .ConvertAll(r => new Ingredient { resource = r, defaultAmount = 1f }).ToArray();
         }
@@ -576,7 +579,7 @@ public static class GameAssets
         ("PersonInfoTab`1", null, "follow"), ("AttractionListEntry", null, "onClicked"), ("AttractionListEntry", null, "onFocusCameraClicked"),
         ("ShopListEntry", null, "onClicked"), ("ShopListEntry", null, "onFocusCameraClicked"), ("AttractionStateTab", null, "follow"), ("ShopInfoTab", null, "focusCamera"),
         ("StaffRoomInfoTab", null, "focusCamera"), ("ZoneInfoTab", null, "focusCamera"), ("GoalEditorPanel", null, "delete"), ("RewardEditorPanel", null, "delete"),
-        ("GoalPercentageEditorPanel", "slider", "onValueChanged"), ("ProductIngredientEntry", "amountSlider", "onPercentageChanged"), ("JobEntry", "jobEntryButton", "onClickJobState"),
+        ("GoalPercentageEditorPanel", "slider", "onValueChanged"), ("ProductIngredientEntry", "amountSlider", "onPercentageChanged"),
         ("TrackedRideTrainSettingsPanel", "carTypesDropdown", "onCarTypeChanged"), ("TrackedRideVisualizerSelectionDropdown", "dropdown", "onSelectedVisualizerChanged"),
         ("ResolutionEntry", "toggle", "onSelectionChanged"), ("ShopInfoTab", "syncedPriceToggle", "onSyncPrice"), ("ConnectedShopEntry", null, "onDelete"), ("ConnectedShopEntry", null, "onFocus"),
         ("ConnectedShopsPanel", null, "onStartSelectingShop"), ("AttractionSettingsPanel", null, "onAddSynchronizedStation"), ("SynchronizedStationEntry", null, "onDelete"),
@@ -717,8 +720,12 @@ public static class GameAssets
             else if (number) UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ev, (UnityEngine.Events.UnityAction<int>)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction<int>), script, m), value.Value);
             else if (own != null) typeof(UnityEditor.Events.UnityEventTools).GetMethod("AddObjectPersistentListener").MakeGenericMethod(ps[0].ParameterType)
                 .Invoke(null, new object[] { ev, Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction<>).MakeGenericType(ps[0].ParameterType), script, m), own });
-            else Array.Find(typeof(UnityEditor.Events.UnityEventTools).GetMethods(), a => a.IsGenericMethod && a.Name == "AddPersistentListener" && a.GetGenericArguments().Length == ps.Length).MakeGenericMethod(ps.Length == 2 ? args : new[] { arg })
-                .Invoke(null, new object[] { ev, Delegate.CreateDelegate((ps.Length == 2 ? typeof(UnityEngine.Events.UnityAction<,>) : typeof(UnityEngine.Events.UnityAction<>)).MakeGenericType(ps.Length == 2 ? args : new[] { arg }), script, m) });
+            else
+            {
+                var values = ps.Length == 2 ? args : new[] { arg };
+                Array.Find(typeof(UnityEditor.Events.UnityEventTools).GetMethods(), a => a.IsGenericMethod && a.Name == "AddPersistentListener" && a.GetGenericArguments().Length == ps.Length).MakeGenericMethod(values)
+                    .Invoke(null, new object[] { ev, Delegate.CreateDelegate((ps.Length == 2 ? typeof(UnityEngine.Events.UnityAction<,>) : typeof(UnityEngine.Events.UnityAction<>)).MakeGenericType(values), script, m) });
+            }
             return;
         }
     }

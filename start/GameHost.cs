@@ -128,8 +128,9 @@ public static class GameHost
                 }
                 GameAssets.Fill(ui, go, 1);
             }
-            MenuBar(canvas.GetComponentInChildren<UIMenuController>().gameObject); // after the canvas's fills, which take the first part they find
-            Displays(canvas, canvas.GetComponentInChildren<UIMenuController>().transform);
+            var menu = canvas.GetComponentInChildren<UIMenuController>();
+            MenuBar(menu.gameObject); // after the canvas's fills, which take the first part they find
+            Displays(canvas, menu.transform);
             NewEventSystem();
         });
         SceneManager.RegisterScene("scenarioEditor", s =>
