@@ -104,11 +104,10 @@ public class LandAndBuildingTests
         var slope = park.getTerrain(4, 16);
         Assert.True(slope.getLowestHeight() < slope.getHighestHeight());
         // a water lily picked in the scenery catalog and built in the pit, which floats once it is flooded
-        var entry = GameSession.CatalogEntry<Parkitect.UI.DecoBuilderTab, Parkitect.UI.DecoBuilderEntry>("Scenery", AssetManager.Instance.getDecoObjects().Single(d => d.name == "WaterLily"));
-        GameSession.Pick(entry);
+        var builder = GameSession.Pick(AssetManager.Instance.getDecoObjects().Single(d => d.name == "WaterLily"));
         ClickAt(Tile(3, 16));
         GameSession.Frames(120, () => Object.FindObjectOfType<DropAnimator>() == null);
-        entry.GetComponentInParent<Parkitect.UI.UIWindowFrame>(true).close();
+        GameSession.CloseTool(builder);
         var lily = Near<Deco>(3, 16).Single();
         var water = GameSession.OpenTool<WaterTools>("Landscape");
         MouseAt(new Vector3(4.5f, (slope.getLowestHeight() + slope.getHighestHeight()) / 2f, 16.5f)); GameSession.Frames(2);
@@ -271,11 +270,9 @@ public class LandAndBuildingTests
         Assert.Single(Enumerable.Range(0, 4), side => park.walls.getWallsForSide(4, 22, side).Contains(wall)); // one side of its tile
         // a building part picked in the scenery window's structures tab stands on the edge of its tile nearest the mouse (the south one)
         var part = AssetManager.Instance.getStructureObjects().First();
-        var entry = GameSession.CatalogEntry<Parkitect.UI.StructureBuilderTab, Parkitect.UI.UIItemEntry>("Scenery", part);
-        GameSession.Pick(entry);
+        builder = GameSession.Pick(part);
         ClickAt(Tile(3, 19) + new Vector3(0f, 0f, -0.3f));
-        entry.GetComponentInParent<Parkitect.UI.UIWindowFrame>().close();
-        GameSession.Frames(1);
+        GameSession.CloseTool(builder);
         var structure = Near<Structure>(3, 19).Single();
         Assert.Equal(part.getReferenceName(), structure.getReferenceName());
         Assert.Equal(new Vector3(3.5f, 19f), new Vector3(structure.transform.position.x, structure.transform.position.z));
