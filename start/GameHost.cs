@@ -246,6 +246,7 @@ public static class GameHost
     public static int Run(int frames, Func<int, bool> onFrame)
     {
         Screen.SetResolution(1920, 1080, false);
+        Input.SetButton("Remove", KeyCode.Delete); // the project's input settings: the virtual button the game reads and its key
         SceneManager.LoadScene(0);
         int frame = 0;
         while (frame < frames && !EngineHost.QuitRequested)

@@ -50,6 +50,18 @@ public class CoasterTests
             Assert.NotNull(s.GetComponentInChildren<MouseCollider>());
         });
         Assert.True(track.trackSegments[3].GetComponent<MeshFilter>().sharedMesh.vertexCount > track.trackSegments[2].GetComponent<MeshFilter>().sharedMesh.vertexCount);
+        // the player right-clicks the last straight (its builder edits the track there) and presses Delete: the piece is gone,
+        // its price given back (built just now), and he builds it again
+        var last = track.trackSegments.Last();
+        var box = last.GetComponentInChildren<MouseCollider>().getBounds();
+        GameSession.Look(box.center + new Vector3(0, 12, -8), box.center, box.center);
+        Input.SetMouseButton(1, true); GameSession.Frames(1); Input.SetMouseButton(1, false); GameSession.Frames(1);
+        var tb = Object.FindObjectsOfType<TrackBuilder>().Single(b => b.gameObject.activeInHierarchy);
+        int count = track.trackSegments.Count; float money = Park.parkInfo.money, price = last.getRealPrice();
+        GameSession.Press(KeyCode.Delete);
+        Assert.True(track.trackSegments.Count == count - 1 && Park.parkInfo.money == money + price);
+        GameSession.Build(tb.curveButtons[2].toggle);
+        GameSession.CloseTool(tb);
     }
 
     // J20 run trains on a tracked ride; J21 ride ratings

@@ -17,7 +17,7 @@ namespace UnityEngine
         }
 
         static readonly Switches<KeyCode> keys = new Switches<KeyCode>();
-        static readonly Switches<string> buttons = new Switches<string>();
+        static readonly Dictionary<string, KeyCode> buttons = new Dictionary<string, KeyCode>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         static Touch[] touches = new Touch[0];
 
@@ -29,12 +29,12 @@ namespace UnityEngine
         public static void SetKey(KeyCode key, bool pressed) { keys.Set(key, pressed); }
         public static void SetMouseButton(int button, bool pressed) { keys.Set(KeyCode.Mouse0 + button, pressed); }
         public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
+        public static void SetButton(string buttonName, KeyCode key) { buttons[buttonName] = key; } // the input settings' virtual button and its key
 
         // Called by the frame loop at the end of each frame: Down/Up and the per-frame mouse axes ("Mouse ...") reset.
         public static void EndFrame()
         {
             keys.EndFrame();
-            buttons.EndFrame();
             foreach (string name in new List<string>(axes.Keys))
                 if (name.StartsWith("Mouse ", StringComparison.Ordinal)) axes[name] = 0f;
         }
@@ -47,7 +47,7 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) { return keys.Held(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return keys.Down(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return keys.Up(KeyCode.Mouse0 + button); }
-        public static bool GetButtonDown(string buttonName) { return buttons.Down(buttonName); }
+        public static bool GetButtonDown(string buttonName) { KeyCode k; return buttons.TryGetValue(buttonName, out k) && keys.Down(k); }
         public static float GetAxis(string axisName) { float v; return axes.TryGetValue(axisName, out v) ? v : 0f; }
         public static float GetAxisRaw(string axisName) { float v = GetAxis(axisName); return v > 0f ? 1f : v < 0f ? -1f : 0f; }
         public static Touch GetTouch(int index) { return touches[index]; }
