@@ -49,6 +49,9 @@ public class SerializedMonoBehaviour : MonoBehaviour, ISerialized {
 	}
 
 	protected virtual void OnDestroy() {
+		if (GameController.Instance != null) { // one destroyed unkilled (a catalog preview's car, registered before it was marked a preview) leaves the saved objects too
+			GameController.Instance.removeSerializedObject(this);
+		}
 	}
 
 	public virtual void Initialize() {
