@@ -39,7 +39,7 @@ namespace Parkitect.UI
         public float getDisplayedValue()
         {
             float v;
-            float.TryParse(inputField.text, NumberStyles.AllowDecimalPoint|NumberStyles.AllowLeadingSign| NumberStyles.AllowLeadingWhite|NumberStyles.AllowTrailingWhite|NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out v);
+            float.TryParse(inputField.text, NumberStyles.AllowDecimalPoint|NumberStyles.AllowThousands|NumberStyles.AllowLeadingSign| NumberStyles.AllowLeadingWhite|NumberStyles.AllowTrailingWhite|NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out v);
             return v;
         } 
         
