@@ -197,7 +197,7 @@ public class EconomyTests
         GameSession.Frames(6000, () => rated >= 0f && Mathf.Abs(fill.fillAmount - rated) < 0.0001f);
         EventManager.Instance.OnParkRatingChanged -= onRated;
         Assert.Equal(Guest.VisitingState.LEFT_PARK, leaving.visitingState);
-        Assert.Equal(rated, fill.fillAmount, 3);
+        Assert.Equal(rated, fill.fillAmount, 0.001);
         Assert.Equal(gauge.ratingLevelGradient.Evaluate(fill.fillAmount), fill.color);
         var tooltip = gauge.parkRatingTooltip;
         Assert.False(tooltip.gameObject.activeSelf);
