@@ -217,6 +217,12 @@ public abstract class Person : SerializedMonoBehaviour, IPathfindingAgent, IAttr
             generateCharacter();
         }
         buildBody();
+        if (isDeserialized) // a loaded person holds his items again as addToInventory gave them, the kept ones inactive before their Start runs
+            foreach (Item item in inventory.ToArray())
+            {
+                inventory.Remove(item);
+                addToInventory(item);
+            }
     }
 
     public override void Start()
