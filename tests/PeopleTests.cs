@@ -135,6 +135,11 @@ public class PeopleTests
         guest.think(new Thought("Zed is here!", Thought.Emotion.HAPPY)); // a thought floats up over the guest as its emotion's icon
         Assert.Equal(floats + 1, Object.FindObjectsOfType<EmotiFloat>().Length);
         Assert.All(Object.FindObjectsOfType<EmotiFloat>(), f => Assert.NotNull(f.icon.sprite));
+        var inventory = GameSession.OpenTab<PersonInventoryTab>(window).GetComponentsInChildren<UIItemEntry>(); // his inventory tab lists what he holds (his park ticket), each with its picture
+        GameSession.Frames(inventory.Length);
+        Assert.Equal(guest.getFromInventory<Item>(), inventory.Select(e => e.item));
+        Assert.All(inventory, e => Assert.NotSame(ScriptableSingleton<UIAssetManager>.Instance.loadingTexture, e.GetComponentInChildren<UnityEngine.UI.RawImage>().texture));
+        window.windowFrame.close();
 
         PathAt(12, 16);
         DropAt(guest, 12, 16);

@@ -31,7 +31,7 @@ namespace Parkitect.UI {
 		}
 
 		protected void onItemRendered(GameObject prefab, Texture texture) {
-			if (rawImage != null && prefab.GetComponentInChildren<SerializedMonoBehaviour>().getReferenceName() == item.getReferenceName()) {
+			if (rawImage != null && prefab.GetComponentInChildren<SerializedMonoBehaviour>(true).getReferenceName() == item.getReferenceName()) {
 				rawImage.texture = texture;
 			}
 		}
