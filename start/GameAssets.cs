@@ -899,7 +899,7 @@ public static class GameAssets
             if (typeof(SerializedMonoBehaviour).IsAssignableFrom(ft)) return null;
             var root = owner.transform.root.gameObject;
             var have = Array.FindAll(root.GetComponentsInChildren(ft, true), h => taken == null || !taken.Contains(h));
-            if (have.Length > 0 && ft != typeof(Transform) && ft != typeof(RectTransform)) return have[0]; // a transform field names a child of its own
+            if (have.Length > 0 && ft != typeof(Transform) && ft != typeof(RectTransform) && !(ft == typeof(UnityEngine.UI.Image) && field.EndsWith("Icon"))) return have[0]; // a transform field names a child of its own, an icon a child image
             var child = Child(owner, field, typeof(RectTransform).IsAssignableFrom(ft) || ft.Namespace == "UnityEngine.UI");
             if (ft == typeof(Transform) || ft == typeof(RectTransform)) return child.transform;
             var c = child.AddComponent(ft);

@@ -60,7 +60,9 @@ public class StaffJobTests
         Assert.Same(janitor, job.assignedTo);
         var window = GameSession.OpenFromMenu<Parkitect.UI.StaffManagementWindow>(); // the staff window's jobs tab lists the job; a click on it follows the janitor
         var jobs = GameSession.OpenTab<Parkitect.UI.JobsTab>(window);
-        var entry = jobs.GetComponentsInChildren<Parkitect.UI.JobEntry>().Single(e => typeof(Parkitect.UI.JobEntry).GetField("job", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(e) == job);
+        System.Func<Parkitect.UI.JobEntry, object> jobOf = e => typeof(Parkitect.UI.JobEntry).GetField("job", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(e);
+        var entry = jobs.GetComponentsInChildren<Parkitect.UI.JobEntry>().Single(e => jobOf(e) == job);
+        Assert.Contains(jobs.GetComponentsInChildren<Parkitect.UI.JobEntry>(), e => jobOf(e) == unreachable); // and the job no one has taken
         Assert.Equal(job.getDescription(), entry.transform.Find("jobDescriptionText").GetComponent<UnityEngine.UI.Text>().text);
         GameSession.Press(entry.transform.Find("jobEntryButton").GetComponent<UnityEngine.UI.Button>());
         Assert.Same(janitor.gameObject, GameController.Instance.cameraController.lockedOnto);
