@@ -8,8 +8,8 @@ using Xunit;
 
 public class SavegameTests
 {
-    // the park as the player sees it: its name, money, every saved object by kind and place (a running ride's trains and cars by
-    // kind only: they move on in the frame the load ends, and a load sets each car behind its train), the guests, what they hold and their money;
+    // the park as the player sees it: its name, money, every saved object by kind and place (a running ride's trains and cars and
+    // what people hold by kind only: they move on in the frame the load ends, and a load sets each car behind its train), the guests, what they hold and their money;
     // not trash just dropped off the paths, which is gone in its first frame
     // trash off the paths, or still falling to its path (dropped by a guest carrying it too long as he reaches his tile on loading)
     static bool Loose(Vector3 at)
@@ -23,7 +23,7 @@ public class SavegameTests
         var park = GameController.Instance.park;
         var list = GameController.Instance.getSerializedObjects().Where(o => o != null && o.canBeSerialized() && !(o is Person)
                 && !(o is Trash && Loose(o.transform.position)))
-            .Select(o => o.getReferenceName() + (o is Car || o is Train ? "" : " " + o.transform.position.ToString("F2")))
+            .Select(o => o.getReferenceName() + (o is Car || o is Train || o.GetComponentInParent<Person>(true) != null ? "" : " " + o.transform.position.ToString("F2")))
             .Concat(park.getGuests().Select(g => "guest " + g.getName() + string.Concat(g.getFromInventory<Item>().Where(i => i == null || i.canBeSerialized()) // what he holds, on him
                 .Select(i => i == null ? " (gone)" : " " + i.getReferenceName() + (i.transform.IsChildOf(g.transform) ? "" : " (off him)"))))).OrderBy(s => s).ToList();
         // the money less ride admissions: a guest who boards in the frame the load ends pays as in play
