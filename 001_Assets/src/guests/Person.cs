@@ -588,9 +588,10 @@ public abstract class Person : SerializedMonoBehaviour, IPathfindingAgent, IAttr
             animator.SetFloat(animationParamWalkingSpeed, speed);
     }
 
+    // a guest walking (1 unit/s) through the 600 s a visit lasts without spending (Guest.wantsToLeavePark) ends it tired
     public virtual int getUnitsToWalkUntilTired()
     {
-        return 1500;
+        return 600;
     }
 
     public virtual bool canWanderOnto(Block fromBlock, Block toBlock)
