@@ -876,6 +876,8 @@ public static class GameAssets
             states.SetValue(Value(ft.GetElementType(), field, owner, depth, taken), 0);
             return states;
         }
+        if (ft == typeof(GameObject[]) && field == "overhangFlatGOs") // the park's flat overhang models it picks one of: one blank model, as its other overhangs
+            return new[] { (GameObject)Value(typeof(GameObject), "overhangFlatGO", owner, depth, taken) };
         if (ft == typeof(Color[]) && owner != null && owner.GetComponent<RectTransform>() != null) return new[] { Color.white, Color.grey }; // a UI script's colours (stripes, graph lines)
         if (ft == typeof(UnityEngine.UI.Image[]) && owner != null) // a UI script's images it fades between (the weather display's two)
             return Array.ConvertAll(new[] { 0, 1 }, i => Child(owner, field + i, true).AddComponent<UnityEngine.UI.Image>());

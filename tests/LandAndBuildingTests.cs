@@ -42,7 +42,12 @@ public class LandAndBuildingTests
         GameSession.Press(smoothen); // off
         Assert.Same(smoothen.GetComponent<Parkitect.UI.SmoothenToggle>().disabledSprite, smoothen.image.sprite);
         GameSession.Press(tool.transform.Find("setToolType(1)").GetComponent<UnityEngine.UI.Button>()); // flatten
-        Drag(0, 4, 22, 2, 20); // to the height of the first tile's corner
+        var errors = new System.Collections.Generic.List<string>(); // the step's land renders (its cliff's overhangs) without errors
+        Application.LogCallback log = (message, trace, type) => { if (type == LogType.Exception || type == LogType.Error) errors.Add(message); };
+        Application.logMessageReceived += log;
+        try { Drag(0, 4, 22, 2, 20); } // to the height of the first tile's corner
+        finally { Application.logMessageReceived -= log; }
+        Assert.Empty(errors);
         Assert.Equal(before, patch.getHighestHeight());
         Assert.True(Park.getTerrain(1, 20).getHighestHeight() > before);
         GameSession.Press(smoothen);
