@@ -259,10 +259,15 @@ public class WorldTests
             GameSession.CloseTool(land);
             Assert.Equal(LandPatch.OwnershipState.FOR_SALE, edited.getTerrain(2, 2).Ownership);
             Assert.Equal(LandPatch.OwnershipState.FOR_SALE, edited.getTerrain(3, 3).Ownership);
-            var spawns = GameSession.OpenTool<SpawnBuilderTab>("Landscape"); // and its guest spawns: one more on the road outside the park
+            var spawns = GameSession.OpenTool<SpawnBuilderTab>("Landscape"); // and its guest spawns: one more on the road outside the park, a second there refused
             GameSession.Click(15.5f, 2.5f);
+            int placed = edited.spawns.Count;
+            GameSession.Click(15.5f, 2.5f);
+            var occupied = Object.FindObjectOfType<MessageBubble>();
             GameSession.CloseTool(spawns);
             Assert.Contains(edited.spawns, p => p.intPosition.x == 15 && p.intPosition.z == 2);
+            Assert.Equal(placed, edited.spawns.Count);
+            Assert.Equal("This location is already occupied.", occupied.GetComponentInChildren<Text>().text);
             float spawnRate = edited.settings.maxGuestMultiplicator;
             var window = GameSession.OpenFromMenu("ScenarioEditorWindow");
             var goalsTab = GameSession.OpenTab<GoalsEditorTab>(window);

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 // Drops a freshly built object from above into its place, falling faster and faster; tells when it has landed and
-// then removes itself.
+// then removes itself. Its parts fall: the object itself stays where it was built, where the game reads and keeps it.
 public class DropAnimator : MonoBehaviour {
 
     public delegate void OnAnimationFinishedHandler();
@@ -12,25 +12,40 @@ public class DropAnimator : MonoBehaviour {
     public float gravity = 20f;
 
     public Vector3 targetPosition { get; private set; } // where it lands, as a savegame stores it
+    private Transform[] parts;
+    private Vector3[] partPositions;
     private float height;
     private float fallSpeed;
 
     void Awake() {
         targetPosition = transform.position;
+        parts = new Transform[transform.childCount];
+        partPositions = new Vector3[parts.Length];
+        for (int i = 0; i < parts.Length; i++) {
+            parts[i] = transform.GetChild(i);
+            partPositions[i] = parts[i].localPosition;
+        }
         height = dropHeight;
-        transform.position = targetPosition + Vector3.up * height;
+        lift();
     }
 
     void Update() {
         float dt = Mathf.Min(0.1f, Time.unscaledDeltaTime);
         fallSpeed += gravity * dt;
         height = Mathf.Max(0f, height - fallSpeed * dt);
-        transform.position = targetPosition + Vector3.up * height;
+        lift();
 
         if (height <= 0f) {
             if (OnAnimationFinished != null)
                 OnAnimationFinished();
             Destroy(this);
         }
+    }
+
+    // the parts as high over their places as the object now falls
+    private void lift() {
+        Vector3 up = transform.InverseTransformVector(Vector3.up * height);
+        for (int i = 0; i < parts.Length; i++)
+            if (parts[i] != null) parts[i].localPosition = partPositions[i] + up;
     }
 }
