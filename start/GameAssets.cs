@@ -115,7 +115,7 @@ public static class GameAssets
                 new GameObject("HeadJ").transform.SetParent(go.transform, false);
                 var body = Child(go, "MouseCollider", false); // the box a click picks, moving with the person (taller than a path's box)
                 body.transform.localScale = new Vector3(0.5f, 1.5f, 0.5f);
-                body.AddComponent<MouseCollider>().setMesh(box);
+                body.AddComponent<MouseCollider>().setMesh(head);
             }
             else if (go.GetComponent<FlatRide>() is FlatRide ride && ride.xSize == 0) FlatRideModel(ride);
             else if (go.GetComponent<ConnectedBlock>() != null) // a path's (queue's...) build volume: its tile's box, as ConnectedBlock.setSlope sets it back
@@ -765,6 +765,7 @@ public static class GameAssets
         model.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find(colored ? "CustomColorsDiffuse" : "Standard"));
         if (colored && go.GetComponent<CustomColors>() == null) Set(go.AddComponent<CustomColors>(), "customColors", new[] { Color.white, Color.white, Color.white });
         if (script is ParkEntrance) model.transform.localScale = new Vector3(3f, 2f, 1f); // a gate over its three paths, above their boxes
+        if (script is PathTextSign) model.transform.localScale = new Vector3(1f, 1.7f, 0.15f); // a board at its path's edge, over the path's box and people's heads
         if (go.name.StartsWith("Tree")) { var size = go.AddComponent<CustomSize>(); size.minSize = 0.5f; size.maxSize = 2f; }
     }
 
@@ -777,6 +778,22 @@ public static class GameAssets
         for (int i = 0; i < 8; i++) v[i] = new Vector3((i & 1) - 0.5f, (i >> 1) & 1, (i >> 2) - 0.5f);
         mesh.vertices = v;
         mesh.triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 };
+        mesh.RecalculateBounds();
+        return mesh;
+    }
+
+    static readonly Mesh head = Head();
+
+    // a person's box roofed up to a small three-cornered top round its middle: its highest point is the person's own, as a
+    // model's head is (people side by side have no flat top in common where a click on one finds another)
+    static Mesh Head()
+    {
+        var mesh = Box();
+        var triangles = new List<int>(mesh.triangles);
+        triangles.RemoveRange(18, 6); // the flat top, its corners 2, 3, 7, 6 roofed up to the top's 8 (north), 9 and 10 (south)
+        triangles.AddRange(new[] { 8, 9, 10, 2, 3, 10, 2, 10, 9, 3, 7, 8, 3, 8, 10, 7, 6, 8, 6, 2, 9, 6, 9, 8 });
+        mesh.vertices = new List<Vector3>(mesh.vertices) { new Vector3(0f, 1.1f, 0.1f), new Vector3(-0.09f, 1.1f, -0.05f), new Vector3(0.09f, 1.1f, -0.05f) }.ToArray();
+        mesh.triangles = triangles.ToArray();
         mesh.RecalculateBounds();
         return mesh;
     }
