@@ -11,14 +11,12 @@ public class DropAnimator : MonoBehaviour {
     public float dropHeight = 2f;
     public float gravity = 20f;
 
-    public Vector3 targetPosition { get; private set; } // where it lands, as a savegame stores it
     private Transform[] parts;
     private Vector3[] partPositions;
     private float height;
     private float fallSpeed;
 
     void Awake() {
-        targetPosition = transform.position;
         parts = new Transform[transform.childCount];
         partPositions = new Vector3[parts.Length];
         for (int i = 0; i < parts.Length; i++) {

@@ -95,8 +95,7 @@ public class SerializedMonoBehaviour : MonoBehaviour, ISerialized {
 	}
 
 	public virtual void serialize(SerializationContext context, Dictionary<string, object> values) {
-		DropAnimator drop = GetComponent<DropAnimator>(); // an object still dropping into place is stored where it lands
-		Vector3 position = drop != null ? drop.targetPosition : transform.position;
+		Vector3 position = transform.position;
 		Quaternion rotation = getRotationForSerialization();
 		values["pos"] = new List<object> { (double)position.x, (double)position.y, (double)position.z };
 		values["rot"] = new List<object> { (double)rotation.x, (double)rotation.y, (double)rotation.z, (double)rotation.w };
