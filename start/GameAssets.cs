@@ -34,7 +34,7 @@ public static class GameAssets
         new[] { "^Lamp", "Lamp", "PathAttachment" }, new[] { "^TV", "TV", "PathAttachment" }, new[] { "^PathTextSign|^SignScifi", "PathTextSign" },
         new[] { "Trash$", "Trash" }, new[] { "^Vomit", "Vomit" }, new[] { "^Balloon", "Balloon" }, new[] { "^Backpack", "Backpack" },
         new[] { "Broom$|Wrench$|^Cellphone$", "Item" }, new[] { "^HappyBot$", "Entertainer" },
-        new[] { "Hat$|cap|Sombrero|Tricorn|Sunvisor|AsherDocker|Glasses|CyberHeadset", "Wearable", "Product" },
+        new[] { "Hat$|cap|Sombrero|Tricorn|Sunvisor|AsherDocker|Glasses|CyberHeadset", "WearableProduct", "Product" },
         new[] { "^(BubbleTea|Candy|ChineseFood|ChipBag|Coffee|CottonCandy|Fries|Hamburger|HotDog|IceCream|MiniDonuts|Pizza|PopCan|Popcorn|Pretzel|Snowcone|SoftDrink|Tea)$", "ConsumableProduct", "Product" },
         new[] { "Cars$", "CoasterCarInstantiator" }, new[] { "Costume", "EmployeeCostume" }, new[] { "Resource$", "Resource" },
         new[] { "^RoofBorder|^Doorframe$", "Structure" }, // the generic building set's parts on a tile's edge that Deco's savegame fix does not name as scenery
@@ -380,8 +380,16 @@ public static class GameAssets
         ["HotDog"] = "Bun Meat Condiments", ["Pizza"] = "Cheese Vegetables", ["PopCan"] = "SoftDrink", ["Snowcone"] = "Ice Sugar Cup",
     };
 
+    // the products of the shops whose name starts with none of them (a pattern of the products' names)
+    static readonly Dictionary<string, string> sold = new Dictionary<string, string>
+    {
+        ["BurgerStall"] = "^(Hamburger|Fries)$", ["HotDrinksStall"] = "^(Coffee|Tea)$", ["VendingMachine"] = "^(PopCan|ChipBag)$", ["InfoKiosk"] = "^ParkMap$",
+        ["SouvenirShop"] = "Hat$|cap|Sombrero|Tricorn|Sunvisor|AsherDocker|[Gg]lasses|CyberHeadset|^Backpack",
+    };
+
     // recipes: a resource costs 0.1 a portion and sates hunger; a product (price 2) takes a portion of each resource its name
-    // holds (or its recipe names); a shop sells the products its name starts with
+    // holds (or its recipe names), its trash the prefab named after it (coffee: a hot drink's), if any; a shop sells the
+    // products its name starts with (or its row of `sold` names)
     static void Products(GameObject[] prefabs, ScriptableObject[] scriptables)
     {
         var resources = new List<Resource>();
@@ -404,12 +412,13 @@ public static class GameAssets
             p.ingredients = resources.FindAll(r => recipe != null ? Array.IndexOf(recipe, r.name.Replace("Resource", "")) >= 0
                 : go.name.IndexOf(r.name.Replace("Resource", ""), StringComparison.OrdinalIgnoreCase) >= 0)
                 .ConvertAll(r => new Ingredient { resource = r, defaultAmount = 1f }).ToArray();
+            if (p is ConsumableProduct c) c.trash = Array.Find(prefabs, t => t.name == (go.name == "Coffee" ? "HotDrink" : go.name) + "Trash");
         }
         foreach (var go in prefabs)
         {
             var shop = go.GetComponent<ProductShop>();
             string stem = Regex.Replace(go.name, "s?(Stall|Shop)$", "");
-            if (shop != null) shop.productGOs = products.FindAll(p => p.name.StartsWith(stem, StringComparison.Ordinal)).ToArray();
+            if (shop != null) shop.productGOs = products.FindAll(p => sold.TryGetValue(go.name, out var names) ? Regex.IsMatch(p.name, names) : p.name.StartsWith(stem, StringComparison.Ordinal)).ToArray();
         }
     }
 

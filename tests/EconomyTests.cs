@@ -217,7 +217,7 @@ public class EconomyTests
         window.windowFrame.close();
     }
 
-    // J22 food and drink: thirsty guests buy a soft drink and hungry ones a hot dog at the stalls by the path along z=12;
+    // J22 food and drink: thirsty guests buy a soft drink and hungry ones fries at the stalls by the path along z=12;
     // drinking quenches their thirst, eating sates their hunger, and the guests then use the toilets beside the entrance path
     // and, having carried their trash too long, drop it on the path (J29)
     [Fact]
@@ -226,14 +226,14 @@ public class EconomyTests
         var park = GameSession.Park;
         Stall();
         var drinks = (ProductShop)Build(Pick(Prefabs.SoftDrinkStall), (12, 11), (12, 11)).Single();
-        var food = (ProductShop)Build(Pick(Prefabs.HotDogStall), (7, 11), (7, 11)).Single();
+        var food = (ProductShop)Build(Pick(Prefabs.BurgerStall), (7, 11), (7, 11)).Single();
         GameSession.Frames(3000, () => drinks.shopkeeper != null && food.shopkeeper != null);
         var toilets = park.getShops().OfType<Toilet>().Single();
         int used = toilets.customersCount;
         foreach (var g in park.getGuests()) { g.Thirst = 0.9f; g.Hunger = 0.9f; }
-        System.Func<Shop, Guest> buyer = shop => park.getGuests().FirstOrDefault(g => g.getFromInventory<ConsumableProduct>().Any(p => p.boughtFrom == shop));
+        System.Func<Shop, string, Guest> buyer = (shop, product) => park.getGuests().FirstOrDefault(g => g.getFromInventory<ConsumableProduct>().Any(p => p.boughtFrom == shop && p.getReferenceName() == product));
         Guest drinker = null, eater = null;
-        GameSession.Frames(20000, () => (drinker ??= buyer(drinks)) != null & (eater ??= buyer(food)) != null);
+        GameSession.Frames(20000, () => (drinker ??= buyer(drinks, "SoftDrink")) != null & (eater ??= buyer(food, "Fries")) != null);
         Assert.NotNull(drinker);
         Assert.NotNull(eater);
         GameSession.Frames(6000, () => drinker.Thirst < 0.5f && eater.Hunger < 0.5f);
@@ -247,6 +247,7 @@ public class EconomyTests
         GameSession.Frames(60);
         GameSession.Press(KeyCode.Alpha1);
         Assert.True(wrapper != null && !eater.isInInventory(wrapper));
+        Assert.Equal("FriesTrash", wrapper.getReferenceName());
         Assert.True((park.blockData.getBlock(wrapper.transform.position) as Path).isDirty());
     }
 }
