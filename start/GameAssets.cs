@@ -61,6 +61,8 @@ public static class GameAssets
         foreach (var go in prefabs) // an employee prefab holds the costumes named after it (JanitorCostume, EntertainerCostume...)
             if (go.GetComponent<Employee>() is Employee e && e.costumes.Length == 0)
                 e.costumes = Array.ConvertAll(Array.FindAll(scriptables, s => s is EmployeeCostume && s.name.StartsWith(go.name + "Costume")), s => (EmployeeCostume)s);
+        foreach (var so in scriptables) // a costume's name for the costume dropdown: its asset's name less the employee's (EntertainerCostumeShark: "Shark")
+            if (so is EmployeeCostume costume) costume.costumeName = Regex.Replace(Regex.Replace(so.name, "^\\w+Costume(?=.)|Costume$", ""), "(?<=[a-z])(?=[A-Z0-9])", " ");
 
         foreach (var t in game.GetTypes())
         {
