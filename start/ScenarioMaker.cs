@@ -1,7 +1,8 @@
 using UnityEngine;
 
 // Makes the small park of StreamingAssets/Scenarios/Sandbox small.scenario in the scenario editor with the game's own
-// code: the park size window, land ownership, a road with a guest spawn leading to the park entrance, a path inside; GameController.saveGame writes it.
+// code: the park size window, land ownership, a road with a guest spawn leading to the park entrance, a path inside, the janitors' trash
+// dump beside it; GameController.saveGame writes it.
 public static class ScenarioMaker
 {
     public const int Size = 30, EntranceX = 15, EntranceZ = 6;
@@ -30,6 +31,7 @@ public static class ScenarioMaker
         for (int z = EntranceZ + 1; z < EntranceZ + 8; z++) Place<Path>(Prefabs.Path, new Vector3(EntranceX + 0.5f, y, z + 0.5f));
         for (int x = EntranceX - 4; x <= EntranceX + 4; x++)
             if (x != EntranceX) Place<Path>(Prefabs.Path, new Vector3(x + 0.5f, y, EntranceZ + 7.5f));
+        Place<TrashDump>(Prefabs.TrashDumpStandalone, new Vector3(EntranceX - 0.5f, y, EntranceZ + 1.5f));
     }
 
     static T Place<T>(Prefabs prefab, Vector3 position) where T : SerializedMonoBehaviour

@@ -96,6 +96,7 @@ public class StaffJobTests
         GameSession.Frames(2);
         Click(Tile(11, 24));
         GameSession.CloseTool(builder);
+        Assert.Contains(Park.trashBagReceivers, r => r is TrashDump); // the shipped park's dump by its entrance path, apart from the staff path
         var dump = Place<TrashDump>(Prefabs.TrashDumpStandalone, Tile(11, 28), Quaternion.identity);
         while (!bin.requiresEmptying()) bin.addTrash((Trash)AssetManager.Instance.getPrefab(Prefabs.PopCanTrash));
         Assert.True(bin.getFillPercentage() >= 0.8f);
