@@ -221,7 +221,7 @@ public class EconomyTests
     // drinking quenches their thirst, eating sates their hunger, and the guests then use the toilets beside the entrance path
     // and, having carried their trash too long, drop it on the path (J29)
     [Fact]
-    public void ThirstyAndHungryGuestsAreSatedByASoftDrinkAndAHotDogUseTheToiletsAndLitter()
+    public void ThirstyAndHungryGuestsAreSatedByASoftDrinkAndFriesUseTheToiletsAndLitter()
     {
         var park = GameSession.Park;
         Stall();
@@ -241,13 +241,12 @@ public class EconomyTests
         Assert.True(eater.Hunger < 0.5f);
         GameSession.Frames(6000, () => toilets.customersCount > used);
         Assert.True(toilets.customersCount > used);
-        Trash wrapper = null; // J29: a guest who has carried the trash too long drops it on the path, which has no bins
+        Trash wrapper = null; // J29: a guest who has carried his fries' trash (FriesTrash) too long drops it on the path, which has no bins
         GameSession.Press(KeyCode.Alpha3); // the fastest speed
-        GameSession.Frames(9000, () => (wrapper ??= eater.getFromInventoryFirst<Trash>()) != null && !eater.isInInventory(wrapper));
+        GameSession.Frames(9000, () => (wrapper ??= eater.getFromInventory<Trash>().FirstOrDefault(t => t.getReferenceName() == "FriesTrash")) != null && !eater.isInInventory(wrapper));
         GameSession.Frames(60);
         GameSession.Press(KeyCode.Alpha1);
         Assert.True(wrapper != null && !eater.isInInventory(wrapper));
-        Assert.Equal("FriesTrash", wrapper.getReferenceName());
         Assert.True((park.blockData.getBlock(wrapper.transform.position) as Path).isDirty());
     }
 }
