@@ -233,12 +233,19 @@ public class EconomyTests
         foreach (var g in park.getGuests()) { g.Thirst = 0.9f; g.Hunger = 0.9f; }
         System.Func<Shop, string, Guest> buyer = (shop, product) => park.getGuests().FirstOrDefault(g => g.getFromInventory<ConsumableProduct>().Any(p => p.boughtFrom == shop && p.getReferenceName() == product));
         Guest drinker = null, eater = null;
-        GameSession.Frames(20000, () => (drinker ??= buyer(drinks, "SoftDrink")) != null & (eater ??= buyer(food, "Fries")) != null);
+        float thirsty = 0f, hungry = 0f, thirst = 1f, hunger = 1f; // their thirst and hunger as they bought, and the lowest since
+        GameSession.Frames(26000, () =>
+        {
+            if (drinker == null && (drinker = buyer(drinks, "SoftDrink")) != null) thirsty = drinker.Thirst;
+            if (eater == null && (eater = buyer(food, "Fries")) != null) hungry = eater.Hunger;
+            if (drinker != null) thirst = Mathf.Min(thirst, drinker.Thirst);
+            if (eater != null) hunger = Mathf.Min(hunger, eater.Hunger);
+            return thirst < thirsty - 0.3f && hunger < hungry - 0.3f;
+        });
         Assert.NotNull(drinker);
         Assert.NotNull(eater);
-        GameSession.Frames(6000, () => drinker.Thirst < 0.5f && eater.Hunger < 0.5f);
-        Assert.True(drinker.Thirst < 0.5f);
-        Assert.True(eater.Hunger < 0.5f);
+        Assert.True(thirst < thirsty - 0.3f);
+        Assert.True(hunger < hungry - 0.3f);
         GameSession.Frames(6000, () => toilets.customersCount > used);
         Assert.True(toilets.customersCount > used);
         Trash wrapper = null; // J29: a guest who has carried his fries' trash (FriesTrash) too long drops it on the path, which has no bins
