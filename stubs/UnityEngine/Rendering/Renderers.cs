@@ -14,7 +14,8 @@ namespace UnityEngine
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
         public int sortingOrder { get; set; }
-        public bool isVisible { get { return enabled && gameObject != null && gameObject.activeInHierarchy; } }
+        readonly int createdFrame = Time.frameCount;
+        public bool isVisible { get { return enabled && gameObject != null && gameObject.activeInHierarchy && Time.frameCount > createdFrame; } } // as a camera draws it: from the frame after the one it was made in
 
         public Material sharedMaterial { get { return mats.Length > 0 ? mats[0] : null; } set { SetFirst(value); } }
         public Material[] sharedMaterials { get { return (Material[])mats.Clone(); } set { mats = value == null ? new Material[0] : (Material[])value.Clone(); } }
