@@ -25,10 +25,11 @@ public static class GameAssets
     {
         new[] { "^DeliveriesPad", "DeliveriesPad" }, new[] { "^TrashDump", "TrashDump" },
         new[] { "Car$|Car0\\d$|Leadcar$|Rearcar$|^DragonTrain|^GoKart$|^CarTest|^matterhorn", "Car" },
-        new[] { "Train$", "Train" },
-        new[] { "Coaster$", "Coaster", "TrackedRide" }, new[] { "Railway$|^Monorail$|^CarRide$|Ride$|^SuspendedTrain$|^WildMouse$|^GoKarts$|^LogFlume$", "TrackedRide" },
+        new[] { "StationPlatform", "StationPlatform" }, // before the coasters: a coaster's station platform is no coaster
+        new[] { "Coaster$|^WildMouse$", "Coaster", "TrackedRide" }, new[] { "Railway$|^Monorail$|^SuspendedTrain$", "TransportRide", "TrackedRide" },
+        new[] { "^CarRide$|Ride$|^GoKarts$|^LogFlume$", "TrackedRide" },
+        new[] { "Train$", "Train" }, // after the rides: the suspended train is a ride
         new[] { "^AttractionEntrance$", "Entrance" }, new[] { "^AttractionExit$", "Exit" },
-        new[] { "StationPlatform", "StationPlatform" },
         new[] { "Stall$", "ConsumablesShop" }, new[] { "Shop$|^VendingMachine$|^InfoKiosk$", "ProductShop" }, new[] { "^Toilets$", "Toilet" },
         new[] { "^Fence", "Fence" }, new[] { "Wall", "Wall" }, new[] { "^Bench", "Seating", "Bench" }, new[] { "^TrashBin|^Bin", "TrashBin" },
         new[] { "^Lamp", "Lamp", "PathAttachment" }, new[] { "^TV", "TV", "PathAttachment" }, new[] { "^PathTextSign|^SignScifi", "PathTextSign" },
@@ -36,7 +37,7 @@ public static class GameAssets
         new[] { "Broom$|Wrench$|^Cellphone$", "Item" }, new[] { "^HappyBot$", "Entertainer" },
         new[] { "Hat$|cap|Sombrero|Tricorn|Sunvisor|AsherDocker|Glasses|CyberHeadset", "Wearable", "Product" },
         new[] { "^(BubbleTea|Candy|ChineseFood|ChipBag|Coffee|CottonCandy|Fries|Hamburger|HotDog|IceCream|MiniDonuts|Pizza|PopCan|Popcorn|Pretzel|Snowcone|SoftDrink|Tea)$", "ConsumableProduct", "Product" },
-        new[] { "Cars$", "CoasterCarInstantiator" }, new[] { "Costume", "EmployeeCostume" }, new[] { "Resource$", "Resource" },
+        new[] { "Cars", "CoasterCarInstantiator" }, new[] { "Costume", "EmployeeCostume" }, new[] { "Resource$", "Resource" },
         new[] { "^RoofBorder|^Doorframe$", "Structure" }, // the generic building set's parts on a tile's edge that Deco's savegame fix does not name as scenery
         new[] { ".", "FlatRide", "Deco" },
     };
@@ -413,9 +414,16 @@ public static class GameAssets
         }
     }
 
+    // the rides with no mesh generator of their own, on the track of another kind
+    static readonly Dictionary<string, string> trackOf = new Dictionary<string, string> { { "GigaCoaster", "SteelCoaster" }, { "GhostMansionRide", "CarRide" } };
+
+    // the rides whose trains drive by themselves (powered), with the speed they keep (m/s: go-karts 25 km/h, the log flume's stream 10 km/h)
+    static readonly Dictionary<string, float> poweredAt = new Dictionary<string, float> { { "GoKarts", 6.94f }, { "LogFlume", 2.78f } };
+
     // a tracked ride: the mesh generator of its kind (MiniCoaster: MiniCoasterMeshGenerator), the car types named after it
     // (MiniCoasterCars; SteelCoaster: SteelCars), its own train if it has one; a car type's cars are the car prefabs named
-    // after it (MiniCoasterCar, MiniCoasterLeadCar); a car: two seats, its back axis behind the front one; supports: steel
+    // after it (MiniCoasterCar, MiniCoasterLeadCar); a car: two seats, its back axis behind the front one; supports: steel;
+    // a ride of no class of its kind (a coaster, a transport ride): a category in the tracked rides tab
     static void TrackedRides(GameObject[] prefabs, ScriptableObject[] scriptables)
     {
         var cars = Array.FindAll(prefabs, go => go.GetComponent<Car>() != null);
@@ -425,6 +433,7 @@ public static class GameAssets
             c.offsetFront = c.offsetBack = 0.05f;
             car.transform.Find("backAxis").localPosition = new Vector3(0, 0, -0.5f);
             for (int i = 0; i < 2; i++) Child(car, "Seat" + i, false).transform.localPosition = new Vector3(i * 0.3f - 0.15f, 0.2f, -0.25f);
+            if (c is LogFlumeCar log && log.splashParticlesGO.GetComponent<ParticleSystem>() == null) log.splashParticlesGO.AddComponent<ParticleSystem>(); // its splash: particles
         }
         foreach (var so in scriptables)
             if (so is CoasterCarInstantiator type)
@@ -438,7 +447,11 @@ public static class GameAssets
         {
             var ride = go.GetComponent<TrackedRide>();
             if (ride == null) continue;
-            if (types.TryGetValue(go.name + "MeshGenerator", out var mg)) ride.meshGenerator = (MeshGenerator)NewAsset(mg, mg.Name, 1);
+            if (types.TryGetValue((trackOf.TryGetValue(go.name, out var kind) ? kind : go.name) + "MeshGenerator", out var mg)) ride.meshGenerator = (MeshGenerator)NewAsset(mg, mg.Name, 1);
+            if (ride.meshGenerator is MineTrainCoasterMeshGenerator mine) mine.crossBeamGOs = new[] { mine.crossBeamGO }; // its cross beam variants: the one blank beam
+            if (poweredAt.TryGetValue(go.name, out var speed)) { ride.isPowered = true; ride.targetVelocity = speed; ride.accelerationVelocity = speed / 2f; }
+            if (go.name == "GoKarts") { ride.laneOffsets = new[] { -0.2f, 0.2f }; ride.isRace = true; } // karts racing side by side on its road
+            if (ride.categoryTag == "") ride.categoryTag = "Attractions/Tracked Rides/" + (go.name == "LogFlume" ? "Water Ride" : "Family Ride");
             var own = Array.FindAll(scriptables, s => s is CoasterCarInstantiator && s.name.StartsWith(go.name));
             if (own.Length == 0) own = Array.FindAll(scriptables, s => s is CoasterCarInstantiator && s.name.StartsWith(Regex.Replace(go.name, "(Coaster|Ride)$", "") + "Cars"));
             ride.carTypes = Array.ConvertAll(own, s => (CoasterCarInstantiator)s);
