@@ -36,6 +36,25 @@ public class CoasterTests
         }
     }
 
+    // J17, J20 a ride of another kind from the tracked rides tab: go-karts heading north from a two tile station at x=17
+    // (z 9..10), their loop x 17..18, z 7..12, entrance and exit west of the station on the park's entrance path
+    [Fact]
+    public void GoKartsPickedInTheTrackedRidesTabRaceAGuestRoundTheirCircuit()
+    {
+        var tb = GameSession.OpenTrackBuilder(Prefabs.GoKarts, 17, 9, true, out var karts);
+        GameSession.BuildLoop(tb);
+        GameSession.Press(tb.transform.Find("startBuildingEntrance").GetComponent<UnityEngine.UI.Button>());
+        GameSession.Click(16.5f, 9.5f);
+        GameSession.Click(16.5f, 10.5f);
+        GameSession.CloseTool(tb);
+        GameSession.Press(KeyCode.Escape);
+        Assert.True(karts.Track.isClosedTrack);
+        GameSession.SetStatus(karts, "opened", "1");
+        GameSession.Frames(20000, () => karts.Track.trains.Any(t => t.velocity > 0 && t.cars.Any(c => c.getFilledAmount() > 0)));
+        Assert.Contains(karts.Track.trains, t => t.velocity > 0 && t.cars.Any(c => c.getFilledAmount() > 0));
+        GameSession.SetStatus(karts, "closed");
+    }
+
     // J17 design a coaster track; J18 generate track meshes
     [Fact]
     public void TheTrackBuilderClosesACircuitOfMeshedSegments()
