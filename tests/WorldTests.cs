@@ -482,6 +482,7 @@ public class WorldTests
         Assert.Contains(birds, b => Heard(b)?.eventName == b.chirpSound.name);
         Assert.All(birds.Where(b => Heard(b) != null), b => Assert.NotEqual("_UnSet_", Heard(b).eventName));
         park = GameSession.ContinueFromTitle(kept);
+        GameSession.Frames(1); // the loaded guests drawn once: a head looks around only while its person is seen
 
         var guest = park.getGuests()[0];
         guest.startHeadLook();
