@@ -52,6 +52,8 @@ public class CoasterTests
         GameSession.SetStatus(karts, "opened", "1");
         GameSession.Frames(20000, () => karts.Track.trains.Any(t => t.velocity > 0 && t.cars.Any(c => c.getFilledAmount() > 0)));
         Assert.Contains(karts.Track.trains, t => t.velocity > 0 && t.cars.Any(c => c.getFilledAmount() > 0));
+        var station = karts.GetComponentInChildren<MouseCollider>().getBounds().center; // the player clicks the station once no one stands on it
+        GameSession.Frames(6000, () => UnityEngine.Object.FindObjectsOfType<Person>().All(p => Vector3.Distance(p.transform.position, station) > 1.5f));
         GameSession.SetStatus(karts, "closed");
     }
 
