@@ -382,11 +382,12 @@ public static class GameAssets
         ["HotDog"] = "Bun Meat Condiments", ["Pizza"] = "Cheese Vegetables", ["PopCan"] = "SoftDrink", ["Snowcone"] = "Ice Sugar Cup",
     };
 
-    // the products of the shops whose name starts with none of them (a pattern of the products' names)
-    static readonly Dictionary<string, string> sold = new Dictionary<string, string>
+    // the products of the shops whose name starts with none of them (a pattern of the products' names; the souvenirs: what is worn)
+    static readonly Dictionary<string, Predicate<GameObject>> sold = new Dictionary<string, Predicate<GameObject>>
     {
-        ["BurgerStall"] = "^(Hamburger|Fries)$", ["HotDrinksStall"] = "^(Coffee|Tea)$", ["VendingMachine"] = "^(PopCan|ChipBag)$", ["InfoKiosk"] = "^ParkMap$",
-        ["SouvenirShop"] = "Hat$|cap|Sombrero|Tricorn|Sunvisor|AsherDocker|[Gg]lasses|CyberHeadset|^Backpack",
+        ["BurgerStall"] = p => Regex.IsMatch(p.name, "^(Hamburger|Fries)$"), ["HotDrinksStall"] = p => Regex.IsMatch(p.name, "^(Coffee|Tea)$"),
+        ["VendingMachine"] = p => Regex.IsMatch(p.name, "^(PopCan|ChipBag)$"), ["InfoKiosk"] = p => p.name == "ParkMap",
+        ["SouvenirShop"] = p => p.GetComponent<WearableProduct>() != null,
     };
 
     // recipes: a resource costs 0.1 a portion and sates hunger; a product (price 2) takes a portion of each resource its name
@@ -420,7 +421,7 @@ public static class GameAssets
         {
             var shop = go.GetComponent<ProductShop>();
             string stem = Regex.Replace(go.name, "s?(Stall|Shop)$", "");
-            if (shop != null) shop.productGOs = products.FindAll(p => sold.TryGetValue(go.name, out var names) ? Regex.IsMatch(p.name, names) : p.name.StartsWith(stem, StringComparison.Ordinal)).ToArray();
+            if (shop != null) shop.productGOs = products.FindAll(p => sold.TryGetValue(go.name, out var sells) ? sells(p) : p.name.StartsWith(stem, StringComparison.Ordinal)).ToArray();
         }
     }
 
