@@ -123,10 +123,12 @@ public class EconomyTests
         Assert.Equal(loans + plan.amount, park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.LOAN), 1);
         GameSession.Frames(1, () => tab.activeLoansLabel.text.StartsWith(park.loanController.activeLoanCount + "/"));
         Assert.StartsWith(park.loanController.activeLoanCount + "/", tab.activeLoansLabel.text);
-        float left = plan.amountLeft;
+        var month = park.parkInfo.getMonthlyTransactions().Last();
+        float left = plan.amountLeft, money = park.parkInfo.money, booked = month.getOverall();
         GameSession.Press(entry.GetComponentInChildren<UnityEngine.UI.Button>()); // "Pay All"
         Assert.False(plan.isActive);
-        Assert.Equal(100000f + plan.amount - left, park.parkInfo.money, 1);
+        Assert.Equal(loans + plan.amount - left, month.getSum(MonthlyTransactions.Transaction.LOAN), 1);
+        Assert.Equal(money + month.getOverall() - booked, park.parkInfo.money, 1); // what guests bought in the frame is booked too
         window.windowFrame.close();
     }
 

@@ -222,6 +222,9 @@ public class LandAndBuildingTests
     public void BenchIsAttachedToTheSideOfThePathUnderTheMouse()
     {
         if (PathAt(8, 13) == null) DragPath();
+        // guests tire as they walk through their visit: some want a rest (RestingBehaviour: above 0.6); the bench is built then, so that no unhappy guest has wrecked it first
+        GameSession.Frames(30000, () => Park.getGuests().Any(g => g.Tiredness > 0.6f));
+        Assert.Contains(Park.getGuests(), g => g.Tiredness > 0.6f);
         var bench = AssetManager.Instance.getPathAttachmentObjects().OfType<Seating>().First();
         var builder = Pick(bench);
         ClickAt(Tile(8, 13) + new Vector3(0f, 0f, 0.3f));
@@ -242,9 +245,6 @@ public class LandAndBuildingTests
         Assert.Equal("Exit→", sign.text);
         window.GetComponentInParent<Parkitect.UI.UIWindowFrame>().close();
         GameSession.Frames(1);
-        // guests tire as they walk through their visit: some want a rest (RestingBehaviour: above 0.6)
-        GameSession.Frames(30000, () => Park.getGuests().Any(g => g.Tiredness > 0.6f));
-        Assert.Contains(Park.getGuests(), g => g.Tiredness > 0.6f);
         // tired guests sit down on a bench they pass (the test keeps them tired, so the first to pass it sits)
         System.Func<Guest> sitting = () => Park.getGuests().FirstOrDefault(g => g.SittingOn != null && g.SittingOn.transform.IsChildOf(built[0].transform));
         GameSession.Frames(30000, () => { foreach (var g in Park.getGuests()) g.Tiredness = Mathf.Max(g.Tiredness, 0.9f); return sitting() != null; });
