@@ -463,6 +463,7 @@ public static class GameAssets
             if (ride.meshGenerator is MineTrainCoasterMeshGenerator mine) mine.crossBeamGOs = new[] { mine.crossBeamGO }; // its cross beam variants: the one blank beam
             if (poweredAt.TryGetValue(go.name, out var speed)) { ride.isPowered = true; ride.targetVelocity = speed; ride.accelerationVelocity = speed / 2f; }
             if (go.name == "GoKarts") { ride.laneOffsets = new[] { -0.2f, 0.2f }; ride.isRace = true; } // karts racing side by side on its road
+            if (go.name == "WingCoaster") ride.min90CurveSize = 2; // its wings (build volume 1.75 wide) overlap the segment before a curve of radius 0.5
             if (ride.categoryTag == "") ride.categoryTag = "Attractions/Tracked Rides/" + (go.name == "LogFlume" ? "Water Ride" : "Family Ride");
             var own = Array.FindAll(scriptables, s => s is CoasterCarInstantiator && s.name.StartsWith(go.name));
             if (own.Length == 0) own = Array.FindAll(scriptables, s => s is CoasterCarInstantiator && s.name.StartsWith(Regex.Replace(go.name, "(Coaster|Ride)$", "") + "Cars"));
