@@ -309,6 +309,7 @@ public class WorldTests
             guestSettings.maxGuestModifierSlider.value = 0.5f;
             guestSettings.moneyRangeSlider.maxValue = 0.8f; // the guests' money range, its two handles
             guestSettings.moneyRangeSlider.minValue = 0.2f;
+            guestSettings.tirednessSlider.value = 1f; // guests tire twice as soon
             window.GetComponentInParent<UIWindowFrame>().close();
             Assert.True(GameSession.Options().saveButton.interactable);
             GameSession.SaveFromOptions("World edited");
@@ -329,6 +330,8 @@ public class WorldTests
             Assert.False(played.scenario.goals.hasCompletedAllParkGoals);
             Assert.Equal(LandPatch.OwnershipState.FOR_SALE, played.getTerrain(3, 3).Ownership);
             Assert.Contains(played.spawns, p => p.intPosition.x == 15 && p.intPosition.z == 2);
+            GameSession.Frames(3000, () => played.getGuests().Count > 0);
+            Assert.Equal(300, played.getGuests()[0].getUnitsToWalkUntilTired());
         }
         finally
         {

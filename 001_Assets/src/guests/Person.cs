@@ -594,10 +594,12 @@ public abstract class Person : SerializedMonoBehaviour, IPathfindingAgent, IAttr
             animator.SetFloat(animationParamWalkingSpeed, speed);
     }
 
-    // a guest walking (1 unit/s) through the 600 s a visit lasts without spending (Guest.wantsToLeavePark) ends it tired
+    // a guest walking (1 unit/s) through the 600 s a visit lasts without spending (Guest.wantsToLeavePark) ends it tired;
+    // sooner or later as the park's guest settings and the debug menu scale tiredness, as hunger and thirst in tick
     public virtual int getUnitsToWalkUntilTired()
     {
-        return 600;
+        float multiplicator = Global.PERSON_TIREDNESS_MULTIPLICATOR * Mathf.Lerp(0f, 2f, gameController.park.settings.tirednessMultiplicator);
+        return multiplicator > 0f ? Mathf.RoundToInt(600f / multiplicator) : int.MaxValue;
     }
 
     public virtual bool canWanderOnto(Block fromBlock, Block toBlock)
