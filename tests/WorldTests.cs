@@ -330,7 +330,7 @@ public class WorldTests
             Assert.False(played.scenario.goals.hasCompletedAllParkGoals);
             Assert.Equal(LandPatch.OwnershipState.FOR_SALE, played.getTerrain(3, 3).Ownership);
             Assert.Contains(played.spawns, p => p.intPosition.x == 15 && p.intPosition.z == 2);
-            GameSession.Frames(3000, () => played.getGuests().Count > 0);
+            GameSession.Frames(6000, () => played.getGuests().Count > 0); // the next guest comes within 90 s (Park's spawn cooldown)
             Assert.Equal(300, played.getGuests()[0].getUnitsToWalkUntilTired());
         }
         finally
