@@ -460,7 +460,6 @@ public static class GameAssets
             var ride = go.GetComponent<TrackedRide>();
             if (ride == null) continue;
             if (types.TryGetValue((trackOf.TryGetValue(go.name, out var kind) ? kind : go.name) + "MeshGenerator", out var mg)) ride.meshGenerator = (MeshGenerator)NewAsset(mg, mg.Name, 1);
-            if (ride.meshGenerator is MineTrainCoasterMeshGenerator mine) mine.crossBeamGOs = new[] { mine.crossBeamGO }; // its cross beam variants: the one blank beam
             if (poweredAt.TryGetValue(go.name, out var speed)) { ride.isPowered = true; ride.targetVelocity = speed; ride.accelerationVelocity = speed / 2f; }
             if (go.name == "GoKarts") { ride.laneOffsets = new[] { -0.2f, 0.2f }; ride.isRace = true; } // karts racing side by side on its road
             if (go.name == "WingCoaster") ride.min90CurveSize = 2; // its wings (build volume 1.75 wide) overlap the segment before a curve of radius 0.5
@@ -919,8 +918,8 @@ public static class GameAssets
             states.SetValue(Value(ft.GetElementType(), field, owner, depth, taken), 0);
             return states;
         }
-        if (ft == typeof(GameObject[]) && field == "overhangFlatGOs") // the park's flat overhang models it picks one of: one blank model, as its other overhangs
-            return new[] { (GameObject)Value(typeof(GameObject), "overhangFlatGO", owner, depth, taken) };
+        if (ft == typeof(GameObject[]) && (field == "overhangFlatGOs" || field == "crossBeamGOs")) // the models the game picks one of (the park's flat overhangs, the mine train's cross beams): the one blank model of the singular name
+            return new[] { (GameObject)Value(typeof(GameObject), field.Substring(0, field.Length - 1), owner, depth, taken) };
         if (ft == typeof(Color[]) && owner != null && owner.GetComponent<RectTransform>() != null) return new[] { Color.white, Color.grey }; // a UI script's colours (stripes, graph lines)
         if (ft == typeof(UnityEngine.UI.Image[]) && owner != null) // a UI script's images it fades between (the weather display's two)
             return Array.ConvertAll(new[] { 0, 1 }, i => Child(owner, field + i, true).AddComponent<UnityEngine.UI.Image>());
