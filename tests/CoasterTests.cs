@@ -20,13 +20,7 @@ public class CoasterTests
             if (coaster != null) return coaster;
             coaster = Park.getAttractions().OfType<TrackedRide>().FirstOrDefault(r => (r.transform.position - new Vector3(23.5f, r.transform.position.y, 24.5f)).sqrMagnitude < 0.01f);
             if (coaster != null) return coaster; // a loaded savegame holds it already
-            var tb = GameSession.OpenTrackBuilder(Prefabs.MiniCoaster, 23, 24, false, out coaster);
-            GameSession.BuildLoop(tb);
-            GameSession.Press(tb.transform.Find("startBuildingEntrance").GetComponent<UnityEngine.UI.Button>());
-            GameSession.Click(23.5f, 23.5f);
-            GameSession.Click(22.5f, 23.5f);
-            GameSession.CloseTool(tb);
-            GameSession.Press(KeyCode.Escape); // the entrance builder it leaves open (its window gone) is ended, or it takes the next click
+            coaster = GameSession.BuildRide(Prefabs.MiniCoaster, 23, 24, false, (23.5f, 23.5f), (22.5f, 23.5f));
             var paths = GameSession.OpenTool<PathBuilder>("Paths");
             GameSession.Drag(20, 13, 20, 22); GameSession.Drag(20, 22, 22, 22);
             GameSession.Press(paths.pathTypeToggles[2]); GameSession.Frames(1);
@@ -37,17 +31,11 @@ public class CoasterTests
     }
 
     // J17, J20 a ride of another kind from the tracked rides tab: go-karts heading north from a two tile station at x=17
-    // (z 9..10), their loop x 17..18, z 7..12, entrance and exit west of the station on the park's entrance path
+    // (z 9..10), their loop x 17..18, z 7..12, entrance and exit west of the station, beside the park's entrance path
     [Fact]
     public void GoKartsPickedInTheTrackedRidesTabRaceAGuestRoundTheirCircuit()
     {
-        var tb = GameSession.OpenTrackBuilder(Prefabs.GoKarts, 17, 9, true, out var karts);
-        GameSession.BuildLoop(tb);
-        GameSession.Press(tb.transform.Find("startBuildingEntrance").GetComponent<UnityEngine.UI.Button>());
-        GameSession.Click(16.5f, 9.5f);
-        GameSession.Click(16.5f, 10.5f);
-        GameSession.CloseTool(tb);
-        GameSession.Press(KeyCode.Escape);
+        var karts = GameSession.BuildRide(Prefabs.GoKarts, 17, 9, true, (16.5f, 9.5f), (16.5f, 10.5f));
         Assert.True(karts.Track.isClosedTrack);
         GameSession.SetStatus(karts, "opened", "1");
         GameSession.Frames(20000, () => karts.Track.trains.Any(t => t.velocity > 0 && t.cars.Any(c => c.getFilledAmount() > 0)));

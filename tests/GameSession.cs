@@ -158,6 +158,20 @@ public static class GameSession
         return UnityEngine.Object.FindObjectsOfType<TrackBuilder>().Single(b => b.gameObject.activeInHierarchy);
     }
 
+    // a ride picked in the tracked rides tab, built as a loop from its station at (x, z), its entrance and exit on the tiles
+    // clicked, the builders closed
+    public static TrackedRide BuildRide(Prefabs kind, int x, int z, bool turned, (float x, float z) entrance, (float x, float z) exit)
+    {
+        var tb = OpenTrackBuilder(kind, x, z, turned, out var ride);
+        BuildLoop(tb);
+        Press(tb.transform.Find("startBuildingEntrance").GetComponent<Button>());
+        Click(entrance.x, entrance.z);
+        Click(exit.x, exit.z);
+        CloseTool(tb);
+        Press(KeyCode.Escape); // the entrance builder it leaves open (its window gone) is ended, or it takes the next click
+        return ride;
+    }
+
     // a station and a loop of straights and right curves back to it
     public static void BuildLoop(TrackBuilder tb)
     {
