@@ -300,9 +300,11 @@ public class WorldTests
             Assert.Equal(4, terrain.terrain.tileCount);
 
             var finance = GameSession.OpenTab<FinanceTabPanel>(window);
-            GameSession.Type(Field<InputField>(finance, "moneyText"), "12345");
+            var money = Field<InputField>(finance, "moneyText");
+            GameSession.Type(money, "12345");
+            GameSession.Type(money, money.text); // clicked into again and left as it shows
             GameSession.Type(Field<InputField>(finance, "landTilePriceText"), "40");
-            Assert.Equal(12345f, edited.parkInfo.money);
+            Assert.Equal(("12,345.00", 12345f), (money.text, edited.parkInfo.money));
             Assert.Equal(40f, edited.parkInfo.landTilePrice);
             var guestSettings = GameSession.OpenTab<ParkSettingsPanel>(window);
             Assert.Equal(spawnRate, guestSettings.maxGuestModifierSlider.value);

@@ -26,7 +26,7 @@ namespace Parkitect.UI
 		public void validate(string text)
 		{
 			float value;
-			bool parsed = float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+			bool parsed = float.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value);
 			if (!parsed)
 			{
 				value = 0f;
