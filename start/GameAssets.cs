@@ -97,6 +97,7 @@ public static class GameAssets
         var birds = new[] { new BirdFlockSpawner.BirdType { birdGO = (Bird)Prefab(typeof(Bird)), spawnProbability = 1f } };
         am.birdSpawnerGO.summerBirds = am.birdSpawnerGO.winterBirds = birds;
         birds[0].birdGO.flyingStateObject.AddComponent<MeshRenderer>();
+        am.flySwarmGO.flyGO.gameObject.AddComponent<MeshRenderer>(); // a fly is drawn (it flies while it is seen)
         birds[0].birdGO.chirpSound.name = "WorldSfx/Birds/Chirp"; birds[0].birdGO.flapSound.name = "WorldSfx/Birds/Flap"; // its sounds, named as the game names world sounds (it chirps when it isn't raining)
         var song = new Jukebox.Song { title = "Carousel", songEvent = new FabricEvent { name = "Music/Rides/Carousel" } }; // the ride jukebox's song
         Set(song, "referenceName", "Carousel");

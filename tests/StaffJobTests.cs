@@ -104,6 +104,10 @@ public class StaffJobTests
         Assert.True(bin.getFillPercentage() >= 0.8f);
         var flies = Object.FindObjectsOfType<FlySwarm>().Single(f => Vector3.Distance(f.transform.position, bin.transform.position) < 1f); // J48: flies swarm over the full bin
         Assert.InRange(flies.GetComponentsInChildren<Fly>().Length, 3, 6);
+        var fly = flies.GetComponentInChildren<Fly>();
+        var at = fly.transform.position;
+        GameSession.Frames(3);
+        Assert.NotEqual(at, fly.transform.position); // and circle it
         var bags = Object.FindObjectsOfType<TrashBag>();
         TrashBag bag = null;
         GameSession.Frames(3000, () => (bag = Object.FindObjectsOfType<TrashBag>().Except(bags).FirstOrDefault()) != null);

@@ -53,14 +53,14 @@ namespace UnityEngine
             EndOfFrame?.Invoke();
         }
 
-        // the renderers the cameras draw (none is culled: each enabled one of an active object): a started script beside one
+        // the renderers the cameras draw (none is culled: each enabled one of an active object): an awake script beside one
         // hears when it starts or stops being drawn, a disabled one too (OnBecameVisible, OnBecameInvisible)
         static void Draw()
         {
             foreach (var mb in behaviours.ToArray())
             {
                 var m = Get(mb);
-                if (m.OnBecameVisible == null && m.OnBecameInvisible == null || !mb.started || mb.destroyed) continue;
+                if (m.OnBecameVisible == null && m.OnBecameInvisible == null || !mb.awake || mb.destroyed) continue;
                 var r = mb.GetComponent<Renderer>();
                 bool now = r != null && r.isVisible;
                 if (now == mb.drawn) continue;
