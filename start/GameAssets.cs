@@ -792,6 +792,7 @@ public static class GameAssets
         if (colored && go.GetComponent<CustomColors>() == null) Set(go.AddComponent<CustomColors>(), "customColors", new[] { Color.white, Color.white, Color.white });
         if (script is ParkEntrance) model.transform.localScale = new Vector3(3f, 2f, 1f); // a gate over its three paths, above their boxes
         if (script is PathTextSign) model.transform.localScale = new Vector3(1f, 1.7f, 0.15f); // a board at its path's edge, over the path's box and people's heads
+        if (script is TrashBin) model.transform.localScale = new Vector3(0.4f, 1.2f, 0.4f); // a bin at its path's edge, its top over the path's box
         if (go.name.StartsWith("Tree")) { var size = go.AddComponent<CustomSize>(); size.minSize = 0.5f; size.maxSize = 2f; }
     }
 

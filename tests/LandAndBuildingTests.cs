@@ -244,6 +244,13 @@ public class LandAndBuildingTests
         GameSession.Press(window.GetComponentInChildren<Parkitect.UI.TextSymbolsPanel>().transform.Find("→").GetComponent<UnityEngine.UI.Button>()); // a symbol beside the field
         Assert.Equal("Exit→", sign.text);
         window.GetComponentInParent<Parkitect.UI.UIWindowFrame>().close();
+        // a trash bin on the first tile, clicked on its top from above: its window opens
+        builder = Pick(AssetManager.Instance.getPathAttachmentObjects().OfType<TrashBin>().First());
+        ClickAt(Tile(7, 13) + new Vector3(0f, 0f, 0.3f));
+        GameSession.CloseTool(builder);
+        var bin = Near<TrashBin>(7, 13).Single();
+        GameSession.ClickOn(bin);
+        GameSession.InfoWindow<Parkitect.UI.TrashBinInfoWindow>(bin).GetComponentInParent<Parkitect.UI.UIWindowFrame>().close();
         GameSession.Frames(1);
         // tired guests sit down on a bench they pass (the test keeps them tired, so the first to pass it sits)
         System.Func<Guest> sitting = () => Park.getGuests().FirstOrDefault(g => g.SittingOn != null && g.SittingOn.transform.IsChildOf(built[0].transform));
