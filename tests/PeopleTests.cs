@@ -204,7 +204,8 @@ public class PeopleTests
         guest.Nausea = 1f;
         guest.setPukeCountdown();
         Vomit vomit = null;
-        GameSession.Frames(3000, () => (vomit = Object.FindObjectsOfType<Vomit>().Except(old).FirstOrDefault()) != null);
+        // the test keeps him sick (a visit to the toilets eases nausea), till his countdown, drawn at random, runs out as he roams
+        GameSession.Frames(6000, () => { guest.Nausea = 1f; return (vomit = Object.FindObjectsOfType<Vomit>().Except(old).FirstOrDefault()) != null; });
         Assert.NotNull(vomit);
         Assert.Contains(guest.thoughts, t => t.text == "I feel sick...");
         Assert.IsType<Path>(Park.blockData.getBlock(vomit.transform.position));

@@ -24,7 +24,7 @@ public class SavegameTests
         var list = GameController.Instance.getSerializedObjects().Where(o => o != null && o.canBeSerialized() && !(o is Person)
                 && !(o is Trash && Loose(o.transform.position)))
             .Select(o => o.getReferenceName() + (o is Car || o is Train || o.GetComponentInParent<Person>(true) != null ? "" : " " + o.transform.position.ToString("F2")))
-            .Concat(park.getGuests().Select(g => "guest " + g.getName() + string.Concat(g.getFromInventory<Item>().Where(i => i == null || i.canBeSerialized()) // what he holds, on him
+            .Concat(park.getGuests().Select(g => "guest " + g.getName() + string.Concat(g.getFromInventory<Item>().Where(i => i == null || i.canBeSerialized() && !(i is Trash t && t.hasBeenCarriedForTooLong(g))) // what he holds, on him (not trash he drops as he reaches his tile)
                 .Select(i => i == null ? " (gone)" : " " + i.getReferenceName() + (i.transform.IsChildOf(g.transform) ? "" : " (off him)"))))).OrderBy(s => s).ToList();
         // the money less ride admissions: a guest who boards in the frame the load ends pays as in play
         float money = park.parkInfo.money - park.parkInfo.getMonthlyTransactions().Sum(m => m.getSum(MonthlyTransactions.Transaction.RIDE_ADMISSION));
