@@ -775,7 +775,12 @@ public class AssetManager : ScriptableSingleton<AssetManager>, IExtractString
 
 	public T instantiatePrefab<T>(string prefabName, Vector3 position, Quaternion rotation) where T : SerializedMonoBehaviour
 	{
-		return UnityEngine.Object.Instantiate(getPrefab(prefabName), position, rotation) as T;
+		SerializedMonoBehaviour prefab = getPrefab(prefabName);
+		if (prefab == null)
+		{
+			return null;
+		}
+		return UnityEngine.Object.Instantiate(prefab, position, rotation) as T;
 	}
 
 	public ReadOnlyCollection<BuildableObject> getBuildableObjects()
