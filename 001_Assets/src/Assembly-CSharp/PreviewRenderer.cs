@@ -52,7 +52,10 @@ public class PreviewRenderer : MonoBehaviour
 			Texture texture = fetchFromCache(renderQueueEntry.itemPrefab);
 			if (texture != null)
 			{
-				renderQueueEntry.onRenderedHandler(renderQueueEntry.itemPrefab, texture);
+				if (renderQueueEntry.onRenderedHandler != null)
+				{
+					renderQueueEntry.onRenderedHandler(renderQueueEntry.itemPrefab, texture);
+				}
 				return;
 			}
 		}
