@@ -127,7 +127,7 @@ namespace Parkitect.UI
             }
 
 
-            var firstToggle = contentPanel.GetComponentInChildren<Toggle>();
+            Toggle firstToggle = savegameEntries.Count > 0 ? savegameEntries[0].toggle : null;
             if (firstToggle != null)
             {
                 firstToggle.isOn = true;
