@@ -91,9 +91,9 @@ public static class GameAssets
             style.identifier = styles == am.queueStyles ? "queue" : styles == am.employeePathStyles ? "employee" : "sidewalk";
             styles.pathStyles.Add(style);
         }
-        am.forenamesMale.setValues(new[] { "Alan", "Ben", "Carl" }, new[] { 0f, 1f, 2f });
-        am.forenamesFemale.setValues(new[] { "Ada", "Beth", "Cleo" }, new[] { 0f, 1f, 2f });
-        am.surnames.setValues(new[] { "Miller", "Smith", "Young" }, new[] { 0f, 1f, 2f });
+        am.forenamesMale.setValues(new[] { "Alan", "Ben", "Carl" }, new[] { 1f, 2f, 3f });
+        am.forenamesFemale.setValues(new[] { "Ada", "Beth", "Cleo" }, new[] { 1f, 2f, 3f });
+        am.surnames.setValues(new[] { "Miller", "Smith", "Young" }, new[] { 1f, 2f, 3f });
         var birds = new[] { new BirdFlockSpawner.BirdType { birdGO = (Bird)Prefab(typeof(Bird)), spawnProbability = 1f } };
         am.birdSpawnerGO.summerBirds = am.birdSpawnerGO.winterBirds = birds;
         birds[0].birdGO.flyingStateObject.AddComponent<MeshRenderer>();

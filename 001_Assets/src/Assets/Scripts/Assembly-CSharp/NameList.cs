@@ -19,7 +19,7 @@ public class NameList : ScriptableObject {
     public string getName(float probabilityValue) {
         int index = System.Array.BinarySearch(probabilitySums, probabilityValue);
         if (index < 0) {
-            index = ~index - 1;
+            index = ~index;
         }
         if (index < 0) {
             index = 0;
