@@ -107,7 +107,14 @@ public abstract class PersonStitcher {
             if (renderer == null) {
                 renderer = rootGO.AddComponent<SkinnedMeshRenderer>();
             }
-            renderer.bones = cache.bones;
+            Transform[] cachedBones = new Transform[cache.bones.Length];
+            for (int i = 0; i < cache.bones.Length; i++) {
+                cachedBones[i] = rootGO.transform.FindRecursive(cache.bones[i].name);
+            }
+            renderer.bones = cachedBones;
+            GameObject lastPrototype = legsPrototype != null ? legsPrototype : (torsoPrototype != null ? torsoPrototype : headPrototype);
+            SkinnedMeshRenderer[] prototypeRenderers = lastPrototype.GetComponentsInChildren<SkinnedMeshRenderer>(true);
+            renderer.rootBone = rootGO.transform.FindRecursive(prototypeRenderers[prototypeRenderers.Length - 1].rootBone.name);
             renderer.sharedMaterial = cache.sharedMaterial;
             renderer.sharedMesh = cache.sharedMesh;
         }
