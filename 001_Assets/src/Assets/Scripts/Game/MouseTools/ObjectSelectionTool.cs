@@ -240,6 +240,10 @@ public class ObjectSelectionTool : AbstractMouseTool {
         foreach(RaycastHit hit in Physics.RaycastAll(ray, float.PositiveInfinity, 4096)){
             int hitMask = 1 << hit.collider.gameObject.layer;
 
+            if(hit.distance >= lastHit.hitDistance){
+                continue;
+            }
+
             lastHit.hitSomething = true;
             lastHit.hitObject = hit.collider.gameObject;
             lastHit.hitPosition = hit.point;
