@@ -470,9 +470,9 @@ public abstract class FlatRide : Attraction
 
     public override bool isUnderground()
     {
-        for (var x = 0; x < xSize; ++x)
+        for (var x = 0; x < getXSizeReal(); ++x)
         {
-            for (var z = 0; z < zSize; ++z)
+            for (var z = 0; z < getZSizeReal(); ++z)
             {
                 var tilePosition = getTilePos(x, z);
 
