@@ -71,7 +71,7 @@ public class CameraController : MonoBehaviour
 
 	void OnDisable()
 	{
-		if(GameController.Instance.isQuittingGame){
+		if(GameController.Instance != null && GameController.Instance.isQuittingGame){
 			return;
 		}
 		InternalEventManager.Instance.RaiseOnDefaultCameraControllerEnabledChanged(false);
