@@ -35,6 +35,15 @@ public class LoanController : SerializedRawObject
             loanPlans = new LoanPlan[4];
         }
 
+        // plans loaded with the park report their state as generated ones do
+        foreach (LoanPlan plan in loanPlans)
+        {
+            if (plan != null)
+            {
+                plan.onLoanPlanStateChanged += onLoanPlanStateChanged;
+            }
+        }
+
         generateLoanPlans();
         EventManager.Instance.OnMonthChanged += onMonthChanged;
     }
@@ -74,15 +83,17 @@ public class LoanController : SerializedRawObject
     {
         LoanPlan plan = getRandomBank().generatePlan(level);
         
-        plan.onLoanPlanStateChanged += delegate 
-        {
-            if (onActiveLoansChanged != null)
-            {
-                onActiveLoansChanged();
-            }
-        };
+        plan.onLoanPlanStateChanged += onLoanPlanStateChanged;
 
         return plan;
+    }
+
+    private void onLoanPlanStateChanged()
+    {
+        if (onActiveLoansChanged != null)
+        {
+            onActiveLoansChanged();
+        }
     }
 
     public bool mayTakeAnotherLoan()
@@ -95,7 +106,7 @@ public class LoanController : SerializedRawObject
         bool shouldUpdateOnHandler = false;
         for (int i = 0; i < loanPlans.Length; i++)
         {
-            if (loanPlans[i] != null && (loanPlans[i].isActive || ParkInfo.ParkTime - loanPlans[i].appearedTime > 300 * UnityEngine.Random.Range(2, 6)))
+            if (loanPlans[i] != null && (loanPlans[i].isActive || ParkInfo.ParkTime - loanPlans[i].appearedTime <= 300 * UnityEngine.Random.Range(2, 6)))
             {
                 continue;
             }
