@@ -129,7 +129,7 @@ public class LoanPlan : SerializedRawObject
     {
         paidAmount += monthlyAmount;
 
-        if (amountLeft <= 0f)
+        if (amountLeft < monthlyAmount * 0.5f)
         {
             end();
         }
