@@ -480,8 +480,8 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
 	}
 
 	public IList<Person> getPersonsFromBin(Vector3 position) {
-		int x = Mathf.RoundToInt(position.x);
-		int z = Mathf.RoundToInt(position.z);
+		int x = Mathf.FloorToInt(position.x);
+		int z = Mathf.FloorToInt(position.z);
 		if (!isValidPosition(x, z)) {
 			return new List<Person>();
 		} else {
