@@ -1109,7 +1109,7 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 	public virtual float gaugeInterest(IAttractionRider attractionRider) {
 		// intensity first, because puking guests don't scale above bracket mismatch
 		float intensityBracketMatch = this.calculateIntensityBracketMatch(attractionRider);// how well does this ride match the guest's intensity preference?
-		float gaugedInterest = Mathf.Max(intensityBracketMatch, getExcitementRating());
+		float gaugedInterest = Mathf.Min(intensityBracketMatch, getExcitementRating());
 
 		// newly added rides boost guest interest (is a linear function ;))
 		float ageAreaSinceAddition = Mathf.InverseLerp(900f, 0f, ParkInfo.ParkTime - this.spawnedAtTime);
