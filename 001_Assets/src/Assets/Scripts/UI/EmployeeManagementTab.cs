@@ -135,6 +135,7 @@ namespace Parkitect.UI {
 				}
 
 				//set the color of the employeeGO color picker.
+				colorPickerButton.gameObject.SetActive(true);
 				colorPickerButton.setColorSlots(colors);
 			} else {
 				colorPickerButton.gameObject.SetActive(false);
