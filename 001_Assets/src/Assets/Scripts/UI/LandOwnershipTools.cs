@@ -81,8 +81,10 @@ public class LandOwnershipTools : TabbedBuilderBase {
 				this.gameController.park.parkInfo.moneyTransaction(-costs, MonthlyTransactions.Transaction.LAND);
 
 				//recycle price tag label.
-				this.priceTag.floatAwayFast();
-				this.priceTag = null;
+				if (this.priceTag != null) {
+					this.priceTag.floatAwayFast();
+					this.priceTag = null;
+				}
 			}
 			else {
 				this.destroyPriceTag();
