@@ -15,7 +15,7 @@ public class SpawnBuilderTab : UIBehaviour
     protected override void OnDisable()
     {
         base.OnDisable();
-        Destroy(spawnBuilder);
+        Destroy(spawnBuilder.gameObject);
         spawnBuilder = null;
     }
 }
