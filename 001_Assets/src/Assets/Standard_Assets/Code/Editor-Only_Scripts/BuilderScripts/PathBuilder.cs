@@ -143,6 +143,7 @@ public class PathBuilder : ConnectedBlockBuilder
 		if (index == 0)
 		{
 			toggle.isOn = true;
+			pathStyleID = pathType.identifier;
 		}
 		
 		toggle.onValueChanged.AddListener(delegate(bool selected)
