@@ -74,6 +74,7 @@ public class ParkScreenshotCamera : MonoBehaviour
 		var srcPixels = screenShot.GetPixels32();
 		int srcW = screenShot.width;
 
+		Destroy(screenShot);
 		screenShot = null;
 
 		srcPixels = ScaleUnityTexture.ScaleLanczos(srcPixels, srcW, width, height);
