@@ -85,8 +85,8 @@ public abstract class UIListPanelDelegates {
 		}
 
 		// Don't mix line PIPE and FENCE
-		if (buildableObjectX.themeTag != null) {
-			int compareLineTags = buildableObjectX.themeTag.CompareTo(buildableObjectY.themeTag);
+		if (buildableObjectX.themeTag != null || buildableObjectY.themeTag != null) {
+			int compareLineTags = buildableObjectX.themeTag == null ? -1 : buildableObjectX.themeTag.CompareTo(buildableObjectY.themeTag);
 			if (compareLineTags != 0) {
 				return compareLineTags;
 			}
