@@ -123,10 +123,10 @@ public class FenceBuilder : Builder
 				serializedMonoBehaviour.dontSerialize=true;
 				serializedMonoBehaviour.isPreview=true;
 				serializedMonoBehaviour.Initialize();
-				Material material=(GameController.Instance.park.isValidBuildPosition(item) ? ghostMaterialInstance : ghostCantBuildMaterial);
-				Utility.turnIntoMaterial(serializedMonoBehaviour.transform,material);
 				dragGhostObjectInstances.Add(serializedMonoBehaviour);
 			}
+			Material material=(GameController.Instance.park.isValidBuildPosition(item) ? ghostMaterialInstance : ghostCantBuildMaterial);
+			Utility.turnIntoMaterial(dragGhostObjectInstances[num].transform,material);
 			LandPatch terrain1=gameController.park.getTerrain(item);
 			Wall component=dragGhostObjectInstances[num].GetComponent<Wall>();
 			if (isAnchoredToTerrain)
