@@ -59,7 +59,7 @@ namespace Parkitect.UI
 
 			for (int i = 0; i < childEntries.Length; i++)
 			{
-				if (childEntries[i] == this)
+				if (childEntries[i] == this || childEntries[i].transform.parent != transform)
 					continue;
 
 				childEntries[i].gameObject.SetActive(toggle);
