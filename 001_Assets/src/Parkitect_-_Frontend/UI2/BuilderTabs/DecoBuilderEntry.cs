@@ -10,12 +10,14 @@ namespace Parkitect.UI
         private UIColorPickerPalettedButton colorPickerPalettedButton;
         private UIColorPickerButton colorPickerButton;
         private UISizeChangerButton sizeChangerButton;
+        private CustomColorsPaletted currentCustomColorsPaletted;
         
         public override void setObject(SerializedMonoBehaviour itemPrefab)
         {
             base.setObject(itemPrefab);
             
             CustomColorsPaletted customColorsPaletted = itemPrefab.GetComponent<CustomColorsPaletted>();
+            currentCustomColorsPaletted = customColorsPaletted;
             if (customColorsPaletted != null && customColorsPaletted.customColorIndizes.Length > 0)
             {
                 if (colorPickerPalettedButton == null)
@@ -26,7 +28,7 @@ namespace Parkitect.UI
                     colorPickerPalettedButton.group = GetComponent<ToggleGroup>();
                     colorPickerPalettedButton.onColorChanged += delegate (int colorIndex, int newPaletteIndex)
                     {
-                        customColorsPaletted.customColorIndizes[colorIndex] = newPaletteIndex;
+                        currentCustomColorsPaletted.customColorIndizes[colorIndex] = newPaletteIndex;
                         renderItemEntry(false);
                     };
                     colorPickerPalettedButton.onSelected += delegate ()
