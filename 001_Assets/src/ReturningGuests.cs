@@ -27,6 +27,7 @@ public class ReturningGuests
                 if (!item.isFavorite && !item.triggerExperienceNotifications)
                 {
                     returningGuests.RemoveAt(i);
+                    returningGuestSeeds.Remove(item.seed);
                     i--;
 
                     if (returningGuests.Count < maxReturningGuests)
