@@ -205,7 +205,8 @@ public class RenderingToolsMenu : DebugWindow
         foreach ( var gameObject in objects )
         {
             var component = gameObject.GetComponent<Renderer>( );
-            component.enabled = false;
+            if ( gameObject.GetComponent<MeshFilter>( ).sharedMesh.isReadable )
+                component.enabled = false;
             gameObject.SetActive( true );
         }
     }
