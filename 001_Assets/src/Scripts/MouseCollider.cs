@@ -113,9 +113,6 @@ public class MouseCollider : MonoBehaviour
             }
         }
 
-        hitInfo.hitObject = this.gameObject;
-        hitInfo.hitSomething = true;
-
         return hitInfo;
     }
 
