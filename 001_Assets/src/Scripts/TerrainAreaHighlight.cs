@@ -69,7 +69,7 @@ public class TerrainAreaHighlight : MonoBehaviour
         int x = landPatch.x / chunkSize;
         int y = landPatch.z / chunkSize;
         int columns = GameController.Instance.park.xSize / chunkSize;
-        int rows = GameController.Instance.park.zSize / chunkSize;
+        int rows = (GameController.Instance.park.zSize + chunkSize - 1) / chunkSize;
         return x * rows + y;
     }
 }
