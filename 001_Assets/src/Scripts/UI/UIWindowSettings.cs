@@ -31,7 +31,7 @@ namespace Parkitect.UI
 
 		public const int MASK_BUILDER = 1;
 		public const int MASK_FINANCES = 2;
-		public const int MASK_LOADGAME = 2;
+		public const int MASK_LOADGAME = 4;
 
 		public static string[] maskNames = new string[] {
 			"Builder",
