@@ -350,6 +350,7 @@ public class WeatherController : SerializedMonoBehaviour
         }
         else
         {
+            lastWeatherCalculationIndex = Mathf.FloorToInt(Calendar.getMonthProgress() / (1f / weatherChangesPerMonth));
             startWeather(Weather, false);
         }
         Fabric.EventManager.Instance.PostEvent(ScriptableSingleton<SoundAssetManager>.Instance.ambient.name, EventAction.PlaySound);
@@ -489,6 +490,7 @@ public class WeatherController : SerializedMonoBehaviour
             {
                 month.Weathers.Add(weather.Clone() as WeatherType);
             }
+            month.updateRates();
             return month;
         }
 
