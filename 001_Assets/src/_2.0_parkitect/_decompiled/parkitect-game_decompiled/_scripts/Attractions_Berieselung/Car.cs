@@ -248,9 +248,12 @@ public class Car : SerializedMonoBehaviour
 			{
 				changeCarRotationFromAngle = changeCarRotationToAngle;
 				currentCarRotationAngle = changeCarRotationFromAngle;
-				Vector3 localEulerAngles = carRotationAxis.localEulerAngles;
-				localEulerAngles.y = currentCarRotationAngle;
-				carRotationAxis.localEulerAngles = localEulerAngles;
+				if (carRotationAxis != null)
+				{
+					Vector3 localEulerAngles = carRotationAxis.localEulerAngles;
+					localEulerAngles.y = currentCarRotationAngle;
+					carRotationAxis.localEulerAngles = localEulerAngles;
+				}
 			}
 			float previousTargetAngle = changeCarRotationToAngle;
 			if (trackSegment.isChangeCarRotation)
