@@ -112,7 +112,7 @@ namespace Parkitect.UI
 
 		public void show()
 		{
-			if (this.showAnimationRunning || base.gameObject.activeSelf)
+			if (this.showAnimationRunning || (base.gameObject.activeSelf && !this.hideAnimationRunning))
 			{
 				return;
 			}
