@@ -25,7 +25,7 @@ namespace BehaviourTree {
 				startNewAction = false;
 			}
 
-			return Result.FAILED;
+			return Result.RUNNING;
 		}
 
 		override public void initialize (DataContext dataContext) {
