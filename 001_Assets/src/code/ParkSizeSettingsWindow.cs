@@ -35,10 +35,10 @@ namespace Parkitect.UI
 
 		public void onParkSizeChanged()
 		{
-			int length = int.Parse(this.lengthText.text);
-			int width = int.Parse(this.widthText.text);
-			int height = int.Parse(this.heightText.text);
-			int landHeight = int.Parse(this.landHeightText.text);
+			int length; int.TryParse(this.lengthText.text, out length);
+			int width; int.TryParse(this.widthText.text, out width);
+			int height; int.TryParse(this.heightText.text, out height);
+			int landHeight; int.TryParse(this.landHeightText.text, out landHeight);
 
 			if (this.validate(length, width, height, landHeight))
 			{
@@ -103,10 +103,10 @@ namespace Parkitect.UI
 			{
 				this.confirmationBubble = ConfirmationBubble.launch(this.doneButton.transform as RectTransform, () =>
 				{
-					int length = int.Parse(this.lengthText.text);
-					int width = int.Parse(this.widthText.text);
-					int height = int.Parse(this.heightText.text);
-					int landHeight = int.Parse(this.landHeightText.text);
+					int length; int.TryParse(this.lengthText.text, out length);
+					int width; int.TryParse(this.widthText.text, out width);
+					int height; int.TryParse(this.heightText.text, out height);
+					int landHeight; int.TryParse(this.landHeightText.text, out landHeight);
 
 					if (this.validate(length, width, height, landHeight))
 					{
