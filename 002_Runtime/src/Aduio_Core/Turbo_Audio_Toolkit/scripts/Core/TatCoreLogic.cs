@@ -170,8 +170,8 @@ public class TatCoreLogic
             }
             return false;
         }
-        soundHierarchy.Remove(input);
-        currentLevel--;
+        if (soundHierarchy.Remove(input))
+            currentLevel--;
         CrearInstanceVariables();
 
         if (flag == true)
@@ -208,7 +208,6 @@ public class TatCoreLogic
                 {
                     if (CheckSound(input.containerItems[i].sound))
                     {
-                        soundHierarchy.Add(input.containerItems[i].sound);
                         input.objectState._blendObjects.Add(input.containerItems[i].sound);
                     }
 
@@ -228,7 +227,6 @@ public class TatCoreLogic
                 {
                     if (CheckSound(input.containerItems[input.objectState._currentIndex].sound))
                     {
-                        soundHierarchy.Add(input.containerItems[input.objectState._currentIndex].sound);
                         input.objectState._blendObjects.Add(input.containerItems[input.objectState._currentIndex].sound);
                     }
                     instance = RunLogic(input.containerItems[input.objectState._currentIndex].sound);
@@ -567,7 +565,7 @@ public class TatCoreLogic
     {
         for (int i = 0; i <= currentLevel; i++)
         {
-            if ((soundHierarchy[currentLevel].setupProp != null) && (soundHierarchy[currentLevel].setupProp.BypassFx))
+            if ((soundHierarchy[i].setupProp != null) && (soundHierarchy[i].setupProp.BypassFx))
             {
                 return true;
             }
@@ -581,7 +579,7 @@ public class TatCoreLogic
 
         for (int i = 0; i <= currentLevel; i++)
         {
-            if ((soundHierarchy[currentLevel].setupProp != null) && (soundHierarchy[currentLevel].setupProp.BypassListenerFx))
+            if ((soundHierarchy[i].setupProp != null) && (soundHierarchy[i].setupProp.BypassListenerFx))
             {
                 pass = true;
                 return pass;
@@ -596,7 +594,7 @@ public class TatCoreLogic
 
         for (int i = 0; i <= currentLevel; i++)
         {
-            if ((soundHierarchy[currentLevel].setupProp != null) && (soundHierarchy[currentLevel].setupProp.IgnoreListenerPause))
+            if ((soundHierarchy[i].setupProp != null) && (soundHierarchy[i].setupProp.IgnoreListenerPause))
             {
                 pass = true;
                 return pass;
@@ -611,7 +609,7 @@ public class TatCoreLogic
 
         for (int i = 0; i <= currentLevel; i++)
         {
-            if ((soundHierarchy[currentLevel].setupProp != null) && (soundHierarchy[currentLevel].setupProp.IgnoreListenerVolume))
+            if ((soundHierarchy[i].setupProp != null) && (soundHierarchy[i].setupProp.IgnoreListenerVolume))
             {
                 pass = true;
                 return pass;
@@ -626,17 +624,17 @@ public class TatCoreLogic
 
         for (int i = 0; i <= currentLevel; i++)
         {
-            if (soundHierarchy[currentLevel].audioProp != null)
+            if (soundHierarchy[i].audioProp != null)
             {
                 float pivot;
-                if (soundHierarchy[currentLevel].audioProp.RandomizePitch)
+                if (soundHierarchy[i].audioProp.RandomizePitch)
                 {
                     pivot = TatUtil.RandomRange(
-                        soundHierarchy[currentLevel].audioProp.MainPitch,
-                        soundHierarchy[currentLevel].audioProp.RandomPitchRange * 2
+                        soundHierarchy[i].audioProp.MainPitch,
+                        soundHierarchy[i].audioProp.RandomPitchRange * 2
                     );
                 }
-                else pivot = soundHierarchy[currentLevel].audioProp.MainPitch;
+                else pivot = soundHierarchy[i].audioProp.MainPitch;
 
                 result *= TatUtil.St2pitch(pivot);
             }
@@ -651,7 +649,7 @@ public class TatCoreLogic
         bool pass = false;
         for (int i = 0; i <= currentLevel; i++)
         {
-            if ((soundHierarchy[currentLevel].audioProp != null) && (soundHierarchy[currentLevel].audioProp.LowFilterEnable))
+            if ((soundHierarchy[i].audioProp != null) && (soundHierarchy[i].audioProp.LowFilterEnable))
             {
                 pass = true;
                 return pass;
@@ -665,9 +663,9 @@ public class TatCoreLogic
         float min = 22000.0f;
         for (int i = 0; i <= currentLevel; i++)
         {
-            if (soundHierarchy[currentLevel].audioProp != null)
+            if (soundHierarchy[i].audioProp != null)
             {
-                float pivot = soundHierarchy[currentLevel].audioProp.LowFilterFreq;
+                float pivot = soundHierarchy[i].audioProp.LowFilterFreq;
                 if (pivot < min)
                     min = pivot;
             }
@@ -680,9 +678,9 @@ public class TatCoreLogic
         float max = 1.0f;
         for (int i = 0; i <= currentLevel; i++)
         {
-            if (soundHierarchy[currentLevel].audioProp != null)
+            if (soundHierarchy[i].audioProp != null)
             {
-                float pivot = soundHierarchy[currentLevel].audioProp.LowFilterQ;
+                float pivot = soundHierarchy[i].audioProp.LowFilterQ;
                 if(pivot > max)
                     max = pivot;
             }
@@ -695,7 +693,7 @@ public class TatCoreLogic
         bool pass = false;
         for (int i = 0; i <= currentLevel; i++)
         {
-            if ((soundHierarchy[currentLevel].audioProp != null) && (soundHierarchy[currentLevel].audioProp.HighFilterEnable))
+            if ((soundHierarchy[i].audioProp != null) && (soundHierarchy[i].audioProp.HighFilterEnable))
             {
                 pass = true;
                 return pass;
@@ -709,9 +707,9 @@ public class TatCoreLogic
         float min = 22000.0f;
         for (int i = 0; i <= currentLevel; i++)
         {
-            if (soundHierarchy[currentLevel].audioProp != null)
+            if (soundHierarchy[i].audioProp != null)
             {
-                float pivot = soundHierarchy[currentLevel].audioProp.HighFilterFreq;
+                float pivot = soundHierarchy[i].audioProp.HighFilterFreq;
                 if (pivot < min)
                     min = pivot;
             }
@@ -724,9 +722,9 @@ public class TatCoreLogic
         float max = 1.0f;
         for (int i = 0; i <= currentLevel; i++)
         {
-            if (soundHierarchy[currentLevel].audioProp != null)
+            if (soundHierarchy[i].audioProp != null)
             {
-                float pivot = soundHierarchy[currentLevel].audioProp.HighFilterQ;
+                float pivot = soundHierarchy[i].audioProp.HighFilterQ;
                 if (pivot > max)
                     max = pivot;
             }
@@ -740,9 +738,9 @@ public class TatCoreLogic
 
         for (int i = 0; i <= currentLevel; i++)
         {
-            if (soundHierarchy[currentLevel].spacialProp != null)
+            if (soundHierarchy[i].spacialProp != null)
             {
-                if (soundHierarchy[currentLevel].spacialProp.Hrtf)
+                if (soundHierarchy[i].spacialProp.Hrtf)
                 {
                     pass = true;
                 }
@@ -760,9 +758,9 @@ public class TatCoreLogic
         float result = 1.0f;
         for (int i = 0; i <= currentLevel; i++)
         {
-            if (soundHierarchy[currentLevel].spacialProp != null)
+            if (soundHierarchy[i].spacialProp != null)
             {
-                float pivot = soundHierarchy[currentLevel].spacialProp.SpacialBlend;
+                float pivot = soundHierarchy[i].spacialProp.SpacialBlend;
                 result *= pivot;
             }
         }
@@ -775,9 +773,9 @@ public class TatCoreLogic
         float result = 0;
         for (int i = 0; i <= currentLevel; i++)
         {
-            if (soundHierarchy[currentLevel].spacialProp != null)
+            if (soundHierarchy[i].spacialProp != null)
             {
-                float pivot = soundHierarchy[currentLevel].spacialProp.Pan;
+                float pivot = soundHierarchy[i].spacialProp.Pan;
                 result += pivot;
             }
         }
@@ -790,9 +788,9 @@ public class TatCoreLogic
         float result = 0;
         for (int i = 0; i <= currentLevel; i++)
         {
-            if (soundHierarchy[currentLevel].spacialProp != null)
+            if (soundHierarchy[i].spacialProp != null)
             {
-                float pivot = soundHierarchy[currentLevel].spacialProp.Spread;
+                float pivot = soundHierarchy[i].spacialProp.Spread;
                 result += pivot;
             }
         }
@@ -805,9 +803,9 @@ public class TatCoreLogic
         float result = 0;
         for (int i = 0; i <= currentLevel; i++)
         {
-            if (soundHierarchy[currentLevel].spacialProp != null)
+            if (soundHierarchy[i].spacialProp != null)
             {
-                float pivot = soundHierarchy[currentLevel].spacialProp.DopplerLevel;
+                float pivot = soundHierarchy[i].spacialProp.DopplerLevel;
                 result += pivot;
             }
         }
@@ -820,9 +818,9 @@ public class TatCoreLogic
         float result = 0;
         for (int i = 0; i <= currentLevel; i++)
         {
-            if (soundHierarchy[currentLevel].spacialProp != null)
+            if (soundHierarchy[i].spacialProp != null)
             {
-                float pivot = soundHierarchy[currentLevel].spacialProp.ReverbZoneMix;
+                float pivot = soundHierarchy[i].spacialProp.ReverbZoneMix;
                 result += pivot;
             }
         }
@@ -835,17 +833,17 @@ public class TatCoreLogic
         byte result = (byte)0;
         for (int i = 0; i <= currentLevel; i++)
         {
-            if (soundHierarchy[currentLevel].spacialProp != null)
+            if (soundHierarchy[i].spacialProp != null)
             {
-                if (soundHierarchy[currentLevel].spacialProp.FallOff == TatManager.AvailableFallOffs.Logarithmic)
+                if (soundHierarchy[i].spacialProp.FallOff == TatManager.AvailableFallOffs.Logarithmic)
                 {
                     result = (byte)0;
                 }
-                if (soundHierarchy[currentLevel].spacialProp.FallOff == TatManager.AvailableFallOffs.Linear)
+                if (soundHierarchy[i].spacialProp.FallOff == TatManager.AvailableFallOffs.Linear)
                 {
                     result = (byte)1;
                 }
-                if (soundHierarchy[currentLevel].spacialProp.FallOff == TatManager.AvailableFallOffs.Custom)
+                if (soundHierarchy[i].spacialProp.FallOff == TatManager.AvailableFallOffs.Custom)
                 {
                     result = (byte)2;
                 }
@@ -859,9 +857,9 @@ public class TatCoreLogic
         float result = 1;
         for (int i = 0; i <= currentLevel; i++)
         {
-            if (soundHierarchy[currentLevel].spacialProp != null)
+            if (soundHierarchy[i].spacialProp != null)
             {
-                float pivot = soundHierarchy[currentLevel].spacialProp.MinDistance;
+                float pivot = soundHierarchy[i].spacialProp.MinDistance;
                 if (pivot != result) return pivot;
             }
         }
@@ -874,9 +872,9 @@ public class TatCoreLogic
         float result = 100;
         for (int i = 0; i <= currentLevel; i++)
         {
-            if (soundHierarchy[currentLevel].spacialProp != null)
+            if (soundHierarchy[i].spacialProp != null)
             {
-                float pivot = soundHierarchy[currentLevel].spacialProp.MaxDistance;
+                float pivot = soundHierarchy[i].spacialProp.MaxDistance;
                 if (pivot != result) return pivot;
             }
         }
@@ -889,9 +887,9 @@ public class TatCoreLogic
         float result = 0;
         for (int i = 0; i <= currentLevel; i++)
         {
-            if (soundHierarchy[currentLevel] != null)
+            if (soundHierarchy[i] != null)
             {
-                float pivot = soundHierarchy[currentLevel].fadeInTime;
+                float pivot = soundHierarchy[i].fadeInTime;
                 if (pivot >= result) result = pivot;
             }
         }
@@ -903,9 +901,9 @@ public class TatCoreLogic
         float result = 0;
         for (int i = 0; i <= currentLevel; i++)
         {
-            if (soundHierarchy[currentLevel] != null)
+            if (soundHierarchy[i] != null)
             {
-                float pivot = soundHierarchy[currentLevel].fadeOutTime;
+                float pivot = soundHierarchy[i].fadeOutTime;
                 if (pivot >= result) result = pivot;
             }
         }
