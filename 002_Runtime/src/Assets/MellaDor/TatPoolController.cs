@@ -203,7 +203,11 @@ public class TatPoolHostController : MonoBehaviour
                 {
                 if ((maxCapacity - this.activeVoices.Count) < bufferSize)
                     {
-                    PutVoice(StealVoice(80));
+                    TatChildController stolenVoice = StealVoice(80);
+                    if (stolenVoice != null)
+                        {
+                        PutVoice(stolenVoice);
+                        }
                     }
                 else
                     {
@@ -362,11 +366,11 @@ public class TatPoolHostController : MonoBehaviour
                 continue;
                 }
 
-            if (oldest && selectedChild.TimeStamp < childs[i].TimeStamp)
+            if (oldest && selectedChild.TimeStamp > childs[i].TimeStamp)
                 {
                 selectedChild = childs[i];
                 }
-            else if (!oldest && selectedChild.TimeStamp > childs[i].TimeStamp)
+            else if (!oldest && selectedChild.TimeStamp < childs[i].TimeStamp)
                 {
                 selectedChild = childs[i];
                 }
@@ -377,7 +381,7 @@ public class TatPoolHostController : MonoBehaviour
 
     private byte GetVoicePriority(TatSoundObject target, float timestamp = 0)
         {
-        byte voicePriority = target.Priority;
+        int voicePriority = target.Priority;
 
         //looping sounds have a focus and are important
         if (target.audioProp.Looping)
