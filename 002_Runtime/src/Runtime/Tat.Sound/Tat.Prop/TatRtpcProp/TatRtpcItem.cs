@@ -5,7 +5,7 @@ using UnityEngine;
 /// It gets evaluated at the channel that the target has been assigned to.
 /// </summary>
 [System.Serializable]
-public class TatRtpcItem
+public class TatRtpcItem : ISerializationCallbackReceiver
     {
     [Header("Instance Control")]
     public bool rtpcEnable = true;
@@ -13,6 +13,7 @@ public class TatRtpcItem
     public string description = string.Empty;
 
     public bool containerControl = false;
+    [SerializeField]
     private string _rtpcName = string.Empty;
     public string rtpcName { get { return _rtpcName; } set { rtpcHash = Animator.StringToHash(value); _rtpcName = value; } }
     public int rtpcHash { get; private set; }
@@ -26,4 +27,13 @@ public class TatRtpcItem
         }
 
     public AnimationCurve curve;
+
+    public void OnBeforeSerialize()
+        {
+        }
+
+    public void OnAfterDeserialize()
+        {
+        rtpcHash = Animator.StringToHash(_rtpcName);
+        }
     }
