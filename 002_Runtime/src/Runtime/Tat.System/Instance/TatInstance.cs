@@ -94,6 +94,7 @@ public class TatInstance
                         }
                     else
                         {
+                        float childVolume = volume, childPitch = pitch;
                         for (int n = 0; n < target.rtpcProp.rtpcItems.Count; n++)
                             {
                             TatRtpcItem rItem = target.rtpcProp.rtpcItems[n];
@@ -111,10 +112,10 @@ public class TatInstance
                                 switch (rItem.parametertTarget)
                                     {
                                     case TatManager.RtpcTargets.volume:
-                                        volume = volume * GetControlValue(rItem);
+                                        childVolume = childVolume * GetControlValue(rItem);
                                         break;
                                     case TatManager.RtpcTargets.pitch:
-                                        pitch = pitch * GetControlValue(rItem);
+                                        childPitch = childPitch * GetControlValue(rItem);
                                         break;
                                     default:
                                         break;
@@ -122,8 +123,8 @@ public class TatInstance
                                 }
                             }
 
-                        instanceChildren[i].instanceVolume = volume;
-                        instanceChildren[i].instancePitch = pitch;
+                        instanceChildren[i].instanceVolume = childVolume;
+                        instanceChildren[i].instancePitch = childPitch;
                         instanceChildren[i].InstanceUpdate();
                         }
                     }
