@@ -213,7 +213,7 @@ public class TatChildController : MonoBehaviour
                     }
                 }
             }
-            return false;
+            return true;
         }
         return true;
     }
