@@ -9,7 +9,9 @@ namespace BehaviourTree {
 		}
 
 		protected override Result run (float deltaTime, DataContext dataContext) {
-			base.run (deltaTime, dataContext);
+			if (base.run (deltaTime, dataContext) == Result.FAILED) {
+				return Result.FAILED;
+			}
 
 			int prevAction = currentAction;
 			Result currentNodeResult = actionSequence [currentAction].triggerRun (deltaTime, dataContext);
