@@ -19,6 +19,16 @@ public class TatTests
         Assert.Equal(new Vector3(3f, 0f, 4f), source.transform.position);
         TatManager.Stop(played, 0f);
         EngineHost.Step(0.1f);
+
+        // in a container an octave up, the sound plays at the pitch of both
+        var container = ScriptableObject.CreateInstance<TatSoundContainer>();
+        container.name = "Group";
+        container.audioProp.MainPitch = 12;
+        container.containerItems.Add(new TatSoundContainer.Item { sound = instance.sound });
+        played = TatManager.PlaySound(container, Vector3.zero);
+        Assert.Equal(2f, played.instanceChildren[0].source.pitch, 3);
+        TatManager.Stop(played, 0f);
+        EngineHost.Step(0.1f);
     }
 
     // J47 RTPC, mix and voice pooling

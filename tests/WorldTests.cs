@@ -80,6 +80,8 @@ public class WorldTests
             var window = GameSession.OpenFromMenu("ScenarioEditorWindow");
             var climate = GameSession.OpenTab<ClimateTabPanel>(window);
             var presets = Field<Dropdown>(climate, "presetsDrowdown");
+            presets.value = presets.options.Count - 2; // a preset ("Rainy"): its months draw their weather by its rates
+            Assert.InRange(edited.weatherController.Climate[month].RainChance, 0.01f, 1f);
             presets.value = presets.options.Count - 1; // "Custom": the month's sliders
             var months = Field<Dropdown>(climate, "monthsDropdown");
             Assert.Equal(12, months.options.Count);
@@ -244,6 +246,8 @@ public class WorldTests
             GameSession.Frames(1);
             Assert.Equal(blank.xSize.ToString(), sizeWindow.widthText.text);
             int xSize = blank.xSize;
+            GameSession.Type(sizeWindow.widthText, "");
+            Assert.Equal(xSize, blank.xSize);
             GameSession.Type(sizeWindow.widthText, "10");
             Assert.Equal(xSize, blank.xSize);
             GameSession.Type(sizeWindow.widthText, "40");
