@@ -65,13 +65,13 @@ public class BobsledCar : Car
 			angularVelocity = 0f;
 			currentAngleInRad = Mathf.Lerp(currentAngleInRad, 0f, Time.deltaTime * 5f);
 		}
-		if (Mathf.Abs(currentAngleInRad) > maxSwingAngle * ((float)Mathf.PI / 180f))
+		if (Mathf.Abs(currentAngleInRad) > maxSwingAngle * Mathf.Deg2Rad)
 		{
 			angularVelocity = 0f;
 		}
-		currentAngleInRad = Mathf.Clamp(currentAngleInRad, (0f - maxSwingAngle) * ((float)Mathf.PI / 180f), maxSwingAngle * ((float)Mathf.PI / 180f));
+		currentAngleInRad = Mathf.Clamp(currentAngleInRad, (0f - maxSwingAngle) * Mathf.Deg2Rad, maxSwingAngle * Mathf.Deg2Rad);
 		Vector3 localEulerAngles = base.transform.localEulerAngles;
-		localEulerAngles.z = currentAngleInRad * 57.29578f;
+		localEulerAngles.z = currentAngleInRad * Mathf.Rad2Deg;
 		base.transform.localEulerAngles = localEulerAngles;
 		base.transform.position += -base.transform.up * armLength;
 		base.onRepositionAxis(frontAxisPosition, backAxisPosition);
@@ -79,7 +79,7 @@ public class BobsledCar : Car
 		float normalAngle = Vector3.Angle(currentFrontNormal, expectedNormal) * Mathf.Sign(Vector3.Dot(Vector3.Cross(expectedNormal, currentFrontNormal), tangentPoint));
 		if (Time.timeScale > 0f)
 		{
-			if ((carNumber == 0 && verticalForce < -1f) || Mathf.Abs(Mathf.DeltaAngle(currentAngleInRad * 57.29578f, normalAngle)) > trackTubeDerailAngle)
+			if ((carNumber == 0 && verticalForce < -1f) || Mathf.Abs(Mathf.DeltaAngle(currentAngleInRad * Mathf.Rad2Deg, normalAngle)) > trackTubeDerailAngle)
 			{
 				train.onDerail();
 				if (!train.isPreview)
@@ -107,7 +107,7 @@ public class BobsledCar : Car
 	{
 		if (base.isReadyForLettingGuestsInAndOut() && !(Mathf.Abs(angularVelocity) > 0.1f))
 		{
-			return !(Mathf.Abs(currentAngleInRad) * 57.29578f >= 1f);
+			return !(Mathf.Abs(currentAngleInRad) * Mathf.Rad2Deg >= 1f);
 		}
 		return false;
 	}

@@ -177,7 +177,7 @@ public class Car : SerializedMonoBehaviour
 		TrackSegment4 trackSegment = track.trackSegments[segmentIndex];
 		Vector3 tangent = track.getTangentPoint(t).normalized;
 		float angle = Vector3.Angle(Vector3.down, tangent);
-		return track.TrackedRide.gravity * Mathf.Cos(angle * ((float)Mathf.PI / 180f));
+		return track.TrackedRide.gravity * Mathf.Cos(angle * Mathf.Deg2Rad);
 	}
 
 	public float getTrackAcceleration()
@@ -232,7 +232,7 @@ public class Car : SerializedMonoBehaviour
 		}
 		if (track.TrackedRide.canChangeCarRotation && changeCarRotationToAngle != changeCarRotationFromAngle && carRotationAxis != null)
 		{
-			float segmentProgress = currentTrackPosition - (float)currentSegmentIndex;
+			float segmentProgress = currentTrackPosition - currentSegmentIndex;
 			currentCarRotationAngle = Mathf.LerpAngle(changeCarRotationFromAngle, changeCarRotationToAngle, Mathfx.Hermite(0f, 1f, segmentProgress));
 			Vector3 localEulerAngles = carRotationAxis.localEulerAngles;
 			localEulerAngles.y = currentCarRotationAngle;
@@ -285,7 +285,7 @@ public class Car : SerializedMonoBehaviour
 				occupiedCount++;
 			}
 		}
-		return (float)occupiedCount / (float)seats.Count;
+		return (float)occupiedCount / seats.Count;
 	}
 
 	public void removePassengers(StationController stationController)
@@ -433,7 +433,7 @@ public class Car : SerializedMonoBehaviour
 		{
 			if (drivingAxisConfiguration.wheelRadius != 0f)
 			{
-				drivingAxisConfiguration.axis.Rotate(drivingAxisConfiguration.rotatesAround * train.velocity / 3f / drivingAxisConfiguration.wheelRadius * Time.deltaTime * 57.29578f, Space.World);
+				drivingAxisConfiguration.axis.Rotate(drivingAxisConfiguration.rotatesAround * train.velocity / 3f / drivingAxisConfiguration.wheelRadius * Time.deltaTime * Mathf.Rad2Deg, Space.World);
 			}
 		}
 		if (keepUpright && carRotationAxis != null)

@@ -252,7 +252,7 @@ namespace Parkitect.UI
 			}
 			Vector2 localPoint = new Vector2();
 			RectTransformUtility.ScreenPointToLocalPointInRectangle(this.rectTransform, pointerEventData.position, pointerEventData.pressEventCamera, out localPoint);
-			float newAngle = Mathf.Atan2(localPoint.y, localPoint.x) * 57.29578f - 270f;
+			float newAngle = Mathf.Atan2(localPoint.y, localPoint.x) * Mathf.Rad2Deg - 270f;
 			newAngle = UIBankingAngleSlider.normalizeAngle180(newAngle);
 			if (this.angleLimit >= 180)
 			{
@@ -271,7 +271,7 @@ namespace Parkitect.UI
 
 		private void repositionHandle()
 		{
-			float radians = ((float)this.angle + 270f) * 0.0174532924f;
+			float radians = ((float)this.angle + 270f) * Mathf.Deg2Rad;
 			float x = this.handleRadius * Mathf.Cos(radians);
 			float y = this.handleRadius * Mathf.Sin(radians);
 			this.handle.rectTransform.localPosition = new Vector3(x, y, 0f);

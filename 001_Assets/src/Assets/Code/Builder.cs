@@ -882,7 +882,7 @@ public abstract class Builder : BuilderBase {
       t += Time.unscaledDeltaTime * 3f;
 
       Vector3 rotation = ghostRotation.eulerAngles;
-      rotation.y               = ghostRotation.eulerAngles.y + Mathf.Sin(2f * t * 2f * 3.1415927f) * 10f;
+      rotation.y               = ghostRotation.eulerAngles.y + Mathf.Sin(2f * t * 2f * Mathf.PI) * 10f;
       ghost.transform.eulerAngles = rotation;
       yield return null;
     }

@@ -63,7 +63,7 @@ public class SuspendedCar : Car
 		}
 		currentAngleInRad = Mathf.Clamp(currentAngleInRad, (0f - maxSwingAngle) * ((float)Math.PI / 180f), maxSwingAngle * ((float)Math.PI / 180f));
 		Vector3 eulerAngles = swingAxis.eulerAngles;
-		eulerAngles.z = currentAngleInRad * 57.29578f;
+		eulerAngles.z = currentAngleInRad * Mathf.Rad2Deg;
 		swingAxis.eulerAngles = eulerAngles;
 		previousSwingPointPosition = swingPoint;
 		previousCarVelocityVector = swingPointVelocity;
@@ -75,7 +75,7 @@ public class SuspendedCar : Car
 	{
 		if (base.isReadyForLettingGuestsInAndOut() && Mathf.Abs(angularVelocity) <= 0.1f)
 		{
-			return Mathf.Abs(currentAngleInRad) * 57.29578f < 1f;
+			return Mathf.Abs(currentAngleInRad) * Mathf.Rad2Deg < 1f;
 		}
 		return false;
 	}
