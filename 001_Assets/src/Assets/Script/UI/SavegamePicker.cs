@@ -216,9 +216,7 @@ namespace Parkitect.UI
             }
 
             var activeToggle = toggleGroup.GetActive();
-            var entry = activeToggle.GetComponent<SavegameEntry>();
-
-            return entry;
+            return activeToggle.GetComponent<SavegameEntry>();
         }
 
         public void changeSortOrder(int index)

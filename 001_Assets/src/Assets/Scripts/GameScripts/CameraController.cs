@@ -578,8 +578,7 @@ public class CameraController : MonoBehaviour
 		Ray ray = new Ray(targetLocation, -GetComponent<Camera>().transform.forward);
 		float entry;
 		gameReference.Raycast(ray, out entry);
-		Vector3 hitPoint = ray.GetPoint(entry);
-		return hitPoint;
+		return ray.GetPoint(entry);
 	}
 	
 	public void focusOn(Vector3 targetLocation)

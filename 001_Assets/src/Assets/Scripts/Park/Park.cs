@@ -422,8 +422,7 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
 			position = spawn.transform.position;
 			rotation = spawn.transform.rotation;
 		}
-		Person guest = AssetManager.Instance.instantiatePrefab<Person>(prefab, position, rotation);
-		return guest;
+		return AssetManager.Instance.instantiatePrefab<Person>(prefab, position, rotation);
 	}
 
 	public Person spawnPerson(Prefabs prefab) {

@@ -721,8 +721,7 @@ public abstract class FlatRide : Attraction
 
     public string getDebugInfo()
     {
-        var debugInfo = "FlatRide";
-        return debugInfo;
+        return "FlatRide";
     }
 
     public override float getExcitementRating()
