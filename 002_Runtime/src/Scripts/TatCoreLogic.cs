@@ -108,7 +108,7 @@ public class TatCoreLogic
         // probability interupts the sound logic
         if (possibleToPlay == false) return false;
 
-        bool flag = false;
+        bool instanceFlag = false;
         if (input is TatSoundContainer)
         {
             if (CheckVolume(input))
@@ -116,7 +116,7 @@ public class TatCoreLogic
                 HirearchySet(input);
                 if (CheckPlayable(input))
                 {
-                    flag = RunContainer(input as TatSoundContainer);
+                    instanceFlag = RunContainer(input as TatSoundContainer);
                 }
             }
         }
@@ -126,7 +126,7 @@ public class TatCoreLogic
             {
                 HirearchySet(input);
                 if (CheckPlayable(input))
-                    flag = Play(input);
+                    instanceFlag = Play(input);
             }
         }
         else if (input is TatClip)
@@ -135,7 +135,7 @@ public class TatCoreLogic
             {
                 HirearchySet(input);
                 if (CheckPlayable(input))
-                    flag = Play(input);
+                    instanceFlag = Play(input);
             }
         }
         else if (input is TatAmbience)
@@ -174,7 +174,7 @@ public class TatCoreLogic
             currentLevel--;
         CrearInstanceVariables();
 
-        if (flag == true)
+        if (instanceFlag == true)
             return true;
 
         return false;
@@ -211,8 +211,8 @@ public class TatCoreLogic
                         input.objectState._blendObjects.Add(input.containerItems[i].sound);
                     }
 
-                    bool flag = RunLogic(input.containerItems[i].sound);
-                    if (flag) instance = flag;
+                    bool childInstanceFlag = RunLogic(input.containerItems[i].sound);
+                    if (childInstanceFlag) instance = childInstanceFlag;
                 }
                     
                 if (input.rtpcProp != null)
@@ -486,10 +486,10 @@ public class TatCoreLogic
         int currentWeight = 0;
         if (input != null)
         {
-            var obj = input as TatSound;
-            for (int i = 0; i < obj.Items.Count; i++)
+            var sound = input as TatSound;
+            for (int i = 0; i < sound.Items.Count; i++)
             {
-                currentWeight += obj.Items[i].weight;
+                currentWeight += sound.Items[i].weight;
 
                 if (choice < currentWeight)
                 {
