@@ -160,15 +160,15 @@ public class TrackBuilder : TabbedBuilderBase
             bankingAngleSlider.OnDeltaAngleChanged += onSetBankingDeltaAngle;
         }
 
-        CurveButton[] array = curveButtons;
-        foreach (CurveButton curveButton in array)
+        CurveButton[] curveButtonArray = curveButtons;
+        foreach (CurveButton curveButton in curveButtonArray)
         {
             curveButton.toggle.OnConfirmClick += build;
             curveButton.toggle.OnHasBeenChangedThroughClick += generateNewGhost;
         }
 
-        SlopeButton[] array2 = slopeButtons;
-        foreach (SlopeButton slopeButton in array2)
+        SlopeButton[] slopeButtonArray = slopeButtons;
+        foreach (SlopeButton slopeButton in slopeButtonArray)
         {
             slopeButton.toggle.OnConfirmClick += build;
             slopeButton.toggle.OnHasBeenChangedThroughClick += generateNewGhost;
@@ -320,8 +320,8 @@ public class TrackBuilder : TabbedBuilderBase
         mode = Mode.EDIT;
         bankingAngleSlider.angleLimit = trackedRide.maxBankingAngle;
         bankingModule.SetActive(trackedRide.maxBankingAngle != 0);
-        SlopeButton[] array = slopeButtons;
-        foreach (SlopeButton slopeButton in array)
+        SlopeButton[] slopeButtonArray = slopeButtons;
+        foreach (SlopeButton slopeButton in slopeButtonArray)
         {
             bool active = true;
             bool canGoUp = true;
@@ -350,9 +350,9 @@ public class TrackBuilder : TabbedBuilderBase
         blockBrakeToggle.gameObject.SetActive(trackedRide.canHaveBlockBrakes);
         changeCarRotationToggle.gameObject.SetActive(trackedRide.canChangeCarRotation);
         changeTrainTargetVelocityToggle.gameObject.SetActive(trackedRide.canChangeTargetVelocityPerSegment);
-        foreach (Transform item in specialSegmentContentPanel)
+        foreach (Transform child in specialSegmentContentPanel)
         {
-            UnityEngine.Object.Destroy(item.gameObject);
+            UnityEngine.Object.Destroy(child.gameObject);
         }
 
         List<TrackBuilderSpecialSegmentEntry> list = new List<TrackBuilderSpecialSegmentEntry>();
@@ -922,9 +922,9 @@ public class TrackBuilder : TabbedBuilderBase
 
     private void removeHeightmarks()
     {
-        foreach (HeightTooltip value in heightMarks.Values)
+        foreach (HeightTooltip heightTooltip in heightMarks.Values)
         {
-            value.kill();
+            heightTooltip.kill();
         }
 
         heightMarks.Clear();
@@ -1388,8 +1388,8 @@ public class TrackBuilder : TabbedBuilderBase
             }
         }
 
-        CurveButton[] array = curveButtons;
-        foreach (CurveButton curveButton in array)
+        CurveButton[] curveButtonArray = curveButtons;
+        foreach (CurveButton curveButton in curveButtonArray)
         {
             if (Mathf.Abs(curveButton.angle) == 90)
             {
@@ -1401,14 +1401,14 @@ public class TrackBuilder : TabbedBuilderBase
             }
         }
 
-        Toggle active = curveToggleGroup.GetActive();
-        if (active != null && !active.interactable)
+        Toggle activeCurveToggle = curveToggleGroup.GetActive();
+        if (activeCurveToggle != null && !activeCurveToggle.interactable)
         {
             straightToggle.isOn = true;
         }
 
-        SlopeButton[] array2 = slopeButtons;
-        foreach (SlopeButton slopeButton in array2)
+        SlopeButton[] slopeButtonArray = slopeButtons;
+        foreach (SlopeButton slopeButton in slopeButtonArray)
         {
             if (slopeButton.deltaHeight == 0f ||
                 (Mathf.Abs(previousDeltaHeight) < 0.1f && trackSegmentSettings.curveAngle == 0f ||
@@ -1423,14 +1423,14 @@ public class TrackBuilder : TabbedBuilderBase
             }
         }
 
-        Toggle active2 = slopeToggleGroup.GetActive();
-        if (active2 != null && !active2.interactable)
+        Toggle activeSlopeToggle = slopeToggleGroup.GetActive();
+        if (activeSlopeToggle != null && !activeSlopeToggle.interactable)
         {
             flatToggle.isOn = true;
         }
 
-        TrackBuilderSpecialSegmentEntry[] array3 = specialSegmentEntries;
-        foreach (TrackBuilderSpecialSegmentEntry trackBuilderSpecialSegmentEntry in array3)
+        TrackBuilderSpecialSegmentEntry[] specialEntryArray = specialSegmentEntries;
+        foreach (TrackBuilderSpecialSegmentEntry trackBuilderSpecialSegmentEntry in specialEntryArray)
         {
             TrackSegment4 segmentPrefab = trackBuilderSpecialSegmentEntry.segmentSettings.segmentPrefab;
             trackBuilderSpecialSegmentEntry.toggle.interactable =
@@ -1576,22 +1576,22 @@ public class TrackBuilder : TabbedBuilderBase
             changeCarRotationToggle.isOn);
         trackSegmentSettings.setSpecialFlag(TrackSegment4.SpecialFlags.CHANGE_TRAIN_TARGET_VELOCITY,
             changeTrainTargetVelocityToggle.isOn);
-        Toggle active = slopeToggleGroup.GetActive();
-        SlopeButton[] array = slopeButtons;
-        foreach (SlopeButton slopeButton in array)
+        Toggle activeSlopeToggle = slopeToggleGroup.GetActive();
+        SlopeButton[] slopeButtonArray = slopeButtons;
+        foreach (SlopeButton slopeButton in slopeButtonArray)
         {
-            if (slopeButton.toggle == active)
+            if (slopeButton.toggle == activeSlopeToggle)
             {
                 trackSegmentSettings.deltaHeight = slopeButton.deltaHeight;
                 break;
             }
         }
 
-        Toggle active2 = curveToggleGroup.GetActive();
-        CurveButton[] array2 = curveButtons;
-        foreach (CurveButton curveButton in array2)
+        Toggle activeCurveToggle = curveToggleGroup.GetActive();
+        CurveButton[] curveButtonArray = curveButtons;
+        foreach (CurveButton curveButton in curveButtonArray)
         {
-            if (curveButton.toggle == active2)
+            if (curveButton.toggle == activeCurveToggle)
             {
                 trackSegmentSettings.curveAngle = curveButton.angle;
                 break;
@@ -1613,12 +1613,12 @@ public class TrackBuilder : TabbedBuilderBase
             trackSegmentSettings.segmentPrefab = getTrackSegmentPrefab(Prefabs.BlockBrake);
         }
 
-        Toggle active3 = specialSegmentToggleGroup.GetActive();
+        Toggle activeSpecialToggle = specialSegmentToggleGroup.GetActive();
         bool foundSpecialSegment = false;
-        TrackBuilderSpecialSegmentEntry[] array3 = specialSegmentEntries;
-        foreach (TrackBuilderSpecialSegmentEntry trackBuilderSpecialSegmentEntry in array3)
+        TrackBuilderSpecialSegmentEntry[] specialEntryArray = specialSegmentEntries;
+        foreach (TrackBuilderSpecialSegmentEntry trackBuilderSpecialSegmentEntry in specialEntryArray)
         {
-            if (trackBuilderSpecialSegmentEntry.toggle == active3)
+            if (trackBuilderSpecialSegmentEntry.toggle == activeSpecialToggle)
             {
                 trackSegmentSettings.specialSegmentSettings = trackBuilderSpecialSegmentEntry.segmentSettings;
                 trackSegmentSettings.segmentPrefab = trackBuilderSpecialSegmentEntry.segmentSettings.segmentPrefab;

@@ -152,7 +152,7 @@ public class PathAttachmentBuilder : Builder
     protected override Vector3 makeValidBuildPosition(Vector3 position)
     {
         Block block = this.gameController.park.blockData.getBlock(position);
-        float num = 100f;
+        float closestDistance = 100f;
         Path.PathAttachmentPoint pathAttachmentPoint = default(Path.PathAttachmentPoint);
         if (block != null && block is Path)
         {
@@ -160,19 +160,19 @@ public class PathAttachmentBuilder : Builder
             if (this.gameController.park.isValidBuildPosition(path.centerPosition))
             {
                 List<Path.PathAttachmentPoint> attachmentPoints = path.getAttachmentPoints(this.pathAttachment);
-                foreach (Path.PathAttachmentPoint pathAttachmentPoint2 in attachmentPoints)
+                foreach (Path.PathAttachmentPoint candidatePoint in attachmentPoints)
                 {
-                    float num2 = (position - pathAttachmentPoint2.path.getAttachmentWorldPosition(pathAttachmentPoint2.side)).magnitude;
-                    if (num2 < num)
+                    float distance = (position - candidatePoint.path.getAttachmentWorldPosition(candidatePoint.side)).magnitude;
+                    if (distance < closestDistance)
                     {
-                        pathAttachmentPoint = pathAttachmentPoint2;
-                        num = num2;
+                        pathAttachmentPoint = candidatePoint;
+                        closestDistance = distance;
                     }
                 }
                 this.pathBeneathMouse = path;
             }
         }
-        if (num < 1f)
+        if (closestDistance < 1f)
         {
             this.pathAttachmentPoint = pathAttachmentPoint;
             this.snappedToAttachmentPoint = true;

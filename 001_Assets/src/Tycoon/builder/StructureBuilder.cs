@@ -14,13 +14,13 @@ public class StructureBuilder : Builder
     private int getClosestAttachmentPointIndex(Vector3 position)
     {
         int result = 0;
-        float num = float.MaxValue;
+        float closestDistance = float.MaxValue;
         for (int i = 0; i < 4; i++)
         {
-            float num2 = Vector3.Distance(position, this.getAttachmentPosition(position, i));
-            if (num2 < num)
+            float distance = Vector3.Distance(position, this.getAttachmentPosition(position, i));
+            if (distance < closestDistance)
             {
-                num = num2;
+                closestDistance = distance;
                 result = i;
             }
         }

@@ -28,8 +28,8 @@ public class UtilityBuildingBuilder : Builder
                     {
                         if (blockNeighbour.block is Path)
                         {
-                            Vector3 vector = blockNeighbour.block.centerPosition - tilePos;
-                            if (Mathf.Abs(vector.y) < 0.1f)
+                            Vector3 toNeighbour = blockNeighbour.block.centerPosition - tilePos;
+                            if (Mathf.Abs(toNeighbour.y) < 0.1f)
                             {
                                 if (!(block == null))
                                 {
@@ -38,7 +38,7 @@ public class UtilityBuildingBuilder : Builder
                                         continue;
                                     }
                                 }
-                                result = vector;
+                                result = toNeighbour;
                                 result.y = 0f;
                                 block = blockNeighbour.block;
                             }
@@ -68,9 +68,9 @@ public class UtilityBuildingBuilder : Builder
                 GameObject gameObject = Instantiate<GameObject>(bluePrintSprite);
                 gameObject.transform.parent = this.buildIndicator.transform;
                 gameObject.transform.localPosition = this.utilityBuilding.transform.InverseTransformPoint(tilePos);
-                GameObject gameObject2 = Instantiate<GameObject>(ScriptableSingleton<AssetManager>.Instance.gridCellProjectorGO);
-                gameObject2.transform.parent = this.buildIndicator.transform;
-                gameObject2.transform.localPosition = this.utilityBuilding.transform.InverseTransformPoint(tilePos + new Vector3(0f, 1f, 0f));
+                GameObject gridCellProjector = Instantiate<GameObject>(ScriptableSingleton<AssetManager>.Instance.gridCellProjectorGO);
+                gridCellProjector.transform.parent = this.buildIndicator.transform;
+                gridCellProjector.transform.localPosition = this.utilityBuilding.transform.InverseTransformPoint(tilePos + new Vector3(0f, 1f, 0f));
             }
         }
     }
@@ -111,9 +111,9 @@ public class UtilityBuildingBuilder : Builder
     {
         int xSizeReal = this.utilityBuilding.getXSizeReal(this.forward);
         int zSizeReal = this.utilityBuilding.getZSizeReal(this.forward);
-        float num = (float)xSizeReal / 2f - (float)(xSizeReal / 2);
-        float num2 = (float)zSizeReal / 2f - (float)(zSizeReal / 2);
-        return new Vector3((float)Mathf.FloorToInt(position.x + 0.0001f) + num, (float)this.getRoundedHeight(position.y), (float)Mathf.FloorToInt(position.z + 0.0001f) + num2);
+        float xOffset = (float)xSizeReal / 2f - (float)(xSizeReal / 2);
+        float zOffset = (float)zSizeReal / 2f - (float)(zSizeReal / 2);
+        return new Vector3((float)Mathf.FloorToInt(position.x + 0.0001f) + xOffset, (float)this.getRoundedHeight(position.y), (float)Mathf.FloorToInt(position.z + 0.0001f) + zOffset);
     }
 
     protected override void spawnDust(BuildableObject builtObjectInstance, Vector3 position)

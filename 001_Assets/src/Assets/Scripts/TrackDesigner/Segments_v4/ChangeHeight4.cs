@@ -28,8 +28,8 @@ public class ChangeHeight4 : TrackSegment4 {
 		}
 		h = Mathf.Clamp01(h);
 
-		float fmHelper_1 = Mathf.RoundToInt(Mathf.Abs(h * 2f) * maxHeightSubdivisionsPerUnit)/maxHeightSubdivisionsPerUnit;
-		int curveSubdivisions = Mathf.CeilToInt(fmHelper_1/this.track.TrackedRide.maxDeltaHeightPerUnit);
+		float quantizedHeight = Mathf.RoundToInt(Mathf.Abs(h * 2f) * maxHeightSubdivisionsPerUnit)/maxHeightSubdivisionsPerUnit;
+		int curveSubdivisions = Mathf.CeilToInt(quantizedHeight/this.track.TrackedRide.maxDeltaHeightPerUnit);
 		float realSize = this.size + (curveSubdivisions - 1);
 		float ceiledSize = realSize;
 		float lengthMultiplikator = previousSegment.getLengthMultiplicator();

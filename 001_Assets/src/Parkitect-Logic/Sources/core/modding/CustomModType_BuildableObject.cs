@@ -62,15 +62,15 @@ public class BuilderBase : MonoBehaviour, IMouseTool
 	protected virtual void Update()
 	{
 		ghostPulse+=Time.unscaledDeltaTime*5f;
-		var num=(150f+Mathf.Sin(ghostPulse)*20f)/255f;
+		var ghostAlpha=(150f+Mathf.Sin(ghostPulse)*20f)/255f;
 		var color=ghostMaterialInstance.color;
-		color.a=num;
+		color.a=ghostAlpha;
 		ghostMaterialInstance.color=color;
 		color=ghostCantBuildMaterialInstance.color;
-		color.a=num;
+		color.a=ghostAlpha;
 		ghostCantBuildMaterialInstance.color=color;
 		color=ghostIntersectMaterialInstance.color;
-		color.a=num;
+		color.a=ghostAlpha;
 		ghostIntersectMaterialInstance.color=color;
 	}
 

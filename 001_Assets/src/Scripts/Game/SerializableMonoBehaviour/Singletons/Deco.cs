@@ -74,7 +74,7 @@ public class Deco : BuildableObject, IResearchable
         {
             return;
         }
-        var strArray = new[]
+        var flippedReferenceNames = new[]
         {
             "WallGenericWindowWide", "WallGenericWindowRounded", "WallGenericWindowRound", "WallGenericWindowPill",
             "WallGenericWindowMoon", "WallGenericWindow", "WallGenericHalf", "WallGenericDoorRound", "WallGenericDoor",
@@ -82,7 +82,7 @@ public class Deco : BuildableObject, IResearchable
             "RoofGenericSlopeSingle", "RoofGenericFlatQuarter", "RoofGenericFlatHalf", "RoofGenericFlat",
             "BorderGenericWallArch", "BlockGenericQuarter"
         };
-        if ( Array.IndexOf( strArray, getReferenceName( ) ) >= 0 )
+        if ( Array.IndexOf( flippedReferenceNames, getReferenceName( ) ) >= 0 )
         {
             transform.forward = -transform.forward;
         }
@@ -96,9 +96,9 @@ public class Deco : BuildableObject, IResearchable
         {
             return;
         }
-        var vector3 = transform.position;
-        vector3 += transform.forward;
-        transform.position = vector3;
+        var shiftedPosition = transform.position;
+        shiftedPosition += transform.forward;
+        transform.position = shiftedPosition;
     }
 
     public enum SpawnAnimation

@@ -138,8 +138,8 @@ public class DecoBuilder : Builder
 		{
 			if (snapToGridCenter)
 			{
-				float num=1f/gridSubdivision*0.5f;
-				return new Vector3(Mathf.FloorToInt(position.x*gridSubdivision)/gridSubdivision+num,position.y,Mathf.FloorToInt(position.z*gridSubdivision)/gridSubdivision+num);
+				float halfCellSize=1f/gridSubdivision*0.5f;
+				return new Vector3(Mathf.FloorToInt(position.x*gridSubdivision)/gridSubdivision+halfCellSize,position.y,Mathf.FloorToInt(position.z*gridSubdivision)/gridSubdivision+halfCellSize);
 			}
 			return new Vector3(Mathf.RoundToInt(position.x*gridSubdivision)/gridSubdivision,position.y,Mathf.RoundToInt(position.z*gridSubdivision)/gridSubdivision);
 		}

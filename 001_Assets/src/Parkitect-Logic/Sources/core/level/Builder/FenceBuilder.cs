@@ -80,8 +80,8 @@ public class FenceBuilder : Builder
 	private void updateDragGhost()
 	{
 		LandPatch terrain=gameController.park.getTerrain(mouseDownWorldPosition);
-		LandPatch terrain2=gameController.park.getTerrain(currentEndDragWorldPosition);
-		if (terrain==null || terrain2==null)
+		LandPatch endDragTerrain=gameController.park.getTerrain(currentEndDragWorldPosition);
+		if (terrain==null || endDragTerrain==null)
 		{
 			return;
 		}
@@ -111,10 +111,10 @@ public class FenceBuilder : Builder
 		{
 			tileIterator.direction=Vector3.right;
 		}
-		int num=0;
+		int ghostIndex=0;
 		foreach (Vector3 item in tileIterator.getNextTilePosition())
 		{
-			if (num>=dragGhostObjectInstances.Count)
+			if (ghostIndex>=dragGhostObjectInstances.Count)
 			{
 				SerializedMonoBehaviour serializedMonoBehaviour = Object.Instantiate(builtObjectGO);
 				serializedMonoBehaviour.gameObject.SetActive(value: false);
@@ -126,22 +126,22 @@ public class FenceBuilder : Builder
 				dragGhostObjectInstances.Add(serializedMonoBehaviour);
 			}
 			Material material=(GameController.Instance.park.isValidBuildPosition(item) ? ghostMaterialInstance : ghostCantBuildMaterial);
-			Utility.turnIntoMaterial(dragGhostObjectInstances[num].transform,material);
-			LandPatch terrain1=gameController.park.getTerrain(item);
-			Wall component=dragGhostObjectInstances[num].GetComponent<Wall>();
+			Utility.turnIntoMaterial(dragGhostObjectInstances[ghostIndex].transform,material);
+			LandPatch tileTerrain=gameController.park.getTerrain(item);
+			Wall previewWall=dragGhostObjectInstances[ghostIndex].GetComponent<Wall>();
 			if (isAnchoredToTerrain)
 			{
-				component.transform.position=terrain1.getPoint(getAttachmentPosition(item,closestAttachmentPointIndex));
+				previewWall.transform.position=tileTerrain.getPoint(getAttachmentPosition(item,closestAttachmentPointIndex));
 			}
 			else
 			{
-				component.transform.position=getAttachmentPosition(item,closestAttachmentPointIndex);
+				previewWall.transform.position=getAttachmentPosition(item,closestAttachmentPointIndex);
 			}
-			component.transform.forward=LandPatch.attachmentForwards[closestAttachmentPointIndex];
-			component.onPositionedForPreview();
-			component.gameObject.SetActive(value: true);
-			actualBuiltObjects.Add(component);
-			num++;
+			previewWall.transform.forward=LandPatch.attachmentForwards[closestAttachmentPointIndex];
+			previewWall.onPositionedForPreview();
+			previewWall.gameObject.SetActive(value: true);
+			actualBuiltObjects.Add(previewWall);
+			ghostIndex++;
 		}
 		updatePriceTag();
 	}
@@ -158,18 +158,18 @@ public class FenceBuilder : Builder
 
 	private int getClosestAttachmentPointIndex(Vector3 position)
 	{
-		var num=0;
-		float num2=float.MaxValue;
+		var closestIndex=0;
+		float closestDistance=float.MaxValue;
 		for (var i=0;i<4;i++)
 		{
-			float num3=Vector3.Distance(position,getAttachmentPosition(position,i));
-			if (num3<num2)
+			float distance=Vector3.Distance(position,getAttachmentPosition(position,i));
+			if (distance<closestDistance)
 			{
-				num2=num3;
-				num=i;
+				closestDistance=distance;
+				closestIndex=i;
 			}
 		}
-		return num;
+		return closestIndex;
 	}
 
 	protected override IEnumerable<BuildableObject> build(Vector3 position)
@@ -217,13 +217,13 @@ public class FenceBuilder : Builder
 	{
 		base.onGhostTargetPositionChanged();
 		Wall componentInChildren = ghost.GetComponentInChildren<Wall>();
-		Vector3 vector = componentInChildren.transform.position;
-		Vector3 vector2 = componentInChildren.transform.forward;
+		Vector3 originalPosition = componentInChildren.transform.position;
+		Vector3 originalForward = componentInChildren.transform.forward;
 		componentInChildren.transform.position=ghostPos;
 		componentInChildren.transform.forward=forward;
 		componentInChildren.onPositionedForPreview();
-		componentInChildren.transform.position=vector;
-		componentInChildren.transform.forward=vector2;
+		componentInChildren.transform.position=originalPosition;
+		componentInChildren.transform.forward=originalForward;
 	}
 
 	protected override Vector3 getAutoRotation()
@@ -238,9 +238,9 @@ public class FenceBuilder : Builder
 		{
 			Object.Destroy(dragGhost);
 		}
-		for (int num=dragGhostObjectInstances.Count-1;num>=0;num--)
+		for (int i=dragGhostObjectInstances.Count-1;i>=0;i--)
 		{
-			Object.Destroy(dragGhostObjectInstances[num]);
+			Object.Destroy(dragGhostObjectInstances[i]);
 		}
 		dragGhostObjectInstances.Clear();
 	}
@@ -298,20 +298,20 @@ internal class TileIterator
 		Vector3 startTilePos=startWorldPos;
 		startTilePos.x=Mathf.FloorToInt(startTilePos.x);
 		startTilePos.z=Mathf.FloorToInt(startTilePos.z);
-		Vector3 vector=endTilePos-startTilePos;
-		vector.y=0f;
+		Vector3 tileDelta=endTilePos-startTilePos;
+		tileDelta.y=0f;
 		if (direction.x!=0f)
 		{
-			vector.z=0f;
+			tileDelta.z=0f;
 		}
 		else
 		{
-			vector.x=0f;
+			tileDelta.x=0f;
 		}
-		Vector3 normalized=vector.normalized;
-		int num=Mathf.RoundToInt(vector.magnitude)+1;
+		Vector3 normalized=tileDelta.normalized;
+		int tileCount=Mathf.RoundToInt(tileDelta.magnitude)+1;
 		Vector3 tilePos=startWorldPos;
-		for (int i=0;i<num;i++)
+		for (int i=0;i<tileCount;i++)
 		{
 			if (i>0)
 			{

@@ -37,13 +37,13 @@ public class FlatRideBuilder : Builder
 		{
 			for (var j=0;j<zSizeReal;j++)
 			{
-				Vector3 vector = flatRide.getTilePos(i,j,Vector3.zero,Vector3.forward);
+				Vector3 tilePos = flatRide.getTilePos(i,j,Vector3.zero,Vector3.forward);
 				GameObject gameObject = Object.Instantiate(bluePrintSprite);
 				gameObject.transform.parent=buildIndicator.transform;
-				gameObject.transform.position=vector;
-				GameObject gameObject2 = Object.Instantiate(ScriptableSingleton<AssetManager>.Instance.gridCellProjectorGO);
-				gameObject2.transform.parent=buildIndicator.transform;
-				gameObject2.transform.localPosition=vector+new Vector3(0f,1f,0f);
+				gameObject.transform.position=tilePos;
+				GameObject gridCellProjector = Object.Instantiate(ScriptableSingleton<AssetManager>.Instance.gridCellProjectorGO);
+				gridCellProjector.transform.parent=buildIndicator.transform;
+				gridCellProjector.transform.localPosition=tilePos+new Vector3(0f,1f,0f);
 			}
 		}
 	}
@@ -81,9 +81,9 @@ public class FlatRideBuilder : Builder
 	{
 		int xSizeReal=flatRide.getXSizeReal(forward);
 		int zSizeReal=flatRide.getZSizeReal(forward);
-		float num=1 *(xSizeReal/ 2f - xSizeReal / 2);
-		float num2=1 *(zSizeReal/ 2f - zSizeReal / 2);
-		return new Vector3(Mathf.FloorToInt(position.x+0.0001f)+num,getRoundedHeight(position.y),Mathf.FloorToInt(position.z+0.0001f)+num2);
+		float xOffset=1 *(xSizeReal/ 2f - xSizeReal / 2);
+		float zOffset=1 *(zSizeReal/ 2f - zSizeReal / 2);
+		return new Vector3(Mathf.FloorToInt(position.x+0.0001f)+xOffset,getRoundedHeight(position.y),Mathf.FloorToInt(position.z+0.0001f)+zOffset);
 	}
 
 	protected override void spawnDust(BuildableObject builtObjectInstance, Vector3 position)
@@ -106,9 +106,9 @@ public class FlatRideBuilder : Builder
 	private void spawnDustAt(FlatRide flatRideInstance, int x, int z, Vector3 direction)
 	{
 		Vector3 tilePos=flatRideInstance.getTilePos(x,z);
-		GameObject obj=Object.Instantiate(plopParticlesGO);
-		obj.transform.position=tilePos+direction*0.5f;
-		obj.transform.forward=direction;
+		GameObject dustParticles=Object.Instantiate(plopParticlesGO);
+		dustParticles.transform.position=tilePos+direction*0.5f;
+		dustParticles.transform.forward=direction;
 	}
 
 	protected override Vector3 getAutoRotation()

@@ -51,18 +51,18 @@ public class BuilderHeightMarker : MonoBehaviour
 			base.transform.position=attachedTo.position;
 		}
 		LandPatch terrain=GameController.Instance.park.getTerrain(base.transform.position);
-		Vector3 vector=base.transform.position;
+		Vector3 groundPoint=base.transform.position;
 		if (terrain!=null)
 		{
-			vector=terrain.getPoint(base.transform.position);
+			groundPoint=terrain.getPoint(base.transform.position);
 		}
-		var magnitude=(base.transform.position-vector).magnitude;
+		var magnitude=(base.transform.position-groundPoint).magnitude;
 		var enabled=magnitude>=heightChangeDelta/2f;
 		dotProjector.enabled=enabled;
-		float num=Mathf.RoundToInt(base.transform.position.y*1f/heightChangeDelta)*heightChangeDelta;
-		if (num!=previousHeight)
+		float roundedHeight=Mathf.RoundToInt(base.transform.position.y*1f/heightChangeDelta)*heightChangeDelta;
+		if (roundedHeight!=previousHeight)
 		{
-			if (num>previousHeight)
+			if (roundedHeight>previousHeight)
 			{
 				EventManager.Instance.PostEvent(tickAddSound.name);
 			}
@@ -71,10 +71,10 @@ public class BuilderHeightMarker : MonoBehaviour
 				EventManager.Instance.PostEvent(tickSubtractSound.name);
 			}
 		}
-		worldSpaceText.text.text=num.ToString();
-		worldSpaceText.transform.position=vector;
-		heightLineDrawer.setPoints(base.transform.position,base.transform.position+Vector3.down*magnitude*Mathf.Sign(base.transform.position.y-vector.y));
-		previousHeight=num;
+		worldSpaceText.text.text=roundedHeight.ToString();
+		worldSpaceText.transform.position=groundPoint;
+		heightLineDrawer.setPoints(base.transform.position,base.transform.position+Vector3.down*magnitude*Mathf.Sign(base.transform.position.y-groundPoint.y));
+		previousHeight=roundedHeight;
 	}
 
 	private void OnDestroy()
