@@ -67,13 +67,13 @@ public class SwingingShip : FlatRide
 		{
 			return;
 		}
-		float num = this.mainAxisAngularVelocity;
+		float previousAngularVelocity = this.mainAxisAngularVelocity;
 		this.angularAcceleration = -9.8f * Mathf.Sin(this.currentAngle) / (this.armLength * 3f);
 		this.mainAxisAngularVelocity += this.angularAcceleration * Time.deltaTime;
 		this.mainAxisAngularVelocity -= this.mainAxisAngularVelocity * 0.05f * Time.deltaTime;
 		this.previousAngle = this.currentAngle;
 		this.currentAngle += this.mainAxisAngularVelocity * Time.deltaTime;
-		this.mainAxis.localRotation = Quaternion.Euler(this.currentAngle * 57.29578f, 0f, 0f);
+		this.mainAxis.localRotation = Quaternion.Euler(this.currentAngle * Mathf.Rad2Deg, 0f, 0f);
 		if (this.currentState == SwingingShip.State.STARTING || this.currentState == SwingingShip.State.RUNNING)
 		{
 			if (Mathf.Abs(this.mainAxisAngularVelocity) < this.targetAngularVelocity)
@@ -110,17 +110,17 @@ public class SwingingShip : FlatRide
 				this.mainAxisAngularVelocity -= this.mainAxisAngularVelocity * 0.25f * Time.deltaTime;
 			}
 		}
-		if (Mathf.Sign(num) != Mathf.Sign(this.mainAxisAngularVelocity))
+		if (Mathf.Sign(previousAngularVelocity) != Mathf.Sign(this.mainAxisAngularVelocity))
 		{
-			if (Mathf.Abs(this.currentAngle * 57.29578f) > 60f)
+			if (Mathf.Abs(this.currentAngle * Mathf.Rad2Deg) > 60f)
 			{
 				EventManager.Instance.PostEvent(this.swingHighSound.name, base.gameObject);
 			}
-			else if (Mathf.Abs(this.currentAngle * 57.29578f) > 40f)
+			else if (Mathf.Abs(this.currentAngle * Mathf.Rad2Deg) > 40f)
 			{
 				EventManager.Instance.PostEvent(this.swingMediumSound.name, base.gameObject);
 			}
-			else if (Mathf.Abs(this.currentAngle * 57.29578f) > 20f)
+			else if (Mathf.Abs(this.currentAngle * Mathf.Rad2Deg) > 20f)
 			{
 				EventManager.Instance.PostEvent(this.swingLowSound.name, base.gameObject);
 			}

@@ -71,21 +71,21 @@ public class Teacups : FlatRide
 			this.mainRotator.stop();
 			base.triggerDecelerateSound();
 		}
-		Transform[] array = this.spinners;
-		for (int i = 0; i < array.Length; i++)
+		Transform[] spinnerArray = this.spinners;
+		for (int i = 0; i < spinnerArray.Length; i++)
 		{
-			Transform transform = array[i];
-			Vector3 localEulerAngles = transform.localEulerAngles;
-			localEulerAngles.y = -this.mainAxis.localEulerAngles.y * 3f;
-			transform.localEulerAngles = localEulerAngles;
+			Transform spinner = spinnerArray[i];
+			Vector3 spinnerEulerAngles = spinner.localEulerAngles;
+			spinnerEulerAngles.y = -this.mainAxis.localEulerAngles.y * 3f;
+			spinner.localEulerAngles = spinnerEulerAngles;
 		}
-		Transform[] array2 = this.cups;
-		for (int j = 0; j < array2.Length; j++)
+		Transform[] cupArray = this.cups;
+		for (int j = 0; j < cupArray.Length; j++)
 		{
-			Transform transform2 = array2[j];
-			Vector3 localEulerAngles2 = transform2.localEulerAngles;
-			localEulerAngles2.y = this.mainAxis.localEulerAngles.y * 3f;
-			transform2.localEulerAngles = localEulerAngles2;
+			Transform cup = cupArray[j];
+			Vector3 cupEulerAngles = cup.localEulerAngles;
+			cupEulerAngles.y = this.mainAxis.localEulerAngles.y * 3f;
+			cup.localEulerAngles = cupEulerAngles;
 		}
 		this.pot.Rotate(Vector3.up, -Time.deltaTime * this.mainRotator.getCurrentSpeed() * 1.2f);
 	}

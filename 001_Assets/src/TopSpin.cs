@@ -80,7 +80,7 @@ public class TopSpin : RotationRide
 		{
 			return;
 		}
-		float num = this.mainAxisSpeed * Time.deltaTime;
+		float rotationStep = this.mainAxisSpeed * Time.deltaTime;
 		if (this.currentState == TopSpin.State.STARTING)
 		{
 			if (this.mainAxisSpeed < this.maxSpeed)
@@ -92,11 +92,11 @@ public class TopSpin : RotationRide
 				this.currentState = TopSpin.State.RUNNING;
 				base.triggerRunloopSound();
 			}
-			this.mainAxis.Rotate(Vector3.forward, num);
+			this.mainAxis.Rotate(Vector3.forward, rotationStep);
 		}
 		else if (this.currentState == TopSpin.State.RUNNING)
 		{
-			if (this.mainAxis.localEulerAngles.z < 360f && this.mainAxis.localEulerAngles.z + num > 360f)
+			if (this.mainAxis.localEulerAngles.z < 360f && this.mainAxis.localEulerAngles.z + rotationStep > 360f)
 			{
 				Array values = Enum.GetValues(typeof(TopSpin.Pattern));
 				this.pattern = (TopSpin.Pattern)values.GetValue(UnityEngine.Random.Range(1, values.Length));
@@ -108,22 +108,22 @@ public class TopSpin : RotationRide
 				this.pattern = TopSpin.Pattern.STAY_VERTICAL;
 				base.triggerDecelerateSound();
 			}
-			this.mainAxis.Rotate(Vector3.forward, num);
+			this.mainAxis.Rotate(Vector3.forward, rotationStep);
 		}
 		else if (this.currentState == TopSpin.State.SLOW_DOWN)
 		{
-			Quaternion quaternion = Quaternion.AngleAxis(0f, Vector3.forward);
-			float num2 = Quaternion.Angle(this.mainAxis.localRotation, quaternion);
-			this.mainAxisSpeed = Mathf.Min(this.mainAxisSpeed, num2);
-			this.mainAxis.localRotation = Quaternion.RotateTowards(this.mainAxis.localRotation, quaternion, Mathf.Max(1f, this.mainAxisSpeed) * Time.deltaTime);
-			num = this.mainAxisSpeed * Time.deltaTime;
+			Quaternion restRotation = Quaternion.AngleAxis(0f, Vector3.forward);
+			float angleToRest = Quaternion.Angle(this.mainAxis.localRotation, restRotation);
+			this.mainAxisSpeed = Mathf.Min(this.mainAxisSpeed, angleToRest);
+			this.mainAxis.localRotation = Quaternion.RotateTowards(this.mainAxis.localRotation, restRotation, Mathf.Max(1f, this.mainAxisSpeed) * Time.deltaTime);
+			rotationStep = this.mainAxisSpeed * Time.deltaTime;
 			if (this.mainAxisSpeed <= 0f)
 			{
 				base.StartCoroutine(this.raiseRamp());
 			}
 		}
 		this.runPattern();
-		this.currentRotation += num;
+		this.currentRotation += rotationStep;
 	}
 
 	public override bool shouldLetGuestsOut()
@@ -184,41 +184,41 @@ public class TopSpin : RotationRide
 
 	private void patternStayVertical()
 	{
-		float num = 0f;
+		float targetAngle = 0f;
 		Vector3 eulerAngles = this.seatAxis.eulerAngles;
-		float num2 = Mathf.DeltaAngle(eulerAngles.z, num);
-		float num3 = Mathf.Min(80f, Mathf.Abs(num2));
-		eulerAngles.z = Mathf.MoveTowardsAngle(eulerAngles.z, num, (Mathf.Max(1f, num3) + this.mainAxisSpeed) * Time.deltaTime);
+		float angleDelta = Mathf.DeltaAngle(eulerAngles.z, targetAngle);
+		float correctionSpeed = Mathf.Min(80f, Mathf.Abs(angleDelta));
+		eulerAngles.z = Mathf.MoveTowardsAngle(eulerAngles.z, targetAngle, (Mathf.Max(1f, correctionSpeed) + this.mainAxisSpeed) * Time.deltaTime);
 		this.seatAxis.eulerAngles = eulerAngles;
 	}
 
 	private void patternStayTiltedForward()
 	{
-		float num = -45f;
+		float targetAngle = -45f;
 		Vector3 eulerAngles = this.seatAxis.eulerAngles;
-		float num2 = Mathf.DeltaAngle(eulerAngles.z, num);
-		float num3 = Mathf.Min(80f, Mathf.Abs(num2));
-		eulerAngles.z = Mathf.MoveTowardsAngle(eulerAngles.z, num, (Mathf.Max(1f, num3) + this.mainAxisSpeed) * Time.deltaTime);
+		float angleDelta = Mathf.DeltaAngle(eulerAngles.z, targetAngle);
+		float correctionSpeed = Mathf.Min(80f, Mathf.Abs(angleDelta));
+		eulerAngles.z = Mathf.MoveTowardsAngle(eulerAngles.z, targetAngle, (Mathf.Max(1f, correctionSpeed) + this.mainAxisSpeed) * Time.deltaTime);
 		this.seatAxis.eulerAngles = eulerAngles;
 	}
 
 	private void patternBigLoop()
 	{
-		float num = 0f;
+		float targetAngle = 0f;
 		Vector3 localEulerAngles = this.seatAxis.localEulerAngles;
-		float num2 = Mathf.DeltaAngle(localEulerAngles.z, num);
-		float num3 = Mathf.Min(80f, Mathf.Abs(num2));
-		localEulerAngles.z = Mathf.MoveTowardsAngle(localEulerAngles.z, num, (Mathf.Max(1f, num3) + this.mainAxisSpeed) * Time.deltaTime);
+		float angleDelta = Mathf.DeltaAngle(localEulerAngles.z, targetAngle);
+		float correctionSpeed = Mathf.Min(80f, Mathf.Abs(angleDelta));
+		localEulerAngles.z = Mathf.MoveTowardsAngle(localEulerAngles.z, targetAngle, (Mathf.Max(1f, correctionSpeed) + this.mainAxisSpeed) * Time.deltaTime);
 		this.seatAxis.localEulerAngles = localEulerAngles;
 	}
 
 	private void patternBigLoopInverted()
 	{
-		float num = 180f;
+		float targetAngle = 180f;
 		Vector3 localEulerAngles = this.seatAxis.localEulerAngles;
-		float num2 = Mathf.DeltaAngle(localEulerAngles.z, num);
-		float num3 = Mathf.Min(80f, Mathf.Abs(num2));
-		localEulerAngles.z = Mathf.MoveTowardsAngle(localEulerAngles.z, num, (Mathf.Max(1f, num3) + this.mainAxisSpeed) * Time.deltaTime);
+		float angleDelta = Mathf.DeltaAngle(localEulerAngles.z, targetAngle);
+		float correctionSpeed = Mathf.Min(80f, Mathf.Abs(angleDelta));
+		localEulerAngles.z = Mathf.MoveTowardsAngle(localEulerAngles.z, targetAngle, (Mathf.Max(1f, correctionSpeed) + this.mainAxisSpeed) * Time.deltaTime);
 		this.seatAxis.localEulerAngles = localEulerAngles;
 	}
 

@@ -149,7 +149,7 @@ public class Tourbillon : FlatRide
 	private void changeRotationDirections()
 	{
 		this.directionChangeCountdown -= Time.deltaTime;
-		int num = 0;
+		int pausingCount = 0;
 		foreach (Rotator rotator in this.rotators)
 		{
 			if (rotator.getState() == Rotator.State.PAUSING)
@@ -159,17 +159,17 @@ public class Tourbillon : FlatRide
 					rotator.setDirection(rotator.getDirection() * -1);
 					rotator.start();
 				}
-				num++;
+				pausingCount++;
 			}
 		}
 		if (this.directionChangeCountdown <= 0f)
 		{
-			if (this.runningForSeconds < this.runDuration * 0.8f && num == 0)
+			if (this.runningForSeconds < this.runDuration * 0.8f && pausingCount == 0)
 			{
-				Rotator rotator2 = this.rotators[UnityEngine.Random.Range(0, this.rotators.Length)];
-				if (rotator2.getState() == Rotator.State.RUNNING)
+				Rotator randomRotator = this.rotators[UnityEngine.Random.Range(0, this.rotators.Length)];
+				if (randomRotator.getState() == Rotator.State.RUNNING)
 				{
-					rotator2.pause();
+					randomRotator.pause();
 				}
 			}
 			this.resetDirectionChangeCountdown();

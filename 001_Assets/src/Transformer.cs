@@ -74,7 +74,7 @@ public class Transformer : FlatRide
 		{
 			return;
 		}
-		float num = this.flipAxisSpeed * Time.deltaTime;
+		float flipStep = this.flipAxisSpeed * Time.deltaTime;
 		if (this.currentState == Transformer.State.STARTING || this.currentState == Transformer.State.RUNNING || this.currentState == Transformer.State.SLOW_DOWN)
 		{
 			if (this.mainAxisSpeed < this.maxSpeed)
@@ -114,16 +114,16 @@ public class Transformer : FlatRide
 				this.currentState = Transformer.State.SLOW_DOWN;
 				base.triggerDecelerateSound();
 			}
-			this.flipAxis.Rotate(Vector3.forward, -num);
+			this.flipAxis.Rotate(Vector3.forward, -flipStep);
 		}
 		else if (this.currentState == Transformer.State.SLOW_DOWN)
 		{
-			Quaternion quaternion = Quaternion.AngleAxis(0f, Vector3.forward);
-			float num2 = Quaternion.Angle(this.flipAxis.localRotation, quaternion);
-			this.flipAxisSpeed = Mathf.Min(this.flipAxisSpeed, num2);
-			this.flipAxis.localRotation = Quaternion.RotateTowards(this.flipAxis.localRotation, quaternion, Mathf.Max(1f, this.flipAxisSpeed) * Time.deltaTime);
-			num = this.flipAxisSpeed * Time.deltaTime;
-			if (num2 < 1f)
+			Quaternion flipRestRotation = Quaternion.AngleAxis(0f, Vector3.forward);
+			float flipAngleToRest = Quaternion.Angle(this.flipAxis.localRotation, flipRestRotation);
+			this.flipAxisSpeed = Mathf.Min(this.flipAxisSpeed, flipAngleToRest);
+			this.flipAxis.localRotation = Quaternion.RotateTowards(this.flipAxis.localRotation, flipRestRotation, Mathf.Max(1f, this.flipAxisSpeed) * Time.deltaTime);
+			flipStep = this.flipAxisSpeed * Time.deltaTime;
+			if (flipAngleToRest < 1f)
 			{
 				this.lowerLift();
 				if (this.liftAxis.transform.localPosition.y < this.liftAxisBottomY + (this.liftAxisTopY - this.liftAxisBottomY) * 0.45f && this.platformAxis.localEulerAngles.y > 180f && this.platformAxis.localEulerAngles.y < 270f)
@@ -135,19 +135,19 @@ public class Transformer : FlatRide
 		else if (this.currentState == Transformer.State.STOPPING)
 		{
 			this.lowerLift();
-			Quaternion quaternion2 = Quaternion.AngleAxis(0f, Vector3.up);
-			float num3 = Quaternion.Angle(this.platformAxis.localRotation, quaternion2);
-			this.mainAxisSpeed = Mathf.Min(this.mainAxisSpeed, num3);
-			this.platformAxis.localRotation = Quaternion.RotateTowards(this.platformAxis.localRotation, quaternion2, Mathf.Max(1f, this.mainAxisSpeed) * Time.deltaTime);
-			num3 = Quaternion.Angle(this.spinAxis.localRotation, quaternion2);
+			Quaternion axisRestRotation = Quaternion.AngleAxis(0f, Vector3.up);
+			float angleToRest = Quaternion.Angle(this.platformAxis.localRotation, axisRestRotation);
+			this.mainAxisSpeed = Mathf.Min(this.mainAxisSpeed, angleToRest);
+			this.platformAxis.localRotation = Quaternion.RotateTowards(this.platformAxis.localRotation, axisRestRotation, Mathf.Max(1f, this.mainAxisSpeed) * Time.deltaTime);
+			angleToRest = Quaternion.Angle(this.spinAxis.localRotation, axisRestRotation);
 			if (this.spinAxis.localEulerAngles.y > 90f && this.spinAxis.localEulerAngles.y < 120f)
 			{
 				this.stoppingSpinAxis = true;
 			}
 			if (this.stoppingSpinAxis)
 			{
-				this.spinAxisSpeed = Mathf.Min(this.spinAxisSpeed, num3);
-				this.spinAxis.localRotation = Quaternion.RotateTowards(this.spinAxis.localRotation, quaternion2, Mathf.Max(1f, this.spinAxisSpeed) * Time.deltaTime);
+				this.spinAxisSpeed = Mathf.Min(this.spinAxisSpeed, angleToRest);
+				this.spinAxis.localRotation = Quaternion.RotateTowards(this.spinAxis.localRotation, axisRestRotation, Mathf.Max(1f, this.spinAxisSpeed) * Time.deltaTime);
 			}
 			else
 			{
@@ -155,7 +155,7 @@ public class Transformer : FlatRide
 				this.spinAxis.Rotate(Vector3.up, -this.spinAxisSpeed * Time.deltaTime);
 			}
 		}
-		this.currentRotation += num;
+		this.currentRotation += flipStep;
 	}
 
 	public override bool shouldLetGuestsOut()

@@ -32,10 +32,10 @@ public class TreeEntity : Deco
         }
 
         var renderer = GetComponentInChildren<Renderer>( );
-        float num = Mathf.Max( Mathf.Max( renderer.bounds.extents.x, renderer.bounds.extents.y ),
+        float boundingRadius = Mathf.Max( Mathf.Max( renderer.bounds.extents.x, renderer.bounds.extents.y ),
             renderer.bounds.extents.z );
         cullingChangeListener = CullingGroupManager.Instance.treeCulling.addCullingChangeListener( onVisibilityChanged );
-        cullingChangeListener.boundingSphere = new BoundingSphere( renderer.bounds.center, num );
+        cullingChangeListener.boundingSphere = new BoundingSphere( renderer.bounds.center, boundingRadius );
         setVisible( cullingChangeListener.visible );
     }
 

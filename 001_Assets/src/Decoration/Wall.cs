@@ -106,19 +106,19 @@ public class Wall : Deco
         int index4 = ( builtOnSide2 + 1 ) % 4;
         Vector3 cornerPosition3 = other.getCornerPosition( index3 );
         Vector3 cornerPosition4 = other.getCornerPosition( index4 );
-        bool flag1 = cornerPosition1 == cornerPosition3 || cornerPosition1 == cornerPosition4;
-        bool flag2 = cornerPosition2 == cornerPosition3 || cornerPosition2 == cornerPosition4;
-        if ( flag1 && flag2 )
+        bool firstCornerShared = cornerPosition1 == cornerPosition3 || cornerPosition1 == cornerPosition4;
+        bool secondCornerShared = cornerPosition2 == cornerPosition3 || cornerPosition2 == cornerPosition4;
+        if ( firstCornerShared && secondCornerShared )
         {
             return -1;
         }
 
-        if ( flag1 )
+        if ( firstCornerShared )
         {
             return index1;
         }
 
-        return flag2 ? index2 : -1;
+        return secondCornerShared ? index2 : -1;
     }
 
     public virtual int getTileX( )
@@ -138,8 +138,8 @@ public class Wall : Deco
 
     public bool isSideBlocked( int side )
     {
-        int num = ( (int)blockedSides << builtOnSide ) | ( (int)blockedSides >> ( 4 - builtOnSide ) );
-        return ( num & ( 1 << side ) ) != 0;
+        int rotatedBlockedSides = ( (int)blockedSides << builtOnSide ) | ( (int)blockedSides >> ( 4 - builtOnSide ) );
+        return ( rotatedBlockedSides & ( 1 << side ) ) != 0;
     }
 
     protected void updateBuiltOnSide( )
@@ -149,13 +149,13 @@ public class Wall : Deco
 
     private int recalculateBuiltOnSide( )
     {
-        float num = Vector3.Dot( transform.forward, Vector3.right );
-        if ( (double)num > 0.5 )
+        float rightDot = Vector3.Dot( transform.forward, Vector3.right );
+        if ( (double)rightDot > 0.5 )
         {
             return 3;
         }
 
-        if ( (double)num < -0.5 )
+        if ( (double)rightDot < -0.5 )
         {
             return 1;
         }

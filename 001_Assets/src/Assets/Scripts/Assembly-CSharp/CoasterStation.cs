@@ -284,15 +284,15 @@ public abstract class StationController : SerializedRawObject
 	protected bool areDependenciesSynchronised(List<StationController> stationControllers)
 	{
 		stationControllers.Add(this);
-		bool flag = isReadyToContinueWithSynchronisation();
-		for (int i = 0; i < synchronizedStations.Count && flag; i++)
+		bool allSynchronised = isReadyToContinueWithSynchronisation();
+		for (int i = 0; i < synchronizedStations.Count && allSynchronised; i++)
 		{
 			if (!stationControllers.Contains(synchronizedStations[i]))
 			{
-				flag = flag && synchronizedStations[i].areDependenciesSynchronised(stationControllers);
+				allSynchronised = allSynchronised && synchronizedStations[i].areDependenciesSynchronised(stationControllers);
 			}
 		}
-		return flag;
+		return allSynchronised;
 	}
 
 	protected virtual bool isReadyToContinueWithSynchronisation()
@@ -439,7 +439,7 @@ public abstract class StationController : SerializedRawObject
 
 	public virtual string getDebugInfo()
 	{
-		string text = "State: " + state;
-		return text;
+		string debugInfo = "State: " + state;
+		return debugInfo;
 	}
 }

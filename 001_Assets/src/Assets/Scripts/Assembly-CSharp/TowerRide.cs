@@ -68,25 +68,25 @@ public abstract class TowerRide : FlatRide
 		}
 		for (int i = 0; i < height - baseHeight - 1; i++)
 		{
-			GameObject gameObject = Object.Instantiate(midSectionsGOs[i % midSectionsGOs.Length]);
-			gameObject.transform.parent = base.transform;
-			gameObject.transform.localRotation = Quaternion.identity;
-			gameObject.transform.localPosition = new Vector3(0f, baseHeight + i);
-			sections.Add(gameObject);
+			GameObject midSection = Object.Instantiate(midSectionsGOs[i % midSectionsGOs.Length]);
+			midSection.transform.parent = base.transform;
+			midSection.transform.localRotation = Quaternion.identity;
+			midSection.transform.localPosition = new Vector3(0f, baseHeight + i);
+			sections.Add(midSection);
 		}
-		GameObject gameObject2 = Object.Instantiate(topSectionGO);
-		gameObject2.transform.parent = base.transform;
-		gameObject2.transform.localRotation = Quaternion.identity;
-		gameObject2.transform.localPosition = new Vector3(0f, height - 1);
-		sections.Add(gameObject2);
+		GameObject topSection = Object.Instantiate(topSectionGO);
+		topSection.transform.parent = base.transform;
+		topSection.transform.localRotation = Quaternion.identity;
+		topSection.transform.localPosition = new Vector3(0f, height - 1);
+		sections.Add(topSection);
 		Bounds bounds = towerBoundingBox.bounds;
 		Vector3 max = bounds.max;
 		bounds.max = new Vector3(max.x, (float)height + additionalTopSectionHeight, max.z);
 		towerBoundingBox.setBounds(bounds);
-		CustomColorsAbstract component = GetComponent<CustomColorsAbstract>();
-		if (component != null)
+		CustomColorsAbstract customColors = GetComponent<CustomColorsAbstract>();
+		if (customColors != null)
 		{
-			component.apply();
+			customColors.apply();
 		}
 	}
 

@@ -166,9 +166,9 @@ public class Path : ConnectedBlock, IWaterChangedListener
 			instantiateTunnel (bitmask, tunnelForm);
 
 			// frames for tunnels that terminate in this tile
-			foreach (BlockNeighbour n in getConnected ())
+			foreach (BlockNeighbour connectedNeighbour in getConnected ())
 			{
-				Path connectedPath = n.block as Path;
+				Path connectedPath = connectedNeighbour.block as Path;
 
 				bool neighborUnderground = false;
 				bool neighborUnderwater = false;
@@ -192,7 +192,7 @@ public class Path : ConnectedBlock, IWaterChangedListener
 					if (needsTransitionFrames)
 						frameGO = ScriptableSingleton<AssetManager>.Instance.glassPathTunnelTransitionFrameGO;
 
-					spawnTunnelFrame(frameGO, n.side, flip);
+					spawnTunnelFrame(frameGO, connectedNeighbour.side, flip);
 				}
 			}
 
@@ -295,8 +295,8 @@ public class Path : ConnectedBlock, IWaterChangedListener
 
 		if (dirt != null)
 		{
-			foreach (Trash t in dirt)
-				t.Kill();
+			foreach (Trash trashItem in dirt)
+				trashItem.Kill();
 		}
 
 		foreach (PathAttachment attachment in attachments)
@@ -649,9 +649,9 @@ public class Path : ConnectedBlock, IWaterChangedListener
 		{
 			// look for walls at side which have the flag "remove adjacent handrails"
 			IEnumerable<Wall> walls = gameController.park.walls.getWallsForSide(intPosition.x, intPosition.z, side);
-			foreach (Wall w in walls)
+			foreach (Wall wall in walls)
 			{
-				if (w.removeAdjacentHandrails && Mathf.RoundToInt(w.transform.position.y) == intPosition.y)
+				if (wall.removeAdjacentHandrails && Mathf.RoundToInt(wall.transform.position.y) == intPosition.y)
 					return false;
 			}
 		}
@@ -891,11 +891,11 @@ public class Path : ConnectedBlock, IWaterChangedListener
 			Deserializer.Instance.addAfterDeserializationHandler(() =>
 				{
 					var attachments = (List<object>)values["attachments"];
-					foreach (var o in attachments)
+					foreach (var attachmentReference in attachments)
 					{
-						if (o != null)
+						if (attachmentReference != null)
 						{
-							var attachment = Deserializer.Instance.resolveReference<PathAttachment>((string)o);
+							var attachment = Deserializer.Instance.resolveReference<PathAttachment>((string)attachmentReference);
 							if (attachment != null)
 								attachment.attachToPath(this);
 						}

@@ -213,24 +213,24 @@ public class Bird : MonoBehaviour
 
     private void flockingBehaviour()
     {
-        var a1 = ruleMoveTowards();
-        a1 *= 0.6f;
+        var acceleration = ruleMoveTowards();
+        acceleration *= 0.6f;
 
         if (meshRenderer.isVisible) {
-            var a2 = ruleKeepDistance();
-            var a3 = ruleFlyTowardsCentre();
-            var a4 = ruleMatchVelocity();
-            var a5 = ruleAvoidObstacles();
+            var separation = ruleKeepDistance();
+            var cohesion = ruleFlyTowardsCentre();
+            var alignment = ruleMatchVelocity();
+            var obstacleAvoidance = ruleAvoidObstacles();
 
-            var a6 = Random.insideUnitSphere;
-            a2 *= 0.6f;
-            a3 *= 0.2f;
-            a4 *= 0.2f;
+            var randomJitter = Random.insideUnitSphere;
+            separation *= 0.6f;
+            cohesion *= 0.2f;
+            alignment *= 0.2f;
 
-            a1 += a2 + a3 + a4 + a5 + a6;
+            acceleration += separation + cohesion + alignment + obstacleAvoidance + randomJitter;
         }
 
-        velocity += a1 * Time.deltaTime;
+        velocity += acceleration * Time.deltaTime;
 
         var magnitudeSqr = velocity.sqrMagnitude;
         if (magnitudeSqr >= maxSpeed * maxSpeed) {

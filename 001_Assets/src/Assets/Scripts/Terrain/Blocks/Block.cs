@@ -660,12 +660,12 @@ public abstract class Block : BuildableObject, ITerraformListener, IExtractDebug
         // Ready for pitquarter
         if ((connectedSides & (1 << 3)) != 0 && (connectedSides & (1 << 0)) != 0)
         {
-            Block b = blockData.getBlock(centerPosition, -1, 0, -1);
-            if (b != null)
+            Block diagonalBlock = blockData.getBlock(centerPosition, -1, 0, -1);
+            if (diagonalBlock != null)
             {
                 // Behind me is a full block
-                int bc = b.getConnectedSidesBitmask();
-                if ((bc & (1 << 1)) != 0 && (bc & (1 << 2)) != 0)
+                int diagonalConnectedSides = diagonalBlock.getConnectedSidesBitmask();
+                if ((diagonalConnectedSides & (1 << 1)) != 0 && (diagonalConnectedSides & (1 << 2)) != 0)
                 {
                     // My neighbour as well as the block behind me is a full block, so we are a quarter
                     connectedSides |= 1 << 4;
@@ -676,12 +676,12 @@ public abstract class Block : BuildableObject, ITerraformListener, IExtractDebug
         // Ready for pitquarter
         if ((connectedSides & (1 << 1)) != 0 && (connectedSides & (1 << 0)) != 0)
         {
-            Block b = blockData.getBlock(centerPosition, 1, 0, -1);
-            if (b != null)
+            Block diagonalBlock = blockData.getBlock(centerPosition, 1, 0, -1);
+            if (diagonalBlock != null)
             {
                 // Behind me is a full block
-                int bc = b.getConnectedSidesBitmask();
-                if ((bc & (1 << 3)) != 0 && (bc & (1 << 2)) != 0)
+                int diagonalConnectedSides = diagonalBlock.getConnectedSidesBitmask();
+                if ((diagonalConnectedSides & (1 << 3)) != 0 && (diagonalConnectedSides & (1 << 2)) != 0)
                 {
                     // My neighbour as well as the block behind me is a full block, so we are a quarter
                     connectedSides |= 1 << 5;
@@ -692,12 +692,12 @@ public abstract class Block : BuildableObject, ITerraformListener, IExtractDebug
         // Ready for pitquarter
         if ((connectedSides & (1 << 3)) != 0 && (connectedSides & (1 << 2)) != 0)
         {
-            Block b = blockData.getBlock(centerPosition, -1, 0, 1);
-            if (b != null)
+            Block diagonalBlock = blockData.getBlock(centerPosition, -1, 0, 1);
+            if (diagonalBlock != null)
             {
                 // Behind me is a full block
-                int bc = b.getConnectedSidesBitmask();
-                if ((bc & (1 << 1)) != 0 && (bc & (1 << 0)) != 0)
+                int diagonalConnectedSides = diagonalBlock.getConnectedSidesBitmask();
+                if ((diagonalConnectedSides & (1 << 1)) != 0 && (diagonalConnectedSides & (1 << 0)) != 0)
                 {
                     // My neighbour as well as the block behind me is a full block, so we are a quarter
                     connectedSides |= 1 << 6;
@@ -708,12 +708,12 @@ public abstract class Block : BuildableObject, ITerraformListener, IExtractDebug
         // Ready for pitquarter
         if ((connectedSides & (1 << 1)) != 0 && (connectedSides & (1 << 2)) != 0)
         {
-            Block b = blockData.getBlock(centerPosition, 1, 0, 1);
-            if (b != null)
+            Block diagonalBlock = blockData.getBlock(centerPosition, 1, 0, 1);
+            if (diagonalBlock != null)
             {
                 // Behind me is a full block
-                int bc = b.getConnectedSidesBitmask();
-                if ((bc & (1 << 3)) != 0 && (bc & (1 << 0)) != 0)
+                int diagonalConnectedSides = diagonalBlock.getConnectedSidesBitmask();
+                if ((diagonalConnectedSides & (1 << 3)) != 0 && (diagonalConnectedSides & (1 << 0)) != 0)
                 {
                     // My neighbour as well as the block behind me is a full block, so we are a quarter
                     connectedSides |= 1 << 7;

@@ -101,21 +101,21 @@ public class Fence : Wall, IOnPreviewRendered
                 fenceInstance.GetComponent<MeshFilter>( ).sharedMesh = meshInstance;
             }
 
-            Vector3[] vector3Array = originalMesh.vertices;
+            Vector3[] originalVertices = originalMesh.vertices;
             for ( int index = 0; index < vertices.Length; ++index )
             {
-                Vector3 vector3 = vector3Array[index];
+                Vector3 vertex = originalVertices[index];
                 if ( slopeShear == SlopeShear.EDGE_ONLY )
                 {
-                    vector3.y += terrain.getSideSlopePosition( builtOnSide, transform.TransformPoint( vector3 ) ).y -
+                    vertex.y += terrain.getSideSlopePosition( builtOnSide, transform.TransformPoint( vertex ) ).y -
                                  transform.position.y;
                 }
                 else
                 {
-                    vector3.y += terrain.getPoint( transform.TransformPoint( vector3 ) ).y - transform.position.y;
+                    vertex.y += terrain.getPoint( transform.TransformPoint( vertex ) ).y - transform.position.y;
                 }
 
-                vertices[index] = vector3;
+                vertices[index] = vertex;
             }
 
             meshInstance.vertices = vertices;
@@ -187,17 +187,17 @@ public class Fence : Wall, IOnPreviewRendered
             return;
         }
 
-        foreach ( var o in postInstances )
+        foreach ( var oldPost in postInstances )
         {
-            Destroy( o );
+            Destroy( oldPost );
         }
 
         postInstances.Clear( );
         int builtOnSide = getBuiltOnSide( );
-        int index1 = builtOnSide;
-        int index2 = ( builtOnSide + 1 ) % 4;
-        var flag1 = true;
-        var flag2 = true;
+        int firstCorner = builtOnSide;
+        int secondCorner = ( builtOnSide + 1 ) % 4;
+        var needsFirstPost = true;
+        var needsSecondPost = true;
         foreach ( var nearbyWall in gameController.park.walls.getNearbyWalls( getTileX( ), getTileZ( ) ) )
         {
             if ( !( nearbyWall is Fence ) )
@@ -213,29 +213,29 @@ public class Fence : Wall, IOnPreviewRendered
                 continue;
             }
 
-            if ( sharedCornerWith1 == index1 )
+            if ( sharedCornerWith1 == firstCorner )
             {
-                flag1 = false;
+                needsFirstPost = false;
             }
-            else if ( sharedCornerWith1 == index2 )
+            else if ( sharedCornerWith1 == secondCorner )
             {
-                flag2 = false;
+                needsSecondPost = false;
             }
 
-            if ( !flag1 && !flag2 )
+            if ( !needsFirstPost && !needsSecondPost )
             {
                 break;
             }
         }
 
-        if ( flag1 )
+        if ( needsFirstPost )
         {
-            instantiatePost( index1 );
+            instantiatePost( firstCorner );
         }
 
-        if ( flag2 )
+        if ( needsSecondPost )
         {
-            instantiatePost( index2 );
+            instantiatePost( secondCorner );
         }
 
         if ( isPreview )
@@ -244,7 +244,7 @@ public class Fence : Wall, IOnPreviewRendered
         }
 
         Utility.attachMouseSelectionCollidersRecursive( transform );
-        if ( ( !flag1 && !flag2 ) || customColors == null )
+        if ( ( !needsFirstPost && !needsSecondPost ) || customColors == null )
         {
             return;
         }
