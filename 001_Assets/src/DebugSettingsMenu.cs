@@ -11,8 +11,8 @@ public class DebugSettingsMenu : DebugWindow
         style.fontStyle = FontStyle.Bold;
         GameController.Instance.park.settings.resourcesEnabled = GUILayout.Toggle(GameController.Instance.park.settings.resourcesEnabled, "Resource System", new GUILayoutOption[0]);
         Global.CAN_BUILD_OUTSIDE_PARKBOUNDS = GUILayout.Toggle(Global.CAN_BUILD_OUTSIDE_PARKBOUNDS, "Build outside Park", new GUILayoutOption[0]);
-        bool b = GUILayout.Toggle(Global.DRAW_COORDS_AT_MOUSE, "Draw Coordinates (Mouse)", new GUILayoutOption[0]);
-        this.gameController.setMouseInspectorEnabled(b);
+        bool drawCoordsAtMouse = GUILayout.Toggle(Global.DRAW_COORDS_AT_MOUSE, "Draw Coordinates (Mouse)", new GUILayoutOption[0]);
+        this.gameController.setMouseInspectorEnabled(drawCoordsAtMouse);
         Global.USE_RUNTIME_BATCHER = GUILayout.Toggle(Global.USE_RUNTIME_BATCHER, "Auto-batch meshes", new GUILayoutOption[0]);
         Global.CULL_ONSCREEN = GUILayout.Toggle(Global.CULL_ONSCREEN, "Cull on-screen", new GUILayoutOption[0]);
         GUILayout.Space(20f);
@@ -49,11 +49,11 @@ public class DebugSettingsMenu : DebugWindow
         GUILayout.Label("Time Scale x" + Time.timeScale.ToString("F2"), new GUILayoutOption[0]);
         Time.timeScale = GUILayout.HorizontalSlider(Time.timeScale, 0.0f, 3f, new GUILayoutOption[0]);
         GUILayout.Label("Money", style, new GUILayoutOption[0]);
-        int result;
-        int requiredAmount = Mathf.RoundToInt(GameController.Instance.park.parkInfo.money);
-        int.TryParse(GUILayout.TextField(requiredAmount.ToString(), new GUILayoutOption[0]), out result);
-        if (result != requiredAmount)
-            GameController.Instance.park.parkInfo.setMoney(result);
+        int enteredMoney;
+        int currentMoney = Mathf.RoundToInt(GameController.Instance.park.parkInfo.money);
+        int.TryParse(GUILayout.TextField(currentMoney.ToString(), new GUILayoutOption[0]), out enteredMoney);
+        if (enteredMoney != currentMoney)
+            GameController.Instance.park.parkInfo.setMoney(enteredMoney);
         GUILayout.Label("Nausea x" + Global.PERSON_NAUSEA_MULTIPLICATOR.ToString("F2"), new GUILayoutOption[0]);
         Global.PERSON_NAUSEA_MULTIPLICATOR = GUILayout.HorizontalSlider(Global.PERSON_NAUSEA_MULTIPLICATOR, 0.0f, 5f, new GUILayoutOption[0]);
         GUILayout.Label("Hunger", new GUILayoutOption[0]);
@@ -70,9 +70,9 @@ public class DebugSettingsMenu : DebugWindow
         if (GUILayout.Button("Toggle Rain", new GUILayoutOption[0]))
             GameController.Instance.park.weatherController.debugToggleRain();
         GUILayout.Label("Temperature", new GUILayoutOption[0]);
-        float num = GUILayout.HorizontalSlider(GameController.Instance.park.weatherController.Temperature, -15f, 30f, new GUILayoutOption[0]);
-        if (num != GameController.Instance.park.weatherController.Temperature)
-            GameController.Instance.park.weatherController.Temperature = num;
+        float temperature = GUILayout.HorizontalSlider(GameController.Instance.park.weatherController.Temperature, -15f, 30f, new GUILayoutOption[0]);
+        if (temperature != GameController.Instance.park.weatherController.Temperature)
+            GameController.Instance.park.weatherController.Temperature = temperature;
         GUILayout.BeginHorizontal(new GUILayoutOption[0]);
         this.testNotification = GUILayout.TextField(this.testNotification, new GUILayoutOption[0]);
         if (GUILayout.Button("Notify", new GUILayoutOption[0]))

@@ -343,36 +343,36 @@ public class AssetManager : ScriptableSingleton<AssetManager>, IExtractString
 		waterStormWaveGO.CreatePool();
 		waterRainSplashGO.CreatePool();
 		terrainQuadGO.CreatePool();
-		TerrainType[] array = terrainTypes;
-		foreach (TerrainType terrainType in array)
+		TerrainType[] allTerrainTypes = terrainTypes;
+		foreach (TerrainType terrainType in allTerrainTypes)
 		{
-			GameObject[] array2 = terrainType.groundDecoratorGOs;
-			foreach (GameObject gameObject in array2)
+			GameObject[] groundDecorators = terrainType.groundDecoratorGOs;
+			foreach (GameObject groundDecorator in groundDecorators)
 			{
-				gameObject.CreatePool(250);
+				groundDecorator.CreatePool(250);
 			}
-			GameObject[] array3 = terrainType.groundDecoratorSprinkledGOs;
-			foreach (GameObject gameObject2 in array3)
+			GameObject[] sprinkledDecorators = terrainType.groundDecoratorSprinkledGOs;
+			foreach (GameObject sprinkledDecorator in sprinkledDecorators)
 			{
-				gameObject2.CreatePool(250);
+				sprinkledDecorator.CreatePool(250);
 			}
 		}
 		decoObjects.Sort((Deco s1, Deco s2) => {
-			int num = 0;
+			int comparison = 0;
 			if (s1 != null && s2 != null)
 			{
-				string name = s1.getName();
-				string name2 = s2.getName();
-				if (name != null && name2 != null)
+				string s1Name = s1.getName();
+				string s2Name = s2.getName();
+				if (s1Name != null && s2Name != null)
 				{
-					num = name.CompareTo(name2);
+					comparison = s1Name.CompareTo(s2Name);
 				}
 			}
-			if (num == 0)
+			if (comparison == 0)
 			{
 				return Array.IndexOf(serializablePrefabs.gameObjects, s1.gameObject) - Array.IndexOf(serializablePrefabs.gameObjects, s2.gameObject);
 			}
-			return num;
+			return comparison;
 		});
 		shopObjects.Sort((Shop s1, Shop s2) => s1.getName().CompareTo(s2.getName()));
 		attractionObjects.Sort((Attraction s1, Attraction s2) => s1.getName().CompareTo(s2.getName()));
@@ -380,58 +380,58 @@ public class AssetManager : ScriptableSingleton<AssetManager>, IExtractString
 
 	public void OnEnable()
 	{
-		foreach (KeyValuePair<string, string> item in new Dictionary<string, string>(deprecatedPrefabMapping))
+		foreach (KeyValuePair<string, string> mapping in new Dictionary<string, string>(deprecatedPrefabMapping))
 		{
-			string value = item.Value;
-			string value2;
-			while (deprecatedPrefabMapping.TryGetValue(value, out value2) && value2 != item.Value)
+			string resolvedName = mapping.Value;
+			string nextName;
+			while (deprecatedPrefabMapping.TryGetValue(resolvedName, out nextName) && nextName != mapping.Value)
 			{
-				value = value2;
+				resolvedName = nextName;
 			}
-			if (value != item.Value)
+			if (resolvedName != mapping.Value)
 			{
-				deprecatedPrefabMapping[item.Key] = value;
+				deprecatedPrefabMapping[mapping.Key] = resolvedName;
 			}
 		}
-		int num = 0;
-		GameObject[] array = serializablePrefabs.gameObjects;
-		foreach (GameObject gameObject in array)
+		int index = 0;
+		GameObject[] prefabGOs = serializablePrefabs.gameObjects;
+		foreach (GameObject prefabGO in prefabGOs)
 		{
-			if (gameObject == null)
+			if (prefabGO == null)
 			{
 				Debug.LogWarning("Prefab doesn't exist anymore. Rebuild prefab list!");
 			}
 			else
 			{
-				SerializedMonoBehaviour component = gameObject.GetComponent<SerializedMonoBehaviour>();
-				if (component != null)
+				SerializedMonoBehaviour prefabBehaviour = prefabGO.GetComponent<SerializedMonoBehaviour>();
+				if (prefabBehaviour != null)
 				{
-					registerObject(component);
-					Prefabs key = (Prefabs)num;
-					prefabNameAssoc.Add(key, key.ToString());
+					registerObject(prefabBehaviour);
+					Prefabs prefabKey = (Prefabs)index;
+					prefabNameAssoc.Add(prefabKey, prefabKey.ToString());
 				}
-				num++;
+				index++;
 			}
 		}
-		num = 0;
-		ScriptableObject[] array2 = scriptableObjectPrefabs.scriptableObjects;
-		foreach (ScriptableObject scriptableObject in array2)
+		index = 0;
+		ScriptableObject[] prefabScriptableObjects = scriptableObjectPrefabs.scriptableObjects;
+		foreach (ScriptableObject scriptableObject in prefabScriptableObjects)
 		{
 			if (scriptableObject is ReferenceableScriptableObject)
 			{
                 registerObject(scriptableObject);
-				ScriptableObjectPrefab key2 = (ScriptableObjectPrefab)num;
-				scriptableObjectPrefabNameAssoc.Add(key2, key2.ToString());
+				ScriptableObjectPrefab scriptableObjectKey = (ScriptableObjectPrefab)index;
+				scriptableObjectPrefabNameAssoc.Add(scriptableObjectKey, scriptableObjectKey.ToString());
 			}
-			num++;
+			index++;
 		}
-		ColorCorrectionFilter[] array3 = defaultColorCorrectionFilters;
-		foreach (ColorCorrectionFilter colorCorrectionFilter in array3)
+		ColorCorrectionFilter[] defaultFilters = defaultColorCorrectionFilters;
+		foreach (ColorCorrectionFilter colorCorrectionFilter in defaultFilters)
 		{
 			registerColorCorrectionFilter(colorCorrectionFilter);
 		}
-		ThemeContainer[] array4 = defaultThemes;
-		foreach (ThemeContainer theme in array4)
+		ThemeContainer[] defaultThemeContainers = defaultThemes;
+		foreach (ThemeContainer theme in defaultThemeContainers)
 		{
 			registerTheme(theme);
 		}
@@ -628,11 +628,11 @@ public class AssetManager : ScriptableSingleton<AssetManager>, IExtractString
 			Debug.LogError("Can't register color correction filter - identifier property is null.");
 			return;
 		}
-		foreach (ColorCorrectionFilter colorCorrectionFilter2 in colorCorrectionFilters.ToArray())
+		foreach (ColorCorrectionFilter existingFilter in colorCorrectionFilters.ToArray())
 		{
-			if (colorCorrectionFilter2.identifier == colorCorrectionFilter.identifier)
+			if (existingFilter.identifier == colorCorrectionFilter.identifier)
 			{
-				unregisterColorCorrectionFilter(colorCorrectionFilter2);
+				unregisterColorCorrectionFilter(existingFilter);
 			}
 		}
 		colorCorrectionFilters.Add(colorCorrectionFilter);
@@ -650,10 +650,10 @@ public class AssetManager : ScriptableSingleton<AssetManager>, IExtractString
 
 	public ThemeContainer getTheme(string themeTag)
 	{
-		ThemeContainer value;
-		if (themeTagThemeContainerAssoc.TryGetValue(themeTag, out value))
+		ThemeContainer themeContainer;
+		if (themeTagThemeContainerAssoc.TryGetValue(themeTag, out themeContainer))
 		{
-			return value;
+			return themeContainer;
 		}
 		return null;
 	}
@@ -713,9 +713,9 @@ public class AssetManager : ScriptableSingleton<AssetManager>, IExtractString
 			{
 				return null;
 			}
-			string text = deprecatedPrefabMapping[prefabName];
-			Debug.LogWarning("Deprecated prefab " + prefabName + " - using " + text);
-			prefabName = text;
+			string replacementName = deprecatedPrefabMapping[prefabName];
+			Debug.LogWarning("Deprecated prefab " + prefabName + " - using " + replacementName);
+			prefabName = replacementName;
 			if (!serializeableMonoBehaviours.ContainsKey(prefabName))
 			{
 				return null;
@@ -760,10 +760,10 @@ public class AssetManager : ScriptableSingleton<AssetManager>, IExtractString
 
 	public T instantiatePrefab<T>(Prefabs prefab, Vector3 position, Quaternion rotation) where T : SerializedMonoBehaviour
 	{
-		string text = resolvePrefabName(prefab);
-		if (text != null)
+		string resolvedPrefabName = resolvePrefabName(prefab);
+		if (resolvedPrefabName != null)
 		{
-			return instantiatePrefab<T>(text, position, rotation);
+			return instantiatePrefab<T>(resolvedPrefabName, position, rotation);
 		}
 		return null;
 	}

@@ -63,25 +63,25 @@ namespace Parkitect.UI
 
         private void refreshCampaignLists(AbstractCampaign c = null)
         {
-            foreach (Transform transform in this.runningCampaignsHolder.transform)
+            foreach (Transform runningChild in this.runningCampaignsHolder.transform)
             {
-                UnityEngine.Object.Destroy(transform.gameObject);
+                UnityEngine.Object.Destroy(runningChild.gameObject);
             }
-            foreach (Transform transform2 in this.endedCampaignsHolder.transform)
+            foreach (Transform endedChild in this.endedCampaignsHolder.transform)
             {
-                UnityEngine.Object.Destroy(transform2.gameObject);
+                UnityEngine.Object.Destroy(endedChild.gameObject);
             }
-            foreach (AdvertisingCampaign current in GameController.Instance.park.campaignRunner.runningCampaigns.OfType<AdvertisingCampaign>())
+            foreach (AdvertisingCampaign runningCampaign in GameController.Instance.park.campaignRunner.runningCampaigns.OfType<AdvertisingCampaign>())
             {
                 CampaignEntry campaignEntry = UnityEngine.Object.Instantiate<CampaignEntry>(ScriptableSingleton<UIAssetManager>.Instance.campaignEntryGO);
-                campaignEntry.setCampaign(current);
+                campaignEntry.setCampaign(runningCampaign);
                 campaignEntry.transform.SetParent(this.runningCampaignsHolder.transform, false);
             }
-            foreach (AdvertisingCampaign current2 in GameController.Instance.park.campaignRunner.endedCampaigns.OfType<AdvertisingCampaign>())
+            foreach (AdvertisingCampaign endedCampaign in GameController.Instance.park.campaignRunner.endedCampaigns.OfType<AdvertisingCampaign>())
             {
-                CampaignEntry campaignEntry2 = UnityEngine.Object.Instantiate<CampaignEntry>(ScriptableSingleton<UIAssetManager>.Instance.campaignEntryGO);
-                campaignEntry2.setCampaign(current2);
-                campaignEntry2.transform.SetParent(this.endedCampaignsHolder.transform, false);
+                CampaignEntry endedCampaignEntry = UnityEngine.Object.Instantiate<CampaignEntry>(ScriptableSingleton<UIAssetManager>.Instance.campaignEntryGO);
+                endedCampaignEntry.setCampaign(endedCampaign);
+                endedCampaignEntry.transform.SetParent(this.endedCampaignsHolder.transform, false);
             }
         }
 
@@ -182,11 +182,11 @@ namespace Parkitect.UI
 
         private void updateStartButtonAndTooltip(float newmoney = 0f)
         {
-            bool flag = this.selectedCampaign.isFullySetUp();
-            bool flag2 = this.campaignForAdvertisableExists(this.selectedCampaign);
-            this.startButton.interactable = (flag && !flag2);
-            this.tooltip.enabled = (!flag || flag2);
-            if (flag2)
+            bool isSetUp = this.selectedCampaign.isFullySetUp();
+            bool alreadyAdvertised = this.campaignForAdvertisableExists(this.selectedCampaign);
+            this.startButton.interactable = (isSetUp && !alreadyAdvertised);
+            this.tooltip.enabled = (!isSetUp || alreadyAdvertised);
+            if (alreadyAdvertised)
             {
                 this.tooltip.text = I18N.GetString("You already have a campaign for {0}", new object[]
                 {
@@ -201,9 +201,9 @@ namespace Parkitect.UI
 
         private bool campaignForAdvertisableExists(AdvertisingCampaign campaign)
         {
-            foreach (AdvertisingCampaign current in GameController.Instance.park.campaignRunner.runningCampaigns)
+            foreach (AdvertisingCampaign runningCampaign in GameController.Instance.park.campaignRunner.runningCampaigns)
             {
-                if (campaign.isAdvertisementFor(current.advertisable))
+                if (campaign.isAdvertisementFor(runningCampaign.advertisable))
                 {
                     return true;
                 }

@@ -137,17 +137,17 @@ namespace Parkitect.UI
 			}
 			for (int i = entries.Count - 1; i >= 0; i--)
 			{
-				bool flag = false;
+				bool matchesCategory = false;
 				foreach (string categoryTag in this.categoryTagsExtractor(entries[i]))
 				{
 					if (categoryTag != this.currentlySelectedCategoryPath && !categoryTag.StartsWith(subPathPrefix))
 					{
 						continue;
 					}
-					flag = true;
+					matchesCategory = true;
 					break;
 				}
-				if (!flag)
+				if (!matchesCategory)
 				{
 					entries.RemoveAt(i);
 				}

@@ -163,9 +163,9 @@ public class Guest : Person
 
     protected override List<string> getExposedTransforms()
     {
-        List<string> list = base.getExposedTransforms();
-        list.Add(spine.name);
-        return list;
+        List<string> exposedTransforms = base.getExposedTransforms();
+        exposedTransforms.Add(spine.name);
+        return exposedTransforms;
     }
 
     public override void addToInventory(Item inventoryItem)
@@ -259,18 +259,18 @@ public class Guest : Person
         float cleanlinessRating = getCleanlinessRating();
         float priceSatisfactionRating = getPriceSatisfactionRating();
         float experiencesRating = getExperiencesRating();
-        List<Experience> list = experienceLog.getExperiences();
-        int num = 0;
-        for (int i = 0; i < list.Count; i++)
+        List<Experience> experiences = experienceLog.getExperiences();
+        int ridesVisited = 0;
+        for (int i = 0; i < experiences.Count; i++)
         {
-            if (list[i] is EnteredAttractionExperience)
+            if (experiences[i] is EnteredAttractionExperience)
             {
-                num++;
+                ridesVisited++;
             }
         }
         gameController.park.parkInfo.addTimeInParkToAverage(ParkInfo.ParkTime - parkEnterTime);
         gameController.park.parkInfo.addMoneySpentToAverage(moneySpent);
-        gameController.park.parkInfo.addRidesVisitedToAverage(num);
+        gameController.park.parkInfo.addRidesVisitedToAverage(ridesVisited);
         gameController.park.parkInfo.addFoodConsumedToAverage(FoodConsumed);
         EventManager.Instance.RaiseOnParkRatingChanged();
         GameController.Instance.park.parkInfo.addParkRatingThought(this, cleanlinessRating, priceSatisfactionRating, experiencesRating);
@@ -286,37 +286,37 @@ public class Guest : Person
 
     public float getExperiencesRating()
     {
-        int num = positiveThoughtsCount + negativeThoughtsCount;
-        float num2 = 0.5f;
-        if (num > 0)
+        int thoughtsCount = positiveThoughtsCount + negativeThoughtsCount;
+        float positiveRatio = 0.5f;
+        if (thoughtsCount > 0)
         {
-            num2 = (float) positiveThoughtsCount / (float) num;
-            gameController.park.parkInfo.rateExperiences(num2);
+            positiveRatio = (float) positiveThoughtsCount / (float) thoughtsCount;
+            gameController.park.parkInfo.rateExperiences(positiveRatio);
         }
-        return num2;
+        return positiveRatio;
     }
 
     public float getCleanlinessRating()
     {
-        float num = 0.5f;
-        int num2 = tilesWalked / 8;
-        if (num2 > 0)
+        float cleanliness = 0.5f;
+        int walkedTileGroups = tilesWalked / 8;
+        if (walkedTileGroups > 0)
         {
-            num = Mathf.Clamp01(1f - dirtEncountered / (float) num2);
-            gameController.park.parkInfo.rateCleanliness(num);
+            cleanliness = Mathf.Clamp01(1f - dirtEncountered / (float) walkedTileGroups);
+            gameController.park.parkInfo.rateCleanliness(cleanliness);
         }
-        return num;
+        return cleanliness;
     }
 
     public float getPriceSatisfactionRating()
     {
-        float num = 0.5f;
+        float priceSatisfaction = 0.5f;
         if (priceSatisfactionCount > 0)
         {
-            num = priceSatisfactionSum / priceSatisfactionCount;
-            gameController.park.parkInfo.ratePriceSatisfaction(num);
+            priceSatisfaction = priceSatisfactionSum / priceSatisfactionCount;
+            gameController.park.parkInfo.ratePriceSatisfaction(priceSatisfaction);
         }
-        return num;
+        return priceSatisfaction;
     }
 
     private void onEnterPark()
@@ -547,9 +547,9 @@ public class Guest : Person
         base.tick();
         if (entertainerInfluence > 0f)
         {
-            float num = 0.0033333334f * deltaTime;
-            entertainerInfluence = Mathf.Clamp(entertainerInfluence - num, 0f, 0.0033333334f);
-            Happiness += num;
+            float happinessGain = 0.0033333334f * deltaTime;
+            entertainerInfluence = Mathf.Clamp(entertainerInfluence - happinessGain, 0f, 0.0033333334f);
+            Happiness += happinessGain;
         }
 
         if (Happiness > happinessThresholdIsAngry)
@@ -596,8 +596,8 @@ public class Guest : Person
 
     public void setPukeCountdown()
     {
-        float value = (Nausea - Person.nauseaThresholdIsSick) / 0.33999997f;
-        pukeCountdown = Utility.expovariate(10f + 30f * (1f - value));
+        float sicknessLevel = (Nausea - Person.nauseaThresholdIsSick) / 0.33999997f;
+        pukeCountdown = Utility.expovariate(10f + 30f * (1f - sicknessLevel));
     }
 
     public override bool doesCarryTrash()
@@ -641,12 +641,12 @@ public class Guest : Person
         {
             if (visitingState != VisitingState.IN_PARK) return;
             if (currentBlock is Queue || currentBlock is EmployeePath) return;
-            float num = tickDeltaTimeVisible;
+            float planChance = tickDeltaTimeVisible;
             if (ParkInfo.ParkTime - lastScenicRideLeaveTime < 60)
             {
-                num *= 2f;
+                planChance *= 2f;
             }
-            if (!ownsParkMap && (PathfindingScheduler.Instance.getCurrentJobCount() > 0 || UnityEngine.Random.value > num))
+            if (!ownsParkMap && (PathfindingScheduler.Instance.getCurrentJobCount() > 0 || UnityEngine.Random.value > planChance))
             {
                 return;
             }

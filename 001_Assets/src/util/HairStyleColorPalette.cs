@@ -16,25 +16,25 @@ public class HairStyleColorPalette : MonoBehaviour
 
     public Color getRandomColor(System.Random randomGenerator)
     {
-        float num = 0f;
-        HairStyleColor[] array = colors;
-        for (int i = 0; i < array.Length; i++)
+        float totalProbability = 0f;
+        HairStyleColor[] allColors = colors;
+        for (int i = 0; i < allColors.Length; i++)
         {
-            HairStyleColor hairStyleColor = array[i];
-            num += hairStyleColor.probability;
+            HairStyleColor hairStyleColor = allColors[i];
+            totalProbability += hairStyleColor.probability;
         }
-        float num2 = randomGenerator.NextFloat(0f, num);
-        HairStyleColor hairStyleColor2 = colors[0];
-        float num3 = 0f;
+        float roll = randomGenerator.NextFloat(0f, totalProbability);
+        HairStyleColor chosenColor = colors[0];
+        float cumulativeProbability = 0f;
         for (int j = 0; j < colors.Length; j++)
         {
-            num3 += colors[j].probability;
-            if (num3 >= num2)
+            cumulativeProbability += colors[j].probability;
+            if (cumulativeProbability >= roll)
             {
-                hairStyleColor2 = colors[j];
+                chosenColor = colors[j];
                 break;
             }
         }
-        return hairStyleColor2.colorGradient.Evaluate(randomGenerator.NextFloat(0f, 1f));
+        return chosenColor.colorGradient.Evaluate(randomGenerator.NextFloat(0f, 1f));
     }
 }

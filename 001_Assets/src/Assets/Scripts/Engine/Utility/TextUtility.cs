@@ -21,47 +21,47 @@ public abstract class TextUtility
 
     public static string formatHeightmark(float height)
     {
-        float num = Mathf.FloorToInt(height);
-        float num2 = height - num;
-        num2 -= 0.0625f;
-        char c = '?';
-        if (num2 < 0f)
+        float wholeHeight = Mathf.FloorToInt(height);
+        float fraction = height - wholeHeight;
+        fraction -= 0.0625f;
+        char fractionChar = '?';
+        if (fraction < 0f)
         {
-            return num.ToString();
+            return wholeHeight.ToString();
         }
-        if ((double)num2 < 0.125)
+        if ((double)fraction < 0.125)
         {
-            c = '\u215b';
+            fractionChar = '\u215b';
         }
-        else if ((double)num2 < 0.25)
+        else if ((double)fraction < 0.25)
         {
-            c = '\u00bc';
+            fractionChar = '\u00bc';
         }
-        else if ((double)num2 < 0.375)
+        else if ((double)fraction < 0.375)
         {
-            c = '\u215c';
+            fractionChar = '\u215c';
         }
-        else if ((double)num2 < 0.5)
+        else if ((double)fraction < 0.5)
         {
-            c = '\u00bd';
+            fractionChar = '\u00bd';
         }
-        else if ((double)num2 < 0.625)
+        else if ((double)fraction < 0.625)
         {
-            c = '\u215d';
+            fractionChar = '\u215d';
         }
-        else if ((double)num2 < 0.75)
+        else if ((double)fraction < 0.75)
         {
-            c = '\u00be';
+            fractionChar = '\u00be';
         }
-        else if ((double)num2 < 0.875)
+        else if ((double)fraction < 0.875)
         {
-            c = '\u215e';
+            fractionChar = '\u215e';
         }
         else
         {
             return Mathf.RoundToInt(height).ToString();
         }
-        return num + " " + c;
+        return wholeHeight + " " + fractionChar;
     }
 
     public static string formatPrice(float money)
@@ -114,13 +114,13 @@ public abstract class TextUtility
     {
         if (time >= 3600)
         {
-            int num = time / 3600;
-            time -= num * 300 * 12;
+            int years = time / 3600;
+            time -= years * 300 * 12;
             if (time > 300)
             {
-                return string.Concat(I18N.GetPluralString("{0} year", "{0} years", num), ", ", I18N.GetPluralString("{0} month", "{0} months", time / 300));
+                return string.Concat(I18N.GetPluralString("{0} year", "{0} years", years), ", ", I18N.GetPluralString("{0} month", "{0} months", time / 300));
             }
-            return I18N.GetPluralString("{0} year", "{0} years", num);
+            return I18N.GetPluralString("{0} year", "{0} years", years);
         }
         if (time >= 300)
         {

@@ -23,13 +23,13 @@ public class Stock : SerializedRawObject
 
 	public void modify(string resourceName, float amount)
 	{
-		float num = 0f;
+		float storedAmount = 0f;
 		if (resourceNameContentAssoc.ContainsKey(resourceName))
 		{
-			num = resourceNameContentAssoc[resourceName];
+			storedAmount = resourceNameContentAssoc[resourceName];
 		}
-		num += amount;
-		resourceNameContentAssoc[resourceName] = num;
+		storedAmount += amount;
+		resourceNameContentAssoc[resourceName] = storedAmount;
 		if (this.OnContentChanged != null)
 		{
 			this.OnContentChanged();
@@ -73,16 +73,16 @@ public class Stock : SerializedRawObject
 	public override void deserialize(SerializationContext context, Dictionary<string, object> values)
 	{
 		base.deserialize(context, values);
-		Dictionary<string, object> dictionary = (Dictionary<string, object>)values["content"];
-		foreach (string item in dictionary.Keys)
+		Dictionary<string, object> savedContent = (Dictionary<string, object>)values["content"];
+		foreach (string resourceName in savedContent.Keys)
 		{
-			if (ScriptableSingleton<AssetManager>.Instance.getReferenceableScriptableObject<Resource>(item) != null)
+			if (ScriptableSingleton<AssetManager>.Instance.getReferenceableScriptableObject<Resource>(resourceName) != null)
 			{
-				resourceNameContentAssoc[item] = (float)(double)dictionary[item];
+				resourceNameContentAssoc[resourceName] = (float)(double)savedContent[resourceName];
 			}
 			else
 			{
-				Debug.LogWarning("There's no resource named " + item);
+				Debug.LogWarning("There's no resource named " + resourceName);
 			}
 		}
 	}

@@ -31,11 +31,11 @@ public class Toilet : AdmissionShop
 	protected override void Awake()
 	{
 		base.Awake();
-		GameObject gameObject = Object.Instantiate(dirtyFogGO);
-		gameObject.transform.parent = transform;
-		gameObject.transform.localPosition = Vector3.zero;
-		gameObject.transform.localRotation = Quaternion.identity;
-		dirtyFogParticles = gameObject.GetComponentsInChildren<ParticleSystem>();
+		GameObject dirtyFogInstance = Object.Instantiate(dirtyFogGO);
+		dirtyFogInstance.transform.parent = transform;
+		dirtyFogInstance.transform.localPosition = Vector3.zero;
+		dirtyFogInstance.transform.localRotation = Quaternion.identity;
+		dirtyFogParticles = dirtyFogInstance.GetComponentsInChildren<ParticleSystem>();
 	}
 
 	public override void Initialize()
@@ -127,8 +127,8 @@ public class Toilet : AdmissionShop
 
 	private void checkEnableDirtyFog()
 	{
-		ParticleSystem[] array = dirtyFogParticles;
-		foreach (ParticleSystem particleSystem in array)
+		ParticleSystem[] fogParticles = dirtyFogParticles;
+		foreach (ParticleSystem particleSystem in fogParticles)
 		{
 			ParticleSystem.EmissionModule emission = particleSystem.emission;
 			emission.enabled = requiresCleaning();
@@ -146,25 +146,25 @@ public class Toilet : AdmissionShop
 
 	protected override float calculateInterest(Person person)
 	{
-		float num = Mathf.Max(person.ToiletUrgency, person.Nausea);
-		if (num < 0.25f)
+		float urgency = Mathf.Max(person.ToiletUrgency, person.Nausea);
+		if (urgency < 0.25f)
 		{
 			return 0f;
 		}
-		return Mathf.Clamp01(num) * Mathf.Lerp(1f, 0.75f, dirtiness);
+		return Mathf.Clamp01(urgency) * Mathf.Lerp(1f, 0.75f, dirtiness);
 	}
 
 	public override float calculateRealisticValueFor(Person person)
 	{
-		float num = Mathf.Max(person.ToiletUrgency, person.Nausea);
-		float amount = 3.125f * num * num + 1.875f * num;
+		float urgency = Mathf.Max(person.ToiletUrgency, person.Nausea);
+		float amount = 3.125f * urgency * urgency + 1.875f * urgency;
 		return getIndividuallyAdjustedValue(amount, person);
 	}
 
 	public override float calculatePerceivedValueFor(Person person)
 	{
-		float num = Mathf.Max(person.ToiletUrgency, person.Nausea);
-		float amount = Mathf.Max(calculateRealisticValueFor(person), 52.0833f * num * num * num - 43.75f * num * num + 11.6667f * num);
+		float urgency = Mathf.Max(person.ToiletUrgency, person.Nausea);
+		float amount = Mathf.Max(calculateRealisticValueFor(person), 52.0833f * urgency * urgency * urgency - 43.75f * urgency * urgency + 11.6667f * urgency);
 		return getIndividuallyAdjustedValue(amount, person);
 	}
 
@@ -180,8 +180,8 @@ public class Toilet : AdmissionShop
 
 	public override System.Collections.Generic.List<RectTransform> getInfoUIPanels()
 	{
-		System.Collections.Generic.List<RectTransform> list = base.getInfoUIPanels();
-		list.Add(Object.Instantiate(ScriptableSingleton<UIAssetManager>.Instance.toiletInfoPanelGO));
-		return list;
+		System.Collections.Generic.List<RectTransform> infoPanels = base.getInfoUIPanels();
+		infoPanels.Add(Object.Instantiate(ScriptableSingleton<UIAssetManager>.Instance.toiletInfoPanelGO));
+		return infoPanels;
 	}
 }

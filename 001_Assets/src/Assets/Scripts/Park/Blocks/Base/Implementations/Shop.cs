@@ -80,20 +80,20 @@ public abstract class Shop : Block, IOpinionableObject, ICustomizableName, IRese
 				continue;
 			}
 			Path path = (Path)blockNeighbour.block;
-			GameObject gameObject = Object.Instantiate(ScriptableSingleton<AssetManager>.Instance.pathTileMapper.tileShopConnectorGO);
-			gameObject.GetComponent<Renderer>().sharedMaterial = ScriptableSingleton<AssetManager>.Instance.pathStyles.getPathStyle(path.pathStyleID).material;
+			GameObject connectorGO = Object.Instantiate(ScriptableSingleton<AssetManager>.Instance.pathTileMapper.tileShopConnectorGO);
+			connectorGO.GetComponent<Renderer>().sharedMaterial = ScriptableSingleton<AssetManager>.Instance.pathStyles.getPathStyle(path.pathStyleID).material;
 			if (tile == null)
 			{
-				tile = gameObject;
+				tile = connectorGO;
 				tile.transform.parent = transform;
 				tile.transform.localPosition = new Vector3(0f, 0.004f, 0f);
 			}
 			else
 			{
-				gameObject.transform.parent = tile.transform;
-				gameObject.transform.localPosition = Vector3.zero;
+				connectorGO.transform.parent = tile.transform;
+				connectorGO.transform.localPosition = Vector3.zero;
 			}
-			gameObject.transform.forward = getAttachmentForward(blockNeighbour.side);
+			connectorGO.transform.forward = getAttachmentForward(blockNeighbour.side);
 		}
 	}
 
@@ -112,22 +112,22 @@ public abstract class Shop : Block, IOpinionableObject, ICustomizableName, IRese
 	public override Vector3 makeValidWalkToPosition(Vector3 walkFrom, Vector3 walkTo)
 	{
 		walkTo = getClosestBorderPoint(walkFrom);
-		Vector3 vector = walkTo - (Vector3)intPosition;
-		if (vector.x < getMinWalkRange())
+		Vector3 localOffset = walkTo - (Vector3)intPosition;
+		if (localOffset.x < getMinWalkRange())
 		{
-			walkTo.x += getMinWalkRange() - vector.x;
+			walkTo.x += getMinWalkRange() - localOffset.x;
 		}
-		else if (vector.x > getMaxWalkRange())
+		else if (localOffset.x > getMaxWalkRange())
 		{
-			walkTo.x += getMaxWalkRange() - vector.x;
+			walkTo.x += getMaxWalkRange() - localOffset.x;
 		}
-		if (vector.z < getMinWalkRange())
+		if (localOffset.z < getMinWalkRange())
 		{
-			walkTo.z += getMinWalkRange() - vector.z;
+			walkTo.z += getMinWalkRange() - localOffset.z;
 		}
-		else if (vector.z > getMaxWalkRange())
+		else if (localOffset.z > getMaxWalkRange())
 		{
-			walkTo.z += getMaxWalkRange() - vector.z;
+			walkTo.z += getMaxWalkRange() - localOffset.z;
 		}
 		return base.makeValidWalkToPosition(walkFrom, walkTo);
 	}
@@ -170,8 +170,8 @@ public abstract class Shop : Block, IOpinionableObject, ICustomizableName, IRese
 	{
 		if (walkableFlag == WalkableFlagType.DIRECTIONAL && !byPerson.isEmployee())
 		{
-			Vector3 vector = (fromBlock.transform.position - transform.position).normalized;
-			return Vector3.Dot(transform.forward, vector) > 0f;
+			Vector3 fromBlockDirection = (fromBlock.transform.position - transform.position).normalized;
+			return Vector3.Dot(transform.forward, fromBlockDirection) > 0f;
 		}
 		return base.canBeSteppedOn(fromBlock, byPerson);
 	}
@@ -386,24 +386,24 @@ public abstract class Shop : Block, IOpinionableObject, ICustomizableName, IRese
 
 	public float getTotalProfit()
 	{
-		float num = 0f;
+		float profitSum = 0f;
 		System.Collections.ObjectModel.ReadOnlyCollection<ShopTransactionHistories.HistoryEntry> histories = transactionHistories.getHistories();
-		foreach (ShopTransactionHistories.HistoryEntry item in histories)
+		foreach (ShopTransactionHistories.HistoryEntry entry in histories)
 		{
-			num += item.totalProfit;
+			profitSum += entry.totalProfit;
 		}
-		return num;
+		return profitSum;
 	}
 
 	public float getTotalRevenue()
 	{
-		float num = 0f;
+		float revenueSum = 0f;
 		System.Collections.ObjectModel.ReadOnlyCollection<ShopTransactionHistories.HistoryEntry> histories = transactionHistories.getHistories();
-		foreach (ShopTransactionHistories.HistoryEntry item in histories)
+		foreach (ShopTransactionHistories.HistoryEntry entry in histories)
 		{
-			num += item.totalIncome;
+			revenueSum += entry.totalIncome;
 		}
-		return num;
+		return revenueSum;
 	}
 
 	public delegate void OnCustomersCountChangedHandler();
