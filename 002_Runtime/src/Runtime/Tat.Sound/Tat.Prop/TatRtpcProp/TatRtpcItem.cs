@@ -5,7 +5,7 @@ using UnityEngine;
 /// It gets evaluated at the channel that the target has been assigned to.
 /// </summary>
 [System.Serializable]
-public class TatRtpcItem : ISerializationCallbackReceiver
+public class TatRtpcItem
     {
     [Header("Instance Control")]
     public bool rtpcEnable = true;
@@ -15,8 +15,8 @@ public class TatRtpcItem : ISerializationCallbackReceiver
     public bool containerControl = false;
     [SerializeField]
     private string _rtpcName = string.Empty;
-    public string rtpcName { get { return _rtpcName; } set { rtpcHash = Animator.StringToHash(value); _rtpcName = value; } }
-    public int rtpcHash { get; private set; }
+    public string rtpcName { get { return _rtpcName; } set { _rtpcName = value; } }
+    public int rtpcHash { get { return Animator.StringToHash(_rtpcName); } }
     public TatManager.gameParameters inputParameter = TatManager.gameParameters.instanceParameter01;
     public TatManager.RtpcTargets parametertTarget;
 
@@ -27,13 +27,4 @@ public class TatRtpcItem : ISerializationCallbackReceiver
         }
 
     public AnimationCurve curve;
-
-    public void OnBeforeSerialize()
-        {
-        }
-
-    public void OnAfterDeserialize()
-        {
-        rtpcHash = Animator.StringToHash(_rtpcName);
-        }
     }
