@@ -31,6 +31,11 @@ public class RepairTests
         Assert.False(job.isValid());
         Assert.True(ride.isOpened());
         Assert.False(ride.getExit().attractionGate.opened);
+        // the park's statistics count the repair among the attractions repaired
+        var window = GameSession.OpenFromMenu<Parkitect.UI.ParkFinanceWindow>();
+        var stats = GameSession.OpenTab<Parkitect.UI.ParkStatsTab>(window).GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text).ToList();
+        window.windowFrame.close();
+        Assert.Contains(stats, t => t.Contains("Total attractions repaired:</b> " + TextUtility.formatNumber((long)park.getEmployees().OfType<Mechanic>().Sum(m => m.ridesRepaired))));
 
         // J28 maintain: once the inspection interval (here none) has passed, the mechanic inspects the ride
         int interval = ride.maintenanceInterval;

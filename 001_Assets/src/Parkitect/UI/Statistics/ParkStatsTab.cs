@@ -251,7 +251,7 @@ namespace Parkitect.UI
                 Mechanic mechanic = employees[i] as Mechanic;
 
                 if (mechanic != null)
-                    count += mechanic.ridesMaintained;
+                    count += mechanic.ridesRepaired;
             }
 
             return TextUtility.formatNumber((long)count);
