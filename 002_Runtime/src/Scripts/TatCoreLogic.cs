@@ -58,6 +58,7 @@ public class TatCoreLogic
             soundInstance = poolHost.GetInstance();
             soundInstance.Reset();
             soundInstance.sound = input;
+            soundInstance.timeStamp = TatUtil.Timestamp();
         }
 
         bool instanceFlag = RunLogic(input);
@@ -301,9 +302,10 @@ public class TatCoreLogic
     bool RunClip(AudioClip clip)
     {
         TatState objectState = new TatState();
-        if (clip != null)
+        soundInstance = poolHost.GetInstance();
+        soundInstance.Reset();
+        if (clip != null && InstanciateChild(null, clip, objectState))
         {
-            InstanciateChild(null, clip);
             objectState._audioSrc.spatialize = true;
             objectState._audioSrc.spatialBlend = 1;
             objectState._audioSrc.reverbZoneMix = 1;
@@ -1000,13 +1002,14 @@ public class TatCoreLogic
         input.objectState._audioSrc.clip = input.objectState._nextSound;
     }
 
-    bool InstanciateChild(TatSoundObject input, AudioClip clip = null)
+    bool InstanciateChild(TatSoundObject input, AudioClip clip = null, TatState objectState = null)
     {
-        var childController = TatPoolHostController.Instance.GetVoice(input.Priority);
+        if (input != null) objectState = input.objectState;
+        var childController = TatPoolHostController.Instance.GetVoice(input != null ? input.Priority : (byte)128);
 
         if (childController != null)
         {
-            if ((input.spacialProp != null) && (input.spacialProp.spacialMode == TatManager.SpacialMode.spacial))
+            if ((input != null && input.spacialProp != null) && (input.spacialProp.spacialMode == TatManager.SpacialMode.spacial))
                 childController._forceToPoint = AccumForcePoint();
             
             if (audioParent != null)
@@ -1023,7 +1026,7 @@ public class TatCoreLogic
                 return false;
             }
 
-            input.objectState._childController = childController; // for blending purposes
+            objectState._childController = childController; // for blending purposes
 
             soundInstance.AddChild(childController);
 
@@ -1042,7 +1045,7 @@ public class TatCoreLogic
                 childController.hash = Animator.StringToHash(clip.name);
             }
                 
-            input.objectState._audioSrc = childController.source;
+            objectState._audioSrc = childController.source;
             
             return true;
         }

@@ -188,7 +188,7 @@ public class TatManager : MonoBehaviour
                 config.scenes[i].Stop(config.fadeoutTime);
             }
             //fallback sound trigger if the audio sound object for the current scene doesn't exist
-            else if (i == config.scenes.Count - 1 && config.fallbackScene.sceneName != string.Empty)
+            if (i == config.scenes.Count - 1 && config.fallbackScene.sceneName != string.Empty && !config.scenes.Exists(scene => scene.sceneName == currentScene.name))
             {
                 config.fallbackScene.Trigger();
                 Debug.LogWarning("TAT - fallback ambience triggered.");
@@ -347,13 +347,13 @@ public class TatManager : MonoBehaviour
                 {
                     instance = target.objectState._instances[i];
                 }
-                else if (instance.timeStamp < target.objectState._instances[i].timeStamp)
+                else if (instance.timeStamp > target.objectState._instances[i].timeStamp)
                 {
                     instance = target.objectState._instances[i];
                 }
             }
 
-            Stop(instance, fadeOutTime);
+            if (instance != null) Stop(instance, fadeOutTime);
         }
         else if (mode == StopMode.youngest)
         {
@@ -365,13 +365,13 @@ public class TatManager : MonoBehaviour
                 {
                     instance = target.objectState._instances[i];
                 }
-                else if (instance.timeStamp > target.objectState._instances[i].timeStamp)
+                else if (instance.timeStamp < target.objectState._instances[i].timeStamp)
                 {
                     instance = target.objectState._instances[i];
                 }
             }
 
-            Stop(instance, fadeOutTime);
+            if (instance != null) Stop(instance, fadeOutTime);
         }
         else //stopmode.all
         {
