@@ -277,6 +277,22 @@ public class LandAndBuildingTests
         Press(0, false);
         GameSession.CloseTool(builder);
         Assert.Equal(3, Object.FindObjectsOfType<Fence>().Count(f => !f.isPreview && f.transform.position.z == 23f && f.transform.position.x > 6f && f.transform.position.x < 9f));
+        // the fence's ghost is sheared on a sloped edge (beside a lowered tile), flat on a flat one, and sheared again back on the slope
+        var terraformer = GameSession.OpenTool<Terraformer>("Landscape");
+        MouseAt(Tile(1, 17)); Press(0, true);
+        Input.SetMousePosition(Input.mousePosition - new Vector3(0f, 300f, 0f)); GameSession.Frames(1);
+        Press(0, false);
+        GameSession.CloseTool(terraformer);
+        builder = Pick(fence);
+        var flatMesh = fence.flatGO.GetComponent<MeshFilter>().sharedMesh;
+        System.Func<Mesh[]> ghostMeshes = () => GameObject.Find("Ghost").GetComponentsInChildren<MeshFilter>().Select(m => m.sharedMesh).ToArray();
+        MouseAt(Tile(2, 17) + new Vector3(0f, 0f, 0.3f)); GameSession.Frames(3);
+        Assert.DoesNotContain(flatMesh, ghostMeshes());
+        MouseAt(Tile(2, 14) + new Vector3(0f, 0f, 0.3f)); GameSession.Frames(3);
+        Assert.Contains(flatMesh, ghostMeshes());
+        MouseAt(Tile(2, 17) + new Vector3(0f, 0f, 0.3f)); GameSession.Frames(3);
+        Assert.DoesNotContain(flatMesh, ghostMeshes());
+        GameSession.CloseTool(builder);
         builder = Pick(AssetManager.Instance.getDecoObjects().OfType<Wall>().First(w => w.GetType() == typeof(Wall) && w.isAvailable()));
         ClickAt(Tile(4, 22));
         GameSession.Frames(120, () => builder == null);

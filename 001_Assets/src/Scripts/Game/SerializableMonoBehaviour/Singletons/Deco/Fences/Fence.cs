@@ -98,8 +98,9 @@ public class Fence : Wall, IOnPreviewRendered
             if ( meshInstance == null )
             {
                 meshInstance = Instantiate( originalMesh );
-                fenceInstance.GetComponent<MeshFilter>( ).sharedMesh = meshInstance;
             }
+
+            fenceInstance.GetComponent<MeshFilter>( ).sharedMesh = meshInstance;
 
             Vector3[] originalVertices = originalMesh.vertices;
             for ( int index = 0; index < vertices.Length; ++index )
