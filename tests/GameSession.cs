@@ -70,6 +70,17 @@ public static class GameSession
         Look(world + new Vector3(0, 12, -8), world, world);
     }
 
+    // the terraformer's mouse dragged up (dy > 0) or down from a tile raises or lowers it
+    public static void Terraform(int x, int z, float dy)
+    {
+        var tool = GameSession.OpenTool<Terraformer>("Landscape");
+        GameSession.MouseOver(x + 0.5f, z + 0.5f); GameSession.Frames(1);
+        Input.SetMouseButton(0, true); GameSession.Frames(1);
+        Input.SetMousePosition(Input.mousePosition + new Vector3(0f, dy, 0f)); GameSession.Frames(1);
+        Input.SetMouseButton(0, false); GameSession.Frames(1);
+        GameSession.CloseTool(tool);
+    }
+
     // the player's camera looks from `eye` at `target`, closer than the camera controller's zoom goes (so with a near clip
     // plane to match), and the mouse points at `world`
     public static void Look(Vector3 eye, Vector3 target, Vector3 world)

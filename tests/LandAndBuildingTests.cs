@@ -100,11 +100,7 @@ public class LandAndBuildingTests
     public void WaterToolsFloodAPitUpToTheClickedHeight()
     {
         var park = Park;
-        var terraformer = GameSession.OpenTool<Terraformer>("Landscape");
-        MouseAt(Tile(3, 16)); Press(0, true);
-        Input.SetMousePosition(Input.mousePosition - new Vector3(0f, 300f, 0f)); GameSession.Frames(1);
-        Press(0, false);
-        GameSession.CloseTool(terraformer);
+        GameSession.Terraform(3, 16, -300f);
         var pit = park.getTerrain(3, 16);
         var slope = park.getTerrain(4, 16);
         Assert.True(slope.getLowestHeight() < slope.getHighestHeight());
@@ -278,11 +274,7 @@ public class LandAndBuildingTests
         GameSession.CloseTool(builder);
         Assert.Equal(3, Object.FindObjectsOfType<Fence>().Count(f => !f.isPreview && f.transform.position.z == 23f && f.transform.position.x > 6f && f.transform.position.x < 9f));
         // the fence's ghost is sheared on a sloped edge (beside a lowered tile), flat on a flat one, and sheared again back on the slope
-        var terraformer = GameSession.OpenTool<Terraformer>("Landscape");
-        MouseAt(Tile(1, 17)); Press(0, true);
-        Input.SetMousePosition(Input.mousePosition - new Vector3(0f, 300f, 0f)); GameSession.Frames(1);
-        Press(0, false);
-        GameSession.CloseTool(terraformer);
+        GameSession.Terraform(1, 17, -300f);
         builder = Pick(fence);
         var flatMesh = fence.flatGO.GetComponent<MeshFilter>().sharedMesh;
         System.Func<Mesh[]> ghostMeshes = () => GameObject.Find("Ghost").GetComponentsInChildren<MeshFilter>().Select(m => m.sharedMesh).ToArray();

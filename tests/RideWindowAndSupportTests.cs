@@ -9,17 +9,6 @@ public class RideWindowAndSupportTests
 {
     static Park Park { get { return GameSession.Park; } }
 
-    // the terraformer's mouse dragged up (dy > 0) or down from a tile raises or lowers it
-    static void Terraform(int x, int z, float dy)
-    {
-        var tool = GameSession.OpenTool<Terraformer>("Landscape");
-        GameSession.MouseOver(x + 0.5f, z + 0.5f); GameSession.Frames(1);
-        Input.SetMouseButton(0, true); GameSession.Frames(1);
-        Input.SetMousePosition(Input.mousePosition + new Vector3(0f, dy, 0f)); GameSession.Frames(1);
-        Input.SetMouseButton(0, false); GameSession.Frames(1);
-        GameSession.CloseTool(tool);
-    }
-
     static FlatRide flatRide;
 
     // Teacups centred on (28,27) with their entrance and exit on the south side
@@ -117,7 +106,7 @@ public class RideWindowAndSupportTests
         Vector3 mid = segment.getPoint(0.5f);
         int x = Mathf.FloorToInt(mid.x), z = Mathf.FloorToInt(mid.z);
         Assert.Empty(segment.GetComponentsInChildren<Support>());
-        Terraform(x, z, -300f);
+        GameSession.Terraform(x, z, -300f);
         var supports = segment.GetComponentsInChildren<SupportSteel>();
         Assert.NotEmpty(supports);
         Assert.Contains(supports, s => s is SupportAngledSteel);
@@ -127,7 +116,7 @@ public class RideWindowAndSupportTests
             Assert.True(s.transform.position.y - s.bottom.y > 0.25f);
             Assert.NotEmpty(s.GetComponentInChildren<MeshFilter>().sharedMesh.vertices);
         });
-        Terraform(x, z, 300f);
+        GameSession.Terraform(x, z, 300f);
         GameSession.Frames(1);
         Assert.Empty(segment.GetComponentsInChildren<Support>());
     }
@@ -143,7 +132,7 @@ public class RideWindowAndSupportTests
         GameSession.CloseTool(builder);
         var path = (Path)Park.blockData.getBlock(new Vector3(7.5f, height, 9.5f));
         Assert.Empty(path.GetComponentsInChildren<Support>());
-        Terraform(7, 9, -300f);
+        GameSession.Terraform(7, 9, -300f);
         var supports = path.GetComponentsInChildren<SupportPillar>();
         Assert.NotEmpty(supports);
         Assert.All(supports, s =>
@@ -151,7 +140,7 @@ public class RideWindowAndSupportTests
             Assert.Equal(Park.getTerrain(s.bottom).getPoint(s.bottom).y, s.bottom.y, 3);
             Assert.True(s.transform.position.y - s.bottom.y > 0.25f);
         });
-        Terraform(7, 9, 300f);
+        GameSession.Terraform(7, 9, 300f);
         Assert.Equal(height, land.getHighestHeight());
         Assert.Empty(path.GetComponentsInChildren<Support>());
     }
